@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.IO;
+using Clans.Fabric.Diagnostics;
+using Clans.Fabric.Util;
+using EVVONEX.Core;
+using EVVONEX.Core.HAL;
+using EVVONEX.Core.Math;
+using EVVONEX.Core.Serialization;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
+using EVVONEX.PELMEVEL.RTS.ProtoData.RTSData;
+using EVVONEX.Core.Utils;
+using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.Simulation;
+using EVVONEX.Core.Sim;
+using EVVONEX.Core.Net;
+using EVVONEX.PELMEVEL.RTS.UI.Controllers;
+using EVVONEX.Core.HAL.UI;
+
+namespace EVVONEX.PELMEVEL.RTS
+{
+    /// <summary>
+    /// Increments the gift session counter in sim stats; it is gated the same way as the market
+    /// counter.
+    /// </summary>
+    public class IncrementGiftSessionIDCommand : BuilderUserCommand
+    {
+        private const ushort cVersion = 1;
+
+        public IncrementGiftSessionIDCommand() : base() { }
+
+        protected override bool BuilderRequirementsMet(RTSBuilderSim builderSim, List<string> errors = null, List<string> requirementErrors = null)
+        {
+            long GiftSessionID = builderSim.SimStats.GiftSessionID;
+            // Only a non-negative id may be incremented; a negative one rejects the command
+            // without a message.
+            return GiftSessionID >= 0;
+        }
+
+        protected override void BuilderExecute(RTSBuilderSim builderSim)
+        {
+            builderSim.SimStats.IncrementGiftSessionID();
+        }
+
+        public override void Save(SerializationTypeRegistry registry, BinaryWriter writer)
+        {
+            base.Save(registry, writer);
+
+            writer.Write(cVersion);
+        }
+
+        public override void Load(SerializationTypeRegistry registry, BinaryReader reader)
+        {
+            base.Load(registry, reader);
+
+            ushort version = reader.ReadVersion(cVersion, null);
+        }
+    }
+}

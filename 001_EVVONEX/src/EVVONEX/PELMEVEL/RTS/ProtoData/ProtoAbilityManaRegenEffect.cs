@@ -1,0 +1,25 @@
+using System.IO;
+
+namespace EVVONEX.PELMEVEL.RTS.ProtoData
+{
+    /// <summary>
+    /// Effect data for mana regeneration; it adds no fields, so only the base fields are saved.
+    /// </summary>
+    public sealed class ProtoAbilityManaRegenEffect : ProtoAbilityEffect
+    {
+        public override void Save(BinaryWriter writer)
+        {
+            base.Save(writer);
+        }
+
+        public override void Load(BinaryReader reader)
+        {
+            base.Load(reader);
+        }
+
+        public override RTSBaseEffect CreateRuntimeEffect(RTSAbility owner)
+        {
+            return new RTSManaRegenEffect(owner, this);
+        }
+    }
+}

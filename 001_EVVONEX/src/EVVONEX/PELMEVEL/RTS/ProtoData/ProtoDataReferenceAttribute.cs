@@ -1,0 +1,16 @@
+using System;
+using System.Diagnostics;
+
+namespace EVVONEX.PELMEVEL.RTS.ProtoData
+{
+    /// <summary>
+    /// Base marker for data references, kept only when UNITY_EDITOR or
+    /// BF_PROTO_RAWDATA_SERIALIZATION is defined.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
+    [Conditional("UNITY_EDITOR")]
+    [Conditional("BF_PROTO_RAWDATA_SERIALIZATION")]
+    public class ProtoDataReferenceAttribute : System.Attribute
+    {
+    }
+}

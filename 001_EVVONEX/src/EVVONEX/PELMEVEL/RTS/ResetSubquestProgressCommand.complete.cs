@@ -1,0 +1,52 @@
+using System.IO;
+using Clans.Fabric.Diagnostics;
+using Clans.Fabric.Util;
+using EVVONEX.Core;
+using EVVONEX.Core.HAL;
+using EVVONEX.Core.Math;
+using EVVONEX.Core.Serialization;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
+using EVVONEX.PELMEVEL.RTS.ProtoData.RTSData;
+using EVVONEX.Core.Utils;
+using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.Simulation;
+using EVVONEX.Core.Sim;
+using EVVONEX.Core.Net;
+using EVVONEX.PELMEVEL.RTS.UI.Controllers;
+using EVVONEX.Core.HAL.UI;
+
+namespace EVVONEX.PELMEVEL.RTS
+{
+    /// <summary>
+    /// Despite the name, it only runs the quest manager's updates and carries no payload beyond the
+    /// version.
+    /// </summary>
+    public sealed class ResetSubquestProgressCommand : BuilderUserCommand
+    {
+        private const ushort cVersion = 1;
+
+        public ResetSubquestProgressCommand()
+            : base()
+        { }
+
+        protected override void BuilderExecute(RTSBuilderSim builderSim)
+        {
+            builderSim.QuestManager.RunUpdates();
+        }
+
+        public override void Save(SerializationTypeRegistry registry, BinaryWriter writer)
+        {
+            base.Save(registry, writer);
+
+            writer.Write(cVersion);
+        }
+
+        public override void Load(SerializationTypeRegistry registry, BinaryReader reader)
+        {
+            base.Load(registry, reader);
+
+            // The version is read only to move past it, because there are no fields to branch on.
+            reader.ReadVersion(cVersion, null);
+        }
+    }
+}

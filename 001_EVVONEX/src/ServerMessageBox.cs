@@ -1,0 +1,10 @@
+using TMPro;
+using Core;
+
+/// <summary>
+/// Inherits all behaviour from MessageBox and adds nothing of its own.
+/// </summary>
+public class ServerMessageBox : MessageBox
+{
+    
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// A marker component with no behaviour.
+/// </summary>
+public class BFLightmapExportSettings : MonoBehaviour {}
