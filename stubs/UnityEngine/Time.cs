@@ -1,0 +1,273 @@
+// Stands in for the Unity engine: Time, Debug and Application.
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>Frame time, advanced by EngineLoop.Step.</summary>
+    public static class Time
+    {
+        static float sTimeScale = 1f;
+
+        public static float time { get; private set; }
+
+        public static float deltaTime { get; private set; }
+
+        public static float unscaledTime { get; private set; }
+
+        public static float unscaledDeltaTime { get; private set; }
+
+        public static float timeSinceLevelLoad
+        {
+            get { return time; }
+        }
+
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+
+        /// <summary>Seconds since the start, counted in frame time so runs repeat exactly.</summary>
+        public static float realtimeSinceStartup
+        {
+            get { return unscaledTime; }
+        }
+
+        public static int frameCount { get; private set; }
+
+        public static float timeScale
+        {
+            get { return sTimeScale; }
+            set { sTimeScale = Math.Max(0f, value); }
+        }
+
+        internal static void Advance(float seconds)
+        {
+            frameCount++;
+            unscaledDeltaTime = seconds;
+            unscaledTime += seconds;
+            deltaTime = seconds * sTimeScale;
+            time += deltaTime;
+        }
+
+        internal static void ResetClock()
+        {
+            time = 0f;
+            deltaTime = 0f;
+            unscaledTime = 0f;
+            unscaledDeltaTime = 0f;
+            frameCount = 0;
+            sTimeScale = 1f;
+        }
+    }
+
+    public enum LogType
+    {
+        Error = 0,
+        Assert = 1,
+        Warning = 2,
+        Log = 3,
+        Exception = 4
+    }
+
+    /// <summary>Writes to the console and to EngineLoop.Log; Application.logMessageReceived hears every line.</summary>
+    public static class Debug
+    {
+        public static bool isDebugBuild
+        {
+            get { return true; }
+        }
+
+        static void Write(LogType type, object message)
+        {
+            string text = message == null ? "Null" : message.ToString();
+            string line = type == LogType.Log ? text : (type == LogType.Warning ? "Warning: " : "Error: ") + text;
+            Console.WriteLine(line);
+            EngineLoop.AddLog(line);
+            Application.Raise(text, type);
+        }
+
+        public static void Log(object message)
+        {
+            Write(LogType.Log, message);
+        }
+
+        public static void Log(object message, Object context)
+        {
+            Write(LogType.Log, message);
+        }
+
+        public static void LogFormat(string format, params object[] args)
+        {
+            Write(LogType.Log, string.Format(format, args));
+        }
+
+        public static void LogWarning(object message)
+        {
+            Write(LogType.Warning, message);
+        }
+
+        public static void LogWarning(object message, Object context)
+        {
+            Write(LogType.Warning, message);
+        }
+
+        public static void LogWarningFormat(string format, params object[] args)
+        {
+            Write(LogType.Warning, string.Format(format, args));
+        }
+
+        public static void LogWarningFormat(Object context, string format, params object[] args)
+        {
+            Write(LogType.Warning, string.Format(format, args));
+        }
+
+        public static void LogError(object message)
+        {
+            Write(LogType.Error, message);
+        }
+
+        public static void LogError(object message, Object context)
+        {
+            Write(LogType.Error, message);
+        }
+
+        public static void LogErrorFormat(string format, params object[] args)
+        {
+            Write(LogType.Error, string.Format(format, args));
+        }
+
+        public static void LogErrorFormat(Object context, string format, params object[] args)
+        {
+            Write(LogType.Error, string.Format(format, args));
+        }
+
+        public static void LogException(Exception exception)
+        {
+            Write(LogType.Exception, exception);
+        }
+
+        public static void LogException(Exception exception, Object context)
+        {
+            Write(LogType.Exception, exception);
+        }
+
+        public static void Assert(bool condition)
+        {
+            if (!condition)
+            {
+                Write(LogType.Assert, "Assertion failed");
+            }
+        }
+
+        public static void Assert(bool condition, object message)
+        {
+            if (!condition)
+            {
+                Write(LogType.Assert, message);
+            }
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f)
+        {
+        }
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f)
+        {
+        }
+
+        public static void Break()
+        {
+        }
+    }
+
+    public enum NetworkReachability
+    {
+        NotReachable = 0,
+        ReachableViaCarrierDataNetwork = 1,
+        ReachableViaLocalAreaNetwork = 2
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16
+    }
+
+    public enum SystemLanguage
+    {
+        Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7,
+        Danish = 8, Dutch = 9, English = 10, Estonian = 11, Faroese = 12, Finnish = 13, French = 14, German = 15,
+        Greek = 16, Hebrew = 17, Icelandic = 19, Indonesian = 20, Italian = 21, Japanese = 22, Korean = 23,
+        Latvian = 24, Lithuanian = 25, Norwegian = 26, Polish = 27, Portuguese = 28, Romanian = 29, Russian = 30,
+        SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35, Thai = 36, Turkish = 37,
+        Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42, Hungarian = 18
+    }
+
+    /// <summary>The running application: a desktop player that is online.</summary>
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static event LogCallback logMessageReceived;
+
+        internal static void Raise(string text, LogType type)
+        {
+            LogCallback handler = logMessageReceived;
+            if (handler != null)
+            {
+                handler(text, "", type);
+            }
+        }
+
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+        public static bool isEditor
+        {
+            get { return false; }
+        }
+
+        public static bool isPlaying
+        {
+            get { return true; }
+        }
+
+        public static bool isMobilePlatform
+        {
+            get { return false; }
+        }
+
+        public static RuntimePlatform platform
+        {
+            get { return RuntimePlatform.LinuxPlayer; }
+        }
+
+        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+
+        public static string version { get; set; } = "1.0";
+
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static bool runInBackground { get; set; }
+
+        public static string persistentDataPath
+        {
+            get { return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-standin"); }
+        }
+
+        /// <summary>True once Quit was called; the host ends its loop on it.</summary>
+        public static bool quitRequested { get; private set; }
+
+        public static void Quit()
+        {
+            quitRequested = true;
+        }
+
+        public static void OpenURL(string url)
+        {
+            Debug.Log("OpenURL: " + url);
+        }
+    }
+}
