@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 
 using TMPro;
-using MyBox;
 
 using EVVONEX;
 using EVVONEX.Anvil;

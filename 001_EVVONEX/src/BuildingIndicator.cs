@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using MyBox;
 using System;
 
 using EVVONEX;

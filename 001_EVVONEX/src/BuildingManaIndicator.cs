@@ -1,7 +1,6 @@
 using TMPro;
 using EVVONEX;
 using EVVONEX.Anvil;
-using MyBox;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UX.RTS;

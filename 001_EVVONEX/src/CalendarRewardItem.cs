@@ -5,7 +5,6 @@ using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UI;
 using EVVONEX.UX.RTS;
-using EVVONEX.UnityEngine;
 using Rocket;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityStandardAssets.ImageEffects;
 using System.Collections.Generic;
 using System;
 using System.Diagnostics;
@@ -8,7 +7,6 @@ using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using TMPro;
-using DevLocker.Utils;
 using EVVONEX.Core;
 using EVVONEX.UX.RTS;
 

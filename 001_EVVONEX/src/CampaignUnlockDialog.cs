@@ -1,4 +1,3 @@
-using DevLocker.Utils;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using System;
 using TMPro;

@@ -12,7 +12,6 @@ using EVVONEX.Gift;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using UnityEngine.Events;
 using UXControlScheme;
 using EVVONEX.Anvil.Quests;

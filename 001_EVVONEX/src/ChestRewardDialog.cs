@@ -5,7 +5,6 @@ using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UX.RTS;
 using EVVONEX.Unity;
-using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using EVVONEX.Anvil;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.UnityEngine;
 using UnityEngine;
 using UnityEngine.UI;
 

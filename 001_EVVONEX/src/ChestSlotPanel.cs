@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EVVONEX.Anvil;
-using EVVONEX.UnityEngine;
 using UnityEngine;
 using UnityEngine.Assertions;
 

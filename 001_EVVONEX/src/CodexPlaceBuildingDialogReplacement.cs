@@ -5,7 +5,6 @@ using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UI;
-using EVVONEX.UnityEngine;
 
 public class CodexPlaceBuildingDialogReplacement : DialogBase
 {

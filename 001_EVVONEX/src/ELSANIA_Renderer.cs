@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Shows or hides all renderers of one type under the animator, either at a percentage of the state

@@ -14,7 +14,6 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.PELMEVEL.RTS.Rules;
 using EVVONEX.RiftNet;
 using EVVONEX.Service;
-using EVVONEX.Time;
 using EVVONEX.Util;
 using TMPro;
 using UnityEngine.UI;
@@ -22,8 +21,6 @@ using EVVONEX.PELMEVEL.Net;
 using EVVONEX.PELMEVEL.NetServices;
 using EVVONEX.PELMEVEL.NetServices.Requests;
 using EVVONEX.PELMEVEL.RTS.Requests;
-using Newtonsoft.Json;
-using UnityEngine.Analytics;
 using RTSLoader.Store;
 using EVVONEX.PELMEVEL.RTS.Services;
 

@@ -1,9 +1,6 @@
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UX.RTS;
-using Engine;
-using Game;
-using Math;
 using System;
 using System.Collections.Generic;
 using System.Linq;

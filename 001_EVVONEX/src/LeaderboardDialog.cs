@@ -6,7 +6,6 @@ using EVVONEX.Core;
 using EVVONEX.Core.Time;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.PELMEVEL.RTS;
-using DG.Tweening;
 using TMPro;
 using UnityEngine;
 

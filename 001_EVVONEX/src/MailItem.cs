@@ -4,7 +4,6 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using EVVONEX.PELMEVEL.RTS;
 using BF.Presentation;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Analytics;
 using EVVONEX.Core.JSON;
 using EVVONEX.Core;
 using EVVONEX.PELMEVEL.RTS;

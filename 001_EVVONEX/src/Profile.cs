@@ -9,8 +9,6 @@ using TMPro;
 using EVVONEX.Core.Support;
 using EVVONEX.PELMEVEL.Aio;
 using EVVONEX.Core.Localization;
-using Guild;
-using Guild.UX;
 using IapEvents;
 using EVVONEX.Core.Event;
 

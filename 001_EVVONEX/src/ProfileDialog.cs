@@ -8,8 +8,6 @@ using EVVONEX.PELMEVEL.Aio;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Server;
-using Guild;
-using Guild.UX;
 using IapEvents;
 using System;
 using TMPro;

@@ -8,7 +8,6 @@ using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Session;
 using EVVONEX.Stats;
-using Crosstales.RTVoice.Tool;
 using UnityEngine;
 using UnityEngine.UI;
 

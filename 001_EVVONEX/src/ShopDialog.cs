@@ -6,7 +6,6 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.Anvil;
 using EVVONEX.UX.RTS;
-using ModestTree;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -3,7 +3,6 @@ using EVVONEX.RTS.Player;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEntityID = System.Int32;
 

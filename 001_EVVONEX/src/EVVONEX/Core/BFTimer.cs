@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Generic;
 
-using Conditional = System.Diagnostics.ConditionalAttribute;
 using Console = UnityEngine.Debug;
 using Profiler = UnityEngine.Profiling.Profiler;
 

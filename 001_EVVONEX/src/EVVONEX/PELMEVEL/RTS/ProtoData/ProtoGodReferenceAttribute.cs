@@ -1,6 +1,5 @@
 using System;
 
-using UnityEngine.Scripting;
 
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 
