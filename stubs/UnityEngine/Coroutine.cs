@@ -41,16 +41,9 @@ namespace UnityEngine
             get { return mDone ? 1f : 0f; }
         }
 
-        public event Action<AsyncOperation> completed;
-
         internal void Finish()
         {
             mDone = true;
-            Action<AsyncOperation> handler = completed;
-            if (handler != null)
-            {
-                handler(this);
-            }
         }
     }
 
