@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Starts, finds and cancels tweens. Tweens advance once a frame, while their target exists.
@@ -193,6 +194,44 @@ public static class LeanTween
         Transform t = gameObject.transform;
         LTDescr d = Add(gameObject, time);
         d.SetProperty(() => t.localScale.z, z => { Vector3 s = t.localScale; s.z = z; t.localScale = s; }, to);
+        return d;
+    }
+    #endregion
+
+    #region Colour tweens
+    /// <summary>Fades a UI graphic, or else the renderer's material colour, to the given alpha.</summary>
+    public static LTDescr alpha(GameObject gameObject, float to, float time)
+    {
+        LTDescr d = Add(gameObject, time);
+        Graphic graphic = gameObject.GetComponent<Graphic>();
+        if (graphic != null)
+        {
+            d.SetProperty(() => graphic.color.a, a => { Color c = graphic.color; c.a = a; graphic.color = c; }, to);
+            return d;
+        }
+        Renderer renderer = gameObject.GetComponent<Renderer>();
+        if (renderer != null)
+        {
+            d.SetProperty(() => renderer.material.color.a, a => { Color c = renderer.material.color; c.a = a; renderer.material.color = c; }, to);
+        }
+        return d;
+    }
+
+    /// <summary>Fades the UI graphic on the RectTransform's object to the given alpha.</summary>
+    public static LTDescr alpha(RectTransform rectTrans, float to, float time)
+    {
+        return alpha(rectTrans.gameObject, to, time);
+    }
+
+    /// <summary>Tweens the colour of the UI graphic on the RectTransform's object.</summary>
+    public static LTDescr color(RectTransform rectTrans, Color to, float time)
+    {
+        LTDescr d = Add(rectTrans.gameObject, time);
+        Graphic graphic = rectTrans.GetComponent<Graphic>();
+        if (graphic != null)
+        {
+            d.SetProperty(() => graphic.color, c => graphic.color = c, to);
+        }
         return d;
     }
     #endregion
