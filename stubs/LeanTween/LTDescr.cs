@@ -32,8 +32,6 @@ public class LTDescr
     private Action mBegin;
     private Action<float> mApply;
     private Action<float> mOnUpdateFloat;
-    private Action<Vector2> mOnUpdateVector2;
-    private Action<Vector3> mOnUpdateVector3;
     private Action<Color> mOnUpdateColor;
 
     public LTDescr()
@@ -95,25 +93,13 @@ public class LTDescr
 
     public LTDescr setOnUpdate(Action<float> callback)
     {
-        mOnUpdateFloat += callback;
-        return this;
-    }
-
-    public LTDescr setOnUpdate(Action<Vector2> callback)
-    {
-        mOnUpdateVector2 += callback;
-        return this;
-    }
-
-    public LTDescr setOnUpdate(Action<Vector3> callback)
-    {
-        mOnUpdateVector3 += callback;
+        mOnUpdateFloat = callback;
         return this;
     }
 
     public LTDescr setOnUpdate(Action<Color> callback)
     {
-        mOnUpdateColor += callback;
+        mOnUpdateColor = callback;
         return this;
     }
 
@@ -140,14 +126,14 @@ public class LTDescr
         mApply = e => { if (mOnUpdateFloat != null) mOnUpdateFloat(from + (to - from) * e); };
     }
 
-    internal void SetVector2(Vector2 from, Vector2 to)
+    internal void SetVector2(Vector2 from, Vector2 to, Action<Vector2> onUpdate)
     {
-        mApply = e => { if (mOnUpdateVector2 != null) mOnUpdateVector2(Lerp(from, to, e)); };
+        mApply = e => { if (onUpdate != null) onUpdate(Lerp(from, to, e)); };
     }
 
-    internal void SetVector3(Vector3 from, Vector3 to)
+    internal void SetVector3(Vector3 from, Vector3 to, Action<Vector3> onUpdate)
     {
-        mApply = e => { if (mOnUpdateVector3 != null) mOnUpdateVector3(Lerp(from, to, e)); };
+        mApply = e => { if (onUpdate != null) onUpdate(Lerp(from, to, e)); };
     }
 
     internal void SetColor(Color from, Color to)

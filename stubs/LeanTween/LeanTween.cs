@@ -37,15 +37,15 @@ public static class LeanTween
     public static LTDescr value(GameObject gameObject, Action<Vector2> callOnUpdate, Vector2 from, Vector2 to, float time)
     {
         LTDescr d = Add(gameObject, time);
-        d.SetVector2(from, to);
-        return d.setOnUpdate(callOnUpdate);
+        d.SetVector2(from, to, callOnUpdate);
+        return d;
     }
 
     public static LTDescr value(GameObject gameObject, Action<Vector3> callOnUpdate, Vector3 from, Vector3 to, float time)
     {
         LTDescr d = Add(gameObject, time);
-        d.SetVector3(from, to);
-        return d.setOnUpdate(callOnUpdate);
+        d.SetVector3(from, to, callOnUpdate);
+        return d;
     }
     #endregion
 
@@ -300,7 +300,7 @@ public static class LeanTween
         }
     }
 
-    public static void cancel(int uniqueId)
+    private static void CancelId(int uniqueId)
     {
         LTDescr d = description(uniqueId);
         if (d != null)
@@ -318,7 +318,7 @@ public static class LeanTween
         }
         foreach (int id in uniqueIds.ToArray())
         {
-            cancel(id);
+            CancelId(id);
         }
     }
 
