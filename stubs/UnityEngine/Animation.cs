@@ -9,15 +9,6 @@ namespace UnityEngine
     /// <summary>A data object that is not attached to a GameObject.</summary>
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            return (T)Activator.CreateInstance(typeof(T), true);
-        }
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            return (ScriptableObject)Activator.CreateInstance(type, true);
-        }
     }
 
     public enum AnimatorControllerParameterType
@@ -51,33 +42,12 @@ namespace UnityEngine
         {
             get { return mNormalizedTime; }
         }
-
-        public float length
-        {
-            get { return 0f; }
-        }
-
-        public int shortNameHash
-        {
-            get { return mHash; }
-        }
-
-        public int fullPathHash
-        {
-            get { return mHash; }
-        }
-
-        public bool IsName(string name)
-        {
-            return Animator.StringToHash(name) == mHash;
-        }
     }
 
     public sealed class AnimationEvent
     {
         public float time { get; set; }
         public string functionName { get; set; }
-        public string stringParameter { get; set; }
     }
 
     public sealed class AnimationClip : Object
@@ -90,12 +60,6 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; set; }
-        public float weight { get; set; }
-    }
-
-    public class RuntimeAnimatorController : Object
-    {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
 
     public struct Keyframe
@@ -124,11 +88,6 @@ namespace UnityEngine
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return Linear(timeStart, valueStart, timeEnd, valueEnd);
         }
 
         public float Evaluate(float time)
@@ -177,10 +136,6 @@ namespace UnityEngine
             return (int)~crc;
         }
 
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-
-        public float speed { get; set; } = 1f;
-
         public bool isInitialized
         {
             get { return gameObject != null && gameObject.activeInHierarchy; }
@@ -199,11 +154,6 @@ namespace UnityEngine
         public AnimatorControllerParameter GetParameter(int index)
         {
             return mParameters[index];
-        }
-
-        public AnimatorControllerParameter[] parameters
-        {
-            get { return mParameters.ToArray(); }
         }
 
         void Set(string name, AnimatorControllerParameterType type, object value)
@@ -244,8 +194,6 @@ namespace UnityEngine
         public float GetFloat(int id) { return Get<float>(id); }
         public void SetTrigger(string name) { Set(name, AnimatorControllerParameterType.Trigger, true); }
         public void SetTrigger(int id) { Set(id, true); }
-        public void ResetTrigger(string name) { Set(name, AnimatorControllerParameterType.Trigger, false); }
-        public void ResetTrigger(int id) { Set(id, false); }
 
         /// <summary>Records the state asked for on the layer (-1: layer 0).</summary>
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
@@ -259,15 +207,6 @@ namespace UnityEngine
             s.mHash = stateNameHash;
             s.mNormalizedTime = normalizedTime < 0f ? 0f : normalizedTime;
             mStates[Math.Max(0, layer)] = s;
-        }
-
-        public void Rebind()
-        {
-            mStates.Clear();
-        }
-
-        public void Update(float deltaTime)
-        {
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

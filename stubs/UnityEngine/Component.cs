@@ -27,11 +27,6 @@ namespace UnityEngine
             set { mGameObject.tag = value; }
         }
 
-        public bool CompareTag(string t)
-        {
-            return mGameObject.CompareTag(t);
-        }
-
         internal override string GetName()
         {
             return mGameObject != null ? mGameObject.name : base.GetName();
@@ -122,11 +117,6 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {
             return mGameObject.GetComponentsInParent<T>(includeInactive);
-        }
-
-        public void SendMessage(string methodName)
-        {
-            mGameObject.SendMessage(methodName);
         }
 
         internal override void DestroyNow()
@@ -426,11 +416,6 @@ namespace UnityEngine
         public bool IsInvoking(string methodName)
         {
             return EngineLoop.sInvokes.Exists(e => ReferenceEquals(e.Owner, this) && e.Method == methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 }

@@ -43,11 +43,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
-        public bool alreadySelecting
-        {
-            get { return false; }
-        }
-
         protected override void OnEnable()
         {
             base.OnEnable();
@@ -66,11 +61,6 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected)
         {
             currentSelectedGameObject = selected;
-        }
-
-        public bool IsPointerOverGameObject()
-        {
-            return false;
         }
     }
 
@@ -97,8 +87,6 @@ namespace UnityEngine.EventSystems
         {
             m_EventSystem = eventSystem;
         }
-
-        public GameObject selectedObject { get; set; }
     }
 
     /// <summary>What a raycast into the UI hit.</summary>
@@ -108,11 +96,6 @@ namespace UnityEngine.EventSystems
         public float distance;
         public Vector3 worldPosition;
         public Vector2 screenPosition;
-
-        public bool isValid
-        {
-            get { return gameObject != null; }
-        }
     }
 
     /// <summary>A pointer (mouse or touch) event.</summary>
@@ -131,16 +114,8 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public int pointerId { get; set; }
-        public int clickCount { get; set; }
         public InputButton button { get; set; }
-        public bool dragging { get; set; }
     }
 
     public interface IEventSystemHandler

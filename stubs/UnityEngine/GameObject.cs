@@ -54,11 +54,6 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public bool CompareTag(string t)
-        {
-            return tag == t;
-        }
-
         public bool activeSelf
         {
             get { return mActiveSelf; }
@@ -304,18 +299,6 @@ namespace UnityEngine
             Collect(type, list, true, includeInactive);
         }
 
-        public void SendMessage(string methodName)
-        {
-            foreach (Component c in mComponents.ToArray())
-            {
-                MonoBehaviour b = c as MonoBehaviour;
-                if (b != null)
-                {
-                    b.CallByName(methodName);
-                }
-            }
-        }
-
         /// <summary>The first active object with this name (or path "a/b").</summary>
         public static GameObject Find(string name)
         {
@@ -365,18 +348,6 @@ namespace UnityEngine
                     {
                         return f;
                     }
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in EngineLoop.AllGameObjects())
-            {
-                if (go.tag == tag && go.activeInHierarchy)
-                {
-                    return go;
                 }
             }
             return null;

@@ -12,11 +12,6 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public float planeDistance { get; set; } = 100f;
-        public bool overrideSorting { get; set; }
-
-        public static void ForceUpdateCanvases()
-        {
-        }
     }
 
     /// <summary>Alpha and input switches for a UI subtree.</summary>
@@ -25,7 +20,6 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     /// <summary>The draw data of a UI graphic: keeps its alpha.</summary>
@@ -37,13 +31,6 @@ namespace UnityEngine
         {
             mAlpha = alpha;
         }
-
-        public float GetAlpha()
-        {
-            return mAlpha;
-        }
-
-        public bool cull { get; set; }
     }
 
     /// <summary>Screen and rectangle tests for UI, with the rectangle taken in world space.</summary>
@@ -74,15 +61,6 @@ namespace UnityEngine
             }
             float depth = (rect.position - cam.transform.position).magnitude;
             worldPoint = cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, depth));
-            return true;
-        }
-
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            Vector3 world;
-            ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out world);
-            Vector3 local = rect.InverseTransformPoint(world);
-            localPoint = new Vector2(local.x, local.y);
             return true;
         }
     }
@@ -152,14 +130,6 @@ namespace UnityEngine.Assertions
             if (value == null || (o is Object && o == null))
             {
                 throw new AssertionException("Value was Null", message);
-            }
-        }
-
-        public static void IsTrue(bool condition, string message)
-        {
-            if (!condition)
-            {
-                throw new AssertionException("Value was False", message);
             }
         }
     }

@@ -18,26 +18,19 @@ namespace UnityEngine
             mFields.Add(new KeyValuePair<string, string>(fieldName, value));
         }
 
-        public void AddField(string fieldName, int i)
+        /// <summary>The fields as an application/x-www-form-urlencoded body.</summary>
+        internal byte[] Encode()
         {
-            AddField(fieldName, i.ToString());
-        }
-
-        public byte[] data
-        {
-            get
+            StringBuilder sb = new StringBuilder();
+            foreach (KeyValuePair<string, string> f in mFields)
             {
-                StringBuilder sb = new StringBuilder();
-                foreach (KeyValuePair<string, string> f in mFields)
+                if (sb.Length > 0)
                 {
-                    if (sb.Length > 0)
-                    {
-                        sb.Append('&');
-                    }
-                    sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value ?? ""));
+                    sb.Append('&');
                 }
-                return Encoding.UTF8.GetBytes(sb.ToString());
+                sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value ?? ""));
             }
+            return Encoding.UTF8.GetBytes(sb.ToString());
         }
     }
 }
@@ -45,39 +38,23 @@ namespace UnityEngine
 namespace UnityEngine.Networking
 {
     /// <summary>Holds what came back.</summary>
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         internal byte[] mData;
-
-        public byte[] data
-        {
-            get { return mData; }
-        }
 
         public string text
         {
             get { return mData == null ? null : Encoding.UTF8.GetString(mData); }
         }
-
-        public bool isDone { get; internal set; }
-
-        public void Dispose()
-        {
-        }
-    }
-
-    public class DownloadHandlerBuffer : DownloadHandler
-    {
     }
 
     /// <summary>The running send of a UnityWebRequest; a coroutine may yield it.</summary>
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     /// <summary>An HTTP request sent with HttpClient on a worker thread; isDone turns true when the answer is in.</summary>
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         static readonly HttpClient sClient = new HttpClient();
 
@@ -87,16 +64,15 @@ namespace UnityEngine.Networking
         Dictionary<string, string> mResponseHeaders;
         UnityWebRequestAsyncOperation mOperation;
 
-        public UnityWebRequest(string url, string method)
+        readonly string mUrl;
+        readonly string mMethod;
+
+        UnityWebRequest(string url, string method)
         {
-            this.url = url;
-            this.method = method;
-            downloadHandler = new DownloadHandlerBuffer();
+            mUrl = url;
+            mMethod = method;
+            downloadHandler = new DownloadHandler();
         }
-
-        public string url { get; set; }
-
-        public string method { get; set; }
 
         public DownloadHandler downloadHandler { get; set; }
 
@@ -109,18 +85,6 @@ namespace UnityEngine.Networking
 
         public string error { get; private set; }
 
-        public bool isDone
-        {
-            get { return mOperation != null && mOperation.isDone; }
-        }
-
-        public bool isNetworkError { get; private set; }
-
-        public bool isHttpError
-        {
-            get { return responseCode >= 400; }
-        }
-
         public static UnityWebRequest Get(string uri)
         {
             return new UnityWebRequest(uri, "GET");
@@ -129,7 +93,7 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             UnityWebRequest r = new UnityWebRequest(uri, "POST");
-            r.mBody = formData.data;
+            r.mBody = formData.Encode();
             r.mContentType = "application/x-www-form-urlencoded";
             return r;
         }
@@ -159,16 +123,6 @@ namespace UnityEngine.Networking
             return mResponseHeaders;
         }
 
-        public string GetResponseHeader(string name)
-        {
-            string v = null;
-            if (mResponseHeaders != null)
-            {
-                mResponseHeaders.TryGetValue(name, out v);
-            }
-            return v;
-        }
-
         /// <summary>Starts the request; the operation's isDone turns true when it has finished.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -177,7 +131,6 @@ namespace UnityEngine.Networking
                 throw new InvalidOperationException("UnityWebRequest has already been sent.");
             }
             mOperation = new UnityWebRequestAsyncOperation();
-            mOperation.webRequest = this;
             Task.Run(Run);
             return mOperation;
         }
@@ -186,7 +139,7 @@ namespace UnityEngine.Networking
         {
             try
             {
-                using (HttpRequestMessage msg = new HttpRequestMessage(new HttpMethod(method), url))
+                using (HttpRequestMessage msg = new HttpRequestMessage(new HttpMethod(mMethod), mUrl))
                 {
                     if (mBody != null)
                     {
@@ -220,7 +173,6 @@ namespace UnityEngine.Networking
                         if (downloadHandler != null)
                         {
                             downloadHandler.mData = bytes;
-                            downloadHandler.isDone = true;
                         }
                         if (!resp.IsSuccessStatusCode)
                         {
@@ -231,18 +183,9 @@ namespace UnityEngine.Networking
             }
             catch (Exception e)
             {
-                isNetworkError = true;
                 error = e is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host";
             }
             mOperation.Finish();
-        }
-
-        public void Abort()
-        {
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

@@ -31,10 +31,7 @@ namespace UnityEngine
         {
             public MinMaxCurve startSpeed = 5f;
             public MinMaxCurve startSize = 1f;
-            public MinMaxCurve startLifetime = 5f;
             public MinMaxGradient startColor = new MinMaxGradient(Color.white);
-            public bool loop = true;
-            public float duration = 5f;
         }
 
         internal sealed class EmissionModuleData
@@ -90,10 +87,7 @@ namespace UnityEngine
 
             public MinMaxCurve startSpeed { get { return mData.startSpeed; } set { mData.startSpeed = value; } }
             public MinMaxCurve startSize { get { return mData.startSize; } set { mData.startSize = value; } }
-            public MinMaxCurve startLifetime { get { return mData.startLifetime; } set { mData.startLifetime = value; } }
             public MinMaxGradient startColor { get { return mData.startColor; } set { mData.startColor = value; } }
-            public bool loop { get { return mData.loop; } set { mData.loop = value; } }
-            public float duration { get { return mData.duration; } set { mData.duration = value; } }
         }
 
         public struct EmissionModule
@@ -142,16 +136,6 @@ namespace UnityEngine
             get { return mPlaying; }
         }
 
-        public bool isStopped
-        {
-            get { return !mPlaying; }
-        }
-
-        public int particleCount
-        {
-            get { return 0; }
-        }
-
         public void Play()
         {
             Play(true);
@@ -178,15 +162,7 @@ namespace UnityEngine
             ForEach(withChildren, p => p.mPlaying = false);
         }
 
-        public void Pause()
-        {
-            mPlaying = false;
-        }
-
-        public void Clear()
-        {
-        }
-
+        /// <summary>Particles are not simulated here, so emitting adds none.</summary>
         public void Emit(int count)
         {
         }
@@ -233,8 +209,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-
-        public bool isTrigger { get; set; }
     }
 
     public sealed class BoxCollider : Collider
@@ -252,25 +226,12 @@ namespace UnityEngine
         public int direction { get; set; } = 1;
     }
 
-    public sealed class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-    }
-
-    /// <summary>A body; there is no physics step here, so forces only set velocity on an impulse.</summary>
+    /// <summary>A body; there is no physics step here, so forces move nothing.</summary>
     public sealed class Rigidbody : Component
     {
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public Vector3 velocity { get; set; }
-        public float mass { get; set; } = 1f;
 
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode)
-        {
-        }
-
-        public void AddForce(Vector3 force, ForceMode mode)
         {
         }
     }
@@ -278,43 +239,12 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
-        public Collider collider { get; set; }
-
-        public Transform transform
-        {
-            get { return collider != null ? collider.transform : null; }
-        }
-    }
-
-    public struct Ray
-    {
-        public Ray(Vector3 origin, Vector3 direction)
-        {
-            this.origin = origin;
-            this.direction = direction.normalized;
-        }
-
-        public Vector3 origin { get; set; }
-        public Vector3 direction { get; set; }
-
-        public Vector3 GetPoint(float distance)
-        {
-            return origin + direction * distance;
-        }
     }
 
     /// <summary>Scene queries: there are no physics colliders in the world here, so nothing is hit.</summary>
     public static class Physics
     {
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
-        {
-            hitInfo = new RaycastHit();
-            return false;
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = new RaycastHit();
             return false;

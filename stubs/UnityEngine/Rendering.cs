@@ -132,13 +132,6 @@ namespace UnityEngine
 
         public RenderTextureFormat format { get; set; }
 
-        public bool IsCreated()
-        {
-            return mCreated;
-        }
-
-        bool mCreated;
-
         public RenderBuffer colorBuffer
         {
             get { return new RenderBuffer(); }
@@ -151,13 +144,11 @@ namespace UnityEngine
 
         public bool Create()
         {
-            mCreated = true;
             return true;
         }
 
         public void Release()
         {
-            mCreated = false;
         }
 
         public void DiscardContents()
@@ -169,8 +160,6 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; set; }
-
-        public Rect rect { get; set; }
     }
 
     /// <summary>A shader, known by name; property names map to stable ids.</summary>
@@ -194,13 +183,6 @@ namespace UnityEngine
             }
         }
 
-        public static Shader Find(string name)
-        {
-            Shader s = new Shader();
-            s.name = name;
-            return s;
-        }
-
         public static void SetGlobalTexture(string name, Texture value)
         {
             sGlobalTextures[name] = value;
@@ -215,15 +197,10 @@ namespace UnityEngine
         {
             sGlobalKeywords.Remove(keyword);
         }
-
-        public static bool IsKeywordEnabled(string keyword)
-        {
-            return sGlobalKeywords.Contains(keyword);
-        }
     }
 
     /// <summary>Shader property values by id; shared by Material and MaterialPropertyBlock.</summary>
-    public class PropertyValues
+    internal class PropertyValues
     {
         internal readonly Dictionary<int, object> mValues = new Dictionary<int, object>();
 
@@ -279,11 +256,6 @@ namespace UnityEngine
             return mProps.mValues.ContainsKey(nameID);
         }
 
-        public bool HasProperty(string name)
-        {
-            return HasProperty(Shader.PropertyToID(name));
-        }
-
         public void EnableKeyword(string keyword)
         {
             mKeywords.Add(keyword);
@@ -294,40 +266,19 @@ namespace UnityEngine
             mKeywords.Remove(keyword);
         }
 
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return mKeywords.Contains(keyword);
-        }
-
         public void SetInt(string name, int value) { mProps.Set(Shader.PropertyToID(name), (float)value); }
-        public void SetInt(int nameID, int value) { mProps.Set(nameID, (float)value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
         public void SetFloat(string name, float value) { mProps.Set(Shader.PropertyToID(name), value); }
-        public void SetFloat(int nameID, float value) { mProps.Set(nameID, value); }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
         public float GetFloat(int nameID) { return mProps.Get(nameID, 0f); }
         public void SetColor(string name, Color value) { mProps.Set(Shader.PropertyToID(name), value); }
         public void SetColor(int nameID, Color value) { mProps.Set(nameID, value); }
         public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { return mProps.Get(nameID, Color.white); }
         public void SetVector(string name, Vector4 value) { mProps.Set(Shader.PropertyToID(name), value); }
-        public void SetVector(int nameID, Vector4 value) { mProps.Set(nameID, value); }
-        public Vector4 GetVector(string name) { return mProps.Get(Shader.PropertyToID(name), Vector4.zero); }
         public void SetMatrix(string name, Matrix4x4 value) { mProps.Set(Shader.PropertyToID(name), value); }
         public Matrix4x4 GetMatrix(string name) { return mProps.Get(Shader.PropertyToID(name), Matrix4x4.identity); }
-        public void SetTexture(string name, Texture value) { mProps.Set(Shader.PropertyToID(name), value); }
-        public void SetTexture(int nameID, Texture value) { mProps.Set(nameID, value); }
-        public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
         public Texture GetTexture(int nameID) { return mProps.Get<Texture>(nameID, null); }
 
-        public Texture mainTexture
-        {
-            get { return GetTexture("_MainTex"); }
-            set { SetTexture("_MainTex", value); }
-        }
-
         public void SetTextureOffset(string name, Vector2 value) { mProps.Set(Shader.PropertyToID(name + "_ST.offset"), value); }
-        public Vector2 GetTextureOffset(string name) { return mProps.Get(Shader.PropertyToID(name + "_ST.offset"), Vector2.zero); }
         public void SetTextureScale(string name, Vector2 value) { mProps.Set(Shader.PropertyToID(name + "_ST.scale"), value); }
         public Vector2 GetTextureScale(string name) { return mProps.Get(Shader.PropertyToID(name + "_ST.scale"), Vector2.one); }
 
@@ -342,21 +293,11 @@ namespace UnityEngine
     {
         readonly PropertyValues mProps = new PropertyValues();
 
-        public bool isEmpty
-        {
-            get { return mProps.mValues.Count == 0; }
-        }
-
         public void Clear() { mProps.mValues.Clear(); }
         public void SetColor(int nameID, Color value) { mProps.Set(nameID, value); }
         public void SetColor(string name, Color value) { mProps.Set(Shader.PropertyToID(name), value); }
-        public Color GetColor(int nameID) { return mProps.Get(nameID, Color.clear); }
         public void SetFloat(int nameID, float value) { mProps.Set(nameID, value); }
-        public void SetFloat(string name, float value) { mProps.Set(Shader.PropertyToID(name), value); }
-        public float GetFloat(int nameID) { return mProps.Get(nameID, 0f); }
         public void SetTexture(int nameID, Texture value) { mProps.Set(nameID, value); }
-        public void SetTexture(string name, Texture value) { mProps.Set(Shader.PropertyToID(name), value); }
-        public void SetVector(int nameID, Vector4 value) { mProps.Set(nameID, value); }
 
         internal void CopyTo(MaterialPropertyBlock other)
         {
@@ -377,20 +318,11 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
-        public bool isVisible
-        {
-            get { return enabled && gameObject.activeInHierarchy; }
-        }
-
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-
-        public bool receiveShadows { get; set; } = true;
 
         public int lightmapIndex { get; set; } = -1;
 
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
-
-        public int sortingOrder { get; set; }
 
         public Material sharedMaterial
         {
@@ -459,18 +391,6 @@ namespace UnityEngine
             }
             properties.CopyTo(mBlock);
         }
-
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            if (mBlock != null)
-            {
-                mBlock.CopyTo(dest);
-            }
-            else
-            {
-                dest.Clear();
-            }
-        }
     }
 
     public class MeshRenderer : Renderer
@@ -509,12 +429,6 @@ namespace UnityEngine
         {
             return mPositions[index];
         }
-
-        public float startWidth { get; set; }
-        public float endWidth { get; set; }
-        public Color startColor { get; set; }
-        public Color endColor { get; set; }
-        public bool useWorldSpace { get; set; } = true;
     }
 
     /// <summary>A trail; no points are laid down without rendering.</summary>
@@ -536,10 +450,6 @@ namespace UnityEngine
         {
             mPositions.Clear();
         }
-
-        public float time { get; set; } = 5f;
-
-        public bool emitting { get; set; } = true;
     }
 
     /// <summary>Vertices and triangles.</summary>
@@ -562,21 +472,14 @@ namespace UnityEngine
 
         public Vector2[] uv { get; set; } = new Vector2[0];
 
-        public Color[] colors { get; set; } = new Color[0];
-
         public void Clear()
         {
             mVertices = new Vector3[0];
             triangles = new int[0];
             uv = new Vector2[0];
-            colors = new Color[0];
         }
 
         public void MarkDynamic()
-        {
-        }
-
-        public void RecalculateBounds()
         {
         }
     }
@@ -584,12 +487,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-
-        public Mesh mesh
-        {
-            get { return sharedMesh; }
-            set { sharedMesh = value; }
-        }
     }
 
     /// <summary>A light; lights nothing.</summary>
@@ -605,7 +502,6 @@ namespace UnityEngine
     public sealed class LightmapData
     {
         public Texture2D lightmapColor { get; set; }
-        public Texture2D lightmapDir { get; set; }
     }
 
     public static class LightmapSettings
@@ -655,10 +551,6 @@ namespace UnityEngine
         }
 
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -670,17 +562,7 @@ namespace UnityEngine
         public OpaqueSortMode opaqueSortMode { get; set; }
         public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
 
-        public int pixelWidth
-        {
-            get { return Screen.width; }
-        }
-
-        public int pixelHeight
-        {
-            get { return Screen.height; }
-        }
-
-        public float aspect
+        static float Aspect
         {
             get { return (float)Screen.width / Screen.height; }
         }
@@ -716,46 +598,29 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             Vector3 v = WorldToViewportPoint(position);
-            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
+            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
         }
 
+        /// <summary>Viewport point (0..1 across the view, z = depth in front of the camera) of a world point.</summary>
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            if (orthographic)
-            {
-                float h = orthographicSize;
-                return new Vector3(0.5f + local.x / (2f * h * aspect), 0.5f + local.y / (2f * h), local.z);
-            }
-            float tan = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float tan = (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             float z = local.z == 0f ? 1e-5f : local.z;
-            return new Vector3(0.5f + local.x / (z * tan * aspect) * 0.5f, 0.5f + local.y / (z * tan) * 0.5f, local.z);
+            return new Vector3(0.5f + local.x / (z * tan * Aspect) * 0.5f, 0.5f + local.y / (z * tan) * 0.5f, local.z);
         }
 
         /// <summary>World point of a screen point at depth z in front of the camera.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
-            float vx = position.x / pixelWidth - 0.5f;
-            float vy = position.y / pixelHeight - 0.5f;
-            Vector3 local;
-            if (orthographic)
-            {
-                float h = orthographicSize;
-                local = new Vector3(vx * 2f * h * aspect, vy * 2f * h, position.z);
-            }
-            else
-            {
-                float tan = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-                local = new Vector3(vx * 2f * position.z * tan * aspect, vy * 2f * position.z * tan, position.z);
-            }
+            float vx = position.x / Screen.width - 0.5f;
+            float vy = position.y / Screen.height - 0.5f;
+            float tan = (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            Vector3 local = new Vector3(vx * 2f * position.z * tan * Aspect, vy * 2f * position.z * tan, position.z);
             return transform.position + transform.rotation * local;
         }
 
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
-        {
-        }
-
-        public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer)
         {
         }
 
@@ -767,17 +632,9 @@ namespace UnityEngine
         {
         }
 
-        public void Render()
-        {
-        }
-
         public void CopyFrom(Camera other)
         {
             fieldOfView = other.fieldOfView;
-            nearClipPlane = other.nearClipPlane;
-            farClipPlane = other.farClipPlane;
-            orthographic = other.orthographic;
-            orthographicSize = other.orthographicSize;
             depth = other.depth;
             cullingMask = other.cullingMask;
             clearFlags = other.clearFlags;
@@ -803,10 +660,6 @@ namespace UnityEngine
         }
 
         public static void SetRenderTarget(RenderBuffer colorBuffer, RenderBuffer depthBuffer)
-        {
-        }
-
-        public static void Blit(Texture source, RenderTexture dest)
         {
         }
     }
@@ -857,17 +710,6 @@ namespace UnityEngine
         public static void Label(Rect position, string text, GUIStyle style)
         {
         }
-
-        public static void Label(Rect position, string text)
-        {
-        }
-
-        public static bool Button(Rect position, string text)
-        {
-            return false;
-        }
-
-        public static Color color { get; set; } = Color.white;
     }
 }
 
@@ -968,8 +810,6 @@ namespace UnityEngine.Rendering
     /// <summary>A list of rendering commands: recorded, never run.</summary>
     public class CommandBuffer
     {
-        public string name { get; set; }
-
         public void Clear()
         {
         }

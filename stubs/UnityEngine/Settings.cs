@@ -16,47 +16,16 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) { sValues[key] = value; }
         public static void SetString(string key, string value) { sValues[key] = value; }
 
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
         public static int GetInt(string key, int defaultValue)
         {
             object v;
             return sValues.TryGetValue(key, out v) && v is int ? (int)v : defaultValue;
         }
 
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            object v;
-            return sValues.TryGetValue(key, out v) && v is float ? (float)v : defaultValue;
-        }
-
-        public static string GetString(string key)
-        {
-            return GetString(key, "");
-        }
-
         public static string GetString(string key, string defaultValue)
         {
             object v;
             return sValues.TryGetValue(key, out v) && v is string ? (string)v : defaultValue;
-        }
-
-        public static bool HasKey(string key)
-        {
-            return sValues.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            sValues.Remove(key);
         }
 
         public static void DeleteAll()
@@ -84,16 +53,6 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
 
         public static int height { get; set; } = 1080;
-
-        public static float dpi
-        {
-            get { return 96f; }
-        }
-
-        public static Rect safeArea
-        {
-            get { return new Rect(0f, 0f, width, height); }
-        }
     }
 
     public enum KeyCode
@@ -135,9 +94,7 @@ namespace UnityEngine
     /// <summary>One finger on the screen.</summary>
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -152,8 +109,6 @@ namespace UnityEngine
         {
             get { return false; }
         }
-
-        public static bool multiTouchEnabled { get; set; }
 
         public static int touchCount
         {
@@ -175,21 +130,6 @@ namespace UnityEngine
             return false;
         }
 
-        public static bool GetKeyDown(KeyCode key)
-        {
-            return false;
-        }
-
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return false;
-        }
-
-        public static bool GetMouseButton(int button)
-        {
-            return false;
-        }
-
         public static bool GetMouseButtonDown(int button)
         {
             return false;
@@ -198,11 +138,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button)
         {
             return false;
-        }
-
-        public static float GetAxis(string axisName)
-        {
-            return 0f;
         }
 
         internal static void ResetInput()
@@ -228,18 +163,6 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object
         {
             return (T)Load(path, typeof(T));
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            return new T[0];
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            AsyncOperation op = new AsyncOperation();
-            op.Finish();
-            return op;
         }
     }
 }

@@ -2,7 +2,6 @@
 // the text and its settings are kept.
 using System;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -54,29 +53,16 @@ namespace TMPro
         }
     }
 
-    public abstract class TMP_Asset : ScriptableObject
+    public class TMP_FontAsset : ScriptableObject
     {
     }
 
-    public class TMP_FontAsset : TMP_Asset
-    {
-    }
-
-    public class TMP_SpriteAsset : TMP_Asset
+    public class TMP_SpriteAsset : ScriptableObject
     {
     }
 
     public class TMP_ColorGradient : ScriptableObject
     {
-        public VertexGradient colorGradient
-        {
-            get { return new VertexGradient(topLeft, topRight, bottomLeft, bottomRight); }
-        }
-
-        public Color topLeft = Color.white;
-        public Color topRight = Color.white;
-        public Color bottomLeft = Color.white;
-        public Color bottomRight = Color.white;
     }
 
     /// <summary>A text block: keeps its string and look.</summary>
@@ -91,11 +77,6 @@ namespace TMPro
         }
 
         public void SetText(string sourceText)
-        {
-            text = sourceText;
-        }
-
-        public void SetText(string sourceText, bool syncTextInputBox)
         {
             text = sourceText;
         }
@@ -123,21 +104,11 @@ namespace TMPro
         public float fontSizeMax { get; set; } = 72f;
         public bool enableAutoSizing { get; set; }
         public bool enableWordWrapping { get; set; } = true;
-        public bool richText { get; set; } = true;
 
         /// <summary>Width the text would take on one line: about half the font size per character.</summary>
         public float preferredWidth
         {
             get { return m_text.Length * fontSize * 0.5f; }
-        }
-
-        public float preferredHeight
-        {
-            get { return m_text.Length == 0 ? 0f : fontSize * (m_text.Split('\n').Length); }
-        }
-
-        public virtual void ForceMeshUpdate()
-        {
         }
     }
 
@@ -149,49 +120,16 @@ namespace TMPro
     {
     }
 
-    /// <summary>A text input: clicking it focuses it; text changes call onValueChanged.</summary>
+    /// <summary>A text input: keeps its text; clicking it focuses it.</summary>
     public class TMP_InputField : Selectable, IPointerClickHandler
     {
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
         string m_Text = "";
         bool m_Focused;
-
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-        public int characterLimit { get; set; }
-        public TMP_Text textComponent { get; set; }
 
         public string text
         {
             get { return m_Text; }
-            set
-            {
-                string v = value ?? "";
-                if (characterLimit > 0 && v.Length > characterLimit)
-                {
-                    v = v.Substring(0, characterLimit);
-                }
-                if (m_Text == v)
-                {
-                    return;
-                }
-                m_Text = v;
-                if (textComponent != null)
-                {
-                    textComponent.text = v;
-                }
-                onValueChanged.Invoke(v);
-            }
+            set { m_Text = value ?? ""; }
         }
 
         public bool isFocused
@@ -199,25 +137,12 @@ namespace TMPro
             get { return m_Focused; }
         }
 
+        /// <summary>A click focuses the field when it is active and interactable.</summary>
         public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            ActivateInputField();
-        }
-
-        public void ActivateInputField()
         {
             if (IsActive() && IsInteractable())
             {
                 m_Focused = true;
-            }
-        }
-
-        public void DeactivateInputField()
-        {
-            if (m_Focused)
-            {
-                m_Focused = false;
-                onEndEdit.Invoke(m_Text);
             }
         }
 

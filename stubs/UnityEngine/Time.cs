@@ -16,13 +16,6 @@ namespace UnityEngine
 
         public static float unscaledDeltaTime { get; private set; }
 
-        public static float timeSinceLevelLoad
-        {
-            get { return time; }
-        }
-
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-
         /// <summary>Seconds since the start, counted in frame time so runs repeat exactly.</summary>
         public static float realtimeSinceStartup
         {
@@ -57,7 +50,7 @@ namespace UnityEngine
         }
     }
 
-    public enum LogType
+    internal enum LogType
     {
         Error = 0,
         Assert = 1,
@@ -66,21 +59,15 @@ namespace UnityEngine
         Exception = 4
     }
 
-    /// <summary>Writes to the console and to EngineLoop.Log; Application.logMessageReceived hears every line.</summary>
+    /// <summary>Writes to the console and to EngineLoop.Log.</summary>
     public static class Debug
     {
-        public static bool isDebugBuild
-        {
-            get { return true; }
-        }
-
         static void Write(LogType type, object message)
         {
             string text = message == null ? "Null" : message.ToString();
             string line = type == LogType.Log ? text : (type == LogType.Warning ? "Warning: " : "Error: ") + text;
             Console.WriteLine(line);
             EngineLoop.AddLog(line);
-            Application.Raise(text, type);
         }
 
         public static void Log(object message)
@@ -93,24 +80,9 @@ namespace UnityEngine
             Write(LogType.Log, message);
         }
 
-        public static void LogFormat(string format, params object[] args)
-        {
-            Write(LogType.Log, string.Format(format, args));
-        }
-
         public static void LogWarning(object message)
         {
             Write(LogType.Warning, message);
-        }
-
-        public static void LogWarning(object message, Object context)
-        {
-            Write(LogType.Warning, message);
-        }
-
-        public static void LogWarningFormat(string format, params object[] args)
-        {
-            Write(LogType.Warning, string.Format(format, args));
         }
 
         public static void LogWarningFormat(Object context, string format, params object[] args)
@@ -128,11 +100,6 @@ namespace UnityEngine
             Write(LogType.Error, message);
         }
 
-        public static void LogErrorFormat(string format, params object[] args)
-        {
-            Write(LogType.Error, string.Format(format, args));
-        }
-
         public static void LogErrorFormat(Object context, string format, params object[] args)
         {
             Write(LogType.Error, string.Format(format, args));
@@ -142,39 +109,6 @@ namespace UnityEngine
         {
             Write(LogType.Exception, exception);
         }
-
-        public static void LogException(Exception exception, Object context)
-        {
-            Write(LogType.Exception, exception);
-        }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, "Assertion failed");
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, message);
-            }
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f)
-        {
-        }
-
-        public static void Break()
-        {
-        }
     }
 
     public enum NetworkReachability
@@ -182,18 +116,6 @@ namespace UnityEngine
         NotReachable = 0,
         ReachableViaCarrierDataNetwork = 1,
         ReachableViaLocalAreaNetwork = 2
-    }
-
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16
     }
 
     public enum SystemLanguage
@@ -209,48 +131,12 @@ namespace UnityEngine
     /// <summary>The running application: a desktop player that is online.</summary>
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-        public static event LogCallback logMessageReceived;
-
-        internal static void Raise(string text, LogType type)
-        {
-            LogCallback handler = logMessageReceived;
-            if (handler != null)
-            {
-                handler(text, "", type);
-            }
-        }
-
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static bool isEditor
         {
             get { return false; }
         }
-
-        public static bool isPlaying
-        {
-            get { return true; }
-        }
-
-        public static bool isMobilePlatform
-        {
-            get { return false; }
-        }
-
-        public static RuntimePlatform platform
-        {
-            get { return RuntimePlatform.LinuxPlayer; }
-        }
-
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-
-        public static string version { get; set; } = "1.0";
-
-        public static int targetFrameRate { get; set; } = -1;
-
-        public static bool runInBackground { get; set; }
 
         public static string persistentDataPath
         {
@@ -263,11 +149,6 @@ namespace UnityEngine
         public static void Quit()
         {
             quitRequested = true;
-        }
-
-        public static void OpenURL(string url)
-        {
-            Debug.Log("OpenURL: " + url);
         }
     }
 }

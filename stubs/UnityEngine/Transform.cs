@@ -115,18 +115,6 @@ namespace UnityEngine
             p.mChildren.Add(this);
         }
 
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.mParent)
-            {
-                if (t == p)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         /// <summary>The direct child with this name, or a path "a/b" of children.</summary>
         public Transform Find(string n)
         {
@@ -149,11 +137,6 @@ namespace UnityEngine
                 current = next;
             }
             return current;
-        }
-
-        public Transform FindChild(string n)
-        {
-            return Find(n);
         }
 
         public int GetSiblingIndex()
@@ -260,16 +243,6 @@ namespace UnityEngine
             return new Vector3(Div(d.x, s.x), Div(d.y, s.y), Div(d.z, s.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d)
-        {
-            return rotation * d;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 d)
-        {
-            return Quaternion.Inverse(rotation) * d;
-        }
-
         public void Translate(Vector3 translation)
         {
             Translate(translation, Space.Self);
@@ -311,28 +284,6 @@ namespace UnityEngine
         public void Rotate(float x, float y, float z)
         {
             Rotate(new Vector3(x, y, z), Space.Self);
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            Vector3 d = worldPosition - position;
-            if (d != Vector3.zero)
-            {
-                rotation = Quaternion.LookRotation(d);
-            }
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position);
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in mChildren.ToArray())
-            {
-                c.SetParent(null);
-            }
         }
     }
 
@@ -387,12 +338,6 @@ namespace UnityEngine
         {
             get { return new Vector2(mLocalPosition.x, mLocalPosition.y); }
             set { mLocalPosition = new Vector3(value.x, value.y, mLocalPosition.z); }
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get { return mLocalPosition; }
-            set { mLocalPosition = value; }
         }
 
         Vector2 ParentSize()
@@ -463,15 +408,6 @@ namespace UnityEngine
             Vector2 ap = anchoredPosition;
             ap[axis] = end ? -inset - size * (1f - mPivot[axis]) : inset + size * mPivot[axis];
             anchoredPosition = ap;
-        }
-
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            Rect r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
         }
     }
 

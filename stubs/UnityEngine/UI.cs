@@ -7,30 +7,9 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     /// <summary>Vertex data a graphic fills; nothing is drawn from it.</summary>
-    public class VertexHelper : IDisposable
+    public class VertexHelper
     {
-        int mVerts;
-
-        public int currentVertCount
-        {
-            get { return mVerts; }
-        }
-
         public void Clear()
-        {
-            mVerts = 0;
-        }
-
-        public void AddVert(Vector3 position, Color32 color, Vector2 uv0)
-        {
-            mVerts++;
-        }
-
-        public void AddTriangle(int idx0, int idx1, int idx2)
-        {
-        }
-
-        public void Dispose()
         {
         }
     }
@@ -74,35 +53,10 @@ namespace UnityEngine.UI
             }
         }
 
-        public Canvas canvas
-        {
-            get { return GetComponentInParent<Canvas>(); }
-        }
-
         /// <summary>Sets the renderer's alpha; with nothing drawn, the fade lands at once.</summary>
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
             canvasRenderer.SetAlpha(alpha);
-        }
-
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-        {
-        }
-
-        public virtual void SetAllDirty()
-        {
-        }
-
-        public virtual void SetVerticesDirty()
-        {
-        }
-
-        public virtual void SetMaterialDirty()
-        {
-        }
-
-        public virtual void SetNativeSize()
-        {
         }
 
         protected virtual void OnPopulateMesh(VertexHelper vh)
@@ -113,7 +67,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     /// <summary>Shows a sprite.</summary>
@@ -127,15 +80,6 @@ namespace UnityEngine.UI
             Filled = 3
         }
 
-        public enum FillMethod
-        {
-            Horizontal = 0,
-            Vertical = 1,
-            Radial90 = 2,
-            Radial180 = 3,
-            Radial360 = 4
-        }
-
         Sprite m_Sprite;
         float m_FillAmount = 1f;
 
@@ -145,24 +89,13 @@ namespace UnityEngine.UI
             set { m_Sprite = value; }
         }
 
-        public Sprite overrideSprite { get; set; }
-
         public Type type { get; set; }
-
-        public FillMethod fillMethod { get; set; }
-
-        public bool preserveAspect { get; set; }
 
         public float fillAmount
         {
             get { return m_FillAmount; }
             set { m_FillAmount = Mathf.Clamp01(value); }
         }
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
     }
 
     /// <summary>Legacy text: keeps its string.</summary>
@@ -175,10 +108,6 @@ namespace UnityEngine.UI
             get { return m_Text; }
             set { m_Text = value ?? ""; }
         }
-
-        public int fontSize { get; set; } = 14;
-
-        public TextAnchor alignment { get; set; }
     }
 
     /// <summary>Tint colours of a selectable per state.</summary>
@@ -188,7 +117,6 @@ namespace UnityEngine.UI
         public Color normalColor { get; set; }
         public Color highlightedColor { get; set; }
         public Color pressedColor { get; set; }
-        public Color selectedColor { get; set; }
         public Color disabledColor { get; set; }
         public float colorMultiplier { get; set; }
         public float fadeDuration { get; set; }
@@ -201,7 +129,6 @@ namespace UnityEngine.UI
                 c.normalColor = Color.white;
                 c.highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f);
                 c.pressedColor = new Color(0.784313738f, 0.784313738f, 0.784313738f, 1f);
-                c.selectedColor = c.highlightedColor;
                 c.disabledColor = new Color(0.784313738f, 0.784313738f, 0.784313738f, 0.5019608f);
                 c.colorMultiplier = 1f;
                 c.fadeDuration = 0.1f;
@@ -257,10 +184,6 @@ namespace UnityEngine.UI
                     {
                         return false;
                     }
-                    if (g.ignoreParentGroups)
-                    {
-                        break;
-                    }
                 }
             }
             return true;
@@ -290,14 +213,6 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerUp(PointerEventData eventData)
         {
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current != null)
-            {
-                EventSystem.current.SetSelectedGameObject(gameObject);
-            }
         }
     }
 
@@ -331,41 +246,6 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>A checkbox.</summary>
-    public class Toggle : Selectable, IPointerClickHandler
-    {
-        [Serializable]
-        public class ToggleEvent : UnityEvent<bool>
-        {
-        }
-
-        bool m_IsOn;
-
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-
-        public bool isOn
-        {
-            get { return m_IsOn; }
-            set
-            {
-                if (m_IsOn == value)
-                {
-                    return;
-                }
-                m_IsOn = value;
-                onValueChanged.Invoke(value);
-            }
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (IsActive() && IsInteractable())
-            {
-                isOn = !isOn;
-            }
-        }
-    }
-
     /// <summary>A value between minValue and maxValue; setting a new value calls onValueChanged.</summary>
     public class Slider : Selectable
     {
@@ -377,7 +257,6 @@ namespace UnityEngine.UI
         float m_MinValue;
         float m_MaxValue = 1f;
         float m_Value;
-        bool m_WholeNumbers;
         SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged
@@ -398,36 +277,15 @@ namespace UnityEngine.UI
             set { m_MaxValue = value; Set(m_Value, true); }
         }
 
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set { m_WholeNumbers = value; Set(m_Value, true); }
-        }
-
         public virtual float value
         {
-            get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+            get { return m_Value; }
             set { Set(value, true); }
-        }
-
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
-            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         protected virtual void Set(float input, bool sendCallback)
         {
             float v = Mathf.Clamp(input, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
-            if (m_WholeNumbers)
-            {
-                v = Mathf.Round(v);
-            }
             if (m_Value == v)
             {
                 return;
@@ -440,34 +298,9 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>A scroll bar with a value in [0, 1].</summary>
+    /// <summary>A scroll bar.</summary>
     public class Scrollbar : Selectable
     {
-        [Serializable]
-        public class ScrollEvent : UnityEvent<float>
-        {
-        }
-
-        float m_Value;
-
-        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
-
-        public float size { get; set; } = 0.2f;
-
-        public float value
-        {
-            get { return m_Value; }
-            set
-            {
-                float v = Mathf.Clamp01(value);
-                if (m_Value == v)
-                {
-                    return;
-                }
-                m_Value = v;
-                onValueChanged.Invoke(v);
-            }
-        }
     }
 
     /// <summary>A scrolled view; the normalized positions are kept and reported through onValueChanged.</summary>
@@ -481,7 +314,6 @@ namespace UnityEngine.UI
         Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
 
         public RectTransform content { get; set; }
-        public RectTransform viewport { get; set; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public Vector2 velocity { get; set; }
@@ -512,44 +344,22 @@ namespace UnityEngine.UI
             get { return m_NormalizedPosition.y; }
             set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
         }
-
-        public void StopMovement()
-        {
-            velocity = Vector2.zero;
-        }
     }
 
-    /// <summary>A legacy text input.</summary>
+    /// <summary>A legacy text input: keeps its text.</summary>
     public class InputField : Selectable
     {
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
         string m_Text = "";
-
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
         public string text
         {
             get { return m_Text; }
-            set
-            {
-                string v = value ?? "";
-                if (m_Text == v)
-                {
-                    return;
-                }
-                m_Text = v;
-                onValueChanged.Invoke(v);
-            }
+            set { m_Text = value ?? ""; }
         }
     }
 
     public class Mask : UIBehaviour
     {
-        public bool showMaskGraphic { get; set; } = true;
     }
 
     public class RectMask2D : UIBehaviour
@@ -559,29 +369,18 @@ namespace UnityEngine.UI
     /// <summary>Sizes a layout asks for; kept, not applied.</summary>
     public class LayoutElement : UIBehaviour
     {
-        public bool ignoreLayout { get; set; }
-        public float minWidth { get; set; } = -1f;
-        public float minHeight { get; set; } = -1f;
         public float preferredWidth { get; set; } = -1f;
         public float preferredHeight { get; set; } = -1f;
-        public float flexibleWidth { get; set; } = -1f;
-        public float flexibleHeight { get; set; } = -1f;
     }
 
     public abstract class LayoutGroup : UIBehaviour
     {
-        public RectOffset padding { get; set; } = new RectOffset();
-
-        public TextAnchor childAlignment { get; set; }
+        public RectOffset padding { get; set; } = new RectOffset(0, 0, 0, 0);
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true;
-        public bool childControlHeight { get; set; } = true;
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
@@ -594,30 +393,10 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint
-        {
-            Flexible = 0,
-            FixedColumnCount = 1,
-            FixedRowCount = 2
-        }
-
-        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
-        public Vector2 spacing { get; set; }
-        public Constraint constraint { get; set; }
-        public int constraintCount { get; set; } = 2;
     }
 
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode
-        {
-            Unconstrained = 0,
-            MinSize = 1,
-            PreferredSize = 2
-        }
-
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
     }
 
     public class AspectRatioFitter : UIBehaviour
@@ -632,7 +411,6 @@ namespace UnityEngine.UI
         }
 
         public AspectMode aspectMode { get; set; }
-        public float aspectRatio { get; set; } = 1f;
     }
 
     public class CanvasScaler : UIBehaviour
@@ -654,17 +432,12 @@ namespace UnityEngine.UI
         public ScaleMode uiScaleMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
         public ScreenMatchMode screenMatchMode { get; set; }
-        public float matchWidthOrHeight { get; set; }
     }
 
     /// <summary>Forces a layout pass; there is no layout pass here.</summary>
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
-        {
-        }
-
-        public static void MarkLayoutForRebuild(RectTransform rect)
         {
         }
     }
