@@ -171,7 +171,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object and resets Time, PlayerPrefs and the log (for test isolation).</summary>
+        /// <summary>Destroys every object and resets Time, PlayerPrefs, the network state and the log (for test isolation).</summary>
         public static void Reset()
         {
             foreach (GameObject go in sObjects.ToArray())
@@ -188,6 +188,7 @@ namespace UnityEngine
             Time.ResetClock();
             PlayerPrefs.DeleteAll();
             Input.ResetInput();
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             lock (sLog)
             {
                 sLog.Clear();

@@ -116,6 +116,14 @@ namespace UnityEngine
             {
                 return mTransform;
             }
+            // Components a [RequireComponent] names come first, as Unity adds them.
+            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
+                {
+                    AddComponent(req.m_Type0);
+                }
+            }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             Attach(c);
             MonoBehaviour b = c as MonoBehaviour;
