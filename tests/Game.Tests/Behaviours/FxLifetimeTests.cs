@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests.Behaviours
 {
-    [Collection("Engine")]
+    [Collection("EngineLoop")]
     public class FxLifetimeTests : IDisposable
     {
         public FxLifetimeTests()

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests.Behaviours
 {
-    [Collection("Engine")]
+    [Collection("EngineLoop")]
     public class InternetConnectivityWidgetTests : IDisposable
     {
         public InternetConnectivityWidgetTests()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests.Behaviours
 {
-    [Collection("Engine")]
+    [Collection("EngineLoop")]
     public class TabControlTests : IDisposable
     {
         public TabControlTests()
