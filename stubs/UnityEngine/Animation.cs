@@ -180,20 +180,75 @@ namespace UnityEngine
             return mValues.TryGetValue(hash, out v) && v is T ? (T)v : default(T);
         }
 
-        public void SetBool(string name, bool value) { Set(name, AnimatorControllerParameterType.Bool, value); }
-        public void SetBool(int id, bool value) { Set(id, value); }
-        public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
-        public bool GetBool(int id) { return Get<bool>(id); }
-        public void SetInteger(string name, int value) { Set(name, AnimatorControllerParameterType.Int, value); }
-        public void SetInteger(int id, int value) { Set(id, value); }
-        public int GetInteger(string name) { return Get<int>(StringToHash(name)); }
-        public int GetInteger(int id) { return Get<int>(id); }
-        public void SetFloat(string name, float value) { Set(name, AnimatorControllerParameterType.Float, value); }
-        public void SetFloat(int id, float value) { Set(id, value); }
-        public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-        public float GetFloat(int id) { return Get<float>(id); }
-        public void SetTrigger(string name) { Set(name, AnimatorControllerParameterType.Trigger, true); }
-        public void SetTrigger(int id) { Set(id, true); }
+        public void SetBool(string name, bool value)
+        {
+            Set(name, AnimatorControllerParameterType.Bool, value);
+        }
+
+        public void SetBool(int id, bool value)
+        {
+            Set(id, value);
+        }
+
+        public bool GetBool(string name)
+        {
+            return Get<bool>(StringToHash(name));
+        }
+
+        public bool GetBool(int id)
+        {
+            return Get<bool>(id);
+        }
+
+        public void SetInteger(string name, int value)
+        {
+            Set(name, AnimatorControllerParameterType.Int, value);
+        }
+
+        public void SetInteger(int id, int value)
+        {
+            Set(id, value);
+        }
+
+        public int GetInteger(string name)
+        {
+            return Get<int>(StringToHash(name));
+        }
+
+        public int GetInteger(int id)
+        {
+            return Get<int>(id);
+        }
+
+        public void SetFloat(string name, float value)
+        {
+            Set(name, AnimatorControllerParameterType.Float, value);
+        }
+
+        public void SetFloat(int id, float value)
+        {
+            Set(id, value);
+        }
+
+        public float GetFloat(string name)
+        {
+            return Get<float>(StringToHash(name));
+        }
+
+        public float GetFloat(int id)
+        {
+            return Get<float>(id);
+        }
+
+        public void SetTrigger(string name)
+        {
+            Set(name, AnimatorControllerParameterType.Trigger, true);
+        }
+
+        public void SetTrigger(int id)
+        {
+            Set(id, true);
+        }
 
         /// <summary>Records the state asked for on the layer (-1: layer 0).</summary>
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)

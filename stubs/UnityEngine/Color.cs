@@ -39,7 +39,10 @@ namespace UnityEngine
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
 
-        public static Color operator *(Color a, float f) { return new Color(a.r * f, a.g * f, a.b * f, a.a * f); }
+        public static Color operator *(Color a, float f)
+        {
+            return new Color(a.r * f, a.g * f, a.b * f, a.a * f);
+        }
 
         public static bool operator ==(Color a, Color b)
         {

@@ -266,21 +266,75 @@ namespace UnityEngine
             mKeywords.Remove(keyword);
         }
 
-        public void SetInt(string name, int value) { mProps.Set(Shader.PropertyToID(name), (float)value); }
-        public void SetFloat(string name, float value) { mProps.Set(Shader.PropertyToID(name), value); }
-        public float GetFloat(int nameID) { return mProps.Get(nameID, 0f); }
-        public void SetColor(string name, Color value) { mProps.Set(Shader.PropertyToID(name), value); }
-        public void SetColor(int nameID, Color value) { mProps.Set(nameID, value); }
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
-        public Color GetColor(int nameID) { return mProps.Get(nameID, Color.white); }
-        public void SetVector(string name, Vector4 value) { mProps.Set(Shader.PropertyToID(name), value); }
-        public void SetMatrix(string name, Matrix4x4 value) { mProps.Set(Shader.PropertyToID(name), value); }
-        public Matrix4x4 GetMatrix(string name) { return mProps.Get(Shader.PropertyToID(name), Matrix4x4.identity); }
-        public Texture GetTexture(int nameID) { return mProps.Get<Texture>(nameID, null); }
+        public void SetInt(string name, int value)
+        {
+            mProps.Set(Shader.PropertyToID(name), (float)value);
+        }
 
-        public void SetTextureOffset(string name, Vector2 value) { mProps.Set(Shader.PropertyToID(name + "_ST.offset"), value); }
-        public void SetTextureScale(string name, Vector2 value) { mProps.Set(Shader.PropertyToID(name + "_ST.scale"), value); }
-        public Vector2 GetTextureScale(string name) { return mProps.Get(Shader.PropertyToID(name + "_ST.scale"), Vector2.one); }
+        public void SetFloat(string name, float value)
+        {
+            mProps.Set(Shader.PropertyToID(name), value);
+        }
+
+        public float GetFloat(int nameID)
+        {
+            return mProps.Get(nameID, 0f);
+        }
+
+        public void SetColor(string name, Color value)
+        {
+            mProps.Set(Shader.PropertyToID(name), value);
+        }
+
+        public void SetColor(int nameID, Color value)
+        {
+            mProps.Set(nameID, value);
+        }
+
+        public Color GetColor(string name)
+        {
+            return GetColor(Shader.PropertyToID(name));
+        }
+
+        public Color GetColor(int nameID)
+        {
+            return mProps.Get(nameID, Color.white);
+        }
+
+        public void SetVector(string name, Vector4 value)
+        {
+            mProps.Set(Shader.PropertyToID(name), value);
+        }
+
+        public void SetMatrix(string name, Matrix4x4 value)
+        {
+            mProps.Set(Shader.PropertyToID(name), value);
+        }
+
+        public Matrix4x4 GetMatrix(string name)
+        {
+            return mProps.Get(Shader.PropertyToID(name), Matrix4x4.identity);
+        }
+
+        public Texture GetTexture(int nameID)
+        {
+            return mProps.Get<Texture>(nameID, null);
+        }
+
+        public void SetTextureOffset(string name, Vector2 value)
+        {
+            mProps.Set(Shader.PropertyToID(name + "_ST.offset"), value);
+        }
+
+        public void SetTextureScale(string name, Vector2 value)
+        {
+            mProps.Set(Shader.PropertyToID(name + "_ST.scale"), value);
+        }
+
+        public Vector2 GetTextureScale(string name)
+        {
+            return mProps.Get(Shader.PropertyToID(name + "_ST.scale"), Vector2.one);
+        }
 
         public bool SetPass(int pass)
         {
@@ -293,11 +347,30 @@ namespace UnityEngine
     {
         readonly PropertyValues mProps = new PropertyValues();
 
-        public void Clear() { mProps.mValues.Clear(); }
-        public void SetColor(int nameID, Color value) { mProps.Set(nameID, value); }
-        public void SetColor(string name, Color value) { mProps.Set(Shader.PropertyToID(name), value); }
-        public void SetFloat(int nameID, float value) { mProps.Set(nameID, value); }
-        public void SetTexture(int nameID, Texture value) { mProps.Set(nameID, value); }
+        public void Clear()
+        {
+            mProps.mValues.Clear();
+        }
+
+        public void SetColor(int nameID, Color value)
+        {
+            mProps.Set(nameID, value);
+        }
+
+        public void SetColor(string name, Color value)
+        {
+            mProps.Set(Shader.PropertyToID(name), value);
+        }
+
+        public void SetFloat(int nameID, float value)
+        {
+            mProps.Set(nameID, value);
+        }
+
+        public void SetTexture(int nameID, Texture value)
+        {
+            mProps.Set(nameID, value);
+        }
 
         internal void CopyTo(MaterialPropertyBlock other)
         {

@@ -12,9 +12,20 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, object> sValues = new Dictionary<string, object>();
 
-        public static void SetInt(string key, int value) { sValues[key] = value; }
-        public static void SetFloat(string key, float value) { sValues[key] = value; }
-        public static void SetString(string key, string value) { sValues[key] = value; }
+        public static void SetInt(string key, int value)
+        {
+            sValues[key] = value;
+        }
+
+        public static void SetFloat(string key, float value)
+        {
+            sValues[key] = value;
+        }
+
+        public static void SetString(string key, string value)
+        {
+            sValues[key] = value;
+        }
 
         public static int GetInt(string key, int defaultValue)
         {
