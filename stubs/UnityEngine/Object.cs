@@ -116,6 +116,11 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Keeps the object across scene loads; there is one scene here, so it stays anyway.</summary>
+        public static void DontDestroyOnLoad(Object target)
+        {
+        }
+
         internal virtual void DestroyNow()
         {
             mDestroyed = true;

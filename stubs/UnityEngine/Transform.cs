@@ -340,6 +340,12 @@ namespace UnityEngine
             set { mLocalPosition = new Vector3(value.x, value.y, mLocalPosition.z); }
         }
 
+        public Vector3 anchoredPosition3D
+        {
+            get { return mLocalPosition; }
+            set { mLocalPosition = value; }
+        }
+
         Vector2 ParentSize()
         {
             RectTransform p = mParent as RectTransform;
