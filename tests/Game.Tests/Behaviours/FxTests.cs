@@ -1,13 +1,14 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Behaviours
 {
     [Collection("EngineLoop")]
-    public class FxLifetimeTests : IDisposable
+    public class FxTests : IDisposable
     {
-        public FxLifetimeTests()
+        public FxTests()
         {
             EngineLoop.Reset();
         }
@@ -48,6 +49,28 @@ namespace Game.Tests.Behaviours
             Assert.True(go != null);
             EngineLoop.Step(0.1f);
             Assert.True(go == null);
+        }
+
+        [Fact]
+        public void ActivateRandomSwitchesOnExactlyOneOfItsEffects()
+        {
+            for (int n = 0; n < 30; n++)
+            {
+                List<GameObject> fx = new List<GameObject>();
+                for (int i = 0; i < 2; i++)
+                {
+                    fx.Add(new GameObject("Fx" + i));
+                    fx[i].SetActive(false);
+                }
+                GameObject go = new GameObject("Picker");
+                go.SetActive(false);
+                go.AddComponent<FX_Activate_Random>().fx = fx;
+                go.SetActive(true);
+                EngineLoop.Step(0.02f);
+
+                Assert.Single(fx.FindAll(f => f.activeSelf));
+            }
+            Assert.DoesNotContain(EngineLoop.Log, line => line.StartsWith("Error"));
         }
     }
 }
