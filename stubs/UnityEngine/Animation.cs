@@ -210,34 +210,14 @@ namespace UnityEngine
             Set(id, value);
         }
 
-        public int GetInteger(string name)
-        {
-            return Get<int>(StringToHash(name));
-        }
-
         public int GetInteger(int id)
         {
             return Get<int>(id);
         }
 
-        public void SetFloat(string name, float value)
-        {
-            Set(name, AnimatorControllerParameterType.Float, value);
-        }
-
         public void SetFloat(int id, float value)
         {
             Set(id, value);
-        }
-
-        public float GetFloat(string name)
-        {
-            return Get<float>(StringToHash(name));
-        }
-
-        public float GetFloat(int id)
-        {
-            return Get<float>(id);
         }
 
         public void SetTrigger(string name)
