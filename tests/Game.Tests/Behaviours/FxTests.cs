@@ -72,5 +72,17 @@ namespace Game.Tests.Behaviours
             }
             Assert.DoesNotContain(EngineLoop.Log, line => line.StartsWith("Error"));
         }
+
+        [Fact]
+        public void HideOnPlayHidesTheObjectOnceAndLetsItBeShownLater()
+        {
+            GameObject go = new GameObject("Fx");
+            go.AddComponent<FX_Hide_On_Play>();
+            Assert.False(go.activeSelf);
+
+            go.SetActive(true);
+            EngineLoop.Step(0.02f);
+            Assert.True(go.activeSelf);
+        }
     }
 }
