@@ -1,14 +1,6 @@
-using EVVONEX.Anvil;
 using EVVONEX.Core;
 using EVVONEX.Core.Math;
-using EVVONEX.ExtensionMethods;
-using EVVONEX.Ogre;
 using EVVONEX.UX.RTS;
-using BFLib;
-using BFLib.Graphics;
-using BFLib.Graphics.Culling;
-using BFLib.UX.Threads;
-using SysUtil;
 using UnityEngine;
 
 /// <summary>
