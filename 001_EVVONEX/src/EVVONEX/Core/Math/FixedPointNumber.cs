@@ -17,10 +17,10 @@ namespace EVVONEX.Core.Math
         const long cFractionMask = cOneRaw - 1;
         const long cTicksPerSecond = TimeSpan.TicksPerSecond;
 
-        // Raw values of pi/2, pi and 2*pi, rounded to 16 fractional bits.
-        const long cHalfPiRaw = 102944;
-        const long cPiRaw = 205887;
-        const long cTwoPiRaw = 411775;
+        // pi/2, pi and 2*pi rounded to 48 fractional bits.
+        const long cHalfPiQ48 = 442139859501778;
+        const long cPiQ48 = 884279719003555;
+        const long cTwoPiQ48 = 1768559438007110;
 
         long mRawValue;
 
@@ -254,33 +254,42 @@ namespace EVVONEX.Core.Math
         /// <summary>Sine of an angle in radians.</summary>
         public static FixedPointNumber Sin(FixedPointNumber radians)
         {
-            // Reduce to [-pi, pi], then fold into [-pi/2, pi/2] where the series is accurate.
-            long x = radians.mRawValue % cTwoPiRaw;
-            if (x > cPiRaw)
-                x -= cTwoPiRaw;
-            else if (x < -cPiRaw)
-                x += cTwoPiRaw;
-            if (x > cHalfPiRaw)
-                x = cPiRaw - x;
-            else if (x < -cHalfPiRaw)
-                x = -cPiRaw - x;
-            // Taylor series to x^11, evaluated in 32 fractional bits.
-            Int128 x32 = (Int128)x << 16;
-            Int128 x2 = (x32 * x32) >> 32;
-            Int128 term = x32;
-            Int128 sum = x32;
-            for (int k = 2; k <= 11; k += 2)
-            {
-                term = -((term * x2) >> 32) / (k * (k + 1));
-                sum += term;
-            }
-            return new FixedPointNumber((long)((sum + (1 << 15)) >> 16));
+            return SinQ48((Int128)radians.mRawValue << 32);
         }
 
         /// <summary>Cosine of an angle in radians.</summary>
         public static FixedPointNumber Cos(FixedPointNumber radians)
         {
-            return Sin(new FixedPointNumber(radians.mRawValue % cTwoPiRaw + cHalfPiRaw));
+            // cos(a) = sin(pi/2 - a), with a reduced first so the difference stays small.
+            return SinQ48(cHalfPiQ48 - (((Int128)radians.mRawValue << 32) % cTwoPiQ48));
+        }
+
+        /// <summary>Sine of an angle given with 48 fractional bits.</summary>
+        static FixedPointNumber SinQ48(Int128 angle)
+        {
+            // Reduce with 2*pi held to 48 fractional bits, so whole-number angles in the
+            // thousands still land within a step of the true angle; then fold into
+            // [-pi/2, pi/2], where the series is accurate.
+            Int128 x = angle % cTwoPiQ48;
+            if (x > cPiQ48)
+                x -= cTwoPiQ48;
+            else if (x < -cPiQ48)
+                x += cTwoPiQ48;
+            if (x > cHalfPiQ48)
+                x = cPiQ48 - x;
+            else if (x < -cHalfPiQ48)
+                x = -cPiQ48 - x;
+            // Taylor series to x^13, evaluated in 32 fractional bits.
+            Int128 x32 = x >> 16;
+            Int128 x2 = (x32 * x32) >> 32;
+            Int128 term = x32;
+            Int128 sum = x32;
+            for (int k = 2; k <= 12; k += 2)
+            {
+                term = -((term * x2) >> 32) / (k * (k + 1));
+                sum += term;
+            }
+            return new FixedPointNumber((long)((sum + (1 << 15)) >> 16));
         }
 
         static long Saturate(Int128 raw)
