@@ -62,7 +62,7 @@ namespace EVVONEX.PELMEVEL.RTS
 		public override void Load(SerializationTypeRegistry registry, BinaryReader reader)
 		{
 			base.Load(registry, reader);
-			EVVONEX.Core.Serialization.SerializationExtensions.ReadVersion(reader, cVersion);
+			SerializationExtensions.ReadVersion(reader, cVersion);
 			msgId = reader.ReadString();
 		}
 	}
