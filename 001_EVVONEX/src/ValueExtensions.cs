@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 /// <summary>
 /// Extension methods on strings and values, declared in the global namespace so every file of
@@ -48,6 +49,12 @@ public static class ValueExtensions
             return false;
         value = parsed;
         return true;
+    }
+
+    /// <summary>The ticks as a 7-bit encoded number, as SerializationExtensions.ReadTimeSpan reads them.</summary>
+    public static void WriteTimeSpan(this BinaryWriter writer, TimeSpan span)
+    {
+        writer.Write7BitEncodedInt64(span.Ticks);
     }
 
     /// <summary>Whole seconds, truncated toward zero.</summary>

@@ -46,6 +46,11 @@ namespace EVVONEX.Core.Math
             return new FVector2((long)x, (long)y);
         }
 
+        public int SqrMagnitude()
+        {
+            return x * x + y * y;
+        }
+
         public static int SqrDistance(Vec2i16 a, Vec2i16 b)
         {
             int dx = a.x - b.x;
