@@ -103,9 +103,11 @@ namespace EVVONEX.Core.Math
         /// <summary>The whole part, truncated toward zero and held to the int range.</summary>
         public int ToInt()
         {
-            long whole = mRawValue / cOneRaw;
-            return (int)System.Math.Clamp(whole, int.MinValue, int.MaxValue);
+            return (int)System.Math.Clamp(AsWholeValue, int.MinValue, int.MaxValue);
         }
+
+        /// <summary>The whole part, truncated toward zero.</summary>
+        public long AsWholeValue { get { return mRawValue / cOneRaw; } }
 
         public float ToFloat()
         {
