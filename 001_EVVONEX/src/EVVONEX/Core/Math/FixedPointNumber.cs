@@ -11,8 +11,7 @@ namespace EVVONEX.Core.Math
     /// </summary>
     public struct FixedPointNumber : IStreamSerializable, IComparable<FixedPointNumber>, IEquatable<FixedPointNumber>
     {
-        /// <summary>Number of fractional bits.</summary>
-        public const int cFractionalBits = 16;
+        const int cFractionalBits = 16;
         const long cOneRaw = 1L << cFractionalBits;
         const long cFractionMask = cOneRaw - 1;
         const long cTicksPerSecond = TimeSpan.TicksPerSecond;
@@ -126,7 +125,7 @@ namespace EVVONEX.Core.Math
         }
 
         /// <summary>The seconds of a TimeSpan, truncated to the raw step.</summary>
-        public static FixedPointNumber FromTimeSpan(TimeSpan span)
+        internal static FixedPointNumber FromTimeSpan(TimeSpan span)
         {
             Int128 raw = ((Int128)span.Ticks << cFractionalBits) / cTicksPerSecond;
             return new FixedPointNumber(Saturate(raw));
