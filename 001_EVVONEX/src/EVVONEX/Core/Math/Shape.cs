@@ -36,7 +36,6 @@ namespace EVVONEX.Core.Math
             return shape;
         }
 
-        public ShapeKind Kind { get { return mKind; } }
         public FVector2 Center { get { return mCenter; } }
 
         /// <summary>Moves the shape to a new grid position (footprint corner).</summary>
