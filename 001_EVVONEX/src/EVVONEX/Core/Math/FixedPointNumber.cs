@@ -11,16 +11,15 @@ namespace EVVONEX.Core.Math
     /// </summary>
     public struct FixedPointNumber : IStreamSerializable, IComparable<FixedPointNumber>, IEquatable<FixedPointNumber>
     {
-        /// <summary>Number of fractional bits.</summary>
-        public const int cFractionalBits = 16;
+        const int cFractionalBits = 16;
         const long cOneRaw = 1L << cFractionalBits;
         const long cFractionMask = cOneRaw - 1;
         const long cTicksPerSecond = TimeSpan.TicksPerSecond;
 
-        // Raw values of pi/2, pi and 2*pi, rounded to 16 fractional bits.
-        const long cHalfPiRaw = 102944;
-        const long cPiRaw = 205887;
-        const long cTwoPiRaw = 411775;
+        // pi/2, pi and 2*pi rounded to 48 fractional bits.
+        const long cHalfPiQ48 = 442139859501778;
+        const long cPiQ48 = 884279719003555;
+        const long cTwoPiQ48 = 1768559438007110;
 
         long mRawValue;
 
@@ -103,9 +102,11 @@ namespace EVVONEX.Core.Math
         /// <summary>The whole part, truncated toward zero and held to the int range.</summary>
         public int ToInt()
         {
-            long whole = mRawValue / cOneRaw;
-            return (int)System.Math.Clamp(whole, int.MinValue, int.MaxValue);
+            return (int)System.Math.Clamp(AsWholeValue, int.MinValue, int.MaxValue);
         }
+
+        /// <summary>The whole part, truncated toward zero.</summary>
+        public long AsWholeValue { get { return mRawValue / cOneRaw; } }
 
         public float ToFloat()
         {
@@ -124,7 +125,7 @@ namespace EVVONEX.Core.Math
         }
 
         /// <summary>The seconds of a TimeSpan, truncated to the raw step.</summary>
-        public static FixedPointNumber FromTimeSpan(TimeSpan span)
+        internal static FixedPointNumber FromTimeSpan(TimeSpan span)
         {
             Int128 raw = ((Int128)span.Ticks << cFractionalBits) / cTicksPerSecond;
             return new FixedPointNumber(Saturate(raw));
@@ -254,33 +255,42 @@ namespace EVVONEX.Core.Math
         /// <summary>Sine of an angle in radians.</summary>
         public static FixedPointNumber Sin(FixedPointNumber radians)
         {
-            // Reduce to [-pi, pi], then fold into [-pi/2, pi/2] where the series is accurate.
-            long x = radians.mRawValue % cTwoPiRaw;
-            if (x > cPiRaw)
-                x -= cTwoPiRaw;
-            else if (x < -cPiRaw)
-                x += cTwoPiRaw;
-            if (x > cHalfPiRaw)
-                x = cPiRaw - x;
-            else if (x < -cHalfPiRaw)
-                x = -cPiRaw - x;
-            // Taylor series to x^11, evaluated in 32 fractional bits.
-            Int128 x32 = (Int128)x << 16;
-            Int128 x2 = (x32 * x32) >> 32;
-            Int128 term = x32;
-            Int128 sum = x32;
-            for (int k = 2; k <= 11; k += 2)
-            {
-                term = -((term * x2) >> 32) / (k * (k + 1));
-                sum += term;
-            }
-            return new FixedPointNumber((long)((sum + (1 << 15)) >> 16));
+            return SinQ48((Int128)radians.mRawValue << 32);
         }
 
         /// <summary>Cosine of an angle in radians.</summary>
         public static FixedPointNumber Cos(FixedPointNumber radians)
         {
-            return Sin(new FixedPointNumber(radians.mRawValue % cTwoPiRaw + cHalfPiRaw));
+            // cos(a) = sin(pi/2 - a), with a reduced first so the difference stays small.
+            return SinQ48(cHalfPiQ48 - (((Int128)radians.mRawValue << 32) % cTwoPiQ48));
+        }
+
+        /// <summary>Sine of an angle given with 48 fractional bits.</summary>
+        static FixedPointNumber SinQ48(Int128 angle)
+        {
+            // Reduce with 2*pi held to 48 fractional bits, so whole-number angles in the
+            // thousands still land within a step of the true angle; then fold into
+            // [-pi/2, pi/2], where the series is accurate.
+            Int128 x = angle % cTwoPiQ48;
+            if (x > cPiQ48)
+                x -= cTwoPiQ48;
+            else if (x < -cPiQ48)
+                x += cTwoPiQ48;
+            if (x > cHalfPiQ48)
+                x = cPiQ48 - x;
+            else if (x < -cHalfPiQ48)
+                x = -cPiQ48 - x;
+            // Taylor series to x^13, evaluated in 32 fractional bits.
+            Int128 x32 = x >> 16;
+            Int128 x2 = (x32 * x32) >> 32;
+            Int128 term = x32;
+            Int128 sum = x32;
+            for (int k = 2; k <= 12; k += 2)
+            {
+                term = -((term * x2) >> 32) / (k * (k + 1));
+                sum += term;
+            }
+            return new FixedPointNumber((long)((sum + (1 << 15)) >> 16));
         }
 
         static long Saturate(Int128 raw)
