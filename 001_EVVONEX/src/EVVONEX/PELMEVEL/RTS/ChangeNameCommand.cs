@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using EVVONEX.Core;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.PELMEVEL.RTS.ProtoData.RTSData;
+using static EVVONEX.PELMEVEL.RTS.ProtoData.RTSData;
 
 namespace EVVONEX.PELMEVEL.RTS
 {

@@ -6,7 +6,7 @@ using EVVONEX.Core.HAL;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.PELMEVEL.RTS.ProtoData.RTSData;
+using static EVVONEX.PELMEVEL.RTS.ProtoData.RTSData;
 using EVVONEX.Core.Utils;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.Simulation;

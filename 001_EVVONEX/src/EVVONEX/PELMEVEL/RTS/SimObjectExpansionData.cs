@@ -3,7 +3,7 @@ using EVVONEX.Core.Collections;
 using EVVONEX.Core.Disposables;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.PELMEVEL.RTS.ProtoData.RTSData;
+using static EVVONEX.PELMEVEL.RTS.ProtoData.RTSData;
 
 namespace EVVONEX.PELMEVEL.RTS {
 	/// <summary>

@@ -15,7 +15,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
     [ProtoDataCategoryName("resources")]
     public sealed class ProtoResource : ProtoBase
     {
-        RTSResource mResourceType = RTSResource.sxNONE;
+        RTSResource mResourceType = RTSResource.cMaxResources;
 
         public FixedPointNumber GrantingMin;
         public FixedPointNumber GrantingMax;
