@@ -35,7 +35,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
             {
                 writer.Write7BitEncodedInt32((int)Type);
                 writer.Write7BitEncodedInt32(ParamNumeric);
-                writer.Write(ParamBitVector);
+                writer.Write<BitVector64>(ParamBitVector);
             }
 
             public void Load(BinaryReader reader)
@@ -56,8 +56,8 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
 
             public void Save(BinaryWriter writer)
             {
-                writer.Write(RuntimeCardReference);
-                writer.Write(Position);
+                writer.Write<RuntimeCardReference>(RuntimeCardReference);
+                writer.Write<Vec2i16>(Position);
             }
 
             public void Load(BinaryReader reader)

@@ -139,6 +139,9 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         {
             var data = ProtoDatabase.Read(stream);
             LoadedData = data;
+            // The tag classes cache indices into the previous data's numbering.
+            ProtoUnitTag.InitializeForNewProtoData();
+            ProtoAbilityEffectTag.InitializeForNewProtoData();
             return data;
         }
 

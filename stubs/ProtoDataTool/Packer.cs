@@ -1,0 +1,443 @@
+// Stands in for the maker's data tool: turns the readable proto source into the packed data file
+// (layout documented on ProtoDatabase). Each proto's values are listed in the source in the order
+// its Load reads them, each with its wire type.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using EVVONEX.Core.Collections;
+using EVVONEX.Core.Localization;
+using EVVONEX.Core.Math;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
+
+namespace ProtoDataTool
+{
+    /// <summary>
+    /// Source format, line by line ('#' starts a comment):
+    ///   [category]                      the instances that follow belong to this data category
+    ///   = name [deleted] [ungrantable]  a new instance; its ProtoBase header (id, Deleted,
+    ///                                   Grantable) is written first
+    ///   [globals]                       the values that follow are the ProtoGlobals record
+    ///   type:value ...                  values, in Load order:
+    ///     b bool, i 7-bit int, i32 raw Int32, p positive int, n none-or-positive int, c count, byte, f float,
+    ///     s string, so string-or-empty, id nullable id string ("-" for null), fpn fixed point,
+    ///     ts TimeSpan in seconds, v Vec2i16 "x,y", f3 FVector3 "x,y,z", bv32/bv64 set bit
+    ///     indices "1,4" ("-" for none), res RTSResource name, ref ProtoId "category/name" ("-"
+    ///     for null), loc localized text ("-" for none), ver version number,
+    ///     rcr RuntimeCardReference "cards/card,category/associated,stars"; rep:N writes the next
+    ///     value N times.
+    /// Values holding spaces are quoted: s:"Town Hall".
+    /// </summary>
+    public static class Packer
+    {
+        sealed class Instance
+        {
+            public string Name;
+            public bool Deleted;
+            public bool Grantable = true;
+            public List<string> Tokens = new List<string>();
+        }
+
+        sealed class Category
+        {
+            public string Name;
+            public List<Instance> Instances = new List<Instance>();
+        }
+
+        public static byte[] Pack(string source)
+        {
+            var categories = new List<Category>();
+            var globals = new List<string>();
+            List<string> target = null;
+            Category category = null;
+            int lineNumber = 0;
+            foreach (var rawLine in source.Split('\n'))
+            {
+                ++lineNumber;
+                var tokens = Tokenize(rawLine.TrimEnd('\r'));
+                if (tokens.Count == 0)
+                {
+                    continue;
+                }
+
+                if (tokens[0].StartsWith("[") && tokens[0].EndsWith("]"))
+                {
+                    string name = tokens[0].Substring(1, tokens[0].Length - 2);
+                    if (name == "globals")
+                    {
+                        category = null;
+                        target = globals;
+                    }
+                    else
+                    {
+                        category = new Category { Name = name };
+                        categories.Add(category);
+                        target = null;
+                    }
+                }
+                else if (tokens[0] == "=")
+                {
+                    if (category == null || tokens.Count < 2)
+                    {
+                        throw new FormatException("line " + lineNumber + ": instance outside a category");
+                    }
+                    var instance = new Instance { Name = tokens[1] };
+                    instance.Deleted = tokens.Contains("deleted");
+                    instance.Grantable = !tokens.Contains("ungrantable");
+                    category.Instances.Add(instance);
+                    target = instance.Tokens;
+                }
+                else
+                {
+                    if (target == null)
+                    {
+                        throw new FormatException("line " + lineNumber + ": values outside an instance");
+                    }
+                    target.AddRange(tokens);
+                }
+            }
+
+            return Write(categories, globals);
+        }
+
+        /// <summary>
+        /// Splits on whitespace outside quotes and drops comments.
+        /// </summary>
+        static List<string> Tokenize(string line)
+        {
+            var tokens = new List<string>();
+            var current = new StringBuilder();
+            bool quoted = false;
+            bool any = false;
+            for (int i = 0; i < line.Length; ++i)
+            {
+                char ch = line[i];
+                if (quoted)
+                {
+                    if (ch == '\\' && i + 1 < line.Length)
+                    {
+                        char next = line[++i];
+                        current.Append(next == 'n' ? '\n' : next);
+                    }
+                    else if (ch == '"')
+                    {
+                        quoted = false;
+                    }
+                    else
+                    {
+                        current.Append(ch);
+                    }
+                }
+                else if (ch == '"')
+                {
+                    quoted = true;
+                    any = true;
+                }
+                else if (ch == '#')
+                {
+                    break;
+                }
+                else if (char.IsWhiteSpace(ch))
+                {
+                    if (any)
+                    {
+                        tokens.Add(current.ToString());
+                        current.Clear();
+                        any = false;
+                    }
+                }
+                else
+                {
+                    current.Append(ch);
+                    any = true;
+                }
+            }
+            if (any)
+            {
+                tokens.Add(current.ToString());
+            }
+            return tokens;
+        }
+
+        static byte[] Write(List<Category> categories, List<string> globals)
+        {
+            var header = new List<KeyValuePair<string, List<string>>>();
+            foreach (var category in categories)
+            {
+                var names = new List<string>();
+                foreach (var instance in category.Instances)
+                {
+                    names.Add(instance.Name);
+                }
+                header.Add(new KeyValuePair<string, List<string>>(category.Name, names));
+            }
+
+            // The database directory lets the protos' own ProtoId.Save write database ids.
+            var previous = RTSData.LoadedData;
+            var wasSerializingDatabase = ProtoId.SerializingDatabase;
+            RTSData.LoadedData = new ProtoDatabase(header);
+            ProtoId.SerializingDatabase = true;
+            try
+            {
+                var context = new Context(categories);
+                var output = new MemoryStream();
+                var writer = new BinaryWriter(output, Encoding.UTF8);
+                writer.WriteVersion(ProtoDatabase.cDataVersion);
+
+                writer.Write7BitEncodedInt32(header.Count);
+                foreach (var pair in header)
+                {
+                    writer.Write(pair.Key);
+                    writer.Write7BitEncodedInt32(pair.Value.Count);
+                    foreach (var name in pair.Value)
+                    {
+                        writer.Write(name);
+                    }
+                }
+
+                foreach (var category in categories)
+                {
+                    foreach (var instance in category.Instances)
+                    {
+                        WriteBody(writer, body =>
+                        {
+                            context.Id(category.Name + "/" + instance.Name).Save(body);
+                            body.Write(instance.Deleted);
+                            body.Write(instance.Grantable);
+                            context.WriteValues(body, instance.Tokens, category.Name + "/" + instance.Name);
+                        });
+                    }
+                }
+
+                WriteBody(writer, body => context.WriteValues(body, globals, "globals"));
+
+                writer.Write7BitEncodedInt32(context.Strings.Count);
+                foreach (var pair in context.Strings)
+                {
+                    writer.Write7BitEncodedInt32(pair.Key);
+                    writer.Write(pair.Value);
+                }
+
+                writer.Flush();
+                return output.ToArray();
+            }
+            finally
+            {
+                ProtoId.SerializingDatabase = wasSerializingDatabase;
+                RTSData.LoadedData = previous;
+            }
+        }
+
+        /// <summary>
+        /// Writes a body prefixed by its length in bytes.
+        /// </summary>
+        static void WriteBody(BinaryWriter writer, Action<BinaryWriter> write)
+        {
+            var stream = new MemoryStream();
+            var body = new BinaryWriter(stream, Encoding.UTF8);
+            write(body);
+            body.Flush();
+            writer.Write7BitEncodedInt32((int)stream.Length);
+            writer.Write(stream.ToArray());
+        }
+
+        sealed class Context
+        {
+            readonly Dictionary<string, ProtoId> mIds = new Dictionary<string, ProtoId>();
+            public readonly SortedDictionary<int, string> Strings = new SortedDictionary<int, string>();
+
+            public Context(List<Category> categories)
+            {
+                var typeIndexByCategory = new Dictionary<string, int>();
+                var infos = RTSData.ReflectionInfos;
+                for (int i = 0; i < infos.Count; ++i)
+                {
+                    typeIndexByCategory[infos[i].CategoryName] = i;
+                    if (infos[i].Aliases != null)
+                    {
+                        foreach (var alias in infos[i].Aliases)
+                        {
+                            typeIndexByCategory[alias] = i;
+                        }
+                    }
+                }
+
+                // Categories that share a class continue its index, as the loader does.
+                var counts = new Dictionary<int, int>();
+                foreach (var category in categories)
+                {
+                    int typeIndex;
+                    if (!typeIndexByCategory.TryGetValue(category.Name, out typeIndex))
+                    {
+                        throw new FormatException("Unknown category " + category.Name);
+                    }
+                    int index;
+                    counts.TryGetValue(typeIndex, out index);
+                    foreach (var instance in category.Instances)
+                    {
+                        mIds[category.Name + "/" + instance.Name] = new ProtoId(index++, typeIndex, instance.Name);
+                    }
+                    counts[typeIndex] = index;
+                }
+            }
+
+            public ProtoId Id(string path)
+            {
+                if (path == "-")
+                {
+                    return ProtoId.Null;
+                }
+
+                ProtoId id;
+                if (!mIds.TryGetValue(path, out id))
+                {
+                    throw new FormatException("Unknown proto " + path);
+                }
+                return id;
+            }
+
+            static int Int(string value)
+            {
+                return int.Parse(value, CultureInfo.InvariantCulture);
+            }
+
+            static int[] Ints(string value)
+            {
+                if (value == "-")
+                {
+                    return new int[0];
+                }
+                var parts = value.Split(',');
+                var result = new int[parts.Length];
+                for (int i = 0; i < parts.Length; ++i)
+                {
+                    result[i] = Int(parts[i]);
+                }
+                return result;
+            }
+
+            static FixedPointNumber Fpn(string value)
+            {
+                FixedPointNumber result;
+                if (!FixedPointNumber.TryParse(value, out result))
+                {
+                    throw new FormatException("Not a fixed point number: " + value);
+                }
+                return result;
+            }
+
+            public void WriteValues(BinaryWriter writer, List<string> tokens, string owner)
+            {
+                int repeat = 1;
+                foreach (var token in tokens)
+                {
+                    if (token.StartsWith("rep:"))
+                    {
+                        repeat = Int(token.Substring(4));
+                        continue;
+                    }
+
+                    int colon = token.IndexOf(':');
+                    if (colon <= 0)
+                    {
+                        throw new FormatException(owner + ": value without a type: " + token);
+                    }
+                    string type = token.Substring(0, colon);
+                    string value = token.Substring(colon + 1);
+                    try
+                    {
+                        for (; repeat > 0; --repeat)
+                        {
+                            WriteValue(writer, type, value);
+                        }
+                        repeat = 1;
+                    }
+                    catch (Exception e) when (!(e is FormatException))
+                    {
+                        throw new FormatException(owner + ": bad value " + token, e);
+                    }
+                }
+            }
+
+            void WriteValue(BinaryWriter writer, string type, string value)
+            {
+                switch (type)
+                {
+                    case "b": writer.Write(bool.Parse(value)); break;
+                    case "i": writer.Write7BitEncodedInt32(Int(value)); break;
+                    case "i32": writer.Write(Int(value)); break;
+                    case "p": writer.WritePositiveInt32(Int(value)); break;
+                    case "n": writer.WriteNoneOrPositiveInt32(Int(value)); break;
+                    case "c": writer.WriteCount(Int(value)); break;
+                    case "byte": writer.Write(byte.Parse(value, CultureInfo.InvariantCulture)); break;
+                    case "f": writer.Write(float.Parse(value, CultureInfo.InvariantCulture)); break;
+                    case "s": writer.Write(value); break;
+                    case "so": writer.WriteStringOrEmpty(value); break;
+                    case "id": writer.WriteId(value == "-" ? null : value); break;
+                    case "fpn": writer.Write<FixedPointNumber>(Fpn(value)); break;
+                    case "ts": writer.Write(TimeSpan.FromSeconds(double.Parse(value, CultureInfo.InvariantCulture))); break;
+                    case "v":
+                    {
+                        var xy = Ints(value);
+                        writer.Write<Vec2i16>(new Vec2i16(xy[0], xy[1]));
+                        break;
+                    }
+                    case "f3":
+                    {
+                        var parts = value.Split(',');
+                        writer.Write<FVector3>(new FVector3(Fpn(parts[0]), Fpn(parts[1]), Fpn(parts[2])));
+                        break;
+                    }
+                    case "bv32":
+                    {
+                        var bits = new BitVector32();
+                        foreach (var bit in Ints(value))
+                        {
+                            bits[bit] = true;
+                        }
+                        writer.Write<BitVector32>(bits);
+                        break;
+                    }
+                    case "bv64":
+                    {
+                        var bits = new BitVector64();
+                        foreach (var bit in Ints(value))
+                        {
+                            bits[bit] = true;
+                        }
+                        writer.Write<BitVector64>(bits);
+                        break;
+                    }
+                    case "res": writer.Write((RTSResource)Enum.Parse(typeof(RTSResource), value)); break;
+                    case "ref": Id(value).Save(writer); break;
+                    case "loc":
+                    {
+                        int hash = 0;
+                        if (value != "-")
+                        {
+                            hash = LocalizedString.ComputeHash(value);
+                            Strings[hash] = value;
+                        }
+                        writer.Write7BitEncodedInt32(hash);
+                        break;
+                    }
+                    case "ver": writer.WriteVersion(Int(value)); break;
+                    case "rcr":
+                    {
+                        // RuntimeCardReference's own Save layout: version, card, associated proto,
+                        // stars.
+                        var parts = value.Split(',');
+                        writer.Write((ushort)5);
+                        Id(parts[0]).Save(writer);
+                        Id(parts[1]).Save(writer);
+                        writer.WritePositiveInt32(Int(parts[2]));
+                        break;
+                    }
+                    default:
+                        throw new FormatException("Unknown value type " + type);
+                }
+            }
+        }
+    }
+}
