@@ -162,71 +162,48 @@ namespace ProtoDataTool
 
         static byte[] Write(List<Category> categories, List<string> globals)
         {
-            var header = new List<KeyValuePair<string, List<string>>>();
+            var context = new Context(categories);
+            var output = new MemoryStream();
+            var writer = new BinaryWriter(output, Encoding.UTF8);
+            writer.WriteVersion(ProtoDatabase.cDataVersion);
+
+            writer.Write7BitEncodedInt32(categories.Count);
             foreach (var category in categories)
             {
-                var names = new List<string>();
+                writer.Write(category.Name);
+                writer.Write7BitEncodedInt32(category.Instances.Count);
                 foreach (var instance in category.Instances)
                 {
-                    names.Add(instance.Name);
+                    writer.Write(instance.Name);
                 }
-                header.Add(new KeyValuePair<string, List<string>>(category.Name, names));
             }
 
-            // The database directory lets the protos' own ProtoId.Save write database ids.
-            var previous = RTSData.LoadedData;
-            var wasSerializingDatabase = ProtoId.SerializingDatabase;
-            RTSData.LoadedData = new ProtoDatabase(header);
-            ProtoId.SerializingDatabase = true;
-            try
+            foreach (var category in categories)
             {
-                var context = new Context(categories);
-                var output = new MemoryStream();
-                var writer = new BinaryWriter(output, Encoding.UTF8);
-                writer.WriteVersion(ProtoDatabase.cDataVersion);
-
-                writer.Write7BitEncodedInt32(header.Count);
-                foreach (var pair in header)
+                foreach (var instance in category.Instances)
                 {
-                    writer.Write(pair.Key);
-                    writer.Write7BitEncodedInt32(pair.Value.Count);
-                    foreach (var name in pair.Value)
+                    string owner = category.Name + "/" + instance.Name;
+                    WriteBody(writer, body =>
                     {
-                        writer.Write(name);
-                    }
+                        context.WriteId(body, owner);
+                        body.Write(instance.Deleted);
+                        body.Write(instance.Grantable);
+                        context.WriteValues(body, instance.Tokens, owner);
+                    });
                 }
-
-                foreach (var category in categories)
-                {
-                    foreach (var instance in category.Instances)
-                    {
-                        WriteBody(writer, body =>
-                        {
-                            context.Id(category.Name + "/" + instance.Name).Save(body);
-                            body.Write(instance.Deleted);
-                            body.Write(instance.Grantable);
-                            context.WriteValues(body, instance.Tokens, category.Name + "/" + instance.Name);
-                        });
-                    }
-                }
-
-                WriteBody(writer, body => context.WriteValues(body, globals, "globals"));
-
-                writer.Write7BitEncodedInt32(context.Strings.Count);
-                foreach (var pair in context.Strings)
-                {
-                    writer.Write7BitEncodedInt32(pair.Key);
-                    writer.Write(pair.Value);
-                }
-
-                writer.Flush();
-                return output.ToArray();
             }
-            finally
+
+            WriteBody(writer, body => context.WriteValues(body, globals, "globals"));
+
+            writer.Write7BitEncodedInt32(context.Strings.Count);
+            foreach (var pair in context.Strings)
             {
-                ProtoId.SerializingDatabase = wasSerializingDatabase;
-                RTSData.LoadedData = previous;
+                writer.Write7BitEncodedInt32(pair.Key);
+                writer.Write(pair.Value);
             }
+
+            writer.Flush();
+            return output.ToArray();
         }
 
         /// <summary>
@@ -244,57 +221,44 @@ namespace ProtoDataTool
 
         sealed class Context
         {
-            readonly Dictionary<string, ProtoId> mIds = new Dictionary<string, ProtoId>();
+            /// <summary>
+            /// Database id of each "category/name": (category slot in the header, position in it).
+            /// </summary>
+            readonly Dictionary<string, KeyValuePair<int, int>> mIds = new Dictionary<string, KeyValuePair<int, int>>();
             public readonly SortedDictionary<int, string> Strings = new SortedDictionary<int, string>();
 
             public Context(List<Category> categories)
             {
-                var typeIndexByCategory = new Dictionary<string, int>();
-                var infos = RTSData.ReflectionInfos;
-                for (int i = 0; i < infos.Count; ++i)
+                for (int slot = 0; slot < categories.Count; ++slot)
                 {
-                    typeIndexByCategory[infos[i].CategoryName] = i;
-                    if (infos[i].Aliases != null)
+                    var instances = categories[slot].Instances;
+                    for (int i = 0; i < instances.Count; ++i)
                     {
-                        foreach (var alias in infos[i].Aliases)
-                        {
-                            typeIndexByCategory[alias] = i;
-                        }
+                        mIds[categories[slot].Name + "/" + instances[i].Name] = new KeyValuePair<int, int>(slot, i);
                     }
-                }
-
-                // Categories that share a class continue its index, as the loader does.
-                var counts = new Dictionary<int, int>();
-                foreach (var category in categories)
-                {
-                    int typeIndex;
-                    if (!typeIndexByCategory.TryGetValue(category.Name, out typeIndex))
-                    {
-                        throw new FormatException("Unknown category " + category.Name);
-                    }
-                    int index;
-                    counts.TryGetValue(typeIndex, out index);
-                    foreach (var instance in category.Instances)
-                    {
-                        mIds[category.Name + "/" + instance.Name] = new ProtoId(index++, typeIndex, instance.Name);
-                    }
-                    counts[typeIndex] = index;
                 }
             }
 
-            public ProtoId Id(string path)
+            /// <summary>
+            /// A ProtoId as ProtoId.Save writes it while the database is written: a presence flag,
+            /// then ProtoDatabase.SaveDbId's (slot, position).
+            /// </summary>
+            public void WriteId(BinaryWriter writer, string path)
             {
                 if (path == "-")
                 {
-                    return ProtoId.Null;
+                    writer.Write(false);
+                    return;
                 }
 
-                ProtoId id;
+                KeyValuePair<int, int> id;
                 if (!mIds.TryGetValue(path, out id))
                 {
                     throw new FormatException("Unknown proto " + path);
                 }
-                return id;
+                writer.Write(true);
+                writer.Write7BitEncodedInt32(id.Key);
+                writer.Write7BitEncodedInt32(id.Value);
             }
 
             static int Int(string value)
@@ -410,7 +374,7 @@ namespace ProtoDataTool
                         break;
                     }
                     case "res": writer.Write((RTSResource)Enum.Parse(typeof(RTSResource), value)); break;
-                    case "ref": Id(value).Save(writer); break;
+                    case "ref": WriteId(writer, value); break;
                     case "loc":
                     {
                         int hash = 0;
@@ -429,8 +393,8 @@ namespace ProtoDataTool
                         // stars.
                         var parts = value.Split(',');
                         writer.Write((ushort)5);
-                        Id(parts[0]).Save(writer);
-                        Id(parts[1]).Save(writer);
+                        WriteId(writer, parts[0]);
+                        WriteId(writer, parts[1]);
                         writer.WritePositiveInt32(Int(parts[2]));
                         break;
                     }

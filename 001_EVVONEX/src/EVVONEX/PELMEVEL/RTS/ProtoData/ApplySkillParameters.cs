@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.Core.Debugging;
 using UnityEngine;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

@@ -10,7 +10,6 @@ using System.IO;
 using EVVONEX.Core.Collections;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;
-using EVVONEX.PELMEVEL.RTS.Simulation;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData {
 

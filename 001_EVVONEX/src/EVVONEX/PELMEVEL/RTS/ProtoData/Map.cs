@@ -4,13 +4,6 @@ using System.Collections.Generic;
 
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;
-using EVVONEX.ConnectionSystem;
-using EVVONEX.ConnectionSystem.Compression;
-using EVVONEX.RTS.Cards;
-using EVVONEX.RTS.Locations;
-using EVVONEX.RTS.UX;
-using EVVONEX.RTS.UX.Events;
-using EVVONEX.StringTable;
 
 using System;
 using System.IO;

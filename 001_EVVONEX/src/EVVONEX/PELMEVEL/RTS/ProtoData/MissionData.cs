@@ -5,7 +5,6 @@ using EVVONEX.Core;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.Graphics.Misc;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {

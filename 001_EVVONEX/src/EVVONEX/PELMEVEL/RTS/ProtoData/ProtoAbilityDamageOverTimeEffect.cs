@@ -1,6 +1,5 @@
 using EVVONEX;
 using EVVONEX.Core.Collections;
-using EVVONEX.Core.Data;
 using EVVONEX.Core.Math;
 using System.IO;
 

@@ -1,6 +1,5 @@
 using EVVONEX;
 using EVVONEX.Core.Collections;
-using EVVONEX.Core.Data;
 using System.IO;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

@@ -1,4 +1,3 @@
-using EVVONEX.PELMEVEL.Protocache;
 using System.IO;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

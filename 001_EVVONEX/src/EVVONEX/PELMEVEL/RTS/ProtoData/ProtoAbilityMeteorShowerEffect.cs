@@ -1,5 +1,4 @@
 using EVVONEX.Core.Math;
-using EVVONEX.PELMEVEL.Protocache;
 using System.IO;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

@@ -1,4 +1,3 @@
-using EVVONEX.PELMEVEL.Protocache;
 using System;
 using System.IO;
 

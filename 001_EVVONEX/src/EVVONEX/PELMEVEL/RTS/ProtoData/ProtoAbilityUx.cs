@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using EVVONEX.Core.Field;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;
 

@@ -1,6 +1,5 @@
 using EVVONEX.Core;
 using EVVONEX.Core.Math;
-using EVVONEX.Core.MetaData;
 using EVVONEX.Core.Time;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

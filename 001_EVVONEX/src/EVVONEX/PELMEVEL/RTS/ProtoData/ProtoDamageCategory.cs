@@ -1,5 +1,4 @@
 using EVVONEX.Core.Localization;
-using EVVONEX.PELMEVEL.RTS.LiteGFL;
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {
     /// <summary>

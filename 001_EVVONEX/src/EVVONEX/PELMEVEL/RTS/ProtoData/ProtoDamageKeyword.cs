@@ -1,9 +1,5 @@
 using System;
-using EVVONEX.Core.BitSets;
 using EVVONEX.Core.Localization;
-using EVVONEX.Core.MetaData;
-using EVVONEX.PELMEVEL.RTS.DomainData;
-using EVVONEX.PELMEVEL.RTS.LiteGFL;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {

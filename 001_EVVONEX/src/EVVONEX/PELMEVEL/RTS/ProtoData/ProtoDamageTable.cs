@@ -1,4 +1,3 @@
-using EVVONEX.Core.MetaData;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {

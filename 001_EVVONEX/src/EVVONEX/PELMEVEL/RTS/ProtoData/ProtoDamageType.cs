@@ -1,8 +1,5 @@
 using System;
 using EVVONEX.Core;
-using EVVONEX.Core.MetaData;
-using EVVONEX.PELMEVEL.RTS.DomainData;
-using EVVONEX.PELMEVEL.RTS.LiteGFL;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {

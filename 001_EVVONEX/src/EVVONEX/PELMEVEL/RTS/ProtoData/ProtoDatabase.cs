@@ -50,7 +50,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         /// an empty instance for each name, so ids across categories resolve before any body is
         /// read.
         /// </summary>
-        internal ProtoDatabase(IList<KeyValuePair<string, List<string>>> categories)
+        ProtoDatabase(IList<KeyValuePair<string, List<string>>> categories)
         {
             var types = RTSData.RegisteredProtoTypes;
             var infos = RTSData.ReflectionInfos;

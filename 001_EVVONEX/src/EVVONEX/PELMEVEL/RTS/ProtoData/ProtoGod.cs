@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using EVVONEX.Core.Localization;
 using System.IO;
 using EVVONEX.Core;
-using EVVONEX.Core.Debugging;
 using EVVONEX.Core.Math;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

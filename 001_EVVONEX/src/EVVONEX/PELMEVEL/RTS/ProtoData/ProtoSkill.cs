@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using EVVONEX.Core.Localization;
-using EVVONEX.Debugging;
-using EVVONEX.SystemCore;
-using EVVONEX.Utility;
 using UnityEngine;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

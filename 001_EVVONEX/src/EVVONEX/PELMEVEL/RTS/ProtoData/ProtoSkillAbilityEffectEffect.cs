@@ -1,6 +1,5 @@
 using System.IO;
 using EVVONEX.PELMEVEL.RTS;
-using EVVONEX.Core.Debugging;
 using UnityEngine;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

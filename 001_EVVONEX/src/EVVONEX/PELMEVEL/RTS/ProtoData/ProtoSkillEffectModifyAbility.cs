@@ -2,7 +2,6 @@ using System.IO;
 using EVVONEX.Core.Collections;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
-using EVVONEX.Core.Debugging;
 using UnityEngine;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using EVVONEX.Core.Math;
-using EVVONEX.Debugging;
 using EVVONEX.PELMEVEL.RTS;
-using EVVONEX.Core.Debugging;
 using UnityEngine;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

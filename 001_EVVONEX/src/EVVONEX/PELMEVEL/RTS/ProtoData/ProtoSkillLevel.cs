@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using EVVONEX.SystemCore;
 using EVVONEX.Core.Localization;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

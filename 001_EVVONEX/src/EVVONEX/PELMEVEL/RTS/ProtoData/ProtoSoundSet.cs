@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using EVVONEX.Core.Debugging;
 using EVVONEX.Core.Math;
-using EVVONEX.SystemCore;
 using UnityEngine;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

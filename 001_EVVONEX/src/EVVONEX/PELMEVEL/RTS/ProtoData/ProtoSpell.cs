@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using EVVONEX.Debugging;
-using EVVONEX.PELMEVEL.RTS.Data;
 using EVVONEX.Core.Collections;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;

@@ -2,11 +2,8 @@ using System;
 using System.IO;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;
-using EVVONEX.Debugging;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.SystemCore;
-using EVVONEX.Core.Debugging;
 using UnityEngine;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

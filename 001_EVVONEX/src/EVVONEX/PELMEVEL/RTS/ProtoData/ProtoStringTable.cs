@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
-using EVVONEX.Core.Debugging;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.SystemCore;
-using EVVONEX.Utility;
 using EVVONEX.Core.Math;
 using UnityEngine;
 

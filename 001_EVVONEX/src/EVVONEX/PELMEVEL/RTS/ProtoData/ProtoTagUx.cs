@@ -1,9 +1,6 @@
 using System.IO;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.SystemCore;
-using EVVONEX.Utility;
-using EVVONEX.Core.Debugging;
 using EVVONEX.Core.Math;
 using UnityEngine;
 

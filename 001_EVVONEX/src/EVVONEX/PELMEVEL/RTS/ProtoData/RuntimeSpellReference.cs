@@ -1,10 +1,6 @@
 using System.IO;
-using EVVONEX.Core.Debugging;
 using EVVONEX.Core.Math;
-using EVVONEX.Core.Map;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.SystemCore;
-using EVVONEX.Core.AI;
 using UnityEngine;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
