@@ -21,7 +21,7 @@ namespace ProtoDataTool
     ///   [globals]                       the values that follow are the ProtoGlobals record
     ///   type:value ...                  values, in Load order:
     ///     b bool, i 7-bit int, i32 raw Int32, p positive int, n none-or-positive int, c count, byte, f float,
-    ///     s string, so string-or-empty, id nullable id string ("-" for null), fpn fixed point,
+    ///     s string, so string-or-empty ("-" for empty), id nullable id string ("-" for null), fpn fixed point,
     ///     ts TimeSpan in seconds, v Vec2i16 "x,y", f3 FVector3 "x,y,z", bv32/bv64 set bit
     ///     indices "1,4" ("-" for none), res RTSResource name, ref ProtoId "category/name" ("-"
     ///     for null), loc localized text ("-" for none), ver version number,
@@ -337,7 +337,7 @@ namespace ProtoDataTool
                     case "byte": writer.Write(byte.Parse(value, CultureInfo.InvariantCulture)); break;
                     case "f": writer.Write(float.Parse(value, CultureInfo.InvariantCulture)); break;
                     case "s": writer.Write(value); break;
-                    case "so": writer.WriteStringOrEmpty(value); break;
+                    case "so": writer.WriteStringOrEmpty(value == "-" ? string.Empty : value); break;
                     case "id": writer.WriteId(value == "-" ? null : value); break;
                     case "fpn": writer.Write<FixedPointNumber>(Fpn(value)); break;
                     case "ts": writer.Write(TimeSpan.FromSeconds(double.Parse(value, CultureInfo.InvariantCulture))); break;

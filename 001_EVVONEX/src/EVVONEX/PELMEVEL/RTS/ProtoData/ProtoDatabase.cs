@@ -21,7 +21,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
     /// A database id is (category slot in the header, instance position in that category). A
     /// permanent id is (Int32 type name hash, name), so it survives a rebuilt data file.
     /// </summary>
-    public sealed class ProtoDatabase
+    public sealed partial class ProtoDatabase
     {
         public const ushort cDataVersion = 1;
 
@@ -41,7 +41,6 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         readonly Dictionary<string, int>[] mIndexByName;
         readonly Dictionary<Type, int> mTypeIndexByType = new Dictionary<Type, int>();
         readonly Dictionary<int, int> mTypeIndexByNameHash = new Dictionary<int, int>();
-        List<ProtoPlayerRank> mRanksByXp;
 
         public ProtoGlobals Globals { get; private set; }
 
@@ -272,126 +271,6 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
             }
 
             return LocalizedString.Invalid(key);
-        }
-
-        /// <summary>
-        /// The UX proto of a card id, or null when the id is not a card or the card has none.
-        /// </summary>
-        public ProtoCardUX GetProtoCardUXForCard(ProtoId cardId)
-        {
-            var card = cardId.Proto as ProtoCard;
-            if (card == null)
-            {
-                return null;
-            }
-            return card.UxId.Proto as ProtoCardUX;
-        }
-
-        /// <summary>
-        /// The cards of a rarity that may be granted (not deleted, marked grantable).
-        /// </summary>
-        public List<ProtoCard> GetRarityCards(ProtoCardRarity rarity)
-        {
-            var cards = new List<ProtoCard>();
-            if (rarity == null)
-            {
-                return cards;
-            }
-
-            foreach (ProtoCard card in GetProtoInstances<ProtoCard>())
-            {
-                if (card.Rarity == rarity.Id && !card.Deleted && card.Grantable)
-                {
-                    cards.Add(card);
-                }
-            }
-            return cards;
-        }
-
-        #endregion
-
-        #region Player ranks
-
-        /// <summary>
-        /// Player ranks ordered by the XP they require (lowest first).
-        /// </summary>
-        List<ProtoPlayerRank> RanksByXp
-        {
-            get
-            {
-                if (mRanksByXp == null)
-                {
-                    var ranks = new List<ProtoPlayerRank>();
-                    foreach (ProtoPlayerRank rank in GetProtoInstances<ProtoPlayerRank>())
-                    {
-                        ranks.Add(rank);
-                    }
-                    ranks.Sort((a, b) => a.RequiredXp != b.RequiredXp ? a.RequiredXp.CompareTo(b.RequiredXp) : a.Level.CompareTo(b.Level));
-                    mRanksByXp = ranks;
-                }
-                return mRanksByXp;
-            }
-        }
-
-        /// <summary>
-        /// The highest rank whose required XP is reached; the first rank below it.
-        /// </summary>
-        public ProtoPlayerRank GetPlayerRankForXp(int xp)
-        {
-            var ranks = RanksByXp;
-            if (ranks.Count == 0)
-            {
-                BFDebug.Assert("No player ranks loaded");
-                return null;
-            }
-
-            var result = ranks[0];
-            foreach (var rank in ranks)
-            {
-                if (rank.RequiredXp > xp)
-                {
-                    break;
-                }
-                result = rank;
-            }
-            return result;
-        }
-
-        /// <summary>
-        /// The rank after the one reached with this XP, or null at the top rank.
-        /// </summary>
-        public ProtoPlayerRank GetNextPlayerRankForXp(int xp)
-        {
-            foreach (var rank in RanksByXp)
-            {
-                if (rank.RequiredXp > xp)
-                {
-                    return rank;
-                }
-            }
-            return null;
-        }
-
-        /// <summary>
-        /// The XP a player level requires; the top rank's when the level is beyond the ranks.
-        /// </summary>
-        public int GetMinXpForPlayerLevel(int level)
-        {
-            var ranks = RanksByXp;
-            if (ranks.Count == 0)
-            {
-                BFDebug.Assert("No player ranks loaded");
-                return 0;
-            }
-
-            foreach (var rank in ranks)
-            {
-                if (rank.Level >= level)
-                {
-                    return rank.RequiredXp;
-                }
-            }
-            return ranks[ranks.Count - 1].RequiredXp;
         }
 
         #endregion

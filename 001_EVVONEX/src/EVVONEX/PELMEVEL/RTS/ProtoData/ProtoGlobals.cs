@@ -10,7 +10,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
     /// The game-wide settings of the data file (RTSData.ProtoGlobals), with the battle, path
     /// finding, networking and mail groups. Load reads the fields in declaration order.
     /// </summary>
-    public sealed class ProtoGlobals
+    public sealed partial class ProtoGlobals
     {
         public ProtoBattleGlobals Battle = new ProtoBattleGlobals();
         public ProtoPathFindingGlobals PathFinding = new ProtoPathFindingGlobals();
@@ -107,11 +107,6 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
                 }
                 return null;
             }
-        }
-
-        public ProtoRandomTable DefenseRewardChest
-        {
-            get { return DefenseRewardChestId.Proto as ProtoRandomTable; }
         }
 
         /// <summary>

@@ -10,22 +10,8 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
     /// Entry point to the proto data: the registered proto types, the loaded database, its
     /// globals and the localized strings.
     /// </summary>
-    public static class RTSData
+    public static partial class RTSData
     {
-        /// <summary>
-        /// Card tags the commands test by bit index in ProtoCard.TagBits.
-        /// </summary>
-        public enum cRTSCardTag
-        {
-            Building = (int)ProtoCard.Tags.building,
-            /// <summary>
-            /// Cards played in battle (spells, and the units that deploy like spells) carry the
-            /// spell tag.
-            /// </summary>
-            Battle = (int)ProtoCard.Tags.spell,
-            Upgrade = (int)ProtoCard.Tags.material,
-        }
-
         /// <summary>
         /// Resource values outside RTSResource; Full is what a boost's resource list holds for
         /// "every resource" (an entry that names no resource).
