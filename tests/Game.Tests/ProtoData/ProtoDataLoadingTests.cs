@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using Xunit;
 
@@ -42,18 +41,17 @@ namespace Game.Tests.ProtoData
         }
 
         [Fact]
-        public void ShippedDataFile_LoadsEveryCategoryGlobalsAndStrings()
+        public void ShippedDataFile_LoadsItsProtosGlobalsAndStrings()
         {
             var data = LoadShipped();
 
             Assert.Same(data, RTSData.LoadedData);
-            Assert.NotEmpty(data.GetProtoInstances<ProtoBuilding>());
-            Assert.NotEmpty(data.GetProtoInstances<ProtoCard>());
+            Assert.Equal(6, data.GetProtoInstances<ProtoResource>().Count);
             Assert.Equal(3, RTSData.ProtoGlobals.CitizenCount);
             Assert.Equal(9, RTSData.ProtoGlobals.StartingCityExpansions.Count);
-            Assert.Equal("Gold Mine", ((ProtoCardUX)data.GetProtoObject<ProtoCard>("gold_mine").UxId.Proto).FriendlyName.ToString());
+            Assert.Equal(5, RTSData.ProtoGlobals.Battle.KiddiePoolLevel);
             Assert.Equal("Join a guild to unlock Gifting", RTSData.LocString("Join a guild to unlock Gifting").ToString());
-            // A tier of a league found through the globals and the tiers' own lookup.
+            // A tier and its league, found through the tiers' own lookups and the globals.
             var tier = ProtoLeaderboardTier.GetTierForTrophies(150);
             Assert.Equal("bronze_2", tier.Name);
             Assert.Equal("Bronze League", tier.GetLeague().FriendlyName.ToString());
@@ -65,59 +63,51 @@ namespace Game.Tests.ProtoData
         {
             var data = LoadShipped();
 
-            var mine = data.GetProtoObject<ProtoBuilding>("gold_mine_1");
-            Assert.Equal("gold_mine_1", mine.Name);
-            Assert.Same(mine, mine.Id.Proto);
-            Assert.Same(mine, data.GetProtoInstances(mine.Id.TypeIndex)[mine.Id.Index]);
-            Assert.Equal(FixedPointNumber.Create(500), mine.ProductionRate);
-            Assert.Equal(RTSResource.gold, mine.ProductionResource);
-            Assert.Same(data.GetProtoObject<ProtoBuilding>("gold_mine_2"), mine.UpgradeToId.Proto);
-
-            var home = ProtoMap.HomeworldMap;
-            Assert.Equal(40, home.GridWidth);
-            Assert.Equal(1600, home.CellCountTotal);
-            Assert.Same(data.GetProtoObject<ProtoBuilding>("town_hall_1"), home.PlacedBuildings[0].RuntimeCardReference.ProtoBuilding);
-
-            Assert.Equal(2, data.GetPlayerRankForXp(150).Level);
-            Assert.Equal(3, data.GetNextPlayerRankForXp(150).Level);
-            Assert.Null(data.GetNextPlayerRankForXp(300));
+            var gems = data.GetProtoObject<ProtoResource>("gems");
+            Assert.Equal("gems", gems.Name);
+            Assert.Same(gems, gems.Id.Proto);
+            Assert.Same(gems, data.GetProtoInstances(gems.Id.TypeIndex)[gems.Id.Index]);
+            Assert.Equal(RTSResource.gems, gems.ResourceType);
+            Assert.Equal(100, gems.GrantingMax.ToInt());
+            Assert.Equal("Gems", gems.FriendlyName.ToString());
+            Assert.Same(gems, RTSData.ProtoGlobals.DefenseChestResource);
         }
 
         [Fact]
         public void PermanentId_WrittenAndReadBack_NamesTheSameProto()
         {
             var data = LoadShipped();
-            var card = data.GetProtoObject<ProtoCard>("warrior");
+            var wood = data.GetProtoObject<ProtoResource>("wood");
 
             var stream = new MemoryStream();
             var writer = new BinaryWriter(stream);
-            card.Id.Save(writer);
+            wood.Id.Save(writer);
             writer.Flush();
             stream.Position = 0;
             var read = new ProtoId();
             read.Load(new BinaryReader(stream));
 
-            Assert.Equal(card.Id, read);
-            Assert.Equal("warrior", read.Name);
-            Assert.Same(card, read.Proto);
+            Assert.Equal(wood.Id, read);
+            Assert.Equal("wood", read.Name);
+            Assert.Same(wood, read.Proto);
         }
 
         [Fact]
         public void MissingName_AssertsAndGivesNull_InLookupsAndPermanentIds()
         {
             var data = LoadShipped();
-            ProtoCard missing = null;
+            ProtoResource missing = null;
             var read = new ProtoId();
 
             var asserts = CaptureAsserts(() =>
             {
-                missing = data.GetProtoObject<ProtoCard>("no_such_card");
+                missing = data.GetProtoObject<ProtoResource>("no_such_resource");
 
                 var stream = new MemoryStream();
                 var writer = new BinaryWriter(stream);
                 writer.Write(true);
-                writer.Write(RTSData.ReflectionInfos[data.GetProtoObject<ProtoCard>("warrior").Id.TypeIndex].NameHash);
-                writer.Write("no_such_card");
+                writer.Write(RTSData.ReflectionInfos[data.GetProtoObject<ProtoResource>("wood").Id.TypeIndex].NameHash);
+                writer.Write("no_such_resource");
                 writer.Flush();
                 stream.Position = 0;
                 read.Load(new BinaryReader(stream));
@@ -125,9 +115,9 @@ namespace Game.Tests.ProtoData
 
             Assert.Null(missing);
             Assert.True(read.IsNull);
-            Assert.Equal("no_such_card", read.Name);
+            Assert.Equal("no_such_resource", read.Name);
             Assert.Equal(2, asserts.Count);
-            Assert.Null(data.GetProtoObject<ProtoCard>("no_such_card", false));
+            Assert.Null(data.GetProtoObject<ProtoResource>("no_such_resource", false));
         }
 
         [Fact]

@@ -96,12 +96,12 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData {
         /// The dictionary indexer throws if no Gold entry was loaded. A building that produces gold
         /// itself is not treated as gold storage.
         /// </summary>
-        public bool IsGoldResourceStorage { get { return ((this.ResourceId.Name != "gold" || !IsProducer) && ResourceStorage != null && ResourceStorage[RTSResource.Gold] > 0); } }
+        public bool IsGoldResourceStorage { get { return ((this.ResourceId.Name != "gold" || !IsProducer) && ResourceStorage != null && ResourceStorage[RTSResource.gold] > 0); } }
         /// <summary>
         /// The dictionary indexer throws if no Wood entry was loaded. A building that produces wood
         /// itself is not treated as wood storage.
         /// </summary>
-        public bool IsWoodResourceStorage { get { return ((this.ResourceId.Name != "wood" || !IsProducer) && ResourceStorage != null && ResourceStorage[RTSResource.Wood] > 0); } }
+        public bool IsWoodResourceStorage { get { return ((this.ResourceId.Name != "wood" || !IsProducer) && ResourceStorage != null && ResourceStorage[RTSResource.wood] > 0); } }
 
         public int TokensToUpgrade;
         public int TokensGranted;

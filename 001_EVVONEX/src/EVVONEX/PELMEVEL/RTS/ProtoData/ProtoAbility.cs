@@ -408,7 +408,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         public bool CanAttackWalls(Team unitTeam)
         {
             // Only player-team units can ever attack walls, whatever the flag says.
-            return unitTeam == Team.Player && CanAttackWallsFlag;
+            return unitTeam == Team.Attacker && CanAttackWallsFlag;
         }
 
         /// <summary>

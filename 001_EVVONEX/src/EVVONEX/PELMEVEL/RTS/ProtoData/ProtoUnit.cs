@@ -177,7 +177,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData {
         public bool CanAttackWalls(Team myTeam)
         {
             // The flag only applies to Team.Two; any other team always gets false.
-            return myTeam == Team.Two && CanAttackWallsFlag;
+            return myTeam == Team.Attacker && CanAttackWallsFlag;
         }
 
         /// <summary>
