@@ -12,5 +12,10 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
     [Conditional("BF_PROTO_RAWDATA_SERIALIZATION")]
     public class ProtoDataReferenceAttribute : System.Attribute
     {
+        /// <summary>
+        /// Where the building reference attributes go: on reference fields and properties, and on
+        /// the proto class itself.
+        /// </summary>
+        protected const AttributeTargets ReferenceUsage = AttributeTargets.Class | AttributeTargets.Field | AttributeTargets.Property;
     }
 }
