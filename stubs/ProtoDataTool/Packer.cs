@@ -14,10 +14,10 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 namespace ProtoDataTool
 {
     /// <summary>
-    /// Source format, line by line ('#' starts a comment):
+    /// Source format, line by line ('#' opening a token starts a comment):
     ///   [category]                      the instances that follow belong to this data category
-    ///   = name [deleted] [ungrantable]  a new instance; its ProtoBase header (id, Deleted,
-    ///                                   Grantable) is written first
+    ///   = name [deleted] [ungrantable] [values]  a new instance; its ProtoBase header (id,
+    ///                                   Deleted, Grantable) is written first
     ///   [globals]                       the values that follow are the ProtoGlobals record
     ///   type:value ...                  values, in Load order:
     ///     b bool, i 7-bit int, i32 raw Int32, p positive int, n none-or-positive int, c count, byte, f float,
@@ -83,10 +83,23 @@ namespace ProtoDataTool
                         throw new FormatException("line " + lineNumber + ": instance outside a category");
                     }
                     var instance = new Instance { Name = tokens[1] };
-                    instance.Deleted = tokens.Contains("deleted");
-                    instance.Grantable = !tokens.Contains("ungrantable");
                     category.Instances.Add(instance);
                     target = instance.Tokens;
+                    for (int i = 2; i < tokens.Count; ++i)
+                    {
+                        if (tokens[i] == "deleted")
+                        {
+                            instance.Deleted = true;
+                        }
+                        else if (tokens[i] == "ungrantable")
+                        {
+                            instance.Grantable = false;
+                        }
+                        else
+                        {
+                            target.Add(tokens[i]);
+                        }
+                    }
                 }
                 else
                 {
@@ -134,8 +147,10 @@ namespace ProtoDataTool
                     quoted = true;
                     any = true;
                 }
-                else if (ch == '#')
+                else if (ch == '#' && !any)
                 {
+                    // A comment starts at a '#' that opens a token; inside one ("s:#FFFFFF") it
+                    // is text.
                     break;
                 }
                 else if (char.IsWhiteSpace(ch))

@@ -7,7 +7,6 @@ using EVVONEX.Core.Math;
 
 using System;
 using System.IO;
-using EVVONEX.Core.Async;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {

@@ -105,7 +105,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         {
             // Depends on the enum order: every value from Cells up to, but not including, Unknown
             // is cleared. A new type placed in that range needs a case here, or the assert fires.
-            for (var t = GridZoneAreaType.Cells; t < GridZoneAreaType.Unknown; ++t)
+            for (var t = GridZoneAreaType.Cells; t < GridZoneAreaType.cNumberOf; ++t)
             {
                 if (t == excludingType)
                     continue;

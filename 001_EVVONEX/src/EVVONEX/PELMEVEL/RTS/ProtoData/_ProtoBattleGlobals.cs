@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using EVVONEX.Core;
 using EVVONEX.Core.Math;
-using EVVONEX.Core.Network;
 using EVVONEX.Core.Time;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

@@ -12,7 +12,7 @@ using EVVONEX.Core.Localization;
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {
     [ProtoDataCategoryName("cards")]
-	public sealed class ProtoCard : ProtoBase
+	public sealed partial class ProtoCard : ProtoBase
     {
 		public const int cMaxCardLevel = 25;
 		public const int cMaxEffects = 1;
