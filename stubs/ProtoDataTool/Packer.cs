@@ -1,13 +1,13 @@
 // Stands in for the maker's data tool: turns the readable proto source into the packed data file
-// (layout documented on ProtoDatabase). Each proto's values are listed in the source in the order
-// its Load reads them, each with its wire type.
+// (layout documented on ProtoDatabase), through the core types' own Save and the wire forms in
+// Wire.cs. Each proto's values are listed in the source in the order its Load reads them, each
+// with its wire type.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
 using EVVONEX.Core.Collections;
-using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 
@@ -180,13 +180,13 @@ namespace ProtoDataTool
             var context = new Context(categories);
             var output = new MemoryStream();
             var writer = new BinaryWriter(output, Encoding.UTF8);
-            writer.WriteVersion(ProtoDatabase.cDataVersion);
+            Wire.Version(writer, Wire.cDataVersion);
 
-            writer.Write7BitEncodedInt32(categories.Count);
+            Wire.Int(writer, categories.Count);
             foreach (var category in categories)
             {
                 writer.Write(category.Name);
-                writer.Write7BitEncodedInt32(category.Instances.Count);
+                Wire.Int(writer, category.Instances.Count);
                 foreach (var instance in category.Instances)
                 {
                     writer.Write(instance.Name);
@@ -210,10 +210,10 @@ namespace ProtoDataTool
 
             WriteBody(writer, body => context.WriteValues(body, globals, "globals"));
 
-            writer.Write7BitEncodedInt32(context.Strings.Count);
+            Wire.Int(writer, context.Strings.Count);
             foreach (var pair in context.Strings)
             {
-                writer.Write7BitEncodedInt32(pair.Key);
+                Wire.Int(writer, pair.Key);
                 writer.Write(pair.Value);
             }
 
@@ -230,7 +230,7 @@ namespace ProtoDataTool
             var body = new BinaryWriter(stream, Encoding.UTF8);
             write(body);
             body.Flush();
-            writer.Write7BitEncodedInt32((int)stream.Length);
+            Wire.Int(writer, (int)stream.Length);
             writer.Write(stream.ToArray());
         }
 
@@ -272,13 +272,22 @@ namespace ProtoDataTool
                     throw new FormatException("Unknown proto " + path);
                 }
                 writer.Write(true);
-                writer.Write7BitEncodedInt32(id.Key);
-                writer.Write7BitEncodedInt32(id.Value);
+                Wire.Int(writer, id.Key);
+                Wire.Int(writer, id.Value);
             }
 
             static int Int(string value)
             {
                 return int.Parse(value, CultureInfo.InvariantCulture);
+            }
+
+            static int Positive(int value)
+            {
+                if (value < 0)
+                {
+                    throw new FormatException("Not a positive value: " + value);
+                }
+                return value;
             }
 
             static int[] Ints(string value)
@@ -344,28 +353,28 @@ namespace ProtoDataTool
                 switch (type)
                 {
                     case "b": writer.Write(bool.Parse(value)); break;
-                    case "i": writer.Write7BitEncodedInt32(Int(value)); break;
+                    case "i": Wire.Int(writer, Int(value)); break;
                     case "i32": writer.Write(Int(value)); break;
-                    case "p": writer.WritePositiveInt32(Int(value)); break;
-                    case "n": writer.WriteNoneOrPositiveInt32(Int(value)); break;
-                    case "c": writer.WriteCount(Int(value)); break;
+                    case "p": Wire.Int(writer, Positive(Int(value))); break;
+                    case "n": Wire.NoneOrPositive(writer, Int(value)); break;
+                    case "c": Wire.Int(writer, Positive(Int(value))); break;
                     case "byte": writer.Write(byte.Parse(value, CultureInfo.InvariantCulture)); break;
                     case "f": writer.Write(float.Parse(value, CultureInfo.InvariantCulture)); break;
                     case "s": writer.Write(value); break;
-                    case "so": writer.WriteStringOrEmpty(value == "-" ? string.Empty : value); break;
-                    case "id": writer.WriteId(value == "-" ? null : value); break;
-                    case "fpn": writer.Write<FixedPointNumber>(Fpn(value)); break;
-                    case "ts": writer.Write(TimeSpan.FromSeconds(double.Parse(value, CultureInfo.InvariantCulture))); break;
+                    case "so": Wire.StringOrEmpty(writer, value == "-" ? string.Empty : value); break;
+                    case "id": Wire.Id(writer, value == "-" ? null : value); break;
+                    case "fpn": Fpn(value).Save(writer); break;
+                    case "ts": Wire.TimeSpan(writer, TimeSpan.FromSeconds(double.Parse(value, CultureInfo.InvariantCulture))); break;
                     case "v":
                     {
                         var xy = Ints(value);
-                        writer.Write<Vec2i16>(new Vec2i16(xy[0], xy[1]));
+                        new Vec2i16(xy[0], xy[1]).Save(writer);
                         break;
                     }
                     case "f3":
                     {
                         var parts = value.Split(',');
-                        writer.Write<FVector3>(new FVector3(Fpn(parts[0]), Fpn(parts[1]), Fpn(parts[2])));
+                        new FVector3(Fpn(parts[0]), Fpn(parts[1]), Fpn(parts[2])).Save(writer);
                         break;
                     }
                     case "bv32":
@@ -375,7 +384,7 @@ namespace ProtoDataTool
                         {
                             bits[bit] = true;
                         }
-                        writer.Write<BitVector32>(bits);
+                        bits.Save(writer);
                         break;
                     }
                     case "bv64":
@@ -385,23 +394,23 @@ namespace ProtoDataTool
                         {
                             bits[bit] = true;
                         }
-                        writer.Write<BitVector64>(bits);
+                        bits.Save(writer);
                         break;
                     }
-                    case "res": writer.Write((RTSResource)Enum.Parse(typeof(RTSResource), value)); break;
+                    case "res": writer.Write((byte)(RTSResource)Enum.Parse(typeof(RTSResource), value)); break;
                     case "ref": WriteId(writer, value); break;
                     case "loc":
                     {
                         int hash = 0;
                         if (value != "-")
                         {
-                            hash = LocalizedString.ComputeHash(value);
+                            hash = Wire.StringId(value);
                             Strings[hash] = value;
                         }
-                        writer.Write7BitEncodedInt32(hash);
+                        Wire.Int(writer, hash);
                         break;
                     }
-                    case "ver": writer.WriteVersion(Int(value)); break;
+                    case "ver": Wire.Version(writer, Int(value)); break;
                     case "rcr":
                     {
                         // RuntimeCardReference's own Save layout: version, card, associated proto,
@@ -410,7 +419,7 @@ namespace ProtoDataTool
                         writer.Write((ushort)5);
                         WriteId(writer, parts[0]);
                         WriteId(writer, parts[1]);
-                        writer.WritePositiveInt32(Int(parts[2]));
+                        Wire.Int(writer, Positive(Int(parts[2])));
                         break;
                     }
                     default:
