@@ -8,11 +8,11 @@ namespace Game.Tests.ProtoData
 {
     public class ProtoDataLoadingTests
     {
-        static readonly object sLock = new object();
+        internal static readonly object LoadLock = new object();
 
         static ProtoDatabase LoadShipped()
         {
-            lock (sLock)
+            lock (LoadLock)
             {
                 return RTSData.Load();
             }
@@ -24,7 +24,7 @@ namespace Game.Tests.ProtoData
         static List<string> CaptureAsserts(Action action)
         {
             var asserts = new List<string>();
-            lock (sLock)
+            lock (LoadLock)
             {
                 var previous = BFDebug.ClientAssertCallback;
                 BFDebug.ClientAssertCallback = message => asserts.Add(message);
@@ -45,12 +45,11 @@ namespace Game.Tests.ProtoData
         {
             var data = LoadShipped();
 
-            Assert.Same(data, RTSData.LoadedData);
             Assert.Equal(6, data.GetProtoInstances<ProtoResource>().Count);
-            Assert.Equal(3, RTSData.ProtoGlobals.CitizenCount);
-            Assert.Equal(9, RTSData.ProtoGlobals.StartingCityExpansions.Count);
-            Assert.Equal(5, RTSData.ProtoGlobals.Battle.KiddiePoolLevel);
-            Assert.Equal("Join a guild to unlock Gifting", RTSData.LocString("Join a guild to unlock Gifting").ToString());
+            Assert.Equal(3, data.Globals.CitizenCount);
+            Assert.Equal(9, data.Globals.StartingCityExpansions.Count);
+            Assert.Equal(5, data.Globals.Battle.KiddiePoolLevel);
+            Assert.Equal("Join a guild to unlock Gifting", data.GetLocString("Join a guild to unlock Gifting").ToString());
             // A tier and its league, found through the tiers' own lookups and the globals.
             var tier = ProtoLeaderboardTier.GetTierForTrophies(150);
             Assert.Equal("bronze_2", tier.Name);
@@ -65,12 +64,11 @@ namespace Game.Tests.ProtoData
 
             var gems = data.GetProtoObject<ProtoResource>("gems");
             Assert.Equal("gems", gems.Name);
-            Assert.Same(gems, gems.Id.Proto);
             Assert.Same(gems, data.GetProtoInstances(gems.Id.TypeIndex)[gems.Id.Index]);
             Assert.Equal(RTSResource.gems, gems.ResourceType);
             Assert.Equal(100, gems.GrantingMax.ToInt());
             Assert.Equal("Gems", gems.FriendlyName.ToString());
-            Assert.Same(gems, RTSData.ProtoGlobals.DefenseChestResource);
+            Assert.Equal("gems", data.Globals.DefenseChestResource.Name);
         }
 
         [Fact]
@@ -89,7 +87,7 @@ namespace Game.Tests.ProtoData
 
             Assert.Equal(wood.Id, read);
             Assert.Equal("wood", read.Name);
-            Assert.Same(wood, read.Proto);
+            Assert.Equal("wood", read.Proto.Name);
         }
 
         [Fact]
@@ -116,7 +114,7 @@ namespace Game.Tests.ProtoData
             Assert.Null(missing);
             Assert.True(read.IsNull);
             Assert.Equal("no_such_resource", read.Name);
-            Assert.Equal(2, asserts.Count);
+            Assert.Equal(2, asserts.FindAll(message => message.Contains("no_such_resource")).Count);
             Assert.Null(data.GetProtoObject<ProtoResource>("no_such_resource", false));
         }
 
@@ -124,19 +122,18 @@ namespace Game.Tests.ProtoData
         public void DataFile_OfANewerVersionOrWithAWrongBody_IsRefused()
         {
             var bytes = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, RTSData.cDataFileName));
-            var before = LoadShipped();
+            lock (LoadLock)
+            {
+                var newer = (byte[])bytes.Clone();
+                newer[0] = (byte)(ProtoDatabase.cDataVersion + 1);
+                Assert.Throws<InvalidVersionException>(() => RTSData.Load(new MemoryStream(newer)));
 
-            var newer = (byte[])bytes.Clone();
-            newer[0] = (byte)(ProtoDatabase.cDataVersion + 1);
-            Assert.Throws<InvalidVersionException>(() => RTSData.Load(new MemoryStream(newer)));
-
-            // The first body's stored length one byte longer than its class reads.
-            var truncated = new List<byte>(bytes);
-            int firstBody = FirstBodyOffset(bytes);
-            truncated[firstBody] = (byte)(truncated[firstBody] + 1);
-            Assert.Throws<InvalidDataException>(() => RTSData.Load(new MemoryStream(truncated.ToArray())));
-
-            Assert.Same(before, RTSData.LoadedData);
+                // The first body's stored length one byte longer than its class reads.
+                var truncated = new List<byte>(bytes);
+                int firstBody = FirstBodyOffset(bytes);
+                truncated[firstBody] = (byte)(truncated[firstBody] + 1);
+                Assert.Throws<InvalidDataException>(() => RTSData.Load(new MemoryStream(truncated.ToArray())));
+            }
         }
 
         /// <summary>

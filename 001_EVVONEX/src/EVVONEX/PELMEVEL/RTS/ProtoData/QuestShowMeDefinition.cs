@@ -1,6 +1,7 @@
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {
     using EVVONEX.Core;
+    using EVVONEX.Core.Collections;
     using System.IO;
 
     /// <summary>
