@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using EVVONEX.Core.Collections;
 using EVVONEX.Core.Math;
+using UnityAliases;
 using UnityEngine;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData

@@ -210,7 +210,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         /// <summary>
         /// The proto of type T with this name, or null (asserting unless told not to).
         /// </summary>
-        public T GetProtoObject<T>(string name, bool assertIfMissing = true) where T : ProtoBase
+        public T GetProtoObject<T>(string name, bool doWarnMissing = true) where T : ProtoBase
         {
             int typeIndex = GetTypeIndex(typeof(T));
             int index;
@@ -219,7 +219,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
                 return (T)mInstances[typeIndex][index];
             }
 
-            if (assertIfMissing)
+            if (doWarnMissing)
             {
                 BFDebug.Assert("Proto {0} '{1}' not found", typeof(T).Name, name);
             }

@@ -1,6 +1,6 @@
 using System;
 
-namespace EVVONEX.PELMEVEL.RTS.ProtoData
+namespace UnityAliases
 {
     /// <summary>
     /// Marks a proto member the data tool leaves out of the data file: it is filled at run time.
