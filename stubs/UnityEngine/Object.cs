@@ -116,6 +116,7 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Keeps the object across scene loads; there is one scene here, so it stays anyway.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
         }
@@ -313,7 +314,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly)
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))
                     {
                         continue;
                     }
