@@ -18,7 +18,7 @@ namespace ProtoDataTool
     ///   [category]                      the instances that follow belong to this data category
     ///   = name [deleted] [ungrantable] [values]  a new instance; its ProtoBase header (id,
     ///                                   Deleted, Grantable) is written first
-    ///   [globals]                       the values that follow are the ProtoGlobals record
+    ///   [globals]                       the values that follow are the ProtoGameGlobals record
     ///   type:value ...                  values, in Load order:
     ///     b bool, i 7-bit int, i32 raw Int32, p positive int, n none-or-positive int, c count, byte, f float,
     ///     s string, so string-or-empty ("-" for empty), id nullable id string ("-" for null), fpn fixed point,

@@ -16,7 +16,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
     ///   count   categories; per category: string name, count, then that many instance names
     ///   bodies  per category in header order, per instance: byte length, then the body in the
     ///           order the class's Load reads it (ProtoBase first: its own id, Deleted, Grantable)
-    ///   globals byte length, then ProtoGlobals in the order its Load reads it
+    ///   globals byte length, then ProtoGameGlobals in the order its Load reads it
     ///   strings count, then (id, text) pairs for LocalizedString.Table
     /// A database id is (category slot in the header, instance position in that category). A
     /// permanent id is (Int32 type name hash, name), so it survives a rebuilt data file.
@@ -42,7 +42,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         readonly Dictionary<Type, int> mTypeIndexByType = new Dictionary<Type, int>();
         readonly Dictionary<int, int> mTypeIndexByNameHash = new Dictionary<int, int>();
 
-        public ProtoGlobals Globals { get; private set; }
+        public ProtoGameGlobals Globals { get; private set; }
 
         /// <summary>
         /// Builds the directory from the header's categories (name, instance names) and creates
@@ -156,9 +156,9 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
 
                     int globalsLength = reader.Read7BitEncodedInt32();
                     long globalsEnd = memory.Position + globalsLength;
-                    var globals = new ProtoGlobals();
+                    var globals = new ProtoGameGlobals();
                     globals.Load(reader);
-                    CheckBodyEnd(memory, globalsEnd, "globals", "ProtoGlobals");
+                    CheckBodyEnd(memory, globalsEnd, "globals", "ProtoGameGlobals");
                     data.Globals = globals;
 
                     int stringCount = reader.Read7BitEncodedInt32();

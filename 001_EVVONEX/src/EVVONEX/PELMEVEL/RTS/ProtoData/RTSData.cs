@@ -37,7 +37,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         /// <summary>
         /// Globals of the loaded database, null before it loads.
         /// </summary>
-        public static ProtoGlobals ProtoGlobals
+        public static ProtoGameGlobals ProtoGlobals
         {
             get { return LoadedData != null ? LoadedData.Globals : null; }
         }

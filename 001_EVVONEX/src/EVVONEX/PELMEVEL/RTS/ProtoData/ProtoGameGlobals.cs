@@ -7,10 +7,12 @@ using EVVONEX.Core.Math;
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {
     /// <summary>
-    /// The game-wide settings of the data file (RTSData.ProtoGlobals), with the battle, path
-    /// finding, networking and mail groups. Load reads the fields in declaration order.
+    /// The game-wide settings of the data file, read as RTSData.ProtoGlobals, with the battle,
+    /// path finding, networking and mail groups. Load reads the fields in declaration order. The
+    /// class name differs from the property's so that ProtoGlobals.X under "using static RTSData"
+    /// names the property.
     /// </summary>
-    public sealed partial class ProtoGlobals
+    public sealed partial class ProtoGameGlobals
     {
         public ProtoBattleGlobals Battle = new ProtoBattleGlobals();
         public ProtoPathFindingGlobals PathFinding = new ProtoPathFindingGlobals();

@@ -3,7 +3,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
     /// <summary>
     /// The random tables the globals name.
     /// </summary>
-    public sealed partial class ProtoGlobals
+    public sealed partial class ProtoGameGlobals
     {
         /// <summary>
         /// The table a defense chest is rolled from.
