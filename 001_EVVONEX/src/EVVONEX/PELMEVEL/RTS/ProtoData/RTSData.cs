@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using EVVONEX.Core.Localization;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
@@ -32,7 +31,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         /// <summary>
         /// The database in use; null until Load succeeds.
         /// </summary>
-        public static ProtoDatabase LoadedData { get; set; }
+        public static ProtoDatabase LoadedData { get; internal set; }
 
         /// <summary>
         /// Globals of the loaded database, null before it loads.
@@ -146,12 +145,20 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         }
 
         /// <summary>
-        /// LocString(key) with its {n} placeholders filled from args.
+        /// LocString(key) with its {n} placeholders filled from args; a text whose placeholders
+        /// the args do not fit comes back unformatted, marked invalid.
         /// </summary>
         public static LocalizedString LocStringFormat(string key, params object[] args)
         {
             string format = LocString(key).ToString();
-            return string.Format(LocalizedString.LocaleCultureInfo, format, args);
+            try
+            {
+                return string.Format(LocalizedString.LocaleCultureInfo, format, args);
+            }
+            catch (FormatException)
+            {
+                return LocalizedString.Invalid(format);
+            }
         }
     }
 }
