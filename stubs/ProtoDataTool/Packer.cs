@@ -20,13 +20,13 @@ namespace ProtoDataTool
     ///                                   Deleted, Grantable) is written first
     ///   [globals]                       the values that follow are the ProtoGameGlobals record
     ///   type:value ...                  values, in Load order:
-    ///     b bool, i 7-bit int, i32 raw Int32, p positive int, n none-or-positive int, c count, byte, f float,
-    ///     s string, so string-or-empty ("-" for empty), id nullable id string ("-" for null), fpn fixed point,
-    ///     ts TimeSpan in seconds, v Vec2i16 "x,y", f3 FVector3 "x,y,z", bv32/bv64 set bit
-    ///     indices "1,4" ("-" for none), res RTSResource name, ref ProtoId "category/name" ("-"
-    ///     for null), loc localized text ("-" for none), ver version number,
-    ///     rcr RuntimeCardReference "cards/card,category/associated,stars"; rep:N writes the next
-    ///     value N times.
+    ///     b bool, i 7-bit int, i32 raw Int32, p positive int, n none-or-positive int, c count,
+    ///     byte, f float, s string, so string-or-empty, id nullable id string (for s, so and id
+    ///     "-" is empty or null), fpn fixed point, ts TimeSpan in seconds, v Vec2i16 "x,y", f3
+    ///     FVector3 "x,y,z", bv32/bv64 set bit indices "1,4" ("-" for none), res RTSResource name,
+    ///     ref ProtoId "category/name" ("-" for null), loc localized text ("-" for none), ver
+    ///     version number, rcr RuntimeCardReference "cards/card,category/associated,stars";
+    ///     rep:N writes the next value N times.
     /// Values holding spaces are quoted: s:"Town Hall".
     /// </summary>
     public static class Packer
@@ -360,7 +360,7 @@ namespace ProtoDataTool
                     case "c": Wire.Int(writer, Positive(Int(value))); break;
                     case "byte": writer.Write(byte.Parse(value, CultureInfo.InvariantCulture)); break;
                     case "f": writer.Write(float.Parse(value, CultureInfo.InvariantCulture)); break;
-                    case "s": writer.Write(value); break;
+                    case "s": writer.Write(value == "-" ? string.Empty : value); break;
                     case "so": Wire.StringOrEmpty(writer, value == "-" ? string.Empty : value); break;
                     case "id": Wire.Id(writer, value == "-" ? null : value); break;
                     case "fpn": Fpn(value).Save(writer); break;

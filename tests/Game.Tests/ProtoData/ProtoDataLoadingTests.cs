@@ -45,7 +45,7 @@ namespace Game.Tests.ProtoData
         {
             var data = LoadShipped();
 
-            Assert.Equal(6, data.GetProtoInstances<ProtoResource>().Count);
+            Assert.Equal((int)RTSResource.cMaxResources, data.GetProtoInstances<ProtoResource>().Count);
             Assert.Equal(3, data.Globals.CitizenCount);
             Assert.Equal(9, data.Globals.StartingCityExpansions.Count);
             Assert.Equal(5, data.Globals.Battle.KiddiePoolLevel);
