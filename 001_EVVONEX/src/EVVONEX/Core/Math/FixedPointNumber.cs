@@ -11,8 +11,7 @@ namespace EVVONEX.Core.Math
     /// </summary>
     public struct FixedPointNumber : IStreamSerializable, IComparable<FixedPointNumber>, IEquatable<FixedPointNumber>
     {
-        /// <summary>Number of fractional bits.</summary>
-        public const int cFractionalBits = 16;
+        const int cFractionalBits = 16;
         const long cOneRaw = 1L << cFractionalBits;
         const long cFractionMask = cOneRaw - 1;
         const long cTicksPerSecond = TimeSpan.TicksPerSecond;
@@ -103,9 +102,11 @@ namespace EVVONEX.Core.Math
         /// <summary>The whole part, truncated toward zero and held to the int range.</summary>
         public int ToInt()
         {
-            long whole = mRawValue / cOneRaw;
-            return (int)System.Math.Clamp(whole, int.MinValue, int.MaxValue);
+            return (int)System.Math.Clamp(AsWholeValue, int.MinValue, int.MaxValue);
         }
+
+        /// <summary>The whole part, truncated toward zero.</summary>
+        public long AsWholeValue { get { return mRawValue / cOneRaw; } }
 
         public float ToFloat()
         {
@@ -124,7 +125,7 @@ namespace EVVONEX.Core.Math
         }
 
         /// <summary>The seconds of a TimeSpan, truncated to the raw step.</summary>
-        public static FixedPointNumber FromTimeSpan(TimeSpan span)
+        internal static FixedPointNumber FromTimeSpan(TimeSpan span)
         {
             Int128 raw = ((Int128)span.Ticks << cFractionalBits) / cTicksPerSecond;
             return new FixedPointNumber(Saturate(raw));
