@@ -1,3 +1,4 @@
+using EVVONEX.Core.Collections;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using Xunit;
@@ -25,7 +26,7 @@ namespace Game.Tests.ProtoData
 
             Assert.Equal("homeworld", home.Name);
             Assert.Equal(new Vec2i16(40, 40), home.MapSize);
-            Assert.Equal(2, home.GridZoneIds.Count);
+            Assert.Equal(3, home.GridZoneIds.Count);
             var townHall = home.PlacedBuildings[0];
             Assert.Equal("town_hall_1", townHall.RuntimeCardReference.ProtoBuilding.Name);
             Assert.Equal("town_hall", townHall.RuntimeCardReference.CardProto.Name);
@@ -35,6 +36,25 @@ namespace Game.Tests.ProtoData
             Assert.Equal("greek_isles", camp.GetCampaign().Name);
             Assert.Equal(3, camp.StarConditions.Count);
             Assert.Equal(ProtoMap.StarConditionType.Quick, camp.StarConditions[1].Type);
+        }
+
+        [Fact]
+        public void BuildingPlacement_OnTheHomeMap_LeavesOutTheUnbuildableShore()
+        {
+            var data = Load();
+            var home = ProtoMap.HomeworldMap;
+            var mine = data.GetProtoObject<ProtoBuilding>("gold_mine_1");
+
+            BitSet cells = null;
+            home.SetupBuildingPlacementCells(mine, ref cells);
+            home.ConstrainBuildingPlacementCellsToBuildableZones(mine, cells);
+
+            // The shore is the bottom two rows: 80 of the 1600 cells.
+            Assert.Equal(1600 - 80, cells.Cardinality);
+            Assert.True(home.TestCellsFullyIntersect(new Vec2i16(18, 18), mine.Footprint, cells));
+            Assert.False(home.TestCellsIntersection(new Vec2i16(10, 38), new Vec2i16(3, 2), cells));
+            Assert.False(home.TestCellsFullyIntersect(new Vec2i16(10, 36), mine.Footprint, cells));
+            Assert.False(home.TestCellsFullyIntersect(new Vec2i16(38, 10), mine.Footprint, cells));
         }
 
         [Fact]
