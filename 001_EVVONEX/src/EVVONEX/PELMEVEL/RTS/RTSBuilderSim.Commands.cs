@@ -1,0 +1,118 @@
+using System;
+
+namespace EVVONEX.PELMEVEL.RTS
+{
+    public sealed partial class RTSBuilderSim
+    {
+        #region Command loop
+
+        /// <summary>
+        /// The town runs on the real clock: commands are ordered by RealTime.
+        /// </summary>
+        public override bool UsesGameTime
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// The battle generated for the player to fight next, or null.
+        /// </summary>
+        public GeneratedBattle GeneratedBattle
+        {
+            get { return mGeneratedBattle; }
+        }
+
+        /// <summary>
+        /// Runs one command at its time (Now when it has none or an earlier one): the town is first
+        /// brought to that time, so every task due before it finishes first. A player command
+        /// whose requirements or costs fail is refused. Returns whether the command ran.
+        /// </summary>
+        public bool ProcessCommand(RTSSimCommand command)
+        {
+            if (command == null)
+            {
+                BFDebug.Assert("command != null");
+                return false;
+            }
+
+            if (command.RealTime > Now)
+            {
+                Update(command.RealTime);
+            }
+            else
+            {
+                command.RealTime = Now;
+            }
+
+            UserCommand userCommand = command as UserCommand;
+            if (userCommand != null && !userCommand.CanExecute(this))
+            {
+                return false;
+            }
+
+            command.OnProcess(this);
+            return true;
+        }
+
+        /// <summary>
+        /// Moves the town's clock to now, running on the way, in time order and each at its own
+        /// time, every queued command that falls due. Events raised meanwhile reach the UX after
+        /// the catching up. The clock never goes back.
+        /// </summary>
+        public void Update(DateTime now)
+        {
+            if (now < Now)
+            {
+                return;
+            }
+
+            bool wasQueueing = QueueSimEvents;
+            QueueSimEvents = true;
+
+            RTSSimCommand command;
+            while ((command = DequeueDueCommand(c => c.RealTime <= now)) != null)
+            {
+                if (command.RealTime > Now)
+                {
+                    Now = command.RealTime;
+                }
+
+                command.OnProcess(this);
+            }
+
+            Now = now;
+
+            if (!wasQueueing)
+            {
+                FlushQueuedSimEvents();
+            }
+        }
+
+        /// <summary>
+        /// Finishes a queued command now instead of at its time (a task sped up with gems).
+        /// </summary>
+        public void UpdateCommandToCurrentRealTime(RTSSimCommand command)
+        {
+            if (command == null || !Commands.Remove(command))
+            {
+                return;
+            }
+
+            command.RealTime = Now;
+            command.OnProcess(this);
+        }
+
+        /// <summary>
+        /// Moves a queued task to another building, as when two buildings swap places.
+        /// </summary>
+        public void SetCommandId(RTSBuildingTaskCommand task, int buildingId)
+        {
+            if (task != null)
+            {
+                task.BuildingId = buildingId;
+            }
+        }
+
+        #endregion
+    }
+}
