@@ -57,7 +57,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 cost += builderSim.GetPremiumCostForTime(timeNotSwitched, RTSBuilderSim.CostForTime.GodSwitch);
             }
 
-            return new BuilderResourceCost[] { new BuilderResourceCost(RTSResource.Gem, cost) };
+            return new BuilderResourceCost[] { new BuilderResourceCost(RTSResource.gems, cost) };
         }
 
         /// <summary>

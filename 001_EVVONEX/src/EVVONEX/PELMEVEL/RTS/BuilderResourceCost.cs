@@ -26,7 +26,7 @@ namespace EVVONEX.PELMEVEL.RTS
         {
         }
 
-        public BuilderResourceCost(ProtoData.RTSResource resource, FixedPointNumber amount, Dictionary<string, object> instigator)
+        public BuilderResourceCost(ProtoData.RTSResource resource, FixedPointNumber amount, Dictionary<string, object> instigator = null)
         {
             BFDebug.Assert(amount >= FixedPointNumber.Zero, "amount < FixedPointNumber.Zero");
 

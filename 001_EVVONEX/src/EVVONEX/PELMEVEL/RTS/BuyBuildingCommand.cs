@@ -119,12 +119,12 @@ namespace EVVONEX.PELMEVEL.RTS {
 				var newInstance = new RTSCardInstanceData(BuildingCard.Id);
 				newInstance.SetStar(1, builderSim);
 				builderSim.CardManager.AddCardInstance(newInstance);
-				builderSim.PlaceBuildingCard(newInstance.CardId, true, Location.ToFVector2(), free: ignoreRequierments);
+				builderSim.PlaceBuildingCard(newInstance.CardId, true, Location.ToFVector2(), shouldConstruct: ignoreRequierments);
 				instance = newInstance as RTSCardInstanceData;
 			}
 			else {
 				//only consume one instance even if there are multiple instances of this card in the sim
-				builderSim.PlaceBuildingCard(instance.CardId, true, Location.ToFVector2(), free: ignoreRequierments);
+				builderSim.PlaceBuildingCard(instance.CardId, true, Location.ToFVector2(), shouldConstruct: ignoreRequierments);
 			}
 		}
 

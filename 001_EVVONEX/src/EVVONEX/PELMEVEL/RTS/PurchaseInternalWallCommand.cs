@@ -84,8 +84,8 @@ namespace EVVONEX.PELMEVEL.RTS
                 mCosts = new BuilderResourceCost[2];
                 // The cap check must keep t within the InteriorWallGoldCost and
                 // InteriorWallWoodCost tables. A count past their length throws here.
-                mCosts[0] = new BuilderResourceCost(RTSResource.Gold, RTSData.ProtoGlobals.InteriorWallGoldCost[t], data);
-                mCosts[1] = new BuilderResourceCost(RTSResource.Wood, RTSData.ProtoGlobals.InteriorWallWoodCost[t], data);
+                mCosts[0] = new BuilderResourceCost(RTSResource.gold, RTSData.ProtoGlobals.InteriorWallGoldCost[t], data);
+                mCosts[1] = new BuilderResourceCost(RTSResource.wood, RTSData.ProtoGlobals.InteriorWallWoodCost[t], data);
             }
             return mCosts;
         }

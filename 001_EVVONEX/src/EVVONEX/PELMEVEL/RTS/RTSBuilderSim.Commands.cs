@@ -15,6 +15,12 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
+        /// Server-side listeners of the actions the town raises: (name, data, independent of the
+        /// simulation).
+        /// </summary>
+        public event Action<string, object, bool> ServerActions;
+
+        /// <summary>
         /// The battle generated for the player to fight next, or null.
         /// </summary>
         public GeneratedBattle GeneratedBattle

@@ -28,6 +28,37 @@ namespace EVVONEX.PELMEVEL.RTS
             get { return mPlayerXp; }
         }
 
+        /// <summary>
+        /// Followers counted at session start.
+        /// </summary>
+        public long SessionNumFollowers
+        {
+            get { return mSessionNumFollowers; }
+            private set { mSessionNumFollowers = value; }
+        }
+
+        /// <summary>
+        /// Mutual friends counted at session start.
+        /// </summary>
+        public long SessionNumFriends
+        {
+            get { return mSessionNumFriends; }
+            private set { mSessionNumFriends = value; }
+        }
+
+        /// <summary>
+        /// Sends the player's public profile (name, rank, headquarters level, shared card) to the
+        /// server; immediate asks for it to be published without waiting for the next batch.
+        /// </summary>
+        public void PublishSocialState(bool immediate)
+        {
+            Dictionary<string, object> state = new Dictionary<string, object>();
+            PopulateBasicStatDetails(state);
+            state["shared_card"] = SharedCard.IsNotNull ? SharedCard.Name : string.Empty;
+            state["immediate"] = immediate;
+            RaiseDependentAction("publish_social_state", state);
+        }
+
         public int GetPlayerLevel()
         {
             ProtoPlayerRank rank = PlayerRank;

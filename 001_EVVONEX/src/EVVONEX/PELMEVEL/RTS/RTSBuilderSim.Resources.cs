@@ -126,6 +126,26 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
+        /// Fills gold and wood to a share of their caps drawn from the autotown level's range
+        /// (percent of cap, both ends included).
+        /// </summary>
+        public void DebugInitializeResourcesToLevel(int level)
+        {
+            ProtoAutoTown autotown = ProtoAutoTown.GetLevel(level);
+            if (autotown == null)
+            {
+                return;
+            }
+
+            RTSResource[] resources = { RTSResource.gold, RTSResource.wood };
+            for (int i = 0; i < resources.Length; i++)
+            {
+                int percent = Rand.Range(autotown.MinAutotownResourcePercent, autotown.MaxAutotownResourcePercent + 1);
+                DirectlySetResource(resources[i], GetResourceCap(resources[i]) * percent / 100);
+            }
+        }
+
+        /// <summary>
         /// True when adding these amounts of gold and wood would pass either cap.
         /// </summary>
         public bool WillResourcePutMeOverCap(FixedPointNumber gold, FixedPointNumber wood)

@@ -82,7 +82,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 building.AssociatedCard = instance.CardId;
                 instance.AssociatedInstanceIds.Add(building.InstanceID);
 
-                if (mAssociatedTemple == -1 && building.ProtoBuilding.Family.Contains("temple"))
+                if (mAssociatedTemple == -1 && IsTempleBuilding(building))
                 {
                     mAssociatedTemple = building.InstanceID;
                     templeProto = building.ProtoBuilding;

@@ -75,8 +75,9 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// The god whose name the temple building's name holds (the last such god, as
-        /// UpdateGodPowersFromTemple picks it), or null without a temple.
+        /// The god whose temple card stands on the temple building; failing that, the god whose
+        /// name the temple building's name holds (the last such, as UpdateGodPowersFromTemple
+        /// picks it). Null without a temple.
         /// </summary>
         public ProtoGod GetCurrentGod()
         {
@@ -86,17 +87,23 @@ namespace EVVONEX.PELMEVEL.RTS
                 return null;
             }
 
-            ProtoGod current = null;
+            ProtoCard templeCard = temple.RuntimeCardReference.CardProto;
+            ProtoGod byName = null;
             foreach (ProtoBase proto in RTSData.LoadedData.GetProtoInstances<ProtoGod>())
             {
                 ProtoGod god = (ProtoGod)proto;
+                if (templeCard != null && god.TempleCardId == templeCard.Id)
+                {
+                    return god;
+                }
+
                 if (temple.ProtoBuilding.Name.Contains(god.Name))
                 {
-                    current = god;
+                    byName = god;
                 }
             }
 
-            return current;
+            return byName;
         }
 
         public string GetCurrentGodName()
@@ -293,10 +300,10 @@ namespace EVVONEX.PELMEVEL.RTS
                 foundation.CreateNewProductionTask(foundation.ProductionCapacity);
             }
 
-            if (mAssociatedTemple == -1 && buildingProto != null && buildingProto.Family.Contains("temple"))
+            if (mAssociatedTemple == -1 && IsTempleBuilding(foundation))
             {
                 mAssociatedTemple = foundation.InstanceID;
-                UpdateGodPowersFromTemple(buildingProto);
+                UpdateGodPowersFromTemple(foundation.ProtoBuilding);
             }
 
             ManaDirty = true;
@@ -307,6 +314,15 @@ namespace EVVONEX.PELMEVEL.RTS
             {
                 RTSWallBuilder.UpdateWalls(this);
             }
+        }
+
+        /// <summary>
+        /// A temple is tagged so (or of a temple family).
+        /// </summary>
+        private static bool IsTempleBuilding(RTSBuilderObject building)
+        {
+            return (building.ProtoUnit != null && building.ProtoUnit.Tags[ProtoUnitTag.Temple])
+                || (building.ProtoBuilding != null && building.ProtoBuilding.Family.Contains("temple"));
         }
 
         /// <summary>
@@ -378,6 +394,67 @@ namespace EVVONEX.PELMEVEL.RTS
             {
                 RTSWallBuilder.UpdateWalls(this);
             }
+        }
+
+        /// <summary>
+        /// When limits in new data allow fewer buildings than the town has, the newest placed
+        /// cards over a card's own limit or its category's limit are taken off their foundations;
+        /// BuildingsRemovedInStartSession counts them per card.
+        /// </summary>
+        public void JustInTimeBuildLimitMigration()
+        {
+            int templeLevel = GetTempleLevel();
+            Dictionary<ProtoId, int> placedPerLimit = new Dictionary<ProtoId, int>(ProtoId.Comparer);
+            List<RTSBuilderObject> placed = new List<RTSBuilderObject>();
+            for (int i = 0; i < Buildings.Count; i++)
+            {
+                if (Buildings[i].AssociatedCard.IsNotNull && Buildings[i].RuntimeCardReference.CardProto != null)
+                {
+                    placed.Add(Buildings[i]);
+                }
+            }
+
+            placed.Sort((a, b) => a.InstanceID.CompareTo(b.InstanceID));
+            for (int i = 0; i < placed.Count; i++)
+            {
+                RTSBuilderObject building = placed[i];
+                ProtoCard card = building.RuntimeCardReference.CardProto;
+                if (WithinLimit(card.IndividualBuildLimit, card.Id, templeLevel, placedPerLimit)
+                    && WithinLimit(card.LimitCategory, card.LimitCategory, templeLevel, placedPerLimit))
+                {
+                    Count(placedPerLimit, card.Id);
+                    Count(placedPerLimit, card.LimitCategory);
+                    continue;
+                }
+
+                RemoveCardFromFoundation(building.InstanceID);
+                Count(BuildingsRemovedInStartSession, card.Id);
+            }
+        }
+
+        private static bool WithinLimit(ProtoId limitId, ProtoId key, int templeLevel, Dictionary<ProtoId, int> placed)
+        {
+            ProtoBuildLimits limit = limitId.Proto as ProtoBuildLimits;
+            if (limit == null)
+            {
+                return true;
+            }
+
+            int count;
+            placed.TryGetValue(key, out count);
+            return count < limit.BuildingLimitForLevel(templeLevel);
+        }
+
+        private static void Count(Dictionary<ProtoId, int> counts, ProtoId key)
+        {
+            if (key.IsNull)
+            {
+                return;
+            }
+
+            int count;
+            counts.TryGetValue(key, out count);
+            counts[key] = count + 1;
         }
 
         /// <summary>
