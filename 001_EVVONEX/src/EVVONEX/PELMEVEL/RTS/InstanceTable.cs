@@ -77,7 +77,7 @@ namespace EVVONEX.PELMEVEL.RTS
         /// <summary>
         /// The object with the lowest id whose unit proto has the tag, or null.
         /// </summary>
-        public RTSSimObject GetFirstBuildingByTag(ProtoUnitTag tag)
+        public RTSSimObject GetFirstBuildingByTag(int tag)
         {
             RTSSimObject found = null;
             foreach (KeyValuePair<int, RTSSimObject> pair in mIDTable)

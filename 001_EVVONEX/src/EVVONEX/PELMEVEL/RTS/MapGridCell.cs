@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 
 namespace EVVONEX.PELMEVEL.RTS
@@ -6,7 +7,7 @@ namespace EVVONEX.PELMEVEL.RTS
     /// The objects standing on one grid cell, in the order they were added; index 0 is the one
     /// on the ground.
     /// </summary>
-    public sealed class MapGridCell
+    public sealed class MapGridCell : IEnumerable<RTSSimObject>
     {
         private readonly List<RTSSimObject> mObjects = new List<RTSSimObject>(1);
 
@@ -38,6 +39,16 @@ namespace EVVONEX.PELMEVEL.RTS
         public RTSSimObject this[int layer]
         {
             get { return layer < mObjects.Count ? mObjects[layer] : null; }
+        }
+
+        public IEnumerator<RTSSimObject> GetEnumerator()
+        {
+            return mObjects.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
 
         internal void Add(RTSSimObject obj)

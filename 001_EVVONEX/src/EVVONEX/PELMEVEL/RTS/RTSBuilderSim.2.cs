@@ -694,7 +694,7 @@ namespace EVVONEX.PELMEVEL.RTS
             ProtoPropertyBag switchTemple = RTSData.LoadedData.GetProtoObject<ProtoPropertyBag>("favor_temple_switch_cost");
             // The cooldown is measured from Now, using the "time" seconds in the
             // favor_temple_switch_cost bag.
-            NextAllowedTempleSwitch = Now + TimeSpan.FromSeconds(switchTemple.GetInt("time"));
+            NextAllowedTempleSwitch = Now + TimeSpan.FromSeconds(switchTemple.GetInt("time", 0));
 
             // grant god unlock loot if the player hasn't unlocked it yet
             if (!GodManager.GodUnlocked(god) && god.GrantOnUnlockTableId.IsNotNull)
@@ -765,7 +765,7 @@ namespace EVVONEX.PELMEVEL.RTS
             // The temple is looked up again because the steps above may have changed it.
             templeBuilding = InstanceTable.GetBuildingByInstanceID(AssociatedTemple);
             GodManager.SaveCurrentLoadout(god.Id,this);
-            QuestManager.OnEventFired(new EventDescription("templeChange", templeBuilding.ProtoBuilding.Name));
+            QuestManager.OnEventFired(new EventDescription("templeChange", templeBuilding.ProtoBuilding.Name, "", ""));
 
             RTSBuilderEvents.SimEventTempleChanged(this, templeBuilding.InstanceID, -1);
 

@@ -188,7 +188,7 @@ namespace EVVONEX.PELMEVEL.RTS
             return count;
         }
 
-        public int GetBuildingCountWithTag(ProtoUnitTag tag)
+        public int GetBuildingCountWithTag(int tag)
         {
             int count = 0;
             for (int i = 0; i < Buildings.Count; i++)

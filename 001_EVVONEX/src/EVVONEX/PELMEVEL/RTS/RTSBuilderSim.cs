@@ -347,7 +347,7 @@ namespace EVVONEX.PELMEVEL.RTS
 				{
 					int index = (num3 + j) % sortedPlaceableBuildings.Count;
 					RTSCardInstanceData rTSCardInstanceData = sortedPlaceableBuildings[index];
-					RTSSimCommand command = new PlaceCardOnFoundationCommand(rTSBuilderObject.InstanceID, rTSCardInstanceData.Proto.Id);
+					var command = new PlaceCardOnFoundationCommand(rTSBuilderObject.InstanceID, rTSCardInstanceData.Proto.Id);
 					List<string> list = new List<string>();
 					// The duplicate limit caps how many placed instances one card may have across
 					// the town.
@@ -499,7 +499,7 @@ namespace EVVONEX.PELMEVEL.RTS
 				RTSCardInstanceData rTSCardInstanceData = sortedPlaceableBuildings[index];
 				int index2 = this.Rand.Range(0, list2.Count);
 				RTSBuilderObject rTSBuilderObject2 = list2[index2];
-				RTSSimCommand command = new PlaceCardOnFoundationCommand(rTSBuilderObject2.InstanceID, rTSCardInstanceData.Proto.Id);
+				var command = new PlaceCardOnFoundationCommand(rTSBuilderObject2.InstanceID, rTSCardInstanceData.Proto.Id);
 				List<string> list3 = new List<string>();
 				if (command.CanExecute(this, list3) && rTSCardInstanceData.AssociatedInstanceIds.Count < autotownLevel.AutotownDuplicatePlacementLimit)
 				{
