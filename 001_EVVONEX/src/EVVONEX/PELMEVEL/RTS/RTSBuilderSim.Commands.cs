@@ -57,6 +57,7 @@ namespace EVVONEX.PELMEVEL.RTS
             }
 
             command.OnProcess(this);
+            RecordCommand(command);
             return true;
         }
 

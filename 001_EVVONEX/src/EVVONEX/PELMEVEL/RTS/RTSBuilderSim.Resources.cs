@@ -186,6 +186,26 @@ namespace EVVONEX.PELMEVEL.RTS
                 && FixedPointNumber.Create(tier.WoodCost) <= GetResourceCap(RTSResource.wood);
         }
 
+        /// <summary>
+        /// Each resource the temple card's next upgrade costs fits under its cap.
+        /// </summary>
+        public bool IsTempleUpgradeCostWithinResourceCaps(RTSCardInstanceData temple)
+        {
+            IProtoAssociatedWithCard proto = temple != null ? temple.GetAssociatedProto() as IProtoAssociatedWithCard : null;
+            if (proto == null)
+            {
+                return false;
+            }
+
+            return IsCostWithinCap(proto.UpgradeResource1, proto.UpgradeResource1Cost)
+                && IsCostWithinCap(proto.UpgradeResource2, proto.UpgradeResource2Cost);
+        }
+
+        private bool IsCostWithinCap(ProtoResource resource, FixedPointNumber cost)
+        {
+            return resource == null || cost <= GetResourceCap(resource.ResourceType);
+        }
+
         #endregion
     }
 }

@@ -85,6 +85,30 @@ namespace EVVONEX.PELMEVEL.RTS
         public EVVONEX.Core.Random Rand { get; protected set; }
 
         /// <summary>
+        /// The film the sim records its commands into, or null when not recording.
+        /// </summary>
+        public SimulationFilm FilmRecording { get; private set; }
+
+        /// <summary>
+        /// Starts recording into the film (null stops it). Attach it before the first command.
+        /// </summary>
+        public void SetFilmRecording(SimulationFilm film)
+        {
+            FilmRecording = film;
+        }
+
+        /// <summary>
+        /// Adds a command that has just run to the film being recorded.
+        /// </summary>
+        protected void RecordCommand(RTSSimCommand command)
+        {
+            if (FilmRecording != null)
+            {
+                FilmRecording.Commands.Add(command);
+            }
+        }
+
+        /// <summary>
         /// Set when a replay is left before its end, so the replay skips its result checks.
         /// </summary>
         public bool IsQuittingReplay { get; set; }
