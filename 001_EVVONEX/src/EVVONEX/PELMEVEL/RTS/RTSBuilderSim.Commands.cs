@@ -56,7 +56,16 @@ namespace EVVONEX.PELMEVEL.RTS
                 return false;
             }
 
-            command.OnProcess(this);
+            _processingFlagInternal = true;
+            try
+            {
+                command.OnProcess(this);
+            }
+            finally
+            {
+                _processingFlagInternal = false;
+            }
+
             RecordCommand(command);
             return true;
         }
@@ -93,6 +102,34 @@ namespace EVVONEX.PELMEVEL.RTS
             {
                 FlushQueuedSimEvents();
             }
+        }
+
+        /// <summary>
+        /// What the server fetched into this session under the key (for a server-first command,
+        /// say), or defaultValue. remove drops it once read; only a command being processed may
+        /// do that, so the data serves the one command it was fetched for.
+        /// </summary>
+        public T GetSessionData<T>(string key, bool remove = false, T defaultValue = default(T))
+        {
+            object value;
+            if (SessionData == null || !SessionData.TryGetValue(key, out value) || !(value is T))
+            {
+                return defaultValue;
+            }
+
+            if (remove)
+            {
+                if (_processingFlagInternal)
+                {
+                    SessionData.Remove(key);
+                }
+                else
+                {
+                    BFDebug.Assert("GetSessionData: {0} is removed outside a command", key);
+                }
+            }
+
+            return (T)value;
         }
 
         /// <summary>

@@ -62,6 +62,14 @@ namespace EVVONEX.PELMEVEL.RTS
         public TimeSpan CurrentFractionalGameTime { get; protected set; }
 
         /// <summary>
+        /// The game time at which a timer of the given length started now runs out.
+        /// </summary>
+        public TimeSpan GameTimerCreate(TimeSpan duration)
+        {
+            return CurrentGameTime + duration;
+        }
+
+        /// <summary>
         /// True for sims ordered by game time (battles), false for sims on the real clock (town).
         /// </summary>
         public abstract bool UsesGameTime { get; }
