@@ -136,13 +136,15 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Checks requirements and every cost, collecting all messages and the costs that fail.
+        /// Checks the requirements and then every cost, collecting all messages and the costs
+        /// that fail. Costs are not looked at when the requirements fail, as in CanExecute.
         /// </summary>
         public EvalResult EvaluateExecute(RTSBuilderSim builderSim)
         {
             EvalResult result = new EvalResult();
             result.RequirementsPassed = RequirementsMet(builderSim, result.ErrorMessages, null);
-            result.CostsPassed = CostHelper.EvaluateAll(GetCosts(builderSim), builderSim, result.ErrorMessages, result.FailedCosts);
+            result.CostsPassed = result.RequirementsPassed
+                && CostHelper.EvaluateAll(GetCosts(builderSim), builderSim, result.ErrorMessages, result.FailedCosts);
             return result;
         }
 
