@@ -103,7 +103,7 @@ namespace EVVONEX.PELMEVEL.RTS
         /// </summary>
         public string SerializeToBase64()
         {
-            return SimSerializationTypeRegistry.Instance.SerializeAndBase64Encode(this);
+            return SimSerializationTypeRegistry.Instance.SerializeAndBase64Encode((registry, writer) => registry.Write<RTSSimulation>(writer, this));
         }
 
         public override void Save(SerializationTypeRegistry registry, BinaryWriter writer)
