@@ -10,7 +10,7 @@ namespace EVVONEX.PELMEVEL.RTS
     /// placement and queries, and keeps the cells blocked by static obstructions (expansion
     /// blockers, decorations) together with the gutter ring around them.
     /// </summary>
-    public sealed class MapGrid
+    public sealed partial class MapGrid
     {
         private readonly MapGridCell[] mCells;
         private readonly List<RTSSimObject> mObjects = new List<RTSSimObject>();

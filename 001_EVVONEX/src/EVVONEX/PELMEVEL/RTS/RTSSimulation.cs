@@ -11,7 +11,7 @@ namespace EVVONEX.PELMEVEL.RTS
     /// time-ordered command list, sim events for the UX, and the world (instances, grid, map and
     /// the seeded random stream).
     /// </summary>
-    public abstract class RTSSimulation : IRegisteredSerializable
+    public abstract partial class RTSSimulation : IRegisteredSerializable
     {
         /// <summary>
         /// Stands for "no game time": commands of a real-time sim and timers that are not running.
