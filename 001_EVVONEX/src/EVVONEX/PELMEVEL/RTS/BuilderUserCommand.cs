@@ -30,6 +30,14 @@ namespace EVVONEX.PELMEVEL.RTS
                 get { return RequirementsPassed && CostsPassed; }
             }
 
+            /// <summary>
+            /// A result tests true when the command passed.
+            /// </summary>
+            public static implicit operator bool(EvalResult result)
+            {
+                return result != null && result.Passed;
+            }
+
             public bool OnlyCostsFailed
             {
                 get { return RequirementsPassed && !CostsPassed; }
