@@ -70,7 +70,7 @@ namespace EVVONEX.PELMEVEL.RTS
 		public override void Load(SerializationTypeRegistry registry, BinaryReader reader)
 		{
 			base.Load(registry, reader);
-			ushort dataNum = EVVONEX.Core.Serialization.SerializationExtensions.ReadVersion(reader, cVersion);
+			ushort dataNum = SerializationExtensions.ReadVersion(reader, cVersion);
 			// Version 1 streams carry no id, so BuildingId stays -1 and the lookup finds no
 			// building.
 			if(dataNum >= 2){

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using EVVONEX.Core.IO;
 using EVVONEX.Core.Math;
 
-using EVVONEX.Core.Logic;
 
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using UnityEngine;

@@ -112,7 +112,7 @@ namespace EVVONEX.PELMEVEL.RTS
 		public override void Load(SerializationTypeRegistry registry, BinaryReader reader)
 		{
 			base.Load(registry, reader);
-			ushort dataNum = EVVONEX.Core.Serialization.SerializationExtensions.ReadVersion(reader, cVersion);
+			ushort dataNum = SerializationExtensions.ReadVersion(reader, cVersion);
 			if(dataNum >= 1){
 				Resources = reader.ReadList(Resources);
 				Amounts = reader.ReadList<FixedPointNumber>(Amounts);

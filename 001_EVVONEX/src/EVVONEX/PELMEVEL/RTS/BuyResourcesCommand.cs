@@ -93,7 +93,7 @@ namespace EVVONEX.PELMEVEL.RTS
 		public override void Load(SerializationTypeRegistry registry, BinaryReader reader)
 		{
 			base.Load(registry, reader);
-			ushort dataNum = EVVONEX.Core.Serialization.SerializationExtensions.ReadVersion(reader, cVersion);
+			ushort dataNum = SerializationExtensions.ReadVersion(reader, cVersion);
 			// Every stream at the current version passes this check. The guard exists for future
 			// version changes.
 			if(dataNum >= 1){

@@ -35,8 +35,8 @@ namespace EVVONEX.PELMEVEL.RTS
 			// Names that match the generated pattern (case-insensitive prefix followed only by
 			// digits) are reserved. A player may take only the one built from their own BFID, e.g.
 			// the prefix plus "1234" when BFID is 1234.
-			if(Regex.IsMatch(mName, "(?i)^" + ProtoGlobals.GeneratedNameString + "[0-9]*$")){
-				if(!mName.Equals(ProtoGlobals.GeneratedNameString + builderSim.BFID.ToString())){
+			if(Regex.IsMatch(mName, "(?i)^" + RTSData.ProtoGlobals.GeneratedNameString + "[0-9]*$")){
+				if(!mName.Equals(RTSData.ProtoGlobals.GeneratedNameString + builderSim.BFID.ToString())){
 					ret = false;
 					errors.ConditionallyAdd("taken");
 				}
@@ -49,12 +49,12 @@ namespace EVVONEX.PELMEVEL.RTS
 			// The cost is built once and cached, so later changes to NumberOfNameChanges do not
 			// reprice this instance. The comparison is strictly greater: with NumFreeNameChanges
 			// at 1, counts 0 and 1 are both free.
-			if(mCosts == null && builderSim.NumberOfNameChanges > ProtoGlobals.NumFreeNameChanges){
+			if(mCosts == null && builderSim.NumberOfNameChanges > RTSData.ProtoGlobals.NumFreeNameChanges){
 				Dictionary<string, object> categoryMetaData = null;
 				categoryMetaData = new Dictionary<string, object>();
 				categoryMetaData.Add("category", RTSBuilderSim.transactionType.NameChange);
 				mCosts = new BuilderResourceCost[]{
-					new BuilderResourceCost(RTSResource.gems, ProtoGlobals.NameChangeCost, categoryMetaData)
+					new BuilderResourceCost(RTSResource.gems, RTSData.ProtoGlobals.NameChangeCost, categoryMetaData)
 				};
 			}
 			return mCosts;
@@ -82,7 +82,7 @@ namespace EVVONEX.PELMEVEL.RTS
 		public override void Load(SerializationTypeRegistry registry, BinaryReader reader)
 		{
 			base.Load(registry, reader);
-			EVVONEX.Core.Serialization.SerializationExtensions.ReadVersion(reader, cVersion);
+			SerializationExtensions.ReadVersion(reader, cVersion);
 			mName = reader.ReadString();
 		}
 	}

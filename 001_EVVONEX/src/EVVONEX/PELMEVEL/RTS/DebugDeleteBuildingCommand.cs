@@ -52,7 +52,7 @@ namespace EVVONEX.PELMEVEL.RTS
 					// Null entries in the building list are skipped.
 					if (building != null)
 					{
-						builderSim.UnregisterBuilding(building, skipCheckForTriggeredExecution:true);
+						builderSim.UnregisterBuilding(building);
 					}
 				}
 			}
@@ -67,7 +67,7 @@ namespace EVVONEX.PELMEVEL.RTS
 				}
 				else
 				{
-					builderSim.UnregisterBuilding(building, skipCheckForTriggeredExecution:true);
+					builderSim.UnregisterBuilding(building);
 				}
 			}
 		}

@@ -95,7 +95,7 @@ namespace EVVONEX.PELMEVEL.RTS
 			builderSim.AddResource(Resource, delta, transactionInfo, false);
 			// The event and gem stat get the requested Amount, not the clamped delta actually
 			// applied.
-			RTSBuilderEvents.SimEventResourcesCollected(builderSim, -1, ProtoId.Null, Amount.ToInt());
+			RTSBuilderEvents.SimEventResourcesCollected(builderSim, -1, ProtoId.Null, Amount.ToInt(), 0);
 
 			if (Resource == RTSResource.gems)
 			{

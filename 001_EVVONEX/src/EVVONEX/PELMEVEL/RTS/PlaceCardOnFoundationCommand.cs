@@ -6,8 +6,6 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core.Time;
 using EVVONEX.Core;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Core.AI;
-using EVVONEX.Core.AI.LogicBlocks;
 using System.Linq;
 
 namespace EVVONEX.PELMEVEL.RTS

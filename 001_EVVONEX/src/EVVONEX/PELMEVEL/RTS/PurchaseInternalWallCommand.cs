@@ -5,12 +5,8 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core.Time;
 using EVVONEX.Core;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Core.AI;
-using EVVONEX.Core.AI.LogicBlocks;
 using System.Security.Cryptography;
-using EVVONEX.PELMEVEL.RTS.NodeJS;
 using UnityEngine;
-using EVVONEX.PELMEVEL.RTS.Localization;
 
 namespace EVVONEX.PELMEVEL.RTS
 {

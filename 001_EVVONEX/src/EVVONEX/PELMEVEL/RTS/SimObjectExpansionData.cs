@@ -1,6 +1,5 @@
 using EVVONEX.Core;
 using EVVONEX.Core.Collections;
-using EVVONEX.Core.Disposables;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using static EVVONEX.PELMEVEL.RTS.ProtoData.RTSData;
@@ -207,7 +206,7 @@ namespace EVVONEX.PELMEVEL.RTS {
 				Vec2i16 buildingPosition = obj.Position.ToVec2i16();
 				// Buildings at a listed starting city fringe position skip the neighbour test and
 				// have every quadrant freed.
-				bool isStartingExpansion = AotSafe.Contains(ProtoGlobals.StartingCityFringeExpansions, buildingPosition, Vec2i16.Comparer);
+				bool isStartingExpansion = AotSafe.Contains(RTSData.ProtoGlobals.StartingCityFringeExpansions, buildingPosition, Vec2i16.Comparer);
 				
 				if (isStartingExpansion) {
 					fringeQuadrants[cQuadrantIndexAlpha] = false;

@@ -5,9 +5,6 @@ using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Core.AI;
-using EVVONEX.Core.AI.LogicBlocks;
-using EVVONEX.PELMEVEL.RTS.Localization;
 
 namespace EVVONEX.PELMEVEL.RTS
 {
