@@ -326,7 +326,8 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Takes the card off a building and turns it back into its bare foundation.
+        /// Takes the card off a building and turns it back into its bare foundation (a building
+        /// placed freely is removed).
         /// unlinkCard drops the building from the card's placed list, updateWalls rebuilds the
         /// walls when a gatehouse came off, keepTask leaves the building's task queued for the
         /// caller to move (a swap), sendSimEvent reports the change.
@@ -340,12 +341,6 @@ namespace EVVONEX.PELMEVEL.RTS
             }
 
             ProtoBuilding foundationProto = building.ProtoBuilding.Foundation;
-            if (foundationProto == null)
-            {
-                BFDebug.Assert("RemoveCardFromFoundation: {0} stands on no foundation", building);
-                return;
-            }
-
             bool wasGatehouse = building.ProtoBuilding.IsGatehouse;
 
             if (unlinkCard)
@@ -363,6 +358,15 @@ namespace EVVONEX.PELMEVEL.RTS
             }
 
             building.TaskCommand = null;
+
+            if (foundationProto == null)
+            {
+                // A building placed freely has no foundation to fall back to: it goes with its card.
+                UnregisterBuilding(building, sendSimEvent);
+                ManaDirty = true;
+                UpdateResourceCaps();
+                return;
+            }
 
             Vec2i16 position = building.Position.ToVec2i16();
             Vec2i16 socket = ProtoBuilding.CalculateSocketPosition(position, building.ProtoBuilding, foundationProto);
