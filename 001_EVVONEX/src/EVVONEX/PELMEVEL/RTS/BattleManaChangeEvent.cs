@@ -1,0 +1,11 @@
+
+namespace EVVONEX.PELMEVEL.RTS
+{
+    /// <summary>
+    /// The attacker's mana changed by Amount.
+    /// </summary>
+    public sealed class BattleManaChangeEvent : RTSBattleSimUxEvent
+    {
+        public int Amount;
+    }
+}

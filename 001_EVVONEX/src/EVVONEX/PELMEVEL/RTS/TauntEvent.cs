@@ -1,0 +1,14 @@
+using EVVONEX.PELMEVEL.RTS.ProtoData;
+
+namespace EVVONEX.PELMEVEL.RTS
+{
+    /// <summary>
+    /// A unit's taunt indicator turned on or off.
+    /// </summary>
+    public sealed class TauntEvent : RTSBattleSimUxEvent
+    {
+        public int TargetID = -1;
+        public ProtoId ProtoAbilityUX = ProtoId.Null;
+        public bool Taunt;
+    }
+}
