@@ -22,6 +22,7 @@ namespace EVVONEX.PELMEVEL.RTS
         private readonly List<BattleCardData> mDefenderCards = new List<BattleCardData>();
         private readonly List<RTSBattleObject> mSpawnersListeningForDeaths = new List<RTSBattleObject>();
         private readonly Dictionary<int, List<int>> mWallTargeters = new Dictionary<int, List<int>>();
+        private TeamCachedValues[] mTeamCachedValues;
 
         /// <summary>
         /// An attack, heal or damage over time waiting for its game time (a projectile in flight).
@@ -86,6 +87,19 @@ namespace EVVONEX.PELMEVEL.RTS
         /// Puts the defender's buildings on the grid as battle objects, then lets them set up their
         /// sockets (garrisons, tower spells) once all stand.
         /// </summary>
+        /// <summary>
+        /// Collects each team's playable cards and applies their skills once for the battle.
+        /// </summary>
+        private void InitializeTeamCachedValues()
+        {
+            mTeamCachedValues = new TeamCachedValues[(int)Team.cMaxCount];
+            for (int i = 0; i < mTeamCachedValues.Length; i++)
+            {
+                mTeamCachedValues[i] = new TeamCachedValues(this, (Team)i);
+                mTeamCachedValues[i].Initialize();
+            }
+        }
+
         private void PlaceDefenderBuildings(OpponentBuilderData opponent)
         {
             if (opponent == null || opponent.Buildings == null)
@@ -104,6 +118,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
                 RTSBattleObject obj = NewBattleObject(Team.Defender);
                 obj.InitializeFromBuilderState(building);
+                obj.SetCachedValues(GetCardCachedValues(building.RuntimeCardReference, Team.Defender));
                 AddToBattle(obj);
                 placed.Add(obj);
             }
@@ -184,8 +199,24 @@ namespace EVVONEX.PELMEVEL.RTS
         {
             RTSBattleObject obj = NewBattleObject(team);
             obj.SetRuntimeCardData(cardRef);
-            obj.SetCachedValues(TeamCardCachedValues.Get(this, cardRef, team));
+            obj.SetCachedValues(GetCardCachedValues(cardRef, team));
             return obj;
+        }
+
+        /// <summary>
+        /// The cached values (skills applied) of a team's card, or null for a card the team
+        /// could not play.
+        /// </summary>
+        private TeamCardCachedValues GetCardCachedValues(RuntimeCardReference cardRef, Team team)
+        {
+            if (team == Team.None || mTeamCachedValues == null)
+            {
+                return null;
+            }
+
+            TeamCardCachedValues values;
+            mTeamCachedValues[team.ToBitIndex()].CardCachedValues.TryGetValue(cardRef, out values);
+            return values;
         }
 
         /// <summary>

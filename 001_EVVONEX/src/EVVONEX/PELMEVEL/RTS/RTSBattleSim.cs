@@ -135,7 +135,9 @@ namespace EVVONEX.PELMEVEL.RTS
             mAttackingArmy.InitForBattle(this, Team.Attacker);
             mAttackingArmy.InitPowerPoints();
 
+            InitializeTeamCachedValues();
             PlaceDefenderBuildings(battle.OpponentData);
+            CountLootBuildings();
             Summary.InitialBuildingCount = DefenderBuildingsRemaining;
             mStarsEarned = new bool[StarConditionCount];
         }
