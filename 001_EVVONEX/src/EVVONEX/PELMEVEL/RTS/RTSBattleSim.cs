@@ -496,7 +496,6 @@ namespace EVVONEX.PELMEVEL.RTS
             StartBattle();
             int cost = ability.ActivationCost;
             mAttackingArmy.AddPowerPoints(-(FixedPointNumber)cost, this, false);
-            this.UxEventManaChangedEvent(-cost);
 
             ability.AdjustReadyTimeWithCooldown(this);
             if (card != null)
