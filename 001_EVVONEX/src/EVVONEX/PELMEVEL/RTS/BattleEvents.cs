@@ -1,7 +1,5 @@
 using System;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.Core.IO;
-using EVVONEX.Core.Logic;
 using EVVONEX.Core.Math;
 using Debug = UnityEngine.Debug;
 

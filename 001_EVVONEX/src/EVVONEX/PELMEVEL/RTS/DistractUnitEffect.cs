@@ -1,6 +1,5 @@
 using System;
 using EVVONEX.Core.Math;
-using EVVONEX.Tag;
 using EVVONEX.Core.Time;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 

@@ -3,7 +3,6 @@ using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core.Time;
 using System;
-using EVVONEX.Tag;
 
 namespace EVVONEX.PELMEVEL.RTS
 {

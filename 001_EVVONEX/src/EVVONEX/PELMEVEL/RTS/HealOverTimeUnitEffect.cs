@@ -3,7 +3,6 @@ using EVVONEX.Core.Time;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using System;
 using EVVONEX.Core.Collections;
-using EVVONEX.Tag;
 
 namespace EVVONEX.PELMEVEL.RTS
 {

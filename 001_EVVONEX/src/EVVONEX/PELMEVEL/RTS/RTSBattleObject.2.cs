@@ -1,14 +1,6 @@
-using EVVONEX.Core.Components;
-using EVVONEX.Core.EventDispatching;
-using EVVONEX.Core.Events.UserInterface;
-using EVVONEX.Core.Logging;
 using EVVONEX.Core.Math;
-using EVVONEX.Core.Rand;
-using EVVONEX.PELMEVEL.Crew;
-using EVVONEX.PELMEVEL.Events;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.PELMEVEL.Uge;
 using System;
 
 namespace EVVONEX.PELMEVEL.RTS

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using EVVONEX.Core.Geometry;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Time;
 using EVVONEX.PELMEVEL.RTS;

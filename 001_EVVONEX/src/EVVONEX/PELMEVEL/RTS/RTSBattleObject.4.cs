@@ -3,7 +3,6 @@ namespace EVVONEX.PELMEVEL.RTS
     using EVVONEX.Core;
     using EVVONEX.Core.Collections;
     using EVVONEX.Core.Math;
-    using EVVONEX.Core.Pathfinding;
     using EVVONEX.Core.Time;
     using EVVONEX.PELMEVEL.RTS.ProtoData;
     using System;
@@ -11,7 +10,6 @@ namespace EVVONEX.PELMEVEL.RTS
     using System.Diagnostics;
     #if UNITY_EDITOR
     using UnityEngine;
-    using EVVONEX.Core.Math.UnityIntegration;
     #endif
 
     public sealed partial class RTSBattleObject : RTSSimObject

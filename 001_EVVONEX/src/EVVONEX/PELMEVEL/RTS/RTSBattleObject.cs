@@ -1,10 +1,7 @@
 namespace EVVONEX.PELMEVEL.RTS {
     using EVVONEX.Core.Collections;
     using EVVONEX.Core.Math;
-    using EVVONEX.Core.Misc;
     using EVVONEX.Core.Time;
-    using EVVONEX.Core.Utilities;
-    using EVVONEX.EngineExtensions;
     public sealed partial class RTSBattleObject : RTSSimObject {
         private RTSBattleObject mDefendUnit;
         private FixedPointNumber mDefendLeash;

@@ -1,6 +1,4 @@
-using EVVONEX.Core.Logging;
 using EVVONEX.Core.Math;
-using EVVONEX.PELMEVEL.RTS.Logging;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using System;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using EVVONEX.Core.Collections;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Time;
-using EVVONEX.PELMEVEL.CardCombat;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 
 namespace EVVONEX.PELMEVEL.RTS

@@ -3,7 +3,6 @@ using EVVONEX.Core;
 using EVVONEX.Core.Collections;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Serialization;
-using EVVONEX.PELMEVEL.RTS.Logic;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using EVVONEX.Core.Math;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using UnityEngine;
-using EVVONEX.Core.Events;
 
 namespace EVVONEX.PELMEVEL.RTS
 {

@@ -1,5 +1,4 @@
 using EVVONEX.Core.Collections;
-using EVVONEX.Core.Logging;
 using System;
 using System.Collections.Generic;
 
