@@ -407,20 +407,68 @@ namespace EVVONEX.PELMEVEL.RTS
         /// <summary>
         /// Walks the units at the given list indices, skipping removed ones.
         /// </summary>
-        public IEnumerator<RTSBattleObject> GetUnitListIndicesEnumerator(IList<int> unitListIndices)
+        public EnumeratorWrapper<RTSBattleObject, UnitListIndicesEnumerator> GetUnitListIndicesEnumerator(List<int> unitListIndices)
         {
-            if (unitListIndices == null)
+            return new EnumeratorWrapper<RTSBattleObject, UnitListIndicesEnumerator>(new UnitListIndicesEnumerator(mUnits, unitListIndices));
+        }
+
+        /// <summary>
+        /// The units at a list of unit list indices, in that order; removed units are skipped.
+        /// </summary>
+        public struct UnitListIndicesEnumerator : IEnumerator<RTSBattleObject>
+        {
+            private readonly List<RTSBattleObject> mUnitList;
+            private readonly List<int> mIndices;
+            private int mPosition;
+            private RTSBattleObject mCurrent;
+
+            public UnitListIndicesEnumerator(List<RTSBattleObject> units, List<int> indices)
             {
-                yield break;
+                mUnitList = units;
+                mIndices = indices;
+                mPosition = -1;
+                mCurrent = null;
             }
 
-            for (int i = 0; i < unitListIndices.Count; i++)
+            public RTSBattleObject Current
             {
-                int index = unitListIndices[i];
-                if (index >= 0 && index < mUnits.Count && mUnits[index] != null)
+                get { return mCurrent; }
+            }
+
+            object System.Collections.IEnumerator.Current
+            {
+                get { return mCurrent; }
+            }
+
+            public bool MoveNext()
+            {
+                if (mIndices == null)
                 {
-                    yield return mUnits[index];
+                    return false;
                 }
+
+                while (++mPosition < mIndices.Count)
+                {
+                    int index = mIndices[mPosition];
+                    if (index >= 0 && index < mUnitList.Count && mUnitList[index] != null)
+                    {
+                        mCurrent = mUnitList[index];
+                        return true;
+                    }
+                }
+
+                mCurrent = null;
+                return false;
+            }
+
+            public void Reset()
+            {
+                mPosition = -1;
+                mCurrent = null;
+            }
+
+            public void Dispose()
+            {
             }
         }
 
