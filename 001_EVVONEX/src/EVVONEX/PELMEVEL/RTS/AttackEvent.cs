@@ -14,6 +14,6 @@ namespace EVVONEX.PELMEVEL.RTS
         public FVector2 EndPoint;
         public TimeSpan BulletLaunchTime = RTSSimulation.cInvalidGameTime;
         public TimeSpan BulletHitTime = RTSSimulation.cInvalidGameTime;
-        public FixedPointNumber EstimatedDamagePercentage = FixedPointNumber.Zero;
+        public DamageValue EstimatedDamagePercentage;
     }
 }

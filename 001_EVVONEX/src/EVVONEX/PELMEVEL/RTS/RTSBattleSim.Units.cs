@@ -520,29 +520,25 @@ namespace EVVONEX.PELMEVEL.RTS
             return GetSocketedCard(cardRef, true);
         }
 
+        /// <summary>
+        /// The card socketed in a building (its building level names it), levelled with the
+        /// building's card, when it is a spell (spell) or not (defense).
+        /// </summary>
         private static RuntimeCardReference GetSocketedCard(RuntimeCardReference cardRef, bool spell)
         {
-            if (cardRef.IsNull || cardRef.SocketedCards == null)
+            ProtoBuilding building = cardRef.IsNull ? null : cardRef.ProtoBuilding;
+            if (building == null || building.SocketedCardId.IsNull)
             {
                 return RuntimeCardReference.Null;
             }
 
-            for (int i = 0; i < cardRef.SocketedCards.Count; i++)
+            ProtoCard socketed = building.SocketedCardId.Proto as ProtoCard;
+            if (socketed == null || socketed.IsSpellCard != spell)
             {
-                RuntimeCardReference socketed = cardRef.SocketedCards[i];
-                if (socketed.IsNull)
-                {
-                    continue;
-                }
-
-                bool isSpell = socketed.CardProto.TryGetSpellForLevel(socketed.Stars) != null;
-                if (isSpell == spell)
-                {
-                    return socketed;
-                }
+                return RuntimeCardReference.Null;
             }
 
-            return RuntimeCardReference.Null;
+            return new RuntimeCardReference(socketed, cardRef);
         }
 
         /// <summary>

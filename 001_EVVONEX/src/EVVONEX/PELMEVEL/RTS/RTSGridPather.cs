@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using EVVONEX.Core.Collections;
 using EVVONEX.Core.Math;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
 
 namespace EVVONEX.PELMEVEL.RTS
 {

@@ -1,7 +1,10 @@
+using EVVONEX.Core.Collections;
+
 namespace EVVONEX.PELMEVEL.RTS
 {
     /// <summary>
-    /// Team helpers: the index of a team in per-team arrays and bit sets, and the other side.
+    /// Team helpers: the index of a team in per-team arrays and bit sets, the other side, and how
+    /// two teams (or an object and a team) relate.
     /// </summary>
     public static class TeamExtensions
     {
@@ -29,6 +32,45 @@ namespace EVVONEX.PELMEVEL.RTS
             }
 
             return Team.None;
+        }
+
+        /// <summary>
+        /// Same side: Ally; a side against the other: Enemy; no side on either end: Neutral.
+        /// </summary>
+        public static RelationType GetRelationship(this Team myTeam, Team otherTeam)
+        {
+            if (myTeam == Team.None || otherTeam == Team.None)
+            {
+                return RelationType.Neutral;
+            }
+
+            return myTeam == otherTeam ? RelationType.Ally : RelationType.Enemy;
+        }
+
+        /// <summary>
+        /// Whether the relation of the two teams is one of relationTypes (Any accepts all).
+        /// </summary>
+        public static bool TestRelation(this BitVector32 relationTypes, Team myTeam, Team otherTeam)
+        {
+            if (relationTypes[(int)RelationType.Any])
+            {
+                return true;
+            }
+
+            return relationTypes[(int)GetRelationship(myTeam, otherTeam)];
+        }
+
+        /// <summary>
+        /// Like the team test, and the object itself counts as Self (only when Self is asked for).
+        /// </summary>
+        public static bool TestRelation(BitVector32 relationTypes, Team teamToRelate, RTSSimObject selfObject, Team testTeam, RTSSimObject testObj)
+        {
+            if (selfObject != null && testObj == selfObject)
+            {
+                return relationTypes[(int)RelationType.Self] || relationTypes[(int)RelationType.Any];
+            }
+
+            return TestRelation(relationTypes, teamToRelate, testTeam);
         }
     }
 }
