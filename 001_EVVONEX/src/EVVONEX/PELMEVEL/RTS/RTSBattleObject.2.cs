@@ -827,7 +827,7 @@ namespace EVVONEX.PELMEVEL.RTS
       if (args.Obj == null)
         return;
       args.Obj.IsOnLightning = false;
-      args.Obj.mClearLightningFlagTimer = (IGameTimer) null;
+      args.Obj.mClearLightningFlagTimer = null;
       if (args.Obj.mSimulation == null)
         return;
       RTSBattleSimExtensions.UxEventOnLightning(args.Obj.mSimulation, args.Obj, false);
@@ -1386,10 +1386,10 @@ namespace EVVONEX.PELMEVEL.RTS
       this.DisposeAbilities();
       this.Target = (RTSBattleObject) null;
       this.ClearAIState();
-      this.mTargeterUnitListIndices = (int[]) null;
+      this.mTargeterUnitListIndices = null;
       this.mDOTs = (System.Collections.Generic.Dictionary<RTSBaseEffect, RTSBattleObject.DamageOverTimeData>) null;
       this.CachedValues = (TeamCardCachedValues) null;
-      this.mSimulation = (RTSSimulation) null;
+      this.mSimulation = null;
       this.StunSourceEffect = (RTSBaseEffect) null;
       this.BuilderObject = (RTSBuilderObject) null;
     }

@@ -1054,9 +1054,9 @@ namespace EVVONEX.PELMEVEL.RTS
                 ClearImpossibleTemporaryTargets();
             }
             else if (!HasImpossibleTempTargets
-                && Team == Team.Offense
+                && Team == Team.Attacker
                 && !IsWaitingForTargets
-                && Team == Team.Offense
+                && Team == Team.Attacker
                 && !HasReadyAbilities
                 && Abilities.Count == 1)
             {
@@ -1112,7 +1112,7 @@ namespace EVVONEX.PELMEVEL.RTS
             int targetIter = 0;
             // Default order: nearer perception ring first, then higher priority, then closer
             // distance. A tie goes ahead of existing entries.
-            if (ranking == TargetingPrioritySortOrder.Default)
+            if (ranking == TargetingPrioritySortOrder.Priority)
             {
                 for (; targetIter < scanOrder.Count; ++targetIter)
                 {
@@ -1422,7 +1422,7 @@ namespace EVVONEX.PELMEVEL.RTS
                     // which cannot happen, so any waiting unit stops waiting here.
                     if (Team != Team.Defender 
                         || !mSimulation.AllUnitsOnOffenseAreIdle
-                        || Team != Team.Offense 
+                        || Team != Team.Attacker 
                         || !mSimulation.AllUnitsOnDefenseAreIdle)
                     {
                         this.IsWaitingForTargets = false;
