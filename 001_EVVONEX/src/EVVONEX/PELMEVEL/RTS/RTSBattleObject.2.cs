@@ -61,7 +61,7 @@ namespace EVVONEX.PELMEVEL.RTS
         // This call passes one argument, so it resolves to this same two-parameter method with
         // isPopping false. It never reaches a list removal in the shown code, and an in-range
         // index will recurse again on every call.
-        this.RemoveTargetStackElement(stackIndex);
+        this.mTargetsStack.RemoveAt(stackIndex);
       }
     }
 
