@@ -4,7 +4,7 @@ namespace EVVONEX.PELMEVEL.RTS
     /// Starts the battle clock without a card being played (the player pressed start, or an AI
     /// battle began).
     /// </summary>
-    public sealed class BattleAutoStartCommand : BattleSimCommand
+    public sealed class BattleAutoStartCommand : BattleUserCommand
     {
     }
 }

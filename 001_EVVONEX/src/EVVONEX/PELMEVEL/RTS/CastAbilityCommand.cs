@@ -8,7 +8,7 @@ namespace EVVONEX.PELMEVEL.RTS
     /// <summary>
     /// Casts a card's or spell's ability (deploying its units) at a target unit or cell.
     /// </summary>
-    public sealed class CastAbilityCommand : BattleSimCommand
+    public sealed class CastAbilityCommand : BattleUserCommand
     {
         private const ushort cVersion = 1;
 

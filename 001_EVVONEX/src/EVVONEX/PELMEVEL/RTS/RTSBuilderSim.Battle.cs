@@ -82,6 +82,14 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
+        /// Makes a generated player-versus-player battle the one to fight next.
+        /// </summary>
+        public void StartPvpBattle(GeneratedBattle battle)
+        {
+            mGeneratedBattle = battle;
+        }
+
+        /// <summary>
         /// Generates a battle against this town (sandbox: to try out its defenses).
         /// </summary>
         public void GenerateSelfBattle(bool sandboxMode)
