@@ -4,9 +4,7 @@ using System.IO;
 using EVVONEX.Core;
 using EVVONEX.Core.Collections;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Core.Utils;
 using EVVONEX.Core.Math;
-using EVVONEX.RTS.DataAssets;
 
 namespace EVVONEX.PELMEVEL.RTS
 {

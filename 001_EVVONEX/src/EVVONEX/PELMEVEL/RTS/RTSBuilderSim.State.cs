@@ -56,12 +56,15 @@ namespace EVVONEX.PELMEVEL.RTS
             CardManager = new RTSCardManager();
             CardManager.mSimulation = this;
             QuestManager = new QuestManager();
+            QuestManager.mSimulation = this;
             GodManager = new GodManager();
             AttackRecordManager = new AttackRecordManager();
             mRewardChestManager = new RewardChestManager();
+            mRewardChestManager.mSimulation = this;
             ScheduledEventManager = new ScheduledEventManager(this);
             ExperimentManager = new ExperimentManager();
             MigrationManager = new MigrationManager();
+            MigrationManager.mSimulation = this;
             SimStats = new SimStats(this);
             AmbientManager = new AmbientManager();
             Army = new RTSArmy();
@@ -223,6 +226,21 @@ namespace EVVONEX.PELMEVEL.RTS
             if (CardManager != null)
             {
                 CardManager.mSimulation = this;
+            }
+
+            if (QuestManager != null)
+            {
+                QuestManager.mSimulation = this;
+            }
+
+            if (mRewardChestManager != null)
+            {
+                mRewardChestManager.mSimulation = this;
+            }
+
+            if (MigrationManager != null)
+            {
+                MigrationManager.mSimulation = this;
             }
 
             if (SimStats != null)

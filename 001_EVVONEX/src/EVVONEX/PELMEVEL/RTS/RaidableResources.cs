@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using EVVONEX.Anvil;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;

@@ -5,7 +5,6 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {
-    using UO = RTSObjectBase.UpdateObject;
 
     //------------------------------------------------------------------------------
     public sealed class RandomItemResult : EVVONEX.Core.Serialization.IRegisteredSerializable

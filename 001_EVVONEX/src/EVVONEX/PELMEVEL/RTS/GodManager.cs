@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using EVVONEX.Core.Serialization;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
+
+namespace EVVONEX.PELMEVEL.RTS
+{
+    /// <summary>
+    /// The gods the player has unlocked, and each god's deck, kept across temple switches.
+    /// </summary>
+    public sealed class GodManager : IRegisteredSerializable
+    {
+        private const ushort cVersion = 1;
+
+        private Dictionary<ProtoId, UserGodData> mGods = new Dictionary<ProtoId, UserGodData>(ProtoId.Comparer);
+
+        private UserGodData GetOrCreate(ProtoId godId)
+        {
+            UserGodData data;
+            if (!mGods.TryGetValue(godId, out data))
+            {
+                data = new UserGodData();
+                data.GodId = godId;
+                mGods.Add(godId, data);
+            }
+
+            return data;
+        }
+
+        public bool GodUnlocked(ProtoGod god)
+        {
+            UserGodData data;
+            return god != null && mGods.TryGetValue(god.Id, out data) && data.Unlocked;
+        }
+
+        /// <summary>
+        /// The god's temple is in the town: it counts as unlocked from now on.
+        /// </summary>
+        public void InitializeGod(ProtoGod god)
+        {
+            GetOrCreate(god.Id).Unlocked = true;
+        }
+
+        /// <summary>
+        /// Keeps the army's deck as this god's deck.
+        /// </summary>
+        public void SaveCurrentLoadout(ProtoId godId, RTSBuilderSim sim)
+        {
+            UserGodData data = GetOrCreate(godId);
+            data.Deck = new List<ProtoId>(sim.Army.BattleDeck);
+        }
+
+        /// <summary>
+        /// Gives the army the deck last used with this god, without cards no longer owned (their
+        /// slots stay empty); the god power slot is set afterwards by the caller.
+        /// </summary>
+        public void SetupLoadoutForGod(ProtoId godId, RTSBuilderSim sim)
+        {
+            UserGodData data;
+            if (!mGods.TryGetValue(godId, out data) || data.Deck.Count == 0)
+            {
+                return;
+            }
+
+            List<ProtoId> deck = new List<ProtoId>(data.Deck.Count);
+            for (int i = 0; i < data.Deck.Count; i++)
+            {
+                deck.Add(sim.CardManager.GetInstance(data.Deck[i]) != null ? data.Deck[i] : ProtoId.Null);
+            }
+
+            sim.Army.BattleDeck = deck;
+            sim.Army.AssignBattleAbilities(sim.CardManager);
+        }
+
+        public void Save(SerializationTypeRegistry registry, BinaryWriter writer)
+        {
+            writer.Write(cVersion);
+            writer.WriteCount(mGods.Count);
+            foreach (KeyValuePair<ProtoId, UserGodData> pair in mGods)
+            {
+                registry.Write(writer, pair.Value);
+            }
+        }
+
+        public void Load(SerializationTypeRegistry registry, BinaryReader reader)
+        {
+            ushort version = reader.ReadVersion(cVersion);
+            mGods.Clear();
+            if (version >= 1)
+            {
+                int count = reader.ReadCount();
+                for (int i = 0; i < count; i++)
+                {
+                    UserGodData data = registry.Read<UserGodData>(reader);
+                    mGods[data.GodId] = data;
+                }
+            }
+        }
+    }
+}
