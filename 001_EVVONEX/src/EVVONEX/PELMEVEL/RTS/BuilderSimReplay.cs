@@ -2,10 +2,8 @@ using System.IO;
 using System.Linq;
 using EVVONEX.Core;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Core.StateMachine;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.Core.Rpc;
 
 namespace EVVONEX.PELMEVEL.RTS
 {

@@ -1,20 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
-using Clans.Fabric.Diagnostics;
-using Clans.Fabric.Util;
 using EVVONEX.Core;
-using EVVONEX.Core.HAL;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using static EVVONEX.PELMEVEL.RTS.ProtoData.RTSData;
-using EVVONEX.Core.Utils;
 using EVVONEX.PELMEVEL.RTS;
-using EVVONEX.PELMEVEL.RTS.Simulation;
-using EVVONEX.Core.Sim;
-using EVVONEX.Core.Net;
-using EVVONEX.PELMEVEL.RTS.UI.Controllers;
-using EVVONEX.Core.HAL.UI;
 
 namespace EVVONEX.PELMEVEL.RTS
 {

@@ -5,7 +5,6 @@ using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core.Math;
 using EVVONEX.Core;
-using EVVONEX.PELMEVEL.ClientShared;
 
 namespace EVVONEX.PELMEVEL.RTS
 {

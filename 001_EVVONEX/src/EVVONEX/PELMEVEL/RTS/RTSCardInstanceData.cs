@@ -83,6 +83,19 @@ namespace EVVONEX.PELMEVEL.RTS
             return GetAssociatedProto() as ProtoBuilding;
         }
 
+        public ProtoEconomicBoost GetAssociatedProtoBoost()
+        {
+            return Proto != null ? Proto.TryGetBoostForLevel(mStars) : null;
+        }
+
+        /// <summary>
+        /// The card's place along its whole upgrade chain.
+        /// </summary>
+        public int ProgressionStep
+        {
+            get { return CardReference.ProgressionStep; }
+        }
+
         public bool IsMaxStars()
         {
             return Proto == null || mStars >= Proto.MaxStars;

@@ -139,6 +139,14 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
+        /// Owned building cards not placed on any building.
+        /// </summary>
+        public int GetCountOfBuildingsAvailableToBuild()
+        {
+            return GetSortedPlaceableBuildings(true, null, true, true).Count;
+        }
+
+        /// <summary>
         /// Owned cards carrying the tag, in inventory order.
         /// </summary>
         public List<RTSCardInstanceData> GetUnlockedCardsWithTag(ProtoCard.Tags tag, List<RTSCardInstanceData> result)

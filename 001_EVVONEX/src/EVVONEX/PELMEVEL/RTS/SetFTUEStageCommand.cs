@@ -2,9 +2,6 @@ using System.IO;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Core.AI;
-using EVVONEX.Core.AI.LogicBlocks;
-using EVVONEX.PELMEVEL.RTS.Localization;
 
 namespace EVVONEX.PELMEVEL.RTS
 {

@@ -1,6 +1,5 @@
 using EVVONEX.Core;
 using EVVONEX.Core.Serialization;
-using EVVONEX.PELMEVEL.ClientShared;
 using System.Collections.Generic;
 
 namespace EVVONEX.PELMEVEL.RTS

@@ -1,6 +1,5 @@
 using EVVONEX.Core;
 using EVVONEX.Core.Serialization;
-using EVVONEX.Extensions;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
