@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
 
 namespace EVVONEX.Stats
 {
@@ -39,6 +40,11 @@ namespace EVVONEX.Stats
         public static void LogBFECardSnapshot()
         {
             Write("card_snapshot", string.Empty);
+        }
+
+        public static void LogBFESharedCard(RuntimeCardReference newCard, RuntimeCardReference oldCard)
+        {
+            Write("shared_card", string.Format("{0} {1} was {2} {3}", newCard.Id.Name, newCard.Stars, oldCard.Id.Name, oldCard.Stars));
         }
 
         /// <summary>

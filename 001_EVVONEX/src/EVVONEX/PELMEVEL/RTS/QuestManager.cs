@@ -21,6 +21,12 @@ namespace EVVONEX.PELMEVEL.RTS
         private List<QuestInstance> mActiveQuests = new List<QuestInstance>();
         private List<ProtoId> mCompletedQuestIds = new List<ProtoId>();
         private bool mIsFTUEComplete;
+        private ProtoId mChosenFTUEGod = ProtoId.Null;
+
+        /// <summary>
+        /// Feed types the finished quests suggest sharing, until the client acknowledges them.
+        /// </summary>
+        public List<ProtoId> mSuggestGameFeeds = new List<ProtoId>();
 
         /// <summary>
         /// Uids of the UX logic nodes the client reported as passed.
@@ -51,16 +57,49 @@ namespace EVVONEX.PELMEVEL.RTS
             }
         }
 
+        public List<ProtoId> CompletedQuestIds
+        {
+            get { return mCompletedQuestIds; }
+        }
+
+        /// <summary>
+        /// The god whose temple the player took while the FTUE ran, or Null.
+        /// </summary>
+        public ProtoId ChosenFTUEGod
+        {
+            get { return mChosenFTUEGod; }
+        }
+
+        /// <summary>
+        /// Fills quests with the active quests; it stays null when there are none.
+        /// </summary>
+        public void GetActiveQuests(ref List<QuestInstance> quests)
+        {
+            for (int i = 0; i < mActiveQuests.Count; i++)
+            {
+                if (quests == null)
+                {
+                    quests = new List<QuestInstance>();
+                }
+
+                quests.Add(mActiveQuests[i]);
+            }
+        }
+
         public bool IsQuestCompleted(ProtoId questId)
         {
             return mCompletedQuestIds.Contains(questId);
         }
 
-        public QuestInstance GetInstance(ProtoId questId)
+        /// <summary>
+        /// The active quest of this id; with includeReadyToClaim, also one done and waiting to be
+        /// claimed.
+        /// </summary>
+        public QuestInstance GetInstance(ProtoId questId, bool includeReadyToClaim = true)
         {
             for (int i = 0; i < mActiveQuests.Count; i++)
             {
-                if (mActiveQuests[i].QuestId.Equals(questId))
+                if (mActiveQuests[i].QuestId.Equals(questId) && (includeReadyToClaim || !mActiveQuests[i].Completed))
                 {
                     return mActiveQuests[i];
                 }
@@ -80,6 +119,17 @@ namespace EVVONEX.PELMEVEL.RTS
         /// </summary>
         public void OnEventFired(EventDescription evt)
         {
+            if (!mIsFTUEComplete && evt.Fields[0] == "templeChange")
+            {
+                foreach (ProtoGod god in RTSData.LoadedData.GetProtoInstances<ProtoGod>())
+                {
+                    if (god.TempleProtoBuildingName == evt.Fields[1])
+                    {
+                        mChosenFTUEGod = god.Id;
+                    }
+                }
+            }
+
             for (int i = 0; i < mActiveQuests.Count; i++)
             {
                 if (!mActiveQuests[i].Completed)
@@ -141,6 +191,12 @@ namespace EVVONEX.PELMEVEL.RTS
             if (!mCompletedQuestIds.Contains(instance.QuestId))
             {
                 mCompletedQuestIds.Add(instance.QuestId);
+            }
+
+            SuggestGameFeedDefinition suggest = instance.Proto.SuggestGameFeedOnCompletion;
+            if (suggest != null && suggest.FeedType != null && !mSuggestGameFeeds.Contains(suggest.FeedType.Id))
+            {
+                mSuggestGameFeeds.Add(suggest.FeedType.Id);
             }
 
             RTSBuilderEvents.SimEventQuestMessage(mSimulation, false, instance.QuestId);
@@ -225,6 +281,90 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
+        /// A shared feed completes the quest the feed type is shown on.
+        /// </summary>
+        public void CompleteQuestForFeed(ProtoFeedType feed)
+        {
+            ProtoQuest quest = feed.ShowOnQuest.Proto as ProtoQuest;
+            if (quest == null || IsQuestCompleted(quest.Id))
+            {
+                return;
+            }
+
+            QuestInstance instance = GetInstance(quest.Id);
+            if (instance == null)
+            {
+                instance = new QuestInstance(quest);
+                mActiveQuests.Add(instance);
+            }
+
+            if (!instance.Completed)
+            {
+                CompleteQuest(instance);
+            }
+
+            UpdateActiveQuests();
+        }
+
+        /// <summary>
+        /// The timed check: active quests marked for periodic updates are checked again (their
+        /// requirements can hold without an event), then new quests are looked for.
+        /// </summary>
+        public void ApplyPeriodicUpdate()
+        {
+            for (int i = 0; i < mActiveQuests.Count; i++)
+            {
+                QuestInstance instance = mActiveQuests[i];
+                if (!instance.Completed && instance.Proto != null && instance.Proto.ForcePeriodicUpdate && instance.IsComplete(mSimulation))
+                {
+                    CompleteQuest(instance);
+                }
+            }
+
+            CheckForQuestsToActivate();
+        }
+
+        /// <summary>
+        /// Checks every active quest, then looks for new ones.
+        /// </summary>
+        public void RunUpdates()
+        {
+            UpdateActiveQuests();
+        }
+
+        /// <summary>
+        /// A quest that needs a dialog open loses its progress when that dialog closes unfinished.
+        /// </summary>
+        public void OnRequiredDialogClosed(string dialogName)
+        {
+            for (int i = 0; i < mActiveQuests.Count; i++)
+            {
+                QuestInstance instance = mActiveQuests[i];
+                if (!instance.Completed && instance.Proto != null && instance.Proto.RequiredOpenDialog == dialogName)
+                {
+                    instance.ResetCounters();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Starts the running FTUE steps over: their counters and the UX steps passed are cleared.
+        /// </summary>
+        public void ResetSubQuestProgress()
+        {
+            for (int i = 0; i < mActiveQuests.Count; i++)
+            {
+                QuestInstance instance = mActiveQuests[i];
+                if (!instance.Completed && instance.Proto != null && (instance.Proto.IsFTUE || instance.Proto.IsJitftue))
+                {
+                    instance.ResetCounters();
+                }
+            }
+
+            mUXLogicNodePassed.Clear();
+        }
+
+        /// <summary>
         /// Drops active quests whose proto is gone from the data.
         /// </summary>
         public void HandleQuestMigration()
@@ -259,6 +399,8 @@ namespace EVVONEX.PELMEVEL.RTS
             }
 
             writer.Write(mIsFTUEComplete);
+            writer.Write(mChosenFTUEGod);
+            writer.WriteList(mSuggestGameFeeds);
             writer.WriteCount(mUXLogicNodePassed.Count);
             foreach (int uid in mUXLogicNodePassed)
             {
@@ -280,6 +422,8 @@ namespace EVVONEX.PELMEVEL.RTS
                 }
 
                 mIsFTUEComplete = reader.ReadBoolean();
+                mChosenFTUEGod = reader.Read<ProtoId>();
+                mSuggestGameFeeds = reader.ReadList(mSuggestGameFeeds);
                 mUXLogicNodePassed.Clear();
                 count = reader.ReadCount();
                 for (int i = 0; i < count; i++)

@@ -108,6 +108,16 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
+        /// Rolls a table without granting it: the rewards for someone else (a friend thanked),
+        /// base-64 encoded for the server.
+        /// </summary>
+        public string RollTableAndSerializeRewardList(ProtoRandomTable table)
+        {
+            List<RandomItemResult> rolls = Roll(table);
+            return SimSerializationTypeRegistry.Instance.SerializeAndBase64Encode((registry, writer) => registry.WriteList(writer, rolls));
+        }
+
+        /// <summary>
         /// The owned cards among granted items, with how many of each were granted.
         /// </summary>
         public Dictionary<RTSCardInstanceData, int> GetCardResult(List<RandomItemResult> items)

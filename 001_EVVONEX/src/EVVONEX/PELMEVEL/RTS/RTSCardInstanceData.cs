@@ -110,6 +110,14 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
+        /// Back to the card's full durability.
+        /// </summary>
+        public void RepairCard()
+        {
+            Durability = Proto != null ? Proto.BaseDurability : Durability;
+        }
+
+        /// <summary>
         /// Sets the star level; with a sim, the buildings placed from this card take the new level.
         /// </summary>
         public void SetStar(int stars, RTSBuilderSim sim = null)

@@ -18,6 +18,42 @@ namespace EVVONEX.PELMEVEL.RTS
 
         public Dictionary<ProtoId, RTSCardInstanceData> CardInventory = new Dictionary<ProtoId, RTSCardInstanceData>(ProtoId.Comparer);
 
+        /// <summary>
+        /// Gift cards the player holds to send on, with how many of each.
+        /// </summary>
+        public Dictionary<ProtoId, int> GiftInventory = new Dictionary<ProtoId, int>(ProtoId.Comparer);
+
+        /// <summary>
+        /// Sets how many of a gift card the player holds; none left drops it.
+        /// </summary>
+        public void SetGiftQuantity(ProtoId giftId, int quantity)
+        {
+            if (quantity > 0)
+            {
+                GiftInventory[giftId] = quantity;
+            }
+            else
+            {
+                GiftInventory.Remove(giftId);
+            }
+        }
+
+        /// <summary>
+        /// The card collection closes; with markAllSeen no card shows as new any more.
+        /// </summary>
+        public void HandleCloseCardCollection(bool markAllSeen)
+        {
+            if (!markAllSeen)
+            {
+                return;
+            }
+
+            foreach (KeyValuePair<ProtoId, RTSCardInstanceData> pair in CardInventory)
+            {
+                pair.Value.ActiveNotification = false;
+            }
+        }
+
         public RTSCardInstanceData GetInstance(ProtoId cardId)
         {
             RTSCardInstanceData instance;
@@ -205,6 +241,13 @@ namespace EVVONEX.PELMEVEL.RTS
             {
                 registry.Write(writer, pair.Value);
             }
+
+            writer.WriteCount(GiftInventory.Count);
+            foreach (KeyValuePair<ProtoId, int> pair in GiftInventory)
+            {
+                writer.Write(pair.Key);
+                writer.Write7BitEncodedInt32(pair.Value);
+            }
         }
 
         public void Load(SerializationTypeRegistry registry, BinaryReader reader)
@@ -218,6 +261,14 @@ namespace EVVONEX.PELMEVEL.RTS
                 {
                     RTSCardInstanceData card = registry.Read<RTSCardInstanceData>(reader);
                     CardInventory[card.CardId] = card;
+                }
+
+                GiftInventory.Clear();
+                count = reader.ReadCount();
+                for (int i = 0; i < count; i++)
+                {
+                    ProtoId giftId = reader.Read<ProtoId>();
+                    GiftInventory[giftId] = reader.Read7BitEncodedInt32();
                 }
             }
         }

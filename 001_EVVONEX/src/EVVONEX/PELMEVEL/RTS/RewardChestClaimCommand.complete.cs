@@ -62,7 +62,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
                 retval = new BuilderResourceCost[]
                 {
-                    new BuilderResourceCost(RTSResource.Gem, costInGems, false, metaData),
+                    new BuilderResourceCost(RTSResource.gems, costInGems, false, metaData),
                 };
             }
 

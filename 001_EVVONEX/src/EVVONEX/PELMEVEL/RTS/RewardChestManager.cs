@@ -23,6 +23,11 @@ namespace EVVONEX.PELMEVEL.RTS
 
         public RewardChest OverflowPVPChest;
 
+        /// <summary>
+        /// The chest a campaign win would have given with the slots full, shown by the client.
+        /// </summary>
+        public RewardChest UXChestForPVEOverflow;
+
         private int SlotLimit
         {
             get { return RTSData.ProtoGlobals != null ? RTSData.ProtoGlobals.RewardChestsLimit : 0; }
@@ -103,6 +108,29 @@ namespace EVVONEX.PELMEVEL.RTS
             mSimulation.QuestManager.OnEventFired(new EventDescription("chest", "open", chest.Chest.Name, "1"));
             mSimulation.SimEventChestClaimed(chest.Rewards, chest.Chest.Id);
             return true;
+        }
+
+        /// <summary>
+        /// Grants the overflow chest's rewards at once and clears it.
+        /// </summary>
+        public void ClaimOverflowPack()
+        {
+            RewardChest chest = OverflowPVPChest;
+            if (chest == null)
+            {
+                return;
+            }
+
+            Dictionary<string, object> details = new Dictionary<string, object>();
+            details.Add("category", RTSBuilderSim.transactionType.BattleRewardPVP);
+            List<RandomItemResult> granted = new List<RandomItemResult>();
+            for (int i = 0; i < chest.Rewards.Count; i++)
+            {
+                mSimulation.GrantItem(chest.Rewards[i], ref granted, details);
+            }
+
+            OverflowPVPChest = null;
+            mSimulation.SimEventChestClaimed(chest.Rewards, chest.Chest.Id);
         }
 
         /// <summary>
