@@ -24,6 +24,11 @@ namespace EVVONEX.PELMEVEL.RTS
         private ProtoId mChosenFTUEGod = ProtoId.Null;
 
         /// <summary>
+        /// The multiplayer tutorial has run.
+        /// </summary>
+        public bool HasDoneMultiplayerJitt;
+
+        /// <summary>
         /// Feed types the finished quests suggest sharing, until the client acknowledges them.
         /// </summary>
         public List<ProtoId> mSuggestGameFeeds = new List<ProtoId>();
@@ -400,6 +405,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
             writer.Write(mIsFTUEComplete);
             writer.Write(mChosenFTUEGod);
+            writer.Write(HasDoneMultiplayerJitt);
             writer.WriteList(mSuggestGameFeeds);
             writer.WriteCount(mUXLogicNodePassed.Count);
             foreach (int uid in mUXLogicNodePassed)
@@ -423,6 +429,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
                 mIsFTUEComplete = reader.ReadBoolean();
                 mChosenFTUEGod = reader.Read<ProtoId>();
+                HasDoneMultiplayerJitt = reader.ReadBoolean();
                 mSuggestGameFeeds = reader.ReadList(mSuggestGameFeeds);
                 mUXLogicNodePassed.Clear();
                 count = reader.ReadCount();

@@ -13,5 +13,13 @@ namespace EVVONEX.PELMEVEL.RTS
         {
             get { return mRotatingShopChosenItems; }
         }
+
+        /// <summary>
+        /// How far each campaign's unlock celebration has been shown.
+        /// </summary>
+        public Dictionary<ProtoId, int> CampaignUnlockCelebrationProgress
+        {
+            get { return mCampaignUnlockCelebrationProgress; }
+        }
     }
 }
