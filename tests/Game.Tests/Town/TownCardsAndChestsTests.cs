@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using EVVONEX.Core.Math;
+using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
+using Xunit;
+
+namespace Game.Tests.Town
+{
+    /// <summary>
+    /// The card, deck and chest jobs, sent through RTSBuilderSim.ProcessCommand on a new town
+    /// from the shipped data file.
+    /// </summary>
+    [Collection("ProtoData")]
+    public class TownCardsAndChestsTests
+    {
+        private static ProtoId Card(string name)
+        {
+            return RTSData.LoadedData.GetProtoObject<ProtoCard>(name).Id;
+        }
+
+        [Fact]
+        public void FuseCard_SpendsTokensAndResources_RefusedWithoutThem()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+            RTSBuilderObject mine = TownJobsTests.Find(sim, "gold_mine_1");
+            RTSCardInstanceData card = sim.CardManager.GetInstance(mine.AssociatedCard);
+            sim.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(100));
+            sim.DirectlySetResource(RTSResource.wood, FixedPointNumber.Create(200));
+
+            // No tokens yet: refused, nothing spent.
+            Assert.False(sim.ProcessCommand(new FuseCardCommand(card.CardId)));
+            Assert.Equal(1, card.Stars);
+
+            // A duplicate of the card turns into its tokens; with 2 tokens it upgrades.
+            sim.CardManager.AddCardInstance(card.CardId, -1, 2, true);
+            Assert.Equal(2, card.TokenCount);
+            sim.DirectlySetResource(RTSResource.wood, FixedPointNumber.Create(199));
+            Assert.False(sim.ProcessCommand(new FuseCardCommand(card.CardId)));
+
+            sim.DirectlySetResource(RTSResource.wood, FixedPointNumber.Create(200));
+            Assert.True(sim.ProcessCommand(new FuseCardCommand(card.CardId)));
+            Assert.Equal(2, card.Stars);
+            Assert.Equal(0, card.TokenCount);
+            Assert.Equal(FixedPointNumber.Zero, sim.GetResourceAmount(RTSResource.gold));
+            Assert.Equal(FixedPointNumber.Zero, sim.GetResourceAmount(RTSResource.wood));
+            // The building placed from the card takes the new level.
+            Assert.Equal("gold_mine_2", mine.ProtoBuilding.Name);
+            // At the card's top star there is nothing left to upgrade.
+            Assert.False(sim.ProcessCommand(new FuseCardCommand(card.CardId)));
+        }
+
+        [Fact]
+        public void Deck_PutAndRemoveACard_UnownedCardRefused()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+            ProtoId warrior = Card("warrior");
+
+            Assert.False(sim.ProcessCommand(new PutCardInDeckCommand(warrior, -1)));
+
+            sim.CardManager.AddCardInstance(warrior, -1, 1, true);
+            Assert.True(sim.ProcessCommand(new PutCardInDeckCommand(warrior, -1)));
+            Assert.Contains(warrior, sim.Army.BattleDeck);
+            // Once in the deck it can't go in twice.
+            Assert.False(sim.ProcessCommand(new PutCardInDeckCommand(warrior, -1)));
+
+            Assert.True(sim.ProcessCommand(new RemoveCardFromDeckCommand(warrior, -1)));
+            Assert.DoesNotContain(warrior, sim.Army.BattleDeck);
+            Assert.False(sim.ProcessCommand(new RemoveCardFromDeckCommand(warrior, -1)));
+        }
+
+        [Fact]
+        public void RewardChest_UnlocksInItsTime_ClaimedOnlyAfterIt()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+            ProtoChest chest = RTSData.LoadedData.GetProtoObject<ProtoChest>("wooden_chest");
+            List<RandomItemResult> granted = new List<RandomItemResult>();
+            sim.GrantItem(new RandomItemResult(chest.Id, ProtoRandomItem.ItemType.chest, 1, chest.Name, 0, false), ref granted);
+            Assert.Same(chest, sim.mRewardChestManager.RewardChestSlots[0].Chest);
+            int cards = sim.CardManager.CardInventory.Count;
+
+            // Not started: can't be claimed.
+            Assert.False(sim.ProcessCommand(new RewardChestClaimCommand(0)));
+            Assert.True(sim.ProcessCommand(new RewardChestStartUnlockCommand(0)));
+
+            // 900 seconds to unlock: at 10 minutes it is still locked.
+            sim.Update(TownJobsTests.T0.AddMinutes(10));
+            Assert.False(sim.ProcessCommand(new RewardChestClaimCommand(0)));
+
+            sim.Update(TownJobsTests.T0.AddMinutes(15));
+            Assert.True(sim.ProcessCommand(new RewardChestClaimCommand(0)));
+            Assert.Null(sim.mRewardChestManager.RewardChestSlots[0]);
+            // The rolled rewards: 100-300 gold and at least three cards' worth.
+            Assert.InRange(sim.GetResourceAmount(RTSResource.gold).ToInt(), 100, 300);
+            Assert.True(sim.CardManager.CardInventory.Count > cards || HasTokens(sim));
+        }
+
+        private static bool HasTokens(RTSBuilderSim sim)
+        {
+            foreach (KeyValuePair<ProtoId, RTSCardInstanceData> card in sim.CardManager.CardInventory)
+            {
+                if (card.Value.TokenCount > 0)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+    }
+}
