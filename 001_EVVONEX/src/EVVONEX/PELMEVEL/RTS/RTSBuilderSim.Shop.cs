@@ -15,6 +15,19 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
+        /// Remembers the shop items the player has seen, so items added later show as new.
+        /// </summary>
+        public void UpdateLastKnownShopItems()
+        {
+            List<ProtoShopItem> items = ProtoShopItem.GetFilteredShopItems(this);
+            mLastKnownShopItems = new List<ProtoId>(items.Count);
+            for (int i = 0; i < items.Count; i++)
+            {
+                mLastKnownShopItems.Add(items[i].Id);
+            }
+        }
+
+        /// <summary>
         /// How far each campaign's unlock celebration has been shown.
         /// </summary>
         public Dictionary<ProtoId, int> CampaignUnlockCelebrationProgress
