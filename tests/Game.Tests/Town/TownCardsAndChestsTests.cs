@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests.Town
 {
     /// <summary>
-    /// The card, deck and chest jobs, sent through RTSBuilderSim.ProcessCommand on a new town
+    /// The card, deck, chest, daily reward and shop jobs, sent through RTSBuilderSim.ProcessCommand on a new town
     /// from the shipped data file.
     /// </summary>
     [Collection("ProtoData")]
@@ -93,6 +93,41 @@ namespace Game.Tests.Town
             // The rolled rewards: 100-300 gold and at least three cards' worth.
             Assert.InRange(sim.GetResourceAmount(RTSResource.gold).ToInt(), 100, 300);
             Assert.True(sim.CardManager.CardInventory.Count > cards || HasTokens(sim));
+        }
+
+        [Fact]
+        public void DailyReward_TakenOncePerDay()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+
+            Assert.True(sim.ProcessCommand(new ConsumeDailyRewardCommand()));
+            Assert.Equal(FixedPointNumber.Create(100), sim.GetResourceAmount(RTSResource.gold));
+            Assert.False(sim.ProcessCommand(new ConsumeDailyRewardCommand()));
+
+            // The reset hour is 08:00 (UTC): not yet at 07:00 the next day, open at 08:00.
+            sim.Update(TownJobsTests.T0.Date.AddDays(1).AddHours(7));
+            Assert.False(sim.ProcessCommand(new ConsumeDailyRewardCommand()));
+            sim.Update(TownJobsTests.T0.Date.AddDays(1).AddHours(8));
+            Assert.True(sim.ProcessCommand(new ConsumeDailyRewardCommand()));
+            Assert.Equal(FixedPointNumber.Create(200), sim.GetResourceAmount(RTSResource.gold));
+        }
+
+        [Fact]
+        public void Shop_ItemBoughtWithGems_RealMoneyItemStaysUnbought()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+            ProtoId goldForGems = RTSData.LoadedData.GetProtoObject<ProtoShopItem>("gold_for_gems").Id;
+            ProtoId gemsSmall = RTSData.LoadedData.GetProtoObject<ProtoShopItem>("gems_small").Id;
+
+            Assert.False(sim.ProcessCommand(new PurchaseShopItemCommand(goldForGems, string.Empty)));
+            sim.DirectlySetResource(RTSResource.gems, FixedPointNumber.Create(10));
+            Assert.True(sim.ProcessCommand(new PurchaseShopItemCommand(goldForGems, string.Empty)));
+            Assert.Equal(FixedPointNumber.Zero, sim.GetResourceAmount(RTSResource.gems));
+            Assert.Equal(FixedPointNumber.Create(500), sim.GetResourceAmount(RTSResource.gold));
+
+            // Real money without the store's receipt: nothing is granted.
+            Assert.False(sim.ProcessCommand(new PurchaseShopItemCommand(gemsSmall, string.Empty)));
+            Assert.Equal(FixedPointNumber.Zero, sim.GetResourceAmount(RTSResource.gems));
         }
 
         private static bool HasTokens(RTSBuilderSim sim)
