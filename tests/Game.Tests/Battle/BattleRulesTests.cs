@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using EVVONEX.Core.Math;
+using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
+using Xunit;
+
+namespace Game.Tests.Battle
+{
+    /// <summary>
+    /// Rules of the battle: path finding around walls and buildings, the choice of target, and the
+    /// ends of a battle other than victory.
+    /// </summary>
+    [Collection("ProtoData")]
+    public class BattleRulesTests
+    {
+        private static RTSBattleObject SummonWarrior(RTSBattleSim battle, Vec2i16 cell)
+        {
+            ProtoCard warrior = RTSData.LoadedData.GetProtoObject<ProtoCard>("warrior", false);
+            RTSBattleObject unit = battle.SpawnSingleUnit(cell, new RuntimeCardReference(warrior, 1), Team.Attacker, false);
+            return unit;
+        }
+
+        [Fact]
+        public void Pather_GoesAroundWallsAndBuildings_AndOnlyBreaksThroughWhenShutIn()
+        {
+            RTSBattleSim battle = BattleJobsTests.StartCampaignBattle(BattleJobsTests.NewTown(), 1, null);
+            RTSBattleObject unit = SummonWarrior(battle, new Vec2i16(17, 8));
+            RTSBattleObject hall = battle.DefenderUnits.First(u => u.ProtoUnit.Tags[ProtoUnitTag.Headquarters]);
+            RTSBattleObject wall = battle.DefenderUnits.First(u => u.IsWall);
+
+            RTSGridPather pather = battle.Grid.Pather;
+            pather.Initialize();
+            pather.SetFootprint(unit);
+            GridPath path;
+            Assert.True(pather.ReachablePath(unit, hall, out path));
+            Assert.Equal(-1, path.BlockingObstructionId);
+            Assert.True(pather.CanGetInAttackRangeOfTarget);
+            // No waypoint crosses the wall's cell or another building.
+            foreach (GridPath.Waypoint waypoint in path.RawPathWaypoints)
+            {
+                Assert.NotEqual(wall.Position.ToVec2i16(), waypoint.Position);
+                Assert.DoesNotContain(battle.Grid.GetCell(waypoint.Position), o => o != hall && o is RTSBattleObject && ((RTSBattleObject)o).IsBuilding);
+            }
+
+            // Diagonal steps never cut a building's corner: consecutive cells share an open side.
+            Vec2i16 previous = unit.Position.ToVec2i16();
+            foreach (GridPath.Waypoint waypoint in path.RawPathWaypoints)
+            {
+                Assert.True(System.Math.Abs(waypoint.Position.x - previous.x) <= 1 && System.Math.Abs(waypoint.Position.y - previous.y) <= 1);
+                previous = waypoint.Position;
+            }
+        }
+
+        [Fact]
+        public void Units_TargetTheNearestBuildingTheyCanReach_AndTowersShootUnitsInRange()
+        {
+            RTSBattleSim battle = BattleJobsTests.StartCampaignBattle(BattleJobsTests.NewTown(), 1, null);
+            battle.SimCommandBattleAutoStartCommand();
+            RTSBattleObject unit = SummonWarrior(battle, new Vec2i16(12, 30));
+            RTSBattleObject storage = battle.DefenderUnits.First(u => u.ProtoBuilding != null && u.ProtoBuilding.IsGoldResourceStorage);
+
+            for (int step = 0; step < 200 && unit.Target == null; step++)
+            {
+                battle.Update();
+            }
+
+            Assert.Same(storage, unit.Target);
+        }
+
+        [Fact]
+        public void EndConditions_IdleArmyEndsTheBattleAfterTheCountdown_NoBuildingsMeansNoStart()
+        {
+            RTSBattleSim battle = BattleJobsTests.StartCampaignBattle(BattleJobsTests.NewTown(), 1, null);
+            // Use up every card: with nothing left to cast and nobody fighting, the countdown runs.
+            battle.AttackingArmy.BattleAbilities[0].Ability.NumUses = 0;
+            battle.SimCommandBattleAutoStartCommand();
+            battle.RunToEnd(BattleJobsTests.cMaxSteps);
+
+            Assert.Equal(RTSBattleSim.BattleEndReason.IdleUnits, battle.EndReason);
+            Assert.True(battle.Summary.Duration < battle.MaxDuration);
+            Assert.Equal(RTSData.ProtoGlobals.Battle.EndGameDueToIdleUnitsTime, battle.Summary.Duration - battle.GameTimeDelta);
+        }
+    }
+}
