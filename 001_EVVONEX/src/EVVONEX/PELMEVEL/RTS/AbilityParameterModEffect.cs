@@ -50,7 +50,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 SimObjectQuery abilityQuery = ObjectQuery;
                 PrepareQueryForInvoke(sim, args);
                 Core.Math.FVector2 center = args.GetSourceCenterOfEffect(sim);
-                abilityQuery.ChangeTypeToRadius(center, AreaOfEffect, bIncludeAnchorPoint: true);
+                abilityQuery.ChangeTypeToRadius(center, AreaOfEffect, true);
                 if (!QueryGetObjectsInCells(sim, center, AreaOfEffect))
                     return false;
             }

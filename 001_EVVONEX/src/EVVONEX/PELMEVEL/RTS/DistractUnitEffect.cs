@@ -37,7 +37,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
             // Duration is only computed for timed lifetimes; otherwise it stays zero and the
             // expiration below is an invalid game time.
-            if (EffectLifeTime == ProtoAbilityEffectLifeTime.Timed)
+            if (EffectLifeTime == ProtoAbilityEffectLifeTime.Duration)
             {
                 Duration = GetMainEffectDuration();
                 Duration = CalculateFinalValue(ProtoAbilityEffectParameter.Duration, Duration);

@@ -802,7 +802,7 @@ namespace EVVONEX.PELMEVEL.RTS
             {
                 return baseVal;
             }
-            if (UtilityExtensions.GetParameterType(param) != ProtoAbilityEffectParameterType.FixedPoint)
+            if (UtilityExtensions.GetParameterType(param) != ProtoAbilityEffectParameterType.FixedPointNumber)
             {
                 return baseVal;
             }

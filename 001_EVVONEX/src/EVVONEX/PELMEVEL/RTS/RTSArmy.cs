@@ -64,12 +64,23 @@ namespace EVVONEX.PELMEVEL.RTS
             }
         }
 
+        private FixedPointNumber mMaxPowerPoints = FixedPointNumber.NegativeOne;
+
         /// <summary>
-        /// The most mana the army holds in battle, from the temple level.
+        /// The most mana the army holds in battle: the temple level's, unless an effect raised it.
         /// </summary>
         public FixedPointNumber MaxPowerPoints
         {
-            get { return TempleLevelProto != null ? TempleLevelProto.ManaAvailableInBattle : FixedPointNumber.Zero; }
+            get
+            {
+                if (mMaxPowerPoints >= FixedPointNumber.Zero)
+                {
+                    return mMaxPowerPoints;
+                }
+
+                return TempleLevelProto != null ? TempleLevelProto.ManaAvailableInBattle : FixedPointNumber.Zero;
+            }
+            set { mMaxPowerPoints = value; }
         }
 
         private ProtoTempleLevel TempleLevelProto
@@ -208,6 +219,7 @@ namespace EVVONEX.PELMEVEL.RTS
             copy.PlayerLevel = PlayerLevel;
             copy.TempleLevel = TempleLevel;
             copy.CurrentPowerPoints = CurrentPowerPoints;
+            copy.mMaxPowerPoints = mMaxPowerPoints;
             return copy;
         }
 

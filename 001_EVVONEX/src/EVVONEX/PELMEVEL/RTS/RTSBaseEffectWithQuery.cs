@@ -84,7 +84,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
         protected bool QueryGetObjectsInCells(RTSBattleSim sim, FVector2 centerOfEffect, FixedPointNumber radius)
         {
-            ObjectQuery.ChangeTypeToRadius(centerOfEffect, radius, allowAOEModification: true);
+            ObjectQuery.ChangeTypeToRadius(centerOfEffect, radius, true);
             
             if (Proto.FilterAreaOfEffectViaAbilityTargetPriorities)
             {

@@ -670,6 +670,20 @@ namespace EVVONEX.PELMEVEL.RTS
             return unit != null && !unit.IsDead && !unit.IsBuilding && !unit.IsWall && !unit.IsElemental && unit.AIType != UnitAIType.None;
         }
 
+        /// <summary>
+        /// The unit will blow itself up after delay (its update then kills it as self destructed).
+        /// </summary>
+        public void BeginSelfDestruct(RTSBaseEffect effectInstigator, TimeSpan delay)
+        {
+            if (IsDead || RTSSimulation.IsGameTimeValid(mSelfDestructTime))
+            {
+                return;
+            }
+
+            mSelfDestructTime = mSimulation.GameTimerCreate(delay);
+            mSimulation.UxEventUnitSelfDestruct(this, effectInstigator);
+        }
+
         #endregion
 
         #region Panic and distraction

@@ -16,7 +16,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         /// </summary>
         public int Count = -1;
         public TimeSpan SpawnDelay;
-        public SpawnUnitMethod SpawnMethod = SpawnUnitMethod.SpawnUnit;
+        public SpawnUnitMethod SpawnMethod = SpawnUnitMethod.Spawn;
         /// <summary>
         /// Only a strictly positive delay counts; a zero or negative delay is not saved.
         /// </summary>
