@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using EVVONEX.Core.Serialization;
 using EVVONEX.Core.Collections;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
@@ -79,7 +81,7 @@ namespace EVVONEX.PELMEVEL.RTS
             cMaxCount
         }
 
-        private readonly GeneratedBattle mGeneratedBattle;
+        private GeneratedBattle mGeneratedBattle;
         private readonly RTSTimerManager mTimerManager;
         public RTSArmy mAttackingArmy;
         public bool mBattleRunning;
@@ -92,6 +94,25 @@ namespace EVVONEX.PELMEVEL.RTS
         private TimeSpan mBattleEndTime = cInvalidGameTime;
         private FixedPointNumber mManaRegenModifier = FixedPointNumber.Zero;
         private bool[] mStarsEarned;
+
+        /// <summary>
+        /// For the type registry: an empty battle that Load fills.
+        /// </summary>
+        private RTSBattleSim()
+        {
+            mTimerManager = new RTSTimerManager(this);
+            ScaleAOERange = FixedPointNumber.One;
+            TeamGlobals = new BattleSimTeamGlobals[(int)Team.cMaxCount];
+            UnitIndicesByTeam = new BitSet[(int)Team.cMaxCount];
+            for (int i = 0; i < (int)Team.cMaxCount; i++)
+            {
+                TeamGlobals[i] = new BattleSimTeamGlobals();
+                UnitIndicesByTeam[i] = new BitSet(cMaxUnits);
+            }
+
+            Summary = new BattleSummary();
+            mStarsEarned = new bool[0];
+        }
 
         /// <summary>
         /// Sets up the battle from a generated battle: the defender's map and buildings on a new
@@ -289,6 +310,38 @@ namespace EVVONEX.PELMEVEL.RTS
         /// Counts the shared (per group) update timers of the UX.
         /// </summary>
         public int mSharedUpdateTimerSubType1;
+
+        #endregion
+
+        #region Serialization
+
+        /// <summary>
+        /// The base state (clocks, random stream, instances, queued commands), then the battle
+        /// it was generated from and its summary so far.
+        /// </summary>
+        public override void Save(SerializationTypeRegistry registry, BinaryWriter writer)
+        {
+            base.Save(registry, writer);
+            registry.Write(writer, mGeneratedBattle);
+            registry.Write(writer, Summary);
+            writer.Write(mGameHasStarted);
+            writer.Write(mSimEndReached);
+        }
+
+        public override void Load(SerializationTypeRegistry registry, BinaryReader reader)
+        {
+            base.Load(registry, reader);
+            mGeneratedBattle = registry.Read<GeneratedBattle>(reader);
+            Summary = registry.Read<BattleSummary>(reader) ?? new BattleSummary();
+            mGameHasStarted = reader.ReadBoolean();
+            mSimEndReached = reader.ReadBoolean();
+            mBattleRunning = mGameHasStarted && !mSimEndReached;
+            if (mGeneratedBattle != null)
+            {
+                mMaxDuration = mGeneratedBattle.BattleDuration;
+                BattleTimerEnabled = mMaxDuration > TimeSpan.Zero;
+            }
+        }
 
         #endregion
 
