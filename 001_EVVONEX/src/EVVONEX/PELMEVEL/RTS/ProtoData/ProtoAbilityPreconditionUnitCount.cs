@@ -77,7 +77,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
 
             // Centre and team are reset each call because the cached query is shared across every
             // unit that checks this precondition.
-            mSimQuery.ChangeTypeToRadius(unit.CenterPoint, MaxRange);
+            mSimQuery.ChangeTypeToRadius(unit.CenterPoint, MaxRange, true);
             mSimQuery.SelfObject = unit;
             mSimQuery.TeamToRelate = unit.Team;
 
