@@ -126,7 +126,8 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Gives each battle card the handle of its place in the team's spells.
+        /// Gives each battle card the handle of its place in the team's spells and ties its
+        /// ability to the battle.
         /// </summary>
         public void InitForBattle(RTSBattleSim sim, Team team)
         {
@@ -136,6 +137,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 if (card != null && card.Ability != null)
                 {
                     card.Ability.Handle = RTSAbilityHandle.FromSpell(sim, team, i);
+                    card.Ability.SetSimForSpellHack(card, sim);
                 }
             }
         }

@@ -98,6 +98,18 @@ namespace EVVONEX.PELMEVEL.RTS
                 mTeamCachedValues[i] = new TeamCachedValues(this, (Team)i);
                 mTeamCachedValues[i].Initialize();
             }
+
+            // The attacker's cards cast with their skills applied.
+            IList<BattleCardData> cards = GetBattleCards(Team.Attacker);
+            for (int i = 0; i < cards.Count; i++)
+            {
+                BattleCardData card = cards[i];
+                TeamCardCachedValues values = card != null && card.Ability != null ? GetCardCachedValues(card.Card, Team.Attacker) : null;
+                if (values != null)
+                {
+                    card.Ability.SetCachedValues(values, values.GetAbilityValues(card.Ability.Proto));
+                }
+            }
         }
 
         private void PlaceDefenderBuildings(OpponentBuilderData opponent)
