@@ -53,7 +53,7 @@ namespace Game.Tests.Battle
         }
 
         [Fact]
-        public void Units_TargetTheNearestBuildingTheyCanReach_AndTowersShootUnitsInRange()
+        public void Units_TargetTheNearestBuildingTheyCanReach()
         {
             RTSBattleSim battle = BattleJobsTests.StartCampaignBattle(BattleJobsTests.NewTown(), 1, null);
             battle.SimCommandBattleAutoStartCommand();
@@ -69,7 +69,7 @@ namespace Game.Tests.Battle
         }
 
         [Fact]
-        public void EndConditions_IdleArmyEndsTheBattleAfterTheCountdown_NoBuildingsMeansNoStart()
+        public void EndConditions_IdleArmyWithNothingLeftToCast_EndsAfterTheCountdown()
         {
             RTSBattleSim battle = BattleJobsTests.StartCampaignBattle(BattleJobsTests.NewTown(), 1, null);
             // Use up every card: with nothing left to cast and nobody fighting, the countdown runs.
@@ -79,7 +79,8 @@ namespace Game.Tests.Battle
 
             Assert.Equal(RTSBattleSim.BattleEndReason.IdleUnits, battle.EndReason);
             Assert.True(battle.Summary.Duration < battle.MaxDuration);
-            Assert.Equal(RTSData.ProtoGlobals.Battle.EndGameDueToIdleUnitsTime, battle.Summary.Duration - battle.GameTimeDelta);
+            // The countdown starts with the battle, when nothing is left to do.
+            Assert.Equal(RTSData.ProtoGlobals.Battle.EndGameDueToIdleUnitsTime, battle.Summary.Duration);
         }
     }
 }
