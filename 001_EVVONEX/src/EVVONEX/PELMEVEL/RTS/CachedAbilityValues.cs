@@ -159,7 +159,7 @@ public sealed class CachedAbilityValues
 		ProtoUnit unit = cardRef.ProtoUnit;
 
 		// Default UX from the ability proto; spell cards override it just below.
-		AbilityUx = Proto.UxId.Proto;
+		AbilityUx = (ProtoAbilityUx)Proto.UxId.Proto;
 
 		if (proto != null)
 		{
