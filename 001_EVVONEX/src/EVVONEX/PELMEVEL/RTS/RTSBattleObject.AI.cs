@@ -462,14 +462,16 @@ namespace EVVONEX.PELMEVEL.RTS
                 return false;
             }
 
+            // The path that brought the unit here may serve its squad for the same target.
+            GridPath path = mCurrentOrder != null ? mCurrentOrder.GetUnderlyingPath() : null;
+            if (path != null && AssignedUnitGroup != null)
+            {
+                AssignedUnitGroup.OnTargetEngaged(this, Target, Abilities[abilityIndex].Proto.Id, path);
+            }
+
             ClearCurrentOrder();
             SetCurrentAbility(abilityIndex);
             Target.AddTargeter(this);
-            if (mTargetsStack != null && AssignedUnitGroup != null && mCurrentTargetStackData.MoveOrder == null)
-            {
-                GridPath path = null;
-                AssignedUnitGroup.OnTargetEngaged(this, Target, Abilities[abilityIndex].Proto.Id, path);
-            }
 
             AIState = AIStateType.Attacking;
             return true;
