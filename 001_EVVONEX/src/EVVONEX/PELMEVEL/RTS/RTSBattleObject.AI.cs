@@ -440,8 +440,9 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Starts attacking Target when it is in range of the unit's ability (or when forced): the
-        /// walk stops and the unit turns to Attacking. False when it cannot attack yet.
+        /// Starts attacking Target when it is in range of the unit's ability, when the walk to it
+        /// has ended, or when forced: the walk stops and the unit turns to Attacking. False when
+        /// it cannot attack yet.
         /// </summary>
         private bool BeginAttackOnTarget(bool force)
         {
@@ -456,8 +457,10 @@ namespace EVVONEX.PELMEVEL.RTS
                 return false;
             }
 
+            // A unit whose walk has ended stands where the pather found it can attack from.
+            bool arrived = mCurrentOrder != null && mCurrentOrder.IsFinished;
             FixedPointNumber distance;
-            if (!force && !IsTargetWithinRange(Target, out distance, abilityIndex))
+            if (!force && !arrived && !IsTargetWithinRange(Target, out distance, abilityIndex))
             {
                 return false;
             }
