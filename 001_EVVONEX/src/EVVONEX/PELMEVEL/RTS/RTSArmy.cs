@@ -64,12 +64,23 @@ namespace EVVONEX.PELMEVEL.RTS
             }
         }
 
+        private FixedPointNumber mMaxPowerPoints = FixedPointNumber.NegativeOne;
+
         /// <summary>
-        /// The most mana the army holds in battle, from the temple level.
+        /// The most mana the army holds in battle: the temple level's, unless an effect raised it.
         /// </summary>
         public FixedPointNumber MaxPowerPoints
         {
-            get { return TempleLevelProto != null ? TempleLevelProto.ManaAvailableInBattle : FixedPointNumber.Zero; }
+            get
+            {
+                if (mMaxPowerPoints >= FixedPointNumber.Zero)
+                {
+                    return mMaxPowerPoints;
+                }
+
+                return TempleLevelProto != null ? TempleLevelProto.ManaAvailableInBattle : FixedPointNumber.Zero;
+            }
+            set { mMaxPowerPoints = value; }
         }
 
         private ProtoTempleLevel TempleLevelProto
@@ -115,7 +126,8 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Gives each battle card the handle of its place in the team's spells.
+        /// Gives each battle card the handle of its place in the team's spells and ties its
+        /// ability to the battle.
         /// </summary>
         public void InitForBattle(RTSBattleSim sim, Team team)
         {
@@ -125,6 +137,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 if (card != null && card.Ability != null)
                 {
                     card.Ability.Handle = RTSAbilityHandle.FromSpell(sim, team, i);
+                    card.Ability.SetSimForSpellHack(card, sim);
                 }
             }
         }
@@ -208,6 +221,7 @@ namespace EVVONEX.PELMEVEL.RTS
             copy.PlayerLevel = PlayerLevel;
             copy.TempleLevel = TempleLevel;
             copy.CurrentPowerPoints = CurrentPowerPoints;
+            copy.mMaxPowerPoints = mMaxPowerPoints;
             return copy;
         }
 

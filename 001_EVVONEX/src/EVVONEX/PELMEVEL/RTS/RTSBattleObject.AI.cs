@@ -440,8 +440,9 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Starts attacking Target when it is in range of the unit's ability (or when forced): the
-        /// walk stops and the unit turns to Attacking. False when it cannot attack yet.
+        /// Starts attacking Target when it is in range of the unit's ability, when the walk to it
+        /// has ended, or when forced: the walk stops and the unit turns to Attacking. False when
+        /// it cannot attack yet.
         /// </summary>
         private bool BeginAttackOnTarget(bool force)
         {
@@ -456,20 +457,24 @@ namespace EVVONEX.PELMEVEL.RTS
                 return false;
             }
 
+            // A unit whose walk has ended stands where the pather found it can attack from.
+            bool arrived = mCurrentOrder != null && mCurrentOrder.IsFinished;
             FixedPointNumber distance;
-            if (!force && !IsTargetWithinRange(Target, out distance, abilityIndex))
+            if (!force && !arrived && !IsTargetWithinRange(Target, out distance, abilityIndex))
             {
                 return false;
+            }
+
+            // The path that brought the unit here may serve its squad for the same target.
+            GridPath path = mCurrentOrder != null ? mCurrentOrder.GetUnderlyingPath() : null;
+            if (path != null && AssignedUnitGroup != null)
+            {
+                AssignedUnitGroup.OnTargetEngaged(this, Target, Abilities[abilityIndex].Proto.Id, path);
             }
 
             ClearCurrentOrder();
             SetCurrentAbility(abilityIndex);
             Target.AddTargeter(this);
-            if (mTargetsStack != null && AssignedUnitGroup != null && mCurrentTargetStackData.MoveOrder == null)
-            {
-                GridPath path = null;
-                AssignedUnitGroup.OnTargetEngaged(this, Target, Abilities[abilityIndex].Proto.Id, path);
-            }
 
             AIState = AIStateType.Attacking;
             return true;
@@ -668,6 +673,20 @@ namespace EVVONEX.PELMEVEL.RTS
         public static bool PassesSapperSupportFilter(RTSBattleObject unit)
         {
             return unit != null && !unit.IsDead && !unit.IsBuilding && !unit.IsWall && !unit.IsElemental && unit.AIType != UnitAIType.None;
+        }
+
+        /// <summary>
+        /// The unit will blow itself up after delay (its update then kills it as self destructed).
+        /// </summary>
+        public void BeginSelfDestruct(RTSBaseEffect effectInstigator, TimeSpan delay)
+        {
+            if (IsDead || RTSSimulation.IsGameTimeValid(mSelfDestructTime))
+            {
+                return;
+            }
+
+            mSelfDestructTime = mSimulation.GameTimerCreate(delay);
+            mSimulation.UxEventUnitSelfDestruct(this, effectInstigator);
         }
 
         #endregion
