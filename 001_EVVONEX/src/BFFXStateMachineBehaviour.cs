@@ -1,4 +1,4 @@
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.UX.RTS;
 using UnityEngine;
 

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BF;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.Core;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 
 /// <summary>

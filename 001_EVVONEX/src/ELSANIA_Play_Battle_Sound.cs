@@ -42,7 +42,7 @@ public class ELSANIA_Play_Battle_Sound : StateMachineBehaviour
 
     void PlaySoundBattle()
     {
-        var ux = BF.Anvil.Anvil.ActiveUX as EVVONEX.UX.RTS.RTSBattleModeUX;
+        var ux = EVVONEX.Anvil.Anvil.ActiveUX as EVVONEX.UX.RTS.RTSBattleModeUX;
         if (ux != null)
         {
             BFAudioManager.PlayCompositeSound(sound, obj.transform);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL;
 using EVVONEX.PELMEVEL.RTS;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.UX.RTS;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using BF.Anvil;
+using EVVONEX.Anvil;
 using UnityEngine;
 
 /// <summary>

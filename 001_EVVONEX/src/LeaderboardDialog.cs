@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using BF.AppServer;
 using EVVONEX.Core;
 using EVVONEX.Core.Time;

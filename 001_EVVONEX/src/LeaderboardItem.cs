@@ -5,7 +5,7 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 
 public class LeaderboardItem : MonoBehaviour

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BF;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.Core;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Time;

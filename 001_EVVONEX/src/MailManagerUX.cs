@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BF;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Server;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using BF;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.Core;
 using EVVONEX.Core.Localization;
 using EVVONEX.Server;

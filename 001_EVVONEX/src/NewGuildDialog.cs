@@ -1,7 +1,7 @@
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using System;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using BF.AppServer;
 using TMPro;
 using UnityEngine;

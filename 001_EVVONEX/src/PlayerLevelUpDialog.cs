@@ -47,7 +47,7 @@ public class PlayerLevelUpDialog : DialogBaseWorld
 	{
 		_setupState = setupData as SetupData;
 
-		BF.Anvil.Anvil.ActiveUX.OverlayDialog.gameObject.SetActive(false);
+		EVVONEX.Anvil.Anvil.ActiveUX.OverlayDialog.gameObject.SetActive(false);
 
 		// Ranks are looked up by key "rank_" plus the level number, so From and To must match
 		// existing rank entries.
@@ -178,7 +178,7 @@ public class PlayerLevelUpDialog : DialogBaseWorld
 			System.Action call = () =>
 			{
 				BattleResultsDialog battleResultDialog = UIManager.Instance.LoadingScreen.BattleResultsDialog;
-				if (BF.Anvil.Anvil.BattleSim != null && battleResultDialog != null)
+				if (EVVONEX.Anvil.Anvil.BattleSim != null && battleResultDialog != null)
 				{
 					battleResultDialog.ProgressResults();
 				}
@@ -209,7 +209,7 @@ public class PlayerLevelUpDialog : DialogBaseWorld
 
 							UIManager.Instance.PopDialog<DarkenCameraDialog>();
 
-							if (BF.Anvil.Anvil.BattleSim != null)
+							if (EVVONEX.Anvil.Anvil.BattleSim != null)
 							{
 								UIManager.Instance.LoadingScreen.SetGameObjectActive(true);
 								UIManager.Instance.LoadingScreen.BattleResultsDialog.SetGameObjectActive(true);
@@ -240,7 +240,7 @@ public class PlayerLevelUpDialog : DialogBaseWorld
 			base.OnExitButtonClicked();
 			UIManager.Instance.PopDialog<DarkenCameraDialog>();
 
-			if (BF.Anvil.Anvil.BattleSim != null)
+			if (EVVONEX.Anvil.Anvil.BattleSim != null)
 			{
 				UIManager.Instance.LoadingScreen.SetGameObjectActive(true);
 				UIManager.Instance.LoadingScreen.BattleResultsDialog.OnFocused();

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using BF;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core;

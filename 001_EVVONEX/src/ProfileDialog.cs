@@ -1,5 +1,5 @@
 using BF;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.Core;
 using EVVONEX.Core.Event;
 using EVVONEX.Core.Localization;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BF;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using BF.Audio;
 using BF.Character;
 using EVVONEX.Core.Math;

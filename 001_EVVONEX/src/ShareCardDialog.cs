@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using BF.Anvil;
+using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using UnityEngine;

@@ -152,7 +152,7 @@ public class Tooltip : MonoBehaviour
             float y = 0;
             // normally, place above the object
             GameObject pointer;
-            var pos = UIHelpers.PositionOffsetFromGameObject(BF.Anvil.Anvil.ActiveUX.TerrainVisual.ActiveCamera, ObjectAttached, transform, Vector3.zero);
+            var pos = UIHelpers.PositionOffsetFromGameObject(EVVONEX.Anvil.Anvil.ActiveUX.TerrainVisual.ActiveCamera, ObjectAttached, transform, Vector3.zero);
             var bounds = ObjectAttached.transform.GetComponent<BoxCollider>();
             // Upper half of the canvas, so there is room below the object.
             if (pos.y > transform.lossyScale.y * CanvasRT.rect.height / 2) {
@@ -319,7 +319,7 @@ public class Tooltip : MonoBehaviour
 
             GameObject pointer;
 
-            var pos = UIHelpers.PositionOffsetFromGameObject(BF.Anvil.Anvil.ActiveUX.TerrainVisual.ActiveCamera, ObjectAttached, transform, Vector3.zero);
+            var pos = UIHelpers.PositionOffsetFromGameObject(EVVONEX.Anvil.Anvil.ActiveUX.TerrainVisual.ActiveCamera, ObjectAttached, transform, Vector3.zero);
 
             var bounds = ObjectAttached.transform.GetComponent<BoxCollider>();
             if (pos.x > transform.lossyScale.x * CanvasRT.rect.width / 2)
