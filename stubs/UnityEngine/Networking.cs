@@ -176,7 +176,7 @@ namespace UnityEngine.Networking
                         }
                         if (!resp.IsSuccessStatusCode)
                         {
-                            error = "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase;
+                            error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
                         }
                     }
                 }

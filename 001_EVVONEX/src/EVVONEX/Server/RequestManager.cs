@@ -187,7 +187,7 @@ namespace EVVONEX.Server
         /// </summary>
         public static void StartNonQueuedRequest(Request req, Action<Response> callback)
         {
-            if (req.CurrentState == Request.State.EditingData)
+            if (req.CurrentState == Request.State.Pending)
             {
                 RequestCallback rc = new RequestCallback();
                 rc.Request = req;

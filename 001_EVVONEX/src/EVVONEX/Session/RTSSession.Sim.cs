@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using EVVONEX.Core;
+using EVVONEX.PELMEVEL;
+using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.Server;
+
+namespace EVVONEX.Session
+{
+    /// <summary>
+    /// The session's side of the simulation: the player's builder sim, the town commands sent to
+    /// the server as command batches, and battle replays.
+    /// </summary>
+    public partial class RTSSession
+    {
+        private readonly TimedMetricTracker mClientMetrics = new TimedMetricTracker();
+
+        /// <summary>The player's town simulation, set once it is loaded after log in.</summary>
+        public RTSBuilderSim Sim { get; set; }
+
+        /// <summary>Client timings (frame times, screen changes) kept for the server.</summary>
+        public TimedMetricTracker ClientMetrics
+        {
+            get { return mClientMetrics; }
+        }
+
+        /// <summary>
+        /// The outcome of a builder command: whether the sim ran it, the server's error code and
+        /// data, and the sim's own check of the command.
+        /// </summary>
+        public sealed class ProcessResults
+        {
+            private readonly BuilderUserCommand.EvalResult mEval;
+
+            public ProcessResults(BuilderUserCommand.EvalResult eval)
+            {
+                mEval = eval ?? new BuilderUserCommand.EvalResult();
+                SimProcessed = mEval.Passed;
+            }
+
+            public bool SimProcessed { get; set; }
+
+            /// <summary>The server's refusal, e.g. "Taken"; null when it accepted.</summary>
+            public string ErrorCode { get; set; }
+
+            /// <summary>The server's answer (e.g. "guild" for a created guild), or null.</summary>
+            public Dictionary<string, object> Data { get; set; }
+
+            public List<BuilderResourceCost> FailedCosts
+            {
+                get { return mEval.FailedCosts; }
+            }
+
+            public int FailedCostCount
+            {
+                get { return mEval.FailedCostCount; }
+            }
+
+            public bool OnlyCostsFailed
+            {
+                get { return mEval.OnlyCostsFailed; }
+            }
+
+            public string GetJoinedErrorMessages(string separator = "\n", string fallback = "")
+            {
+                return mEval.GetJoinedErrorMessages(separator, fallback);
+            }
+        }
+
+        /// <summary>
+        /// Merges session data into the sim's: a dictionary value adds its entries to the one
+        /// held (gifts claimed in two fetches are both kept), any other value replaces it.
+        /// </summary>
+        partial void ApplySessionData(Dictionary<string, object> sessionData)
+        {
+            if (Sim == null)
+            {
+                return;
+            }
+            if (Sim.SessionData == null)
+            {
+                Sim.SessionData = new Dictionary<string, object>();
+            }
+            foreach (KeyValuePair<string, object> pair in sessionData)
+            {
+                object held;
+                Dictionary<string, object> incoming = pair.Value as Dictionary<string, object>;
+                if (incoming != null && Sim.SessionData.TryGetValue(pair.Key, out held) && held is Dictionary<string, object>)
+                {
+                    foreach (KeyValuePair<string, object> entry in incoming)
+                    {
+                        ((Dictionary<string, object>)held)[entry.Key] = entry.Value;
+                    }
+                }
+                else
+                {
+                    Sim.SessionData[pair.Key] = pair.Value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends a command the sim has checked (eval) to the server as a one-command batch; the
+        /// callback gets the sim's result with the server's error code and data added.
+        /// </summary>
+        public void SendCommand(BuilderUserCommand command, BuilderUserCommand.EvalResult eval, Action<ProcessResults> callback)
+        {
+            CommandBatch batch = new CommandBatch();
+            batch.AddCommand(command);
+            Post("commands", "SendCommand", res =>
+            {
+                ProcessResults results = new ProcessResults(eval);
+                if (res.IsError)
+                {
+                    results.SimProcessed = false;
+                    results.ErrorCode = res.ErrorMessage;
+                }
+                results.Data = res.JSONObject;
+                if (callback != null)
+                {
+                    callback(results);
+                }
+            }, "batch", batch.FinalizeBatch());
+        }
+
+        /// <summary>Stores a battle's replay on the server under its record's replay key.</summary>
+        public void UploadReplay(AttackRecord record, SimulationReplay replay, Action<Response> callback)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            using (BinaryWriter writer = new BinaryWriter(stream))
+            {
+                SimSerializationTypeRegistry.Instance.Write(writer, replay);
+                writer.Flush();
+                Post("replay/put", "UploadReplay", callback, "key", record.ToReplayKey(), "replay", Convert.ToBase64String(stream.ToArray()));
+            }
+        }
+
+        /// <summary>Fetches and reads the replay of a record; onError gets the reason.</summary>
+        public void GetReplay(AttackRecord record, Action<string, SimulationReplay> onSuccess, Action<string> onError)
+        {
+            Post("replay", "GetReplay", res =>
+            {
+                string key = null;
+                string data = null;
+                if (!res.VerifyNoError("GetReplay", onError) ||
+                    !res.TryGetObject("GetReplay", (Error err) => onError(err), ref key, "key", "replay key") ||
+                    !res.TryGetObject("GetReplay", (Error err) => onError(err), ref data, "replay", "replay data"))
+                {
+                    return;
+                }
+                SimulationReplay replay;
+                try
+                {
+                    using (BinaryReader reader = new BinaryReader(new MemoryStream(Convert.FromBase64String(data))))
+                    {
+                        replay = SimSerializationTypeRegistry.Instance.Read<SimulationReplay>(reader);
+                    }
+                }
+                catch (Exception e)
+                {
+                    onError(new Error(e.Message, "GetReplay"));
+                    return;
+                }
+                onSuccess(key, replay);
+            }, "key", record.ToReplayKey());
+        }
+
+        /// <summary>Asks which records' replays the server holds and sets their HasReplay.</summary>
+        public void UpdateReplaysStatus(List<AttackRecord> records, Action callback)
+        {
+            Post("replay/status", "UpdateReplaysStatus", res =>
+            {
+                if (res.VerifyNoError("UpdateReplaysStatus") && res.JSONObject != null)
+                {
+                    foreach (AttackRecord record in records)
+                    {
+                        object has;
+                        if (res.JSONObject.TryGetValue(record.ToReplayKey(), out has) && has is bool)
+                        {
+                            record.HasReplay = (bool)has;
+                        }
+                    }
+                }
+                if (callback != null)
+                {
+                    callback();
+                }
+            }, "key", records.Select(r => r.ToReplayKey()).ToList());
+        }
+    }
+}

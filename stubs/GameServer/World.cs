@@ -1,0 +1,522 @@
+// Stands in for the game's server: its state (players, towns, guilds, mail, gifts, feeds, replays, chat) in memory and the routes over it. No game rules.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GameServer
+{
+    /// <summary>
+    /// Every route takes form fields and returns the JSON value to send: a list or object, or
+    /// { "error": name } for a refusal. Routes other than login need a "session" field.
+    /// </summary>
+    public sealed class World
+    {
+        sealed class Player
+        {
+            public long Bfid;
+            public string Token;
+            public string Session;
+            public string Name;
+            public string Town;
+            public long Score;
+            public long Level = 1;
+            public long Gid;
+            public HashSet<long> Friends = new HashSet<long>();
+            public List<string> Commands = new List<string>();
+            public List<Dictionary<string, object>> Mail = new List<Dictionary<string, object>>();
+        }
+
+        sealed class Guild
+        {
+            public long Gid;
+            public string Name = "";
+            public string Motto = "";
+            public string Motd = "";
+            public string Lang = "en";
+            public string Cc = "";
+            public bool Open = true;
+            public long Created;
+            public long Updated;
+            public long Master;
+            public Dictionary<long, long> Ranks = new Dictionary<long, long>();
+            public Dictionary<long, long> Joined = new Dictionary<long, long>();
+            public HashSet<long> Invites = new HashSet<long>();
+        }
+
+        const int MaxGuildSize = 50;
+
+        readonly Dictionary<long, Player> mPlayers = new Dictionary<long, Player>();
+        readonly Dictionary<string, Player> mSessions = new Dictionary<string, Player>();
+        readonly Dictionary<long, Guild> mGuilds = new Dictionary<long, Guild>();
+        readonly Dictionary<string, string> mReplays = new Dictionary<string, string>();
+        readonly Dictionary<string, List<Dictionary<string, object>>> mFeeds = new Dictionary<string, List<Dictionary<string, object>>>();
+        readonly Dictionary<string, List<Dictionary<string, object>>> mChat = new Dictionary<string, List<Dictionary<string, object>>>();
+        readonly List<string> mFeedback = new List<string>();
+        long mNextBfid = 1001;
+        long mNextGid = 1;
+        long mNextId = 1;
+
+        static long Now()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
+        static Dictionary<string, object> Fail(string error)
+        {
+            return new Dictionary<string, object> { { "error", error } };
+        }
+
+        static string Field(Dictionary<string, List<string>> form, string key, string fallback = "")
+        {
+            List<string> values;
+            return form.TryGetValue(key, out values) && values.Count > 0 ? values[0] : fallback;
+        }
+
+        static long LongField(Dictionary<string, List<string>> form, string key, long fallback = 0)
+        {
+            long value;
+            return long.TryParse(Field(form, key), out value) ? value : fallback;
+        }
+
+        static List<string> Fields(Dictionary<string, List<string>> form, string key)
+        {
+            List<string> values;
+            return form.TryGetValue(key, out values) ? values : new List<string>();
+        }
+
+        /// <summary>The answer for a path such as "/game/mail", or null for an unknown route.</summary>
+        public object Handle(string path, Dictionary<string, List<string>> form)
+        {
+            if (path == "/game/login")
+            {
+                return Login(form);
+            }
+            Player me;
+            if (!mSessions.TryGetValue(Field(form, "session"), out me))
+            {
+                return Fail("InvalidSession");
+            }
+            switch (path)
+            {
+                case "/game/town/save": me.Town = Field(form, "town", null); me.Score = LongField(form, "score", me.Score); return new Dictionary<string, object>();
+                case "/game/commands": me.Commands.Add(Field(form, "batch")); return new Dictionary<string, object>();
+                case "/game/user": return Fields(form, "bfid").Select(s => { long b; return long.TryParse(s, out b) && mPlayers.ContainsKey(b) ? (object)UserInfo(mPlayers[b]) : null; }).Where(u => u != null).ToList();
+                case "/game/user/find": return mPlayers.Values.Where(p => string.Equals(p.Name, Field(form, "name"), StringComparison.OrdinalIgnoreCase)).Select(p => (object)UserInfo(p)).ToList();
+                case "/game/user/town": return TownInfo(form);
+                case "/game/user/name": return SetName(me, Field(form, "name"));
+                case "/game/guild/create": return CreateGuild(me, form);
+                case "/game/guild/search": return SearchGuilds(form);
+                case "/game/guild": return LoadGuild(LongField(form, "gid"));
+                case "/game/guild/mine": return me.Gid == 0 ? Fail("NoGuild") : LoadGuild(me.Gid);
+                case "/game/guild/info": return mGuilds.ContainsKey(LongField(form, "gid")) ? GuildSummary(mGuilds[LongField(form, "gid")]) : Fail("NoGuild");
+                case "/game/guild/membership": return new Dictionary<string, object> { { "gid", me.Gid }, { "rank", me.Gid == 0 ? -1L : mGuilds[me.Gid].Ranks[me.Bfid] } };
+                case "/game/guild/join": return JoinGuild(me, LongField(form, "gid"), false);
+                case "/game/guild/leave": return LeaveGuild(me);
+                case "/game/guild/invite": return Invite(me, LongField(form, "bfid"));
+                case "/game/guild/uninvite": return Officer(me, g => { g.Invites.Remove(LongField(form, "bfid")); return true; });
+                case "/game/guild/accept": return AcceptInvite(me, Field(form, "msgid"));
+                case "/game/guild/decline": me.Mail.RemoveAll(m => (string)m["msgid"] == Field(form, "msgid")); return new Dictionary<string, object>();
+                case "/game/guild/invited": return mGuilds.ContainsKey(LongField(form, "gid")) && mGuilds[LongField(form, "gid")].Invites.Contains(me.Bfid);
+                case "/game/guild/kick": return Kick(me, LongField(form, "bfid"));
+                case "/game/guild/rank": return Officer(me, g => SetRank(g, me, LongField(form, "bfid"), LongField(form, "rank")));
+                case "/game/guild/options": return Officer(me, g => SetOptions(g, form));
+                case "/game/mail": return MailOf(me, "mail");
+                case "/game/mail/friends": return MailOf(me, "friends");
+                case "/game/mail/gifts": return MailOf(me, "gifts");
+                case "/game/mail/send": return SendMail(me, LongField(form, "to"), "user", new Dictionary<string, object> { { "sub", Field(form, "sub") }, { "msg", Field(form, "msg") } });
+                case "/game/mail/read": return MarkRead(me, Fields(form, "id"));
+                case "/game/mail/delete": me.Mail.RemoveAll(m => Fields(form, "id").Contains((string)m["msgid"])); return new Dictionary<string, object>();
+                case "/game/mail/unread": return new Dictionary<string, object> { { "mail", (long)MailOf(me, "mail").Count(m => !(bool)((Dictionary<string, object>)m)["read"]) }, { "friends", (long)MailOf(me, "friends").Count(m => !(bool)((Dictionary<string, object>)m)["read"]) }, { "gifts", (long)MailOf(me, "gifts").Count(m => !(bool)((Dictionary<string, object>)m)["read"]) } };
+                case "/game/gift/send": return SendMail(me, LongField(form, "to"), "gift", new Dictionary<string, object> { { "giftcard", Field(form, "giftcard") }, { "qty", LongField(form, "qty", 1) } });
+                case "/game/gift/fetch": return FetchGifts(me, Fields(form, "id"));
+                case "/game/gift/read": return MarkRead(me, Fields(form, "id"));
+                case "/game/friend/invite": return SendMail(me, LongField(form, "to"), "friend_invite", new Dictionary<string, object>());
+                case "/game/friend/accept": return AcceptFriend(me, Field(form, "id"));
+                case "/game/feed": return Feed("main", form);
+                case "/game/feed/guild": return Feed("guild:" + me.Gid, form);
+                case "/game/feed/connections": return Feed("connections:" + me.Bfid, form);
+                case "/game/feed/post": return PostFeed(me, form);
+                case "/game/timeline": return FeedList(Field(form, "guild") == "1" ? "guild:" + LongField(form, "bfid") : "timeline:" + LongField(form, "bfid"));
+                case "/game/leaderboard": return Leaderboard(me, Field(form, "social") == "1");
+                case "/game/pvp/results": return new Dictionary<string, object> { { "period", LongField(form, "period") }, { "rank", (long)Leaderboard(me, false).FindIndex(e => (string)((Dictionary<string, object>)e)["id"] == me.Bfid.ToString()) + 1 }, { "score", me.Score } };
+                case "/game/replay/put": mReplays[Field(form, "key")] = Field(form, "replay"); return new Dictionary<string, object>();
+                case "/game/replay": return mReplays.ContainsKey(Field(form, "key")) ? new Dictionary<string, object> { { "key", Field(form, "key") }, { "replay", mReplays[Field(form, "key")] } } : Fail("NoReplay");
+                case "/game/replay/status": return Fields(form, "key").ToDictionary(k => k, k => (object)mReplays.ContainsKey(k));
+                case "/game/chat/send": Chat(Field(form, "channel")).Add(new Dictionary<string, object> { { "bfid", me.Bfid }, { "user", me.Name }, { "msg", Field(form, "msg") }, { "ts", Now() } }); return new Dictionary<string, object>();
+                case "/game/chat": return Chat(Field(form, "channel")).Cast<object>().ToList();
+                case "/game/feedback": mFeedback.Add(Field(form, "text")); return new Dictionary<string, object>();
+            }
+            return null;
+        }
+
+        object Login(Dictionary<string, List<string>> form)
+        {
+            Player me;
+            if (!mPlayers.TryGetValue(LongField(form, "bfid", -1), out me) || me.Token != Field(form, "token"))
+            {
+                me = new Player { Bfid = mNextBfid++, Token = Guid.NewGuid().ToString("N") };
+                me.Name = "Player" + me.Bfid;
+                mPlayers[me.Bfid] = me;
+            }
+            if (me.Session != null)
+            {
+                mSessions.Remove(me.Session);
+            }
+            me.Session = Guid.NewGuid().ToString("N");
+            mSessions[me.Session] = me;
+            return new Dictionary<string, object>
+            {
+                { "session", me.Session }, { "bfid", me.Bfid }, { "token", me.Token }, { "name", me.Name },
+                { "now", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }, { "town", me.Town }
+            };
+        }
+
+        Dictionary<string, object> UserInfo(Player p)
+        {
+            Dictionary<string, object> info = new Dictionary<string, object> { { "bfid", p.Bfid }, { "name", p.Name }, { "level", p.Level }, { "score", p.Score }, { "gid", p.Gid } };
+            if (p.Gid != 0)
+            {
+                info["guild_name"] = mGuilds[p.Gid].Name;
+            }
+            return info;
+        }
+
+        object TownInfo(Dictionary<string, List<string>> form)
+        {
+            Player p;
+            if (!mPlayers.TryGetValue(LongField(form, "bfid"), out p))
+            {
+                return Fail("NoUser");
+            }
+            Dictionary<string, object> info = UserInfo(p);
+            info["town"] = p.Town;
+            return info;
+        }
+
+        object SetName(Player me, string name)
+        {
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                return Fail("InvalidName");
+            }
+            if (mPlayers.Values.Any(p => p != me && string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)))
+            {
+                return Fail("NameTaken");
+            }
+            me.Name = name;
+            return new Dictionary<string, object> { { "name", name } };
+        }
+
+        object CreateGuild(Player me, Dictionary<string, List<string>> form)
+        {
+            if (me.Gid != 0)
+            {
+                return Fail("InGuild");
+            }
+            Guild g = new Guild { Gid = mNextGid++, Name = Field(form, "name"), Motto = Field(form, "motto"), Open = Field(form, "open", "1") == "1", Created = Now(), Updated = Now(), Master = me.Bfid };
+            mGuilds[g.Gid] = g;
+            AddMember(g, me, 0);
+            return new Dictionary<string, object> { { "guild", LoadGuild(g.Gid) } };
+        }
+
+        void AddMember(Guild g, Player p, long rank)
+        {
+            p.Gid = g.Gid;
+            g.Ranks[p.Bfid] = rank;
+            g.Joined[p.Bfid] = Now();
+            g.Invites.Remove(p.Bfid);
+            g.Updated = Now();
+            FeedList("guild:" + g.Gid).Add(FeedEntry(p, "guild_join"));
+        }
+
+        Dictionary<string, object> GuildSummary(Guild g)
+        {
+            return new Dictionary<string, object> { { "gid", g.Gid }, { "name", g.Name }, { "motto", g.Motto }, { "lang", g.Lang }, { "cc", g.Cc }, { "open", g.Open }, { "size", (long)g.Ranks.Count } };
+        }
+
+        object LoadGuild(long gid)
+        {
+            Guild g;
+            if (!mGuilds.TryGetValue(gid, out g))
+            {
+                return Fail("NoGuild");
+            }
+            Dictionary<string, object> data = GuildSummary(g);
+            data["motd"] = g.Motd;
+            data["created"] = g.Created;
+            data["updated"] = g.Updated;
+            data["master"] = g.Master;
+            data["members"] = g.Ranks.ToDictionary(m => m.Key.ToString(), m => (object)new Dictionary<string, object> { { "rank", m.Value }, { "join", g.Joined[m.Key] } });
+            data["invites"] = g.Invites.ToDictionary(b => b.ToString(), b => (object)new Dictionary<string, object>());
+            data["social"] = g.Ranks.Keys.Concat(g.Invites).Distinct().ToDictionary(b => b.ToString(), b => (object)UserInfo(mPlayers[b]));
+            return data;
+        }
+
+        object SearchGuilds(Dictionary<string, List<string>> form)
+        {
+            string name = Field(form, "guild");
+            string player = Field(form, "player");
+            IEnumerable<Guild> found = mGuilds.Values.Where(g => name.Length == 0 || g.Name.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0);
+            if (player.Length > 0)
+            {
+                found = found.Where(g => g.Ranks.Keys.Any(b => mPlayers[b].Name.IndexOf(player, StringComparison.OrdinalIgnoreCase) >= 0));
+            }
+            return found.Take((int)LongField(form, "count", 20)).Select(g => (object)GuildSummary(g)).ToList();
+        }
+
+        object JoinGuild(Player me, long gid, bool invited)
+        {
+            Guild g;
+            if (!mGuilds.TryGetValue(gid, out g))
+            {
+                return Fail("NoGuild");
+            }
+            if (me.Gid != 0)
+            {
+                return Fail("InGuild");
+            }
+            if (g.Ranks.Count >= MaxGuildSize)
+            {
+                return Fail("full");
+            }
+            if (!g.Open && !invited && !g.Invites.Contains(me.Bfid))
+            {
+                return Fail("uninvited");
+            }
+            AddMember(g, me, 2);
+            return LoadGuild(gid);
+        }
+
+        object LeaveGuild(Player me)
+        {
+            Guild g;
+            if (!mGuilds.TryGetValue(me.Gid, out g))
+            {
+                return Fail("NoGuild");
+            }
+            g.Ranks.Remove(me.Bfid);
+            g.Joined.Remove(me.Bfid);
+            me.Gid = 0;
+            FeedList("guild:" + g.Gid).Add(FeedEntry(me, "guild_leave"));
+            if (g.Ranks.Count == 0)
+            {
+                mGuilds.Remove(g.Gid);
+            }
+            else if (g.Master == me.Bfid)
+            {
+                // The longest-standing member takes the lead.
+                g.Master = g.Joined.OrderBy(j => j.Value).First().Key;
+                g.Ranks[g.Master] = 0;
+            }
+            return new Dictionary<string, object>();
+        }
+
+        /// <summary>Runs a change only for the leader or an officer (ranks 0 and 1) of a guild.</summary>
+        object Officer(Player me, Func<Guild, object> change)
+        {
+            Guild g;
+            if (!mGuilds.TryGetValue(me.Gid, out g))
+            {
+                return Fail("NoGuild");
+            }
+            if (g.Ranks[me.Bfid] > 1)
+            {
+                return Fail("NotAllowed");
+            }
+            object result = change(g);
+            g.Updated = Now();
+            return result is Dictionary<string, object> ? result : LoadGuild(g.Gid);
+        }
+
+        object Invite(Player me, long bfid)
+        {
+            Player to;
+            if (!mPlayers.TryGetValue(bfid, out to))
+            {
+                return Fail("NoUser");
+            }
+            return Officer(me, g =>
+            {
+                g.Invites.Add(bfid);
+                SendMail(me, bfid, "guild_invite", new Dictionary<string, object> { { "gid", g.Gid }, { "guild_name", g.Name } });
+                return true;
+            });
+        }
+
+        object AcceptInvite(Player me, string msgid)
+        {
+            Dictionary<string, object> mail = me.Mail.FirstOrDefault(m => (string)m["msgid"] == msgid && (string)m["type"] == "guild_invite");
+            if (mail == null)
+            {
+                return Fail("uninvited");
+            }
+            me.Mail.Remove(mail);
+            return JoinGuild(me, (long)((Dictionary<string, object>)mail["payload"])["gid"], true);
+        }
+
+        object Kick(Player me, long bfid)
+        {
+            return Officer(me, g =>
+            {
+                if (!g.Ranks.ContainsKey(bfid) || g.Ranks[bfid] <= g.Ranks[me.Bfid])
+                {
+                    return Fail("NotAllowed");
+                }
+                LeaveGuild(mPlayers[bfid]);
+                SendMail(me, bfid, "guild_kick", new Dictionary<string, object> { { "gid", g.Gid }, { "guild_name", g.Name } });
+                return true;
+            });
+        }
+
+        object SetRank(Guild g, Player me, long bfid, long rank)
+        {
+            if (!g.Ranks.ContainsKey(bfid) || (rank == 0 && g.Master != me.Bfid))
+            {
+                return Fail("NotAllowed");
+            }
+            if (rank == 0)
+            {
+                // Handing over the lead makes the old leader an officer.
+                g.Ranks[me.Bfid] = 1;
+                g.Master = bfid;
+            }
+            g.Ranks[bfid] = rank;
+            return true;
+        }
+
+        object SetOptions(Guild g, Dictionary<string, List<string>> form)
+        {
+            // Empty fields leave the option as it is.
+            g.Name = Field(form, "name", g.Name);
+            g.Motto = Field(form, "motto", g.Motto);
+            g.Motd = Field(form, "motd", g.Motd);
+            g.Lang = Field(form, "lang", g.Lang);
+            g.Cc = Field(form, "cc", g.Cc);
+            g.Open = Field(form, "open", g.Open ? "1" : "0") == "1";
+            return true;
+        }
+
+        static string Box(string type)
+        {
+            return type == "gift" ? "gifts" : type == "friend_invite" ? "friends" : "mail";
+        }
+
+        List<object> MailOf(Player me, string box)
+        {
+            return me.Mail.Where(m => Box((string)m["type"]) == box).OrderByDescending(m => (long)m["sent"]).Cast<object>().ToList();
+        }
+
+        object SendMail(Player from, long to, string type, Dictionary<string, object> payload)
+        {
+            Player target;
+            if (!mPlayers.TryGetValue(to, out target))
+            {
+                return Fail("InvalidRequest");
+            }
+            Dictionary<string, object> mail = new Dictionary<string, object>
+            {
+                { "msgid", (mNextId++).ToString() }, { "type", type }, { "sent", Now() }, { "read", false }, { "payload", payload },
+                { "from", new Dictionary<string, object> { { "bfid", from.Bfid }, { "user", from.Name }, { "icon", "" } } }
+            };
+            target.Mail.Add(mail);
+            return new Dictionary<string, object> { { "msgid", mail["msgid"] } };
+        }
+
+        object MarkRead(Player me, List<string> ids)
+        {
+            foreach (Dictionary<string, object> m in me.Mail.Where(m => ids.Contains((string)m["msgid"])))
+            {
+                m["read"] = true;
+            }
+            return new Dictionary<string, object>();
+        }
+
+        /// <summary>Claims gifts: they leave the inbox and come back as the session's "msgs_gifts", keyed by id.</summary>
+        object FetchGifts(Player me, List<string> ids)
+        {
+            List<Dictionary<string, object>> gifts = me.Mail.Where(m => (string)m["type"] == "gift" && ids.Contains((string)m["msgid"])).ToList();
+            me.Mail.RemoveAll(gifts.Contains);
+            Dictionary<string, object> claimed = gifts.ToDictionary(m => (string)m["msgid"], m => m["payload"]);
+            return new Dictionary<string, object> { { "session_data", new Dictionary<string, object> { { "msgs_gifts", claimed } } } };
+        }
+
+        object AcceptFriend(Player me, string id)
+        {
+            Dictionary<string, object> mail = me.Mail.FirstOrDefault(m => (string)m["msgid"] == id && (string)m["type"] == "friend_invite");
+            if (mail == null)
+            {
+                return Fail("InvalidRequest");
+            }
+            me.Mail.Remove(mail);
+            long other = (long)((Dictionary<string, object>)mail["from"])["bfid"];
+            me.Friends.Add(other);
+            mPlayers[other].Friends.Add(me.Bfid);
+            return new Dictionary<string, object> { { "bfid", other } };
+        }
+
+        Dictionary<string, object> FeedEntry(Player owner, string type)
+        {
+            return new Dictionary<string, object>
+            {
+                { "id", (mNextId++).ToString() }, { "type", type }, { "created", Now() }, { "visibility", "public" },
+                { "owner", new Dictionary<string, object> { { "bfid", owner.Bfid }, { "name", owner.Name } } }, { "payload", new Dictionary<string, object>() }
+            };
+        }
+
+        List<Dictionary<string, object>> FeedList(string name)
+        {
+            List<Dictionary<string, object>> list;
+            if (!mFeeds.TryGetValue(name, out list))
+            {
+                mFeeds[name] = list = new List<Dictionary<string, object>>();
+            }
+            return list;
+        }
+
+        /// <summary>A feed with its poll key: the id of its newest entry, sent back on the next poll.</summary>
+        object Feed(string name, Dictionary<string, List<string>> form)
+        {
+            List<Dictionary<string, object>> list = FeedList(name);
+            return new Dictionary<string, object> { { "key", list.Count == 0 ? Field(form, "key") : (string)list[list.Count - 1]["id"] }, { "feed", list.Cast<object>().Reverse().ToList() } };
+        }
+
+        object PostFeed(Player me, Dictionary<string, List<string>> form)
+        {
+            Dictionary<string, object> entry = FeedEntry(me, Field(form, "type"));
+            entry["payload"] = new Dictionary<string, object> { { "sval", Field(form, "sval") }, { "lval", LongField(form, "lval") }, { "msg", Field(form, "msg") } };
+            FeedList("main").Add(entry);
+            FeedList("timeline:" + me.Bfid).Add(entry);
+            foreach (long friend in me.Friends)
+            {
+                FeedList("connections:" + friend).Add(entry);
+            }
+            if (me.Gid != 0)
+            {
+                FeedList("guild:" + me.Gid).Add(entry);
+            }
+            return entry;
+        }
+
+        /// <summary>Players by score, highest first; the social board holds only the player and friends.</summary>
+        List<object> Leaderboard(Player me, bool social)
+        {
+            IEnumerable<Player> players = social ? mPlayers.Values.Where(p => p == me || me.Friends.Contains(p.Bfid)) : mPlayers.Values;
+            long rank = 0;
+            return players.OrderByDescending(p => p.Score).ThenBy(p => p.Bfid).Select(p => (object)new Dictionary<string, object>
+            {
+                { "id", p.Bfid.ToString() }, { "name", p.Name }, { "score", p.Score }, { "level", p.Level }, { "rank", ++rank },
+                { "gid", p.Gid }, { "guild_name", p.Gid == 0 ? "" : mGuilds[p.Gid].Name }
+            }).ToList();
+        }
+
+        List<Dictionary<string, object>> Chat(string channel)
+        {
+            List<Dictionary<string, object>> list;
+            if (!mChat.TryGetValue(channel, out list))
+            {
+                mChat[channel] = list = new List<Dictionary<string, object>>();
+            }
+            return list;
+        }
+    }
+}
