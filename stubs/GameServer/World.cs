@@ -142,8 +142,8 @@ namespace GameServer
                 case "/game/replay/put": mReplays[Field(form, "key")] = Field(form, "replay"); return new Dictionary<string, object>();
                 case "/game/replay": return mReplays.ContainsKey(Field(form, "key")) ? new Dictionary<string, object> { { "key", Field(form, "key") }, { "replay", mReplays[Field(form, "key")] } } : Fail("NoReplay");
                 case "/game/replay/status": return Fields(form, "key").ToDictionary(k => k, k => (object)mReplays.ContainsKey(k));
-                case "/game/chat/send": Chat(Field(form, "channel")).Add(new Dictionary<string, object> { { "bfid", me.Bfid }, { "user", me.Name }, { "msg", Field(form, "msg") }, { "ts", Now() } }); return new Dictionary<string, object>();
-                case "/game/chat": return Chat(Field(form, "channel")).Cast<object>().ToList();
+                case "/game/chat/send": Chat(form).Add(new Dictionary<string, object> { { "bfid", me.Bfid }, { "user", Field(form, "user", me.Name) }, { "msg", Field(form, "msg") }, { "channel", LongField(form, "channel") }, { "ts", Math.Max(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), Chat(form).Select(c => (long)c["ts"] + 1).DefaultIfEmpty(0).Max()) } }); return new Dictionary<string, object>();
+                case "/game/chat": return Chat(form).Where(c => (long)c["ts"] > LongField(form, "since")).Cast<object>().ToList();
                 case "/game/feedback": mFeedback.Add(Field(form, "text")); return new Dictionary<string, object>();
             }
             return null;
@@ -243,6 +243,7 @@ namespace GameServer
             }
             Dictionary<string, object> data = GuildSummary(g);
             data["motd"] = g.Motd;
+            data["chan"] = 1000 + g.Gid;
             data["created"] = g.Created;
             data["updated"] = g.Updated;
             data["master"] = g.Master;
@@ -509,8 +510,10 @@ namespace GameServer
             }).ToList();
         }
 
-        List<Dictionary<string, object>> Chat(string channel)
+        /// <summary>A channel's lines, kept per channel and language.</summary>
+        List<Dictionary<string, object>> Chat(Dictionary<string, List<string>> form)
         {
+            string channel = LongField(form, "channel") + "/" + Field(form, "lang");
             List<Dictionary<string, object>> list;
             if (!mChat.TryGetValue(channel, out list))
             {

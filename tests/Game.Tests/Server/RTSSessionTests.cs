@@ -158,6 +158,22 @@ namespace Game.Tests.Server
         }
 
         [Fact]
+        public void ChatLineSentIsReadBackOnItsChannelOnly()
+        {
+            RTSSession talker = NewPlayer();
+            RTSSession listener = NewPlayer();
+            Wait<Response>(cb => talker.SendChat(1001, "Talker", "Gates at dawn", "english", cb));
+
+            List<Dictionary<string, object>> lines = Rows(Wait<Response>(cb => listener.GetChat(1001, "english", 0, cb)));
+            ChatMessage line = ChatMessage.FromServer(lines.Single());
+            Assert.Equal("Gates at dawn", line.message);
+            Assert.Equal(talker.BFID, line.bfid);
+            Assert.Equal(1001, line.channel);
+            Assert.Empty(Rows(Wait<Response>(cb => listener.GetChat(1001, "english", line.timestamp, cb))));
+            Assert.Empty(Rows(Wait<Response>(cb => listener.GetChat(0, "english", 0, cb))));
+        }
+
+        [Fact]
         public void ServerDownRetriesThenWaitsForTheConnectionAndGoesThroughOnceItIsUp()
         {
             mServer.Dispose();

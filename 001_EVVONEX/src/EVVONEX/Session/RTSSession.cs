@@ -375,6 +375,21 @@ namespace EVVONEX.Session
 
         #endregion
 
+        #region Chat
+
+        /// <summary>Lines of a channel in a language newer than since (ms since 1970), oldest first.</summary>
+        public void GetChat(int channel, string language, long since, Action<Response> callback)
+        {
+            Post("chat", "GetChat", callback, "channel", channel, "lang", language, "since", since);
+        }
+
+        public void SendChat(int channel, string userName, string text, string language, Action<Response> callback)
+        {
+            Post("chat/send", "SendChat", callback, "channel", channel, "user", userName, "msg", text, "lang", language);
+        }
+
+        #endregion
+
         public void SendFeedback(string text, Action<Response> callback)
         {
             Post("feedback", "SendFeedback", callback, "text", text);
