@@ -109,7 +109,7 @@ namespace GameServer
                 case "/game/guild": return LoadGuild(LongField(form, "gid"));
                 case "/game/guild/mine": return me.Gid == 0 ? Fail("NoGuild") : LoadGuild(me.Gid);
                 case "/game/guild/info": return mGuilds.ContainsKey(LongField(form, "gid")) ? GuildSummary(mGuilds[LongField(form, "gid")]) : Fail("NoGuild");
-                case "/game/guild/membership": return new Dictionary<string, object> { { "gid", me.Gid }, { "rank", me.Gid == 0 ? -1L : mGuilds[me.Gid].Ranks[me.Bfid] } };
+                case "/game/guild/membership": return Membership(me);
                 case "/game/guild/join": return JoinGuild(me, LongField(form, "gid"), false);
                 case "/game/guild/leave": return LeaveGuild(me);
                 case "/game/guild/invite": return Invite(me, LongField(form, "bfid"));
@@ -173,10 +173,10 @@ namespace GameServer
 
         Dictionary<string, object> UserInfo(Player p)
         {
-            Dictionary<string, object> info = new Dictionary<string, object> { { "bfid", p.Bfid }, { "name", p.Name }, { "level", p.Level }, { "score", p.Score }, { "gid", p.Gid } };
+            Dictionary<string, object> info = new Dictionary<string, object> { { "bfid", p.Bfid }, { "name", p.Name }, { "level", p.Level }, { "trophies", p.Score } };
             if (p.Gid != 0)
             {
-                info["guild_name"] = mGuilds[p.Gid].Name;
+                info["guild"] = new Dictionary<string, object> { { "gid", p.Gid }, { "name", mGuilds[p.Gid].Name } };
             }
             return info;
         }
@@ -263,6 +263,14 @@ namespace GameServer
                 found = found.Where(g => g.Ranks.Keys.Any(b => mPlayers[b].Name.IndexOf(player, StringComparison.OrdinalIgnoreCase) >= 0));
             }
             return found.Take((int)LongField(form, "count", 20)).Select(g => (object)GuildSummary(g)).ToList();
+        }
+
+        /// <summary>The player's guild (-1: none) and rank, as the session data "guild_membership" keyed by player id.</summary>
+        object Membership(Player me)
+        {
+            Dictionary<string, object> membership = new Dictionary<string, object> { { "gid", me.Gid == 0 ? -1L : me.Gid }, { "rank", me.Gid == 0 ? -1L : mGuilds[me.Gid].Ranks[me.Bfid] } };
+            Dictionary<string, object> byPlayer = new Dictionary<string, object> { { me.Bfid.ToString(), membership } };
+            return new Dictionary<string, object> { { "session_data", new Dictionary<string, object> { { "guild_membership", byPlayer } } } };
         }
 
         object JoinGuild(Player me, long gid, bool invited)

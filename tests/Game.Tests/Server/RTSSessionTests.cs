@@ -102,6 +102,8 @@ namespace Game.Tests.Server
             Assert.False(joined.IsError);
             Assert.Equal(2, ((Dictionary<string, object>)joined.JSONObject["members"]).Count);
             Assert.Equal("InGuild", Wait<Response>(cb => other.JoinGuild(gid, cb)).ErrorMessage);
+            Dictionary<string, object> membership = (Dictionary<string, object>)((Dictionary<string, object>)Wait<Response>(cb => other.FetchGuildMembership(cb, null, true)).JSONObject["session_data"])["guild_membership"];
+            Assert.Equal(gid, ((Dictionary<string, object>)membership[other.BFID.ToString()])["gid"]);
 
             Assert.False(Wait<Response>(other.LeaveGuild).IsError);
             Dictionary<string, object> members = (Dictionary<string, object>)Wait<Response>(cb => master.LoadGuild(gid, cb)).JSONObject["members"];

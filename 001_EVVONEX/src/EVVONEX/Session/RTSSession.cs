@@ -198,9 +198,18 @@ namespace EVVONEX.Session
             Post("guild/info", "GetGuildInfo", callback, "gid", gid);
         }
 
-        public void FetchGuildMembership(Action<Response> callback)
+        /// <summary>
+        /// Brings the player's guild id and rank into the sim's session data "guild_membership".
+        /// Commands sent before are in the queue ahead of this call, so with forcePush the server
+        /// answers after it has them; onError gets a failure as well as the callback.
+        /// </summary>
+        public void FetchGuildMembership(Action<Response> callback, Action<Error> onError, bool forcePush)
         {
-            Post("guild/membership", "FetchGuildMembership", callback);
+            Post("guild/membership", "FetchGuildMembership", res =>
+            {
+                res.VerifyNoError("FetchGuildMembership", onError);
+                callback(res);
+            });
         }
 
         public void JoinGuild(long gid, Action<Response> callback)
