@@ -181,6 +181,7 @@ namespace GameServer
             return info;
         }
 
+        /// <summary>The player's info with "data", the town as its owner last saved it, in a one-entry list.</summary>
         object TownInfo(Dictionary<string, List<string>> form)
         {
             Player p;
@@ -189,8 +190,8 @@ namespace GameServer
                 return Fail("NoUser");
             }
             Dictionary<string, object> info = UserInfo(p);
-            info["town"] = p.Town;
-            return info;
+            info["data"] = p.Town;
+            return new List<object> { info };
         }
 
         object SetName(Player me, string name)
@@ -231,7 +232,7 @@ namespace GameServer
 
         Dictionary<string, object> GuildSummary(Guild g)
         {
-            return new Dictionary<string, object> { { "gid", g.Gid }, { "name", g.Name }, { "motto", g.Motto }, { "lang", g.Lang }, { "cc", g.Cc }, { "open", g.Open }, { "size", (long)g.Ranks.Count } };
+            return new Dictionary<string, object> { { "gid", g.Gid }, { "name", g.Name }, { "motto", g.Motto }, { "lang", g.Lang }, { "cc", g.Cc }, { "open", g.Open }, { "size", (long)g.Ranks.Count }, { "active", g.Updated } };
         }
 
         object LoadGuild(long gid)
