@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using EVVONEX.Core.Collections;
 using EVVONEX.Core.Math;
-using UnityAliases;
 using UnityEngine;
 
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
@@ -409,7 +408,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         public bool CanAttackWalls(Team unitTeam)
         {
             // Only player-team units can ever attack walls, whatever the flag says.
-            return unitTeam == Team.Player && CanAttackWallsFlag;
+            return unitTeam == Team.Attacker && CanAttackWallsFlag;
         }
 
         /// <summary>
