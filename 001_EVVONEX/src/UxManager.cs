@@ -7,7 +7,7 @@ using UnityEngine;
 /// The client's driver: every screen sends its town commands through it, and it tells the
 /// screens what ran.
 /// </summary>
-public class UxManager : MonoBehaviour
+public partial class UxManager : MonoBehaviour
 {
     /// <summary>
     /// Raised after a town command sent through ProcessBuilderCommand has run.
@@ -20,23 +20,38 @@ public class UxManager : MonoBehaviour
     /// </summary>
     public void ProcessBuilderCommand(BuilderUserCommand command)
     {
+        BuilderUserCommand.EvalResult evaluation;
+        RunBuilderCommand(command, out evaluation);
+    }
+
+    /// <summary>
+    /// Checks the command on the town (evaluation: its requirements, costs and messages), runs
+    /// it when the check passes, and tells the listeners. Returns whether it ran.
+    /// </summary>
+    private bool RunBuilderCommand(BuilderUserCommand command, out BuilderUserCommand.EvalResult evaluation)
+    {
+        evaluation = new BuilderUserCommand.EvalResult();
         RTSBuilderSim builderSim = Anvil.BuilderSim;
         if (builderSim == null)
         {
-            Debug.LogError(string.Format("{0} refused: no town is loaded", command.GetType().Name));
-            return;
+            evaluation.ErrorMessages.Add("no town is loaded");
+        }
+        else
+        {
+            evaluation = command.EvaluateExecute(builderSim);
         }
 
-        if (!builderSim.ProcessCommand(command))
+        if (!evaluation.Passed || !builderSim.ProcessCommand(command))
         {
-            BuilderUserCommand.EvalResult evaluation = command.EvaluateExecute(builderSim);
             Debug.LogWarning(string.Format("{0} refused: {1}", command.GetType().Name, evaluation.GetJoinedErrorMessages("; ", "cannot run now")));
-            return;
+            return false;
         }
 
         if (OnUXBuilderCommand != null)
         {
             OnUXBuilderCommand(command);
         }
+
+        return true;
     }
 }

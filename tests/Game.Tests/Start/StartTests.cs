@@ -6,6 +6,7 @@ using EVVONEX.Core.Loader;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
+using EVVONEX.Session;
 using UnityEngine;
 using Xunit;
 
@@ -57,19 +58,21 @@ namespace Game.Tests.Start
         }
 
         [Fact]
-        public void ProcessBuilderCommand_RunsTheCommandOnTheTown_AndTellsTheScreens()
+        public void ProcessBuilderCommand_RunsTheCommandOnTheTown_AndCallsBackWithTheResult()
         {
             RTSBuilderSim town = LoadTheGame();
             ProtoCard tower = RTSData.LoadedData.GetProtoObject<ProtoCard>("tower");
             List<BuilderUserCommand> told = new List<BuilderUserCommand>();
             Anvil.UxManager.OnUXBuilderCommand += told.Add;
             int before = town.Buildings.Count;
+            RTSSession.ProcessResults results = null;
 
             BuyBuildingCommand buy = new BuyBuildingCommand(tower, new Vec2i16(10, 30));
-            Anvil.UxManager.ProcessBuilderCommand(buy);
+            Anvil.UxManager.ProcessBuilderCommand(buy, result => results = result);
 
             Assert.Equal(before + 1, town.Buildings.Count);
             Assert.Equal(new Vec2i16(10, 30), town.Buildings[before].Position.ToVec2i16());
+            Assert.True(results.SimProcessed);
             Assert.Equal(new[] { buy }, told);
         }
 
@@ -84,12 +87,16 @@ namespace Game.Tests.Start
             // On the town hall's cells.
             Vec2i16 occupied = town.GetHeadquarters().Position.ToVec2i16();
 
-            Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(tower, occupied));
+            RTSSession.ProcessResults results = null;
+
+            Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(tower, occupied), result => results = result);
 
             Assert.Equal(before, town.Buildings.Count);
             Assert.Empty(told);
+            Assert.False(results.SimProcessed);
             List<string> errors = new BuyBuildingCommand(tower, occupied).EvaluateExecute(town).ErrorMessages;
             Assert.NotEmpty(errors);
+            Assert.Equal(string.Join("\n", errors), results.GetJoinedErrorMessages());
             string refusal = Assert.Single(EngineLoop.Log, line => line.Contains("BuyBuildingCommand refused"));
             Assert.All(errors, error => Assert.Contains(error, refusal));
         }

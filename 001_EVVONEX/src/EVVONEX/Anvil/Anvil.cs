@@ -12,7 +12,7 @@ namespace EVVONEX.Anvil
     /// The client's facade: the running town and battle, the UX driver that sends their commands,
     /// the client's config and language, and the client-exception reports. The loader fills it.
     /// </summary>
-    public static class Anvil
+    public static partial class Anvil
     {
         /// <summary>
         /// PlayerPrefs key of the chosen language (its two-letter prefix).
