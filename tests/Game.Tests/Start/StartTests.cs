@@ -73,7 +73,7 @@ namespace Game.Tests.Start
             Assert.Equal(before + 1, town.Buildings.Count);
             Assert.Equal(new Vec2i16(10, 30), town.Buildings[before].Position.ToVec2i16());
             Assert.True(results.SimProcessed);
-            Assert.Equal(new[] { buy }, told);
+            Assert.Equal(new BuilderUserCommand[] { buy }, told);
         }
 
         [Fact]
