@@ -97,11 +97,9 @@ namespace EVVONEX.Core.Loader
             catch (Exception e)
             {
                 Anvil.Anvil.SendClientException(e);
-                LogStage(BuiltInStrings.Instance.SESSION_INIT_ERROR);
+                Debug.LogError(BuiltInStrings.Instance.SESSION_INIT_ERROR.ToString());
                 yield break;
             }
-            // The data file's string table is in: the built-in strings take its texts.
-            BuiltInStrings.Instance.UpdateBuiltInStrings();
             yield return null;
 
             LogStage(BuiltInStrings.Instance.LOGIN);
