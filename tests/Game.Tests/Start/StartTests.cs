@@ -81,20 +81,22 @@ namespace Game.Tests.Start
         {
             RTSBuilderSim town = LoadTheGame();
             ProtoCard tower = RTSData.LoadedData.GetProtoObject<ProtoCard>("tower");
+            // The defenses limit at town hall level 1 is four.
+            for (int i = 0; i < 4; i++)
+            {
+                Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(tower, new Vec2i16(10 + 3 * i, 30)));
+            }
             List<BuilderUserCommand> told = new List<BuilderUserCommand>();
             Anvil.UxManager.OnUXBuilderCommand += told.Add;
             int before = town.Buildings.Count;
-            // On the town hall's cells.
-            Vec2i16 occupied = town.GetHeadquarters().Position.ToVec2i16();
-
             RTSSession.ProcessResults results = null;
 
-            Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(tower, occupied), result => results = result);
+            Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(tower, new Vec2i16(24, 30)), result => results = result);
 
             Assert.Equal(before, town.Buildings.Count);
             Assert.Empty(told);
             Assert.False(results.SimProcessed);
-            List<string> errors = new BuyBuildingCommand(tower, occupied).EvaluateExecute(town).ErrorMessages;
+            List<string> errors = new BuyBuildingCommand(tower, new Vec2i16(24, 30)).EvaluateExecute(town).ErrorMessages;
             Assert.NotEmpty(errors);
             Assert.Equal(string.Join("\n", errors), results.GetJoinedErrorMessages());
             string refusal = Assert.Single(EngineLoop.Log, line => line.Contains("BuyBuildingCommand refused"));
