@@ -7,6 +7,7 @@ using TMPro;
 using EVVONEX;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
+using Anvil = EVVONEX.Anvil;
 
 /// Boost visual component.
 public class BoostItem : MonoBehaviour

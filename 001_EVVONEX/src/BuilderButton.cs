@@ -11,6 +11,7 @@ using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.UX.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core.Math;
+using Anvil = EVVONEX.Anvil;
 
 /// Visual component of the builder button.
 public class BuilderButton : MonoBehaviour

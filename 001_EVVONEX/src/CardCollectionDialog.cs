@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using EVVONEX.Anvil;
+using Anvil = EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Stats;

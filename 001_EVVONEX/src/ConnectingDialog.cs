@@ -1,4 +1,4 @@
-using EVVONEX.Anvil;
+using Anvil = EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Server;
 using EVVONEX.Session;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using EVVONEX;
-using EVVONEX.AnvilInternal;
+using EVVONEX.Anvil;
 using EVVONEX.Assets;
 using EVVONEX.Core;
 using EVVONEX.Core.Data.Editing;

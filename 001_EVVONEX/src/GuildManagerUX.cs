@@ -14,7 +14,7 @@ using EVVONEX.Server.WalletServices;
 
 using EVVONEX.Session;
 
-using EVVONEX.Anvil;
+using Anvil = EVVONEX.Anvil;
 
 using EVVONEX.Xml;
 

@@ -5,6 +5,7 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX;
 using EVVONEX.Util;
+using EVVONEX.Anvil;
 
 
 /// <summary>

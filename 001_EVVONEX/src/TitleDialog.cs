@@ -6,6 +6,7 @@ using TMPro;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UX;
 using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.Anvil;
 
 public class TitleDialog : DialogBase
 {

@@ -9,6 +9,7 @@ using EVVONEX.Session;
 using EVVONEX.Server;
 using EVVONEX.Unity;
 using EVVONEX.Core;
+using Anvil = EVVONEX.Anvil;
 
 public class UpdateSharedCardDialog : DialogBase 
 {

@@ -13,6 +13,7 @@ using EVVONEX.PELMEVEL.RTS.UI;
 using EVVONEX.Server;
 using EVVONEX.Session;
 using EVVONEX.Unity;
+using Anvil = EVVONEX.Anvil;
 
 public class ViewReplayDialog : DialogBase 
 {

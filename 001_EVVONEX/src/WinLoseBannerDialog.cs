@@ -7,6 +7,7 @@ using EVVONEX.PELMEVEL.RTS.MapGen;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.Requests;
 using EVVONEX.PELMEVEL.Net;
+using EVVONEX.Anvil;
 
 /// <summary>
 /// End-of-battle banner showing a victory or defeat badge over the current god's background.
