@@ -17,11 +17,12 @@ public partial class UxManager : MonoBehaviour
     /// <summary>
     /// Runs a player's command on the town at the town's time. A command whose requirements or
     /// costs fail is refused and changes nothing; the refusal and its messages go to the log.
+    /// Returns whether the command ran.
     /// </summary>
-    public void ProcessBuilderCommand(BuilderUserCommand command)
+    public bool ProcessBuilderCommand(BuilderUserCommand command)
     {
         BuilderUserCommand.EvalResult evaluation;
-        RunBuilderCommand(command, out evaluation);
+        return RunBuilderCommand(command, out evaluation);
     }
 
     /// <summary>
