@@ -87,6 +87,10 @@ namespace GameServer
         /// <summary>The answer for a path such as "/game/mail", or null for an unknown route.</summary>
         public object Handle(string path, Dictionary<string, List<string>> form)
         {
+            if (!path.StartsWith("/game/"))
+            {
+                return null;
+            }
             if (path == "/game/login")
             {
                 return Login(form);
