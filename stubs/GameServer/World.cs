@@ -103,7 +103,7 @@ namespace GameServer
             switch (path)
             {
                 case "/game/town/save": me.Town = Field(form, "town", null); me.Score = LongField(form, "score", me.Score); return new Dictionary<string, object>();
-                case "/game/commands": me.Commands.Add(Field(form, "batch")); return new Dictionary<string, object>();
+                case "/game/commands": me.Commands.Add(Field(form, "batch")); return Fetch(me, Field(form, "fetch"));
                 case "/game/user": return Fields(form, "bfid").Select(s => { long b; return long.TryParse(s, out b) && mPlayers.ContainsKey(b) ? (object)UserInfo(mPlayers[b]) : null; }).Where(u => u != null).ToList();
                 case "/game/user/find": return mPlayers.Values.Where(p => string.Equals(p.Name, Field(form, "name"), StringComparison.OrdinalIgnoreCase)).Select(p => (object)UserInfo(p)).ToList();
                 case "/game/user/town": return TownInfo(form);
@@ -139,7 +139,6 @@ namespace GameServer
                 case "/game/feed": return Feed("main", form);
                 case "/game/feed/guild": return Feed("guild:" + me.Gid, form);
                 case "/game/feed/connections": return Feed("connections:" + me.Bfid, form);
-                case "/game/feed/post": return PostFeed(me, form);
                 case "/game/timeline": return FeedList(Field(form, "guild") == "1" ? "guild:" + LongField(form, "bfid") : "timeline:" + LongField(form, "bfid"));
                 case "/game/leaderboard": return Leaderboard(me, Field(form, "social") == "1");
                 case "/game/pvp/results": return new Dictionary<string, object> { { "period", LongField(form, "period") }, { "rank", (long)Leaderboard(me, false).FindIndex(e => (string)((Dictionary<string, object>)e)["id"] == me.Bfid.ToString()) + 1 }, { "score", me.Score } };
@@ -454,6 +453,26 @@ namespace GameServer
             return new Dictionary<string, object> { { "session_data", new Dictionary<string, object> { { "msgs_gifts", claimed } } } };
         }
 
+        /// <summary>
+        /// What a server-first command asked for, as session data: "msgs_mail" or "msgs_gifts"
+        /// with a mail id claims that mail (it leaves the inbox) and answers it keyed by id.
+        /// </summary>
+        object Fetch(Player me, string fetchJson)
+        {
+            Dictionary<string, object> fetch = fetchJson.Length == 0 ? null : MiniJSON.Json.Deserialize(fetchJson) as Dictionary<string, object>;
+            Dictionary<string, object> sessionData = new Dictionary<string, object>();
+            foreach (KeyValuePair<string, object> pair in fetch ?? new Dictionary<string, object>())
+            {
+                if (pair.Key == "msgs_mail" || pair.Key == "msgs_gifts")
+                {
+                    List<Dictionary<string, object>> claimed = me.Mail.Where(m => (string)m["msgid"] == pair.Value as string).ToList();
+                    me.Mail.RemoveAll(claimed.Contains);
+                    sessionData[pair.Key] = claimed.ToDictionary(m => (string)m["msgid"], m => m["payload"]);
+                }
+            }
+            return new Dictionary<string, object> { { "session_data", sessionData } };
+        }
+
         object AcceptFriend(Player me, string id)
         {
             Dictionary<string, object> mail = me.Mail.FirstOrDefault(m => (string)m["msgid"] == id && (string)m["type"] == "friend_invite");
@@ -492,23 +511,6 @@ namespace GameServer
         {
             List<Dictionary<string, object>> list = FeedList(name);
             return new Dictionary<string, object> { { "key", list.Count == 0 ? Field(form, "key") : (string)list[list.Count - 1]["id"] }, { "feed", list.Cast<object>().Reverse().ToList() } };
-        }
-
-        object PostFeed(Player me, Dictionary<string, List<string>> form)
-        {
-            Dictionary<string, object> entry = FeedEntry(me, Field(form, "type"));
-            entry["payload"] = new Dictionary<string, object> { { "sval", Field(form, "sval") }, { "lval", LongField(form, "lval") }, { "msg", Field(form, "msg") } };
-            FeedList("main").Add(entry);
-            FeedList("timeline:" + me.Bfid).Add(entry);
-            foreach (long friend in me.Friends)
-            {
-                FeedList("connections:" + friend).Add(entry);
-            }
-            if (me.Gid != 0)
-            {
-                FeedList("guild:" + me.Gid).Add(entry);
-            }
-            return entry;
         }
 
         /// <summary>Players by score, highest first; the social board holds only the player and friends.</summary>

@@ -163,6 +163,20 @@ namespace Game.Tests.Server
         }
 
         [Fact]
+        public void FriendInviteAcceptedPutsBothOnTheSocialLeaderboard()
+        {
+            RTSSession asker = NewPlayer();
+            NewPlayer();
+            RTSSession friend = NewPlayer();
+            PostAs(asker, "friend/invite", "to", friend.BFID.ToString());
+
+            string id = (string)Rows(Wait<Response>(friend.GetFriendMail)).Single()["msgid"];
+            Assert.False(Wait<Response>(cb => friend.AcceptFriendInvite(id, cb)).IsError);
+            List<object> board = Wait<object>(cb => friend.GetLeaderboard(true, cb, e => cb(e))) as List<object>;
+            Assert.Equal(new[] { asker.BFID.ToString(), friend.BFID.ToString() }, board.Select(e => (string)((Dictionary<string, object>)e)["id"]).OrderBy(s => s));
+        }
+
+        [Fact]
         public void ChatLineSentIsReadBackOnItsChannelOnly()
         {
             RTSSession talker = NewPlayer();

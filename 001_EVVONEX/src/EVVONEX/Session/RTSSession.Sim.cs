@@ -103,12 +103,16 @@ namespace EVVONEX.Session
 
         /// <summary>
         /// Sends a command the sim has checked (eval) to the server as a one-command batch; the
-        /// callback gets the sim's result with the server's error code and data added.
+        /// callback gets the sim's result with the server's error code and data added. A
+        /// server-first command also sends what its GetFetchData names, which the server answers
+        /// as session data before the callback runs the command.
         /// </summary>
         public void SendCommand(BuilderUserCommand command, BuilderUserCommand.EvalResult eval, Action<ProcessResults> callback)
         {
             CommandBatch batch = new CommandBatch();
             batch.AddCommand(command);
+            ServerFirstCommand serverFirst = command as ServerFirstCommand;
+            Dictionary<string, object> fetch = serverFirst != null ? serverFirst.GetFetchData(Sim) : null;
             Post("commands", "SendCommand", res =>
             {
                 ProcessResults results = new ProcessResults(eval);
@@ -122,7 +126,7 @@ namespace EVVONEX.Session
                 {
                     callback(results);
                 }
-            }, "batch", batch.FinalizeBatch());
+            }, "batch", batch.FinalizeBatch(), "fetch", fetch != null ? MiniJSON.Json.Serialize(fetch) : null);
         }
 
         /// <summary>Stores a battle's replay on the server under its record's replay key.</summary>
