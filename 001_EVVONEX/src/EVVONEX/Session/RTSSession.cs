@@ -70,7 +70,7 @@ namespace EVVONEX.Session
             {
                 string key = (string)fields[i];
                 IEnumerable<string> values = fields[i + 1] as IEnumerable<string>;
-                if (values != null && !(fields[i + 1] is string))
+                if (values != null)
                 {
                     req.AddFields(key, values);
                 }
