@@ -6,17 +6,22 @@ using EVVONEX.Session;
 public partial class UxManager
 {
     /// <summary>
-    /// Runs the command on the town as ProcessBuilderCommand(command) does; once it ran and the
-    /// session is logged in, it goes to the server, whose answer completes the results the
-    /// callback gets. Otherwise the callback gets the town's own results at once.
+    /// Runs the command as ProcessBuilderCommand(command) does, and calls back with the results:
+    /// the town's own at once without a server, else the server's answer added to them. A
+    /// server-first command runs on the town when the server has answered, with the data it sent.
     /// </summary>
     public void ProcessBuilderCommand(BuilderUserCommand command, Action<RTSSession.ProcessResults> callback)
     {
+        RTSSession session = LoggedInSession;
+        if (session != null && command.IsServerFirst)
+        {
+            session.SendCommand(command, null, answer => RunAnswered(command, answer, callback));
+            return;
+        }
+
         BuilderUserCommand.EvalResult evaluation;
         bool processed = RunBuilderCommand(command, out evaluation);
-
-        RTSSession session = Anvil.Session;
-        if (processed && session != null && session.SessionID != null)
+        if (processed && session != null)
         {
             session.SendCommand(command, evaluation, callback);
             return;
@@ -26,6 +31,55 @@ public partial class UxManager
         {
             RTSSession.ProcessResults results = new RTSSession.ProcessResults(evaluation);
             results.SimProcessed = processed;
+            callback(results);
+        }
+    }
+
+    /// <summary>
+    /// The session once it has logged in, else null.
+    /// </summary>
+    private static RTSSession LoggedInSession
+    {
+        get
+        {
+            RTSSession session = Anvil.Session;
+            return session != null && session.SessionID != null ? session : null;
+        }
+    }
+
+    partial void SendServerFirst(BuilderUserCommand command, ref bool sent)
+    {
+        RTSSession session = LoggedInSession;
+        if (session != null && command.IsServerFirst)
+        {
+            session.SendCommand(command, null, answer => RunAnswered(command, answer, null));
+            sent = true;
+        }
+    }
+
+    partial void SendToServer(BuilderUserCommand command, BuilderUserCommand.EvalResult evaluation)
+    {
+        RTSSession session = LoggedInSession;
+        if (session != null)
+        {
+            session.SendCommand(command, evaluation, null);
+        }
+    }
+
+    /// <summary>
+    /// Runs a server-first command once the server has answered (refused: not run) and calls
+    /// back with the town's results and the server's.
+    /// </summary>
+    private void RunAnswered(BuilderUserCommand command, RTSSession.ProcessResults answer, Action<RTSSession.ProcessResults> callback)
+    {
+        BuilderUserCommand.EvalResult evaluation = new BuilderUserCommand.EvalResult();
+        bool processed = answer.ErrorCode == null && RunBuilderCommand(command, out evaluation);
+        if (callback != null)
+        {
+            RTSSession.ProcessResults results = new RTSSession.ProcessResults(evaluation);
+            results.SimProcessed = processed;
+            results.ErrorCode = answer.ErrorCode;
+            results.Data = answer.Data;
             callback(results);
         }
     }

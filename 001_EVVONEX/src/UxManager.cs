@@ -17,13 +17,38 @@ public partial class UxManager : MonoBehaviour
     /// <summary>
     /// Runs a player's command on the town at the town's time. A command whose requirements or
     /// costs fail is refused and changes nothing; the refusal and its messages go to the log.
-    /// Returns whether the command ran.
+    /// With a server, a command that ran goes to it, and a server-first command goes to it first
+    /// and runs when it answers. Returns whether the command ran now.
     /// </summary>
     public bool ProcessBuilderCommand(BuilderUserCommand command)
     {
+        bool sentFirst = false;
+        SendServerFirst(command, ref sentFirst);
+        if (sentFirst)
+        {
+            return false;
+        }
+
         BuilderUserCommand.EvalResult evaluation;
-        return RunBuilderCommand(command, out evaluation);
+        if (!RunBuilderCommand(command, out evaluation))
+        {
+            return false;
+        }
+
+        SendToServer(command, evaluation);
+        return true;
     }
+
+    /// <summary>
+    /// The session's half: sends a server-first command to the logged-in server (sent), to run
+    /// when the server answers.
+    /// </summary>
+    partial void SendServerFirst(BuilderUserCommand command, ref bool sent);
+
+    /// <summary>
+    /// The session's half: sends a command that ran on the town to the logged-in server.
+    /// </summary>
+    partial void SendToServer(BuilderUserCommand command, BuilderUserCommand.EvalResult evaluation);
 
     /// <summary>
     /// Checks the command on the town (evaluation: its requirements, costs and messages), runs
