@@ -24,6 +24,8 @@ namespace Game.Tests.Start
             EngineLoop.Reset();
             Anvil.BuilderSim = null;
             Anvil.UxManager = null;
+            // The town alone: no server to send the commands to.
+            Anvil.Session = null;
         }
 
         public void Dispose()
