@@ -1,5 +1,4 @@
 using EVVONEX.PELMEVEL.RTS;
-using RTSLoc;
 using UnityEngine;
 
 /// <summary>

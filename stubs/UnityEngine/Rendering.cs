@@ -70,7 +70,7 @@ namespace UnityEngine
     }
 
     /// <summary>A set of layers as a bit mask.</summary>
-    public struct LayerMask
+    public partial struct LayerMask
     {
         int mMask;
 
@@ -893,6 +893,20 @@ namespace UnityEngine.Rendering
 
         public void SetRenderTarget(RenderTargetIdentifier rt)
         {
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    public partial struct LayerMask
+    {
+        static readonly string[] sBuiltinLayers = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
+
+        /// <summary>The index of a named layer: Unity's built-in layers; -1 for any other name.</summary>
+        public static int NameToLayer(string layerName)
+        {
+            return layerName == null ? -1 : Array.IndexOf(sBuiltinLayers, layerName);
         }
     }
 }
