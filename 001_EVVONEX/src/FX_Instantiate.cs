@@ -1,7 +1,4 @@
 using UnityEngine;
-using EVVONEX.Items;
-using EVVONEX.Stats;
-using EVVONEX.Managers;
 using EVVONEX.Core;
 
 public class FX_Instantiate

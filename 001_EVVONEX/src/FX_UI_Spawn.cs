@@ -37,7 +37,7 @@ public class FX_UI_Spawn : MonoBehaviour {
 			GameObject anchor = fxButton.transform.Find(attachAnchor.ToString()).gameObject;
 
 			if (fxPrefab != null && anchor != null) {
-				var FXGO = FX_Instantiate.Setup(fxPrefab, anchor, child);
+				FX_Instantiate.Setup(fxPrefab, anchor, child);
 			}
 		}
 	}
