@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using EVVONEX.Core.Loader;
-using EVVONEX.Core.Saver;
 
 /// <summary>
 /// Steps or plays the source camera through Nodes in list order, cutting or tweening to each.

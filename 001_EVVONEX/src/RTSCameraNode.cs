@@ -1,6 +1,4 @@
 using UnityEngine;
-using EVVONEX.Core.Loader;
-using EVVONEX.Core.Saver;
 
 /// <summary>
 /// A camera point; its Camera is only read for position and field of view.
