@@ -1,14 +1,6 @@
-using EVVONEX.Core.Components;
-using EVVONEX.Core.EventDispatching;
-using EVVONEX.Core.Events.UserInterface;
-using EVVONEX.Core.Logging;
 using EVVONEX.Core.Math;
-using EVVONEX.Core.Rand;
-using EVVONEX.PELMEVEL.Crew;
-using EVVONEX.PELMEVEL.Events;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.PELMEVEL.Uge;
 using System;
 
 namespace EVVONEX.PELMEVEL.RTS
@@ -69,7 +61,7 @@ namespace EVVONEX.PELMEVEL.RTS
         // This call passes one argument, so it resolves to this same two-parameter method with
         // isPopping false. It never reaches a list removal in the shown code, and an in-range
         // index will recurse again on every call.
-        this.RemoveTargetStackElement(stackIndex);
+        this.mTargetsStack.RemoveAt(stackIndex);
       }
     }
 
@@ -835,7 +827,7 @@ namespace EVVONEX.PELMEVEL.RTS
       if (args.Obj == null)
         return;
       args.Obj.IsOnLightning = false;
-      args.Obj.mClearLightningFlagTimer = (IGameTimer) null;
+      args.Obj.mClearLightningFlagTimer = null;
       if (args.Obj.mSimulation == null)
         return;
       RTSBattleSimExtensions.UxEventOnLightning(args.Obj.mSimulation, args.Obj, false);
@@ -1394,10 +1386,10 @@ namespace EVVONEX.PELMEVEL.RTS
       this.DisposeAbilities();
       this.Target = (RTSBattleObject) null;
       this.ClearAIState();
-      this.mTargeterUnitListIndices = (int[]) null;
+      this.mTargeterUnitListIndices = null;
       this.mDOTs = (System.Collections.Generic.Dictionary<RTSBaseEffect, RTSBattleObject.DamageOverTimeData>) null;
       this.CachedValues = (TeamCardCachedValues) null;
-      this.mSimulation = (RTSSimulation) null;
+      this.mSimulation = null;
       this.StunSourceEffect = (RTSBaseEffect) null;
       this.BuilderObject = (RTSBuilderObject) null;
     }
