@@ -39,6 +39,20 @@ namespace Game.Tests.ProtoData
         }
 
         [Fact]
+        public void CampaignMap_LandsTroopsOnlyOnItsShoreStrip()
+        {
+            var camp = Load().GetProtoObject<ProtoMap>("bandit_camp");
+
+            var cells = new BitSet(camp.CellCountTotal);
+            camp.DeploymentSetLandZoneCells(cells);
+
+            // The landing strip is the first six rows; the defenders' town is not a landing zone.
+            Assert.Equal(40 * 6, cells.Cardinality);
+            Assert.True(camp.TestCellsIntersection(new Vec2i16(20, 2), new Vec2i16(1, 1), cells));
+            Assert.False(camp.TestCellsIntersection(new Vec2i16(19, 21), new Vec2i16(1, 1), cells));
+        }
+
+        [Fact]
         public void BuildingPlacement_OnTheHomeMap_LeavesOutTheUnbuildableShore()
         {
             var data = Load();
