@@ -1,7 +1,6 @@
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UX.RTS;
-using GameUtils;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using EVVONEX.Unity;
 
 /// <summary>
 /// Static audio front end: all calls do nothing until Initialize has run and after Cleanup.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.Services;
 
 /// <summary>
 /// Expandable battle log row, drawn from the local player's side as either attacker or defender.

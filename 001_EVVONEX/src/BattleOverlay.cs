@@ -12,7 +12,6 @@ using TMPro;
 
 using EVVONEX.Anvil;
 using EVVONEX.Core;
-using EVVONEX.Core.Audio;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Time;

@@ -8,7 +8,6 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UX.RTS;
 using UnityEngine;
 using UnityEngine.UI;
-using TheArcanaBuilders;
 using UnityEngine.EventSystems;
 
 /// <summary>

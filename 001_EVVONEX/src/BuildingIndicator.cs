@@ -6,10 +6,8 @@ using System;
 using EVVONEX;
 using EVVONEX.Anvil;
 using EVVONEX.UX.RTS;
-using EVVONEX.Art;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using TheArcanaBuilders;
 
 /// <summary>
 /// Collect indicator above a producing building. On the headquarters it shows instead when gifts

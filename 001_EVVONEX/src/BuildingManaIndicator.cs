@@ -7,7 +7,6 @@ using EVVONEX.UX.RTS;
 using UnityEngine;
 using UnityEngine.UI;
 
-using TheArcanaBuilders;
 
 /// <summary>
 /// Mana cost badge for a removable building's card, positioned in the canvas from viewport

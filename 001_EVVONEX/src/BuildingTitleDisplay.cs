@@ -1,13 +1,11 @@
 using System;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core.Time;
-using EVVONEX.Current;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.UX.RTS;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UTIL;
 
 
 

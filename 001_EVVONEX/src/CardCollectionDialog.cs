@@ -4,20 +4,13 @@ using Anvil = EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Stats;
-using EVVONEX.Telemetry;
 using EVVONEX.UX.RTS;
 using EVVONEX.Core.Math;
-using EVVONEX.AssetServices.Vinyl;
-using EVVONEX.Gift;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using UXControlScheme;
-using EVVONEX.Anvil.Quests;
-using EVVONEX.Battle;
 using System.Linq;
-using EVVONEX.Core.Math.Unity;
 
 public class CardCollectionDialog : DialogBase
 {

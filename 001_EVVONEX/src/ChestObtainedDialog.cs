@@ -3,14 +3,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BF;
 using EVVONEX.Anvil;
 using EVVONEX.Core;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using BF.Stats;
 using EVVONEX.UX.RTS;
 using TMPro;
 using UnityEngine;

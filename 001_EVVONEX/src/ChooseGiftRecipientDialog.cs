@@ -7,7 +7,6 @@ using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core;
 using System.Text.RegularExpressions;
-using EVVONEX.Protocol.Guilds.Messages;
 using System.Linq;
 using EVVONEX.Session;
 using EVVONEX.Stats;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.UI;
 
 public class CodexPlaceBuildingDialogReplacement : DialogBase
 {

@@ -13,7 +13,7 @@ public static class CollectionExtensions
     /// Adds message when there is a list to collect it (callers pass null when they only want
     /// the yes/no answer) and condition holds.
     /// </summary>
-    public static void ConditionallyAdd(this List<string> list, string message, bool condition = true)
+    public static void ConditionallyAdd<T>(this List<T> list, T message, bool condition = true)
     {
         if (list != null && condition)
             list.Add(message);

@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using EVVONEX.Core;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;
-using EVVONEX.PELMEVEL.Core.Universe;
-using EVVONEX.PELMEVEL.Target;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.Session;

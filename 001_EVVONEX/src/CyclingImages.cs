@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using EVVONEX.Core;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

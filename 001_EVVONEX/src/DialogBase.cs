@@ -9,7 +9,6 @@ using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 
 #if UNITY_EDITOR
-using UnityEditor;
 #endif
 //---------------------------------------------------------------------------//
 public class DialogBase : MonoBehaviour 

@@ -1,5 +1,4 @@
 using EVVONEX.Core.Loader;
-using EVVONEX.Core.Saver;
 using System;
 using System.Diagnostics;
 using UnityEngine;

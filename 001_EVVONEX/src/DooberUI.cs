@@ -1,5 +1,4 @@
 using EVVONEX.Core.Loader;
-using EVVONEX.Core.Saver;
 using UnityEngine;
 
 /// <summary>

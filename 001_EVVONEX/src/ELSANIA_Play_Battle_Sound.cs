@@ -1,5 +1,4 @@
 using UnityEngine;
-using BF;
 
 /// <summary>
 /// Plays a named sound at the object's position, but only while the battle screen is the active UX.

@@ -4,25 +4,12 @@ using UnityEngine;
 
 using EVVONEX;
 using EVVONEX.Anvil;
-using EVVONEX.Assets;
 using EVVONEX.Core;
-using EVVONEX.Core.Data.Editing;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
-using EVVONEX.PELMEVEL.RTS.MapGen;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.PELMEVEL.RTS.Rules;
-using EVVONEX.RiftNet;
-using EVVONEX.Service;
-using EVVONEX.Util;
 using TMPro;
 using UnityEngine.UI;
-using EVVONEX.PELMEVEL.Net;
-using EVVONEX.PELMEVEL.NetServices;
-using EVVONEX.PELMEVEL.NetServices.Requests;
-using EVVONEX.PELMEVEL.RTS.Requests;
-using RTSLoader.Store;
-using EVVONEX.PELMEVEL.RTS.Services;
 
 /// <summary>
 /// Detail dialog for one enemy campaign map: shows its gold, wood, XP, chest and card rewards,

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 
 using TMPro;
 using EVVONEX.Anvil;
-using EVVONEX.Anvil.ThumbZone;
 
 using EVVONEX.UX.RTS;
 

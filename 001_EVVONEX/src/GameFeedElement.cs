@@ -5,7 +5,6 @@ using EVVONEX;
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.UX.RTS;
-using EVVONEX.Util;
 using System;
 using System.Collections.Generic;
 using EVVONEX.PELMEVEL.RTS.ProtoData;

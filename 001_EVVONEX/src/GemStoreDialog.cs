@@ -6,7 +6,6 @@ using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.Core.Math;
 using System;
-using EVVONEX.Core.UI;
 
 public class GemStoreButton : MonoBehaviour
 {

@@ -3,7 +3,6 @@ using TMPro;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.Core.UI;
 using System.Collections.Generic;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;

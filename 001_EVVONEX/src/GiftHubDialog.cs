@@ -4,8 +4,6 @@ using EVVONEX.Anvil;
 using EVVONEX.Server;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.UX.RTS.Cards;
-using EVVONEX.UX.Common;
 using EVVONEX;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.UX.Common;
-using EVVONEX.UX.RTS.Cards;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

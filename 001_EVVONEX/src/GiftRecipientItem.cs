@@ -1,5 +1,4 @@
 using EVVONEX.PELMEVEL.RTS;
-using EVVONEX.UX.Common;
 using System;
 using TMPro;
 using UnityEngine;

@@ -10,13 +10,11 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 
 using EVVONEX.Server;
 
-using EVVONEX.Server.WalletServices;
 
 using EVVONEX.Session;
 
 using Anvil = EVVONEX.Anvil;
 
-using EVVONEX.Xml;
 
 
 

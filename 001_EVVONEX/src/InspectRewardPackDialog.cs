@@ -4,7 +4,6 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core.Math;
 using UnityEngine;
 using UnityEngine.UI;
-using EVVONEX.Core.Simulation;
 using TMPro;
 
 /// <summary>

@@ -2,7 +2,6 @@ using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core;
-using EVVONEX.PELMEVEL.RTS.ProtoData.Validation;
 using System.Linq;
 using UnityEngine;
 using TMPro;

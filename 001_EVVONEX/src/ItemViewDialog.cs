@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using EVVONEX;
-using EVVONEX.Anvil.Core.Runtime.Proto;
 using EVVONEX.Core.Math;
-using EVVONEX.ECS;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.Tasks;
 using EVVONEX.UX.RTS;
-using EVVONEX.Values;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,7 +1,6 @@
 using EVVONEX.Anvil;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.RTS;
-using EVVONEX.UX.Common;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

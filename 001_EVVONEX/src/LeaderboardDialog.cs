@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EVVONEX.Anvil;
-using BF.AppServer;
 using EVVONEX.Core;
 using EVVONEX.Core.Time;
 using EVVONEX.PELMEVEL.RTS.ProtoData;

@@ -1,6 +1,4 @@
-using BF.AppServer;
 using EVVONEX.Core;
-using EVVONEX.Core.Facebook;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using TMPro;
 using UnityEngine;

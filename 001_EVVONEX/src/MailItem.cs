@@ -5,7 +5,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using EVVONEX.PELMEVEL.RTS;
-using BF.Presentation;
 
 public class MailItem : MonoBehaviour
 {

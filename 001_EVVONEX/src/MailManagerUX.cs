@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BF;
 using EVVONEX.Anvil;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using BF;
 using EVVONEX.Anvil;
 using EVVONEX.Core;
 using EVVONEX.Core.Localization;

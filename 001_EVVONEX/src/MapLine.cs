@@ -1,11 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
-using EVVONEX.Core.JSON;
 using EVVONEX.Core;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.PELMEVEL.RTS.Requests;
-using RTSLoader.Store;
 
 
 

@@ -4,7 +4,6 @@ using System;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX;
-using EVVONEX.Util;
 using EVVONEX.Anvil;
 
 

@@ -2,7 +2,6 @@ using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using System;
 using EVVONEX.Anvil;
-using BF.AppServer;
 using TMPro;
 using UnityEngine;
 

@@ -5,8 +5,6 @@ using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using L = EVVONEX.Core.Localization.LocalizedString;
 using RTSData = EVVONEX.PELMEVEL.RTS.ProtoData.RTSData;
-using EVVONEX.DataCache;
-using EVVONEX.PELMEVEL.RTS.ProtoData.BitizenRTS;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,16 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
-using BF;
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core;
 using TMPro;
-using EVVONEX.Core.Support;
-using EVVONEX.PELMEVEL.Aio;
 using EVVONEX.Core.Localization;
-using IapEvents;
-using EVVONEX.Core.Event;
 
 
 /// <summary>

@@ -1,14 +1,9 @@
-using BF;
 using EVVONEX.Anvil;
 using EVVONEX.Core;
-using EVVONEX.Core.Event;
 using EVVONEX.Core.Localization;
-using EVVONEX.Core.Support;
-using EVVONEX.PELMEVEL.Aio;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Server;
-using IapEvents;
 using System;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using EVVONEX.Anvil;
-using EVVONEX.Anvil.UI;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using UnityEngine;
@@ -8,7 +7,6 @@ using System.Linq;
 using EVVONEX.Core;
 using TMPro;
 using EVVONEX.Core.Localization;
-using EVVONEX.Core.Logging;
 using EVVONEX.Core.Math;
 using EVVONEX.Core.Time;
 using EVVONEX.Session;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVVONEX.Anvil;
-using EVVONEX.Anvil.Assets;
-using EVVONEX.Anvil.Matchmaking;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Session;

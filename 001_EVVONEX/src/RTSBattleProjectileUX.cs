@@ -1,7 +1,6 @@
 using System;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.UX.RTS;
-using EVVONEX.Util;
 using UnityEngine;
 
 public class RTSBattleProjectileUx : RTSBaseObjectUX {

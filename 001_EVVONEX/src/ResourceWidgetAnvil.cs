@@ -1,20 +1,13 @@
 using System;
 using System.Collections.Generic;
-using BF;
 using EVVONEX.Anvil;
-using BF.Audio;
-using BF.Character;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
-using EVVONEX.PELMEVEL.RTS.Generated;
-using EVVONEX.PELMEVEL.RTS.Generated.Internal;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using BF.Shop;
 using EVVONEX.UX.RTS;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using BF.CharacterEditor;
 
 public class ResourceWidgetAnvil : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using BF.Stats;
 using UnityEngine;
 using TMPro;
 

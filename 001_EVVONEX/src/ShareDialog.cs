@@ -4,7 +4,6 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using BF.Stats;
 
 /// <summary>
 /// Posts an achievement or a battle replay to the social feed, with optional text from the player.

@@ -1,7 +1,6 @@
 using System;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using Core;
-using Session;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -13,7 +13,6 @@ using EVVONEX.Anvil;
 using EVVONEX.Session;
 using EVVONEX.UX;
 using EVVONEX.Server;
-using EVVONEX.Notification;
 using EVVONEX.Core;
 
 public class SocialDialog : DialogBaseWithListener

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;
-using EVVONEX.Util;
 
 public class StatTooltip : Tooltip
 {

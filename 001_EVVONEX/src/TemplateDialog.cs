@@ -6,10 +6,8 @@ using System;
 using System.IO;
 using TMPro;
 
-using EVVONEX.Unity;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core;
-using EVVONEX.Util;
 
 public class TemplateDialog : MonoBehaviour 
 {

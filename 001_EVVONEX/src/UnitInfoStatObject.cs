@@ -1,5 +1,4 @@
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.RTS.Player;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

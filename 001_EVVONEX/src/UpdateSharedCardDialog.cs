@@ -4,10 +4,8 @@ using System;
 using TMPro;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.PELMEVEL.RTS.UI;
 using EVVONEX.Session;
 using EVVONEX.Server;
-using EVVONEX.Unity;
 using EVVONEX.Core;
 using Anvil = EVVONEX.Anvil;
 

@@ -2,7 +2,6 @@ using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UX.RTS;
-using EVVONEX.UX.RTS.Command;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -9,10 +9,8 @@ using EVVONEX.Core.Localization;
 using EVVONEX.Core;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.PELMEVEL.RTS.UI;
 using EVVONEX.Server;
 using EVVONEX.Session;
-using EVVONEX.Unity;
 using Anvil = EVVONEX.Anvil;
 
 public class ViewReplayDialog : DialogBase 

@@ -3,10 +3,7 @@ using EVVONEX.PELMEVEL.RTS.ProtoData;
 using UnityEngine;
 using UnityEngine.UI;
 using EVVONEX;
-using EVVONEX.PELMEVEL.RTS.MapGen;
 using EVVONEX.PELMEVEL.RTS;
-using EVVONEX.PELMEVEL.RTS.Requests;
-using EVVONEX.PELMEVEL.Net;
 using EVVONEX.Anvil;
 
 /// <summary>

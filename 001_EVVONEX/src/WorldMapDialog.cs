@@ -6,7 +6,6 @@ using EVVONEX.PELMEVEL;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UX.RTS;
-using EVVONEX.Util;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -10,7 +10,7 @@ namespace EVVONEX.PELMEVEL.RTS
 {
 	/// <summary>
 	/// Selects the card a friend or guild member shares for the battle deck, or clears it when BFID
-	/// is -1, and records per-friend reuse so repeat uses within 24 hours cost Essence.
+	/// is -1, and records per-friend reuse so repeat uses within 24 hours cost social aether.
 	/// </summary>
 	public sealed class SetFriendCardCommand : BuilderUserCommand
 	{
@@ -256,10 +256,10 @@ namespace EVVONEX.PELMEVEL.RTS
 				resourceArgs = new Dictionary<string, System.Object>();
 				resourceArgs.Add("category", RTSBuilderSim.transactionType.UseFriendCard);
 				// The fee grows linearly with NumUses, e.g. with ReuseFriendCardCost 10 and
-				// NumUses 2, the third use costs 20 Essence.
+				// NumUses 2, the third use costs 20 aether.
 				return new BuilderResourceCost[1]
 				{
-					new BuilderResourceCost(RTSResource.Essence, RTSData.ProtoGlobals.ReuseFriendCardCost * sharedCardData.NumUses, resourceArgs),
+					new BuilderResourceCost(RTSResource.aether, RTSData.ProtoGlobals.ReuseFriendCardCost * sharedCardData.NumUses, resourceArgs),
 				};
             }
             else

@@ -1,6 +1,5 @@
 namespace EVVONEX.UX.RTS
 {
-    using GFL.RTS.ProtoData;
     using UnityEngine;
 
     /// <summary>

@@ -1,4 +1,3 @@
-using EVVONEX.Util;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

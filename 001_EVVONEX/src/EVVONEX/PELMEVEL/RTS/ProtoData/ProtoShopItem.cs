@@ -25,6 +25,7 @@ public enum ProtoShopItemCostType
 {
 IAP,
 resource,
+free,
 }
 
 public enum ProtoShopRecipient
