@@ -38,7 +38,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
             RequiredProgressionStep = reader.ReadPositiveInt32();
             // Each effect is made through ProtoSkillEffect.Create, which chooses the concrete
             // effect type.
-            reader.ReadList(Effects, ProtoSkillEffect.Create);
+            reader.ReadList(ProtoSkillEffect.Create, Effects);
 
         }
     }
