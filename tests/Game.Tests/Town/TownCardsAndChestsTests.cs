@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests.Town
 {
     /// <summary>
-    /// The card, deck, chest, daily reward and shop jobs, sent through RTSBuilderSim.ProcessCommand on a new town
+    /// The card, deck, chest, daily reward, shop and quest jobs, sent through RTSBuilderSim.ProcessCommand on a new town
     /// from the shipped data file.
     /// </summary>
     [Collection("ProtoData")]
@@ -128,6 +128,27 @@ namespace Game.Tests.Town
             // Real money without the store's receipt: nothing is granted.
             Assert.False(sim.ProcessCommand(new PurchaseShopItemCommand(gemsSmall, string.Empty)));
             Assert.Equal(FixedPointNumber.Zero, sim.GetResourceAmount(RTSResource.gems));
+        }
+
+        [Fact]
+        public void Quest_ActivatedDone_RewardClaimedOnce()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+            ProtoId quest = RTSData.LoadedData.GetProtoObject<ProtoQuest>("build_gold_mine").Id;
+
+            Assert.False(sim.ProcessCommand(new ClaimQuestRewardCommand(quest)));
+            // The home map already holds two harvest buildings (a gold mine and a wood mill), so
+            // the quest is done as soon as it is active; its reward (2 gems) waits to be claimed.
+            Assert.True(sim.ProcessCommand(new CheckForQuestsToActivateCommand()));
+            Assert.True(sim.QuestManager.IsQuestReadyToBeClaimed(quest));
+            Assert.False(sim.QuestManager.IsQuestCompleted(quest));
+
+            Assert.True(sim.ProcessCommand(new ClaimQuestRewardCommand(quest)));
+            Assert.Equal(FixedPointNumber.Create(2), sim.GetResourceAmount(RTSResource.gems));
+            Assert.True(sim.QuestManager.IsQuestCompleted(quest));
+            Assert.False(sim.ProcessCommand(new ClaimQuestRewardCommand(quest)));
+            // The next quest of the line, which needs this one, is active now.
+            Assert.NotNull(sim.QuestManager.GetInstance(RTSData.LoadedData.GetProtoObject<ProtoQuest>("first_raid").Id));
         }
 
         private static bool HasTokens(RTSBuilderSim sim)
