@@ -96,6 +96,22 @@ namespace Game.Tests.Town
         }
 
         [Fact]
+        public void CardPack_BoughtWithGems_OpensIntoCards()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+            ProtoChest pack = RTSData.LoadedData.GetProtoObject<ProtoChest>("wooden_chest");
+            int cards = sim.CardManager.CardInventory.Count;
+
+            Assert.False(sim.ProcessCommand(new BuyCardPackCommand(pack)));
+            sim.DirectlySetResource(RTSResource.gems, FixedPointNumber.Create(30));
+            Assert.True(sim.ProcessCommand(new BuyCardPackCommand(pack)));
+            Assert.Equal(FixedPointNumber.Zero, sim.GetResourceAmount(RTSResource.gems));
+            // Opened at once: its gold and its cards (new ones, or tokens for those owned).
+            Assert.InRange(sim.GetResourceAmount(RTSResource.gold).ToInt(), 100, 300);
+            Assert.True(sim.CardManager.CardInventory.Count > cards || HasTokens(sim));
+        }
+
+        [Fact]
         public void DailyReward_TakenOncePerDay()
         {
             RTSBuilderSim sim = TownJobsTests.NewTown();
