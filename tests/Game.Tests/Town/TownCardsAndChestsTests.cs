@@ -112,6 +112,21 @@ namespace Game.Tests.Town
         }
 
         [Fact]
+        public void Loot_RolledWithTheTownsSeed_IsTheSameEachTime()
+        {
+            ProtoRandomTable table = RTSData.LoadedData.GetProtoObject<ProtoRandomTable>("wooden_chest_table");
+            List<RandomItemResult> first = TownJobsTests.NewTown().Roll(table, 3);
+            List<RandomItemResult> second = TownJobsTests.NewTown().Roll(table, 3);
+
+            Assert.Equal(first.Count, second.Count);
+            for (int i = 0; i < first.Count; i++)
+            {
+                Assert.Equal(first[i].ProtoId, second[i].ProtoId);
+                Assert.Equal(first[i].ItemQty, second[i].ItemQty);
+            }
+        }
+
+        [Fact]
         public void DailyReward_TakenOncePerDay()
         {
             RTSBuilderSim sim = TownJobsTests.NewTown();
