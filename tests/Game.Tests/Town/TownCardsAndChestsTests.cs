@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
@@ -180,6 +181,34 @@ namespace Game.Tests.Town
             Assert.False(sim.ProcessCommand(new ClaimQuestRewardCommand(quest)));
             // The next quest of the line, which needs this one, is active now.
             Assert.NotNull(sim.QuestManager.GetInstance(RTSData.LoadedData.GetProtoObject<ProtoQuest>("first_raid").Id));
+        }
+
+        [Fact]
+        public void CardsChestsQuestsAndDeck_SavedAndLoaded_GoOnWhereTheyWere()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+            ProtoId warrior = Card("warrior");
+            ProtoId quest = RTSData.LoadedData.GetProtoObject<ProtoQuest>("build_gold_mine").Id;
+            ProtoChest chest = RTSData.LoadedData.GetProtoObject<ProtoChest>("wooden_chest");
+            sim.CardManager.AddCardInstance(warrior, -1, 3, true);
+            Assert.True(sim.ProcessCommand(new PutCardInDeckCommand(warrior, -1)));
+            Assert.True(sim.ProcessCommand(new CheckForQuestsToActivateCommand()));
+            List<RandomItemResult> granted = new List<RandomItemResult>();
+            sim.GrantItem(new RandomItemResult(chest.Id, ProtoRandomItem.ItemType.chest, 1, chest.Name, 0, false), ref granted);
+            Assert.True(sim.ProcessCommand(new RewardChestStartUnlockCommand(0)));
+
+            MemoryStream stream = new MemoryStream();
+            SimSerializationTypeRegistry.Instance.Write(new BinaryWriter(stream), (RTSSimulation)sim);
+            stream.Position = 0;
+            RTSBuilderSim loaded = (RTSBuilderSim)SimSerializationTypeRegistry.Instance.Read<RTSSimulation>(new BinaryReader(stream));
+
+            Assert.Equal(2, loaded.CardManager.GetInstance(warrior).TokenCount);
+            Assert.Contains(warrior, loaded.Army.BattleDeck);
+            Assert.True(loaded.QuestManager.IsQuestReadyToBeClaimed(quest));
+            Assert.True(loaded.ProcessCommand(new ClaimQuestRewardCommand(quest)));
+            Assert.False(loaded.ProcessCommand(new RewardChestClaimCommand(0)));
+            loaded.Update(TownJobsTests.T0.AddMinutes(15));
+            Assert.True(loaded.ProcessCommand(new RewardChestClaimCommand(0)));
         }
 
         private static bool HasTokens(RTSBuilderSim sim)
