@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
@@ -8,7 +9,7 @@ using Xunit;
 namespace Game.Tests.Town
 {
     /// <summary>
-    /// The card, deck, chest, daily reward and shop jobs, sent through RTSBuilderSim.ProcessCommand on a new town
+    /// The card, deck, chest, daily reward, shop and quest jobs, sent through RTSBuilderSim.ProcessCommand on a new town
     /// from the shipped data file.
     /// </summary>
     [Collection("ProtoData")]
@@ -96,6 +97,37 @@ namespace Game.Tests.Town
         }
 
         [Fact]
+        public void CardPack_BoughtWithGems_OpensIntoCards()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+            ProtoChest pack = RTSData.LoadedData.GetProtoObject<ProtoChest>("wooden_chest");
+            int cards = sim.CardManager.CardInventory.Count;
+
+            Assert.False(sim.ProcessCommand(new BuyCardPackCommand(pack)));
+            sim.DirectlySetResource(RTSResource.gems, FixedPointNumber.Create(30));
+            Assert.True(sim.ProcessCommand(new BuyCardPackCommand(pack)));
+            Assert.Equal(FixedPointNumber.Zero, sim.GetResourceAmount(RTSResource.gems));
+            // Opened at once: its gold and its cards (new ones, or tokens for those owned).
+            Assert.InRange(sim.GetResourceAmount(RTSResource.gold).ToInt(), 100, 300);
+            Assert.True(sim.CardManager.CardInventory.Count > cards || HasTokens(sim));
+        }
+
+        [Fact]
+        public void Loot_RolledWithTheTownsSeed_IsTheSameEachTime()
+        {
+            ProtoRandomTable table = RTSData.LoadedData.GetProtoObject<ProtoRandomTable>("wooden_chest_table");
+            List<RandomItemResult> first = TownJobsTests.NewTown().Roll(table, 3);
+            List<RandomItemResult> second = TownJobsTests.NewTown().Roll(table, 3);
+
+            Assert.Equal(first.Count, second.Count);
+            for (int i = 0; i < first.Count; i++)
+            {
+                Assert.Equal(first[i].ProtoId, second[i].ProtoId);
+                Assert.Equal(first[i].ItemQty, second[i].ItemQty);
+            }
+        }
+
+        [Fact]
         public void DailyReward_TakenOncePerDay()
         {
             RTSBuilderSim sim = TownJobsTests.NewTown();
@@ -128,6 +160,55 @@ namespace Game.Tests.Town
             // Real money without the store's receipt: nothing is granted.
             Assert.False(sim.ProcessCommand(new PurchaseShopItemCommand(gemsSmall, string.Empty)));
             Assert.Equal(FixedPointNumber.Zero, sim.GetResourceAmount(RTSResource.gems));
+        }
+
+        [Fact]
+        public void Quest_ActivatedDone_RewardClaimedOnce()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+            ProtoId quest = RTSData.LoadedData.GetProtoObject<ProtoQuest>("build_gold_mine").Id;
+
+            Assert.False(sim.ProcessCommand(new ClaimQuestRewardCommand(quest)));
+            // The home map already holds two harvest buildings (a gold mine and a wood mill), so
+            // the quest is done as soon as it is active; its reward (2 gems) waits to be claimed.
+            Assert.True(sim.ProcessCommand(new CheckForQuestsToActivateCommand()));
+            Assert.True(sim.QuestManager.IsQuestReadyToBeClaimed(quest));
+            Assert.False(sim.QuestManager.IsQuestCompleted(quest));
+
+            Assert.True(sim.ProcessCommand(new ClaimQuestRewardCommand(quest)));
+            Assert.Equal(FixedPointNumber.Create(2), sim.GetResourceAmount(RTSResource.gems));
+            Assert.True(sim.QuestManager.IsQuestCompleted(quest));
+            Assert.False(sim.ProcessCommand(new ClaimQuestRewardCommand(quest)));
+            // The next quest of the line, which needs this one, is active now.
+            Assert.NotNull(sim.QuestManager.GetInstance(RTSData.LoadedData.GetProtoObject<ProtoQuest>("first_raid").Id));
+        }
+
+        [Fact]
+        public void CardsChestsQuestsAndDeck_SavedAndLoaded_GoOnWhereTheyWere()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+            ProtoId warrior = Card("warrior");
+            ProtoId quest = RTSData.LoadedData.GetProtoObject<ProtoQuest>("build_gold_mine").Id;
+            ProtoChest chest = RTSData.LoadedData.GetProtoObject<ProtoChest>("wooden_chest");
+            sim.CardManager.AddCardInstance(warrior, -1, 3, true);
+            Assert.True(sim.ProcessCommand(new PutCardInDeckCommand(warrior, -1)));
+            Assert.True(sim.ProcessCommand(new CheckForQuestsToActivateCommand()));
+            List<RandomItemResult> granted = new List<RandomItemResult>();
+            sim.GrantItem(new RandomItemResult(chest.Id, ProtoRandomItem.ItemType.chest, 1, chest.Name, 0, false), ref granted);
+            Assert.True(sim.ProcessCommand(new RewardChestStartUnlockCommand(0)));
+
+            MemoryStream stream = new MemoryStream();
+            SimSerializationTypeRegistry.Instance.Write(new BinaryWriter(stream), (RTSSimulation)sim);
+            stream.Position = 0;
+            RTSBuilderSim loaded = (RTSBuilderSim)SimSerializationTypeRegistry.Instance.Read<RTSSimulation>(new BinaryReader(stream));
+
+            Assert.Equal(2, loaded.CardManager.GetInstance(warrior).TokenCount);
+            Assert.Contains(warrior, loaded.Army.BattleDeck);
+            Assert.True(loaded.QuestManager.IsQuestReadyToBeClaimed(quest));
+            Assert.True(loaded.ProcessCommand(new ClaimQuestRewardCommand(quest)));
+            Assert.False(loaded.ProcessCommand(new RewardChestClaimCommand(0)));
+            loaded.Update(TownJobsTests.T0.AddMinutes(15));
+            Assert.True(loaded.ProcessCommand(new RewardChestClaimCommand(0)));
         }
 
         private static bool HasTokens(RTSBuilderSim sim)

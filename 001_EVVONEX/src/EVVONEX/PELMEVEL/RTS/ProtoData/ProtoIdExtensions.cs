@@ -1,16 +1,18 @@
+using System;
+
 namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {
     /// <summary>
-    /// ProtoId helpers written as calls on the id.
+    /// Checks on proto ids.
     /// </summary>
     public static class ProtoIdExtensions
     {
         /// <summary>
-        /// True for the null id (no proto), which is what a default or empty id decodes to.
+        /// True for the null id and for an id without a name.
         /// </summary>
         public static bool IsNullOrEmpty(this ProtoId id)
         {
-            return id.IsNull;
+            return id.IsNull || string.IsNullOrEmpty(id.Name);
         }
     }
 }
