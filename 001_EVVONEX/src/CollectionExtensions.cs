@@ -19,15 +19,6 @@ public static class CollectionExtensions
             list.Add(message);
     }
 
-    /// <summary>
-    /// The same for a list of any item type (callers naming the type, as ConditionallyAdd&lt;string&gt;).
-    /// </summary>
-    public static void ConditionallyAdd<T>(this List<T> list, T item, bool condition = true)
-    {
-        if (list != null && condition)
-            list.Add(item);
-    }
-
     public static TValue GetOrDefault<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue = default(TValue))
     {
         TValue value;

@@ -359,6 +359,8 @@ namespace EVVONEX.Core.Math
         public static bool operator >(FixedPointNumber a, FixedPointNumber b) { return a.mRawValue > b.mRawValue; }
         public static bool operator <=(FixedPointNumber a, FixedPointNumber b) { return a.mRawValue <= b.mRawValue; }
         public static bool operator >=(FixedPointNumber a, FixedPointNumber b) { return a.mRawValue >= b.mRawValue; }
+        public static bool operator >(long a, FixedPointNumber b) { return (FixedPointNumber)a > b; }
+        public static bool operator <(long a, FixedPointNumber b) { return (FixedPointNumber)a < b; }
         #endregion
 
         public int CompareTo(FixedPointNumber other)
