@@ -1,5 +1,4 @@
 using TMPro;
-using Core;
 
 /// <summary>
 /// Inherits all behaviour from MessageBox and adds nothing of its own.

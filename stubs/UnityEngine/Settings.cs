@@ -64,6 +64,12 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
 
         public static int height { get; set; } = 1080;
+
+        /// <summary>The part not covered by notches or rounded corners: all of this screen.</summary>
+        public static Rect safeArea
+        {
+            get { return new Rect(0f, 0f, width, height); }
+        }
     }
 
     public enum KeyCode
