@@ -19,8 +19,8 @@ public partial class UIManager : MonoBehaviour
         public Type dialogType;
     }
 
-    public const string DialogPrefabFolder = "UI/Dialogs/";
-    public const string SpriteFolder = "UI/Sprites/";
+    private const string DialogPrefabFolder = "UI/Dialogs/";
+    private const string SpriteFolder = "UI/Sprites/";
 
     public static UIManager Instance { get; private set; }
 

@@ -29,7 +29,7 @@ namespace EVVONEX.Unity
                     {
                         callback(new CachedRequest<T>((T)loaded));
                     }
-                    mRequests.RequestFinished(null);
+                    mRequests.RequestFinished();
                 });
                 return;
             }
@@ -45,7 +45,7 @@ namespace EVVONEX.Unity
                 {
                     callback(request);
                 }
-                mRequests.RequestFinished(request.error);
+                mRequests.RequestFinished();
             });
         }
 

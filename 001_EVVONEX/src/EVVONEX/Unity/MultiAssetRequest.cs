@@ -10,33 +10,17 @@ namespace EVVONEX.Unity
     public class MultiAssetRequest
     {
         private int mOutstanding;
-        private readonly List<string> mErrors = new List<string>();
         private readonly List<Action<MultiAssetRequest>> mWaiters = new List<Action<MultiAssetRequest>>();
-
-        /// <summary>
-        /// True when no request is still loading.
-        /// </summary>
-        public bool isDone { get { return mOutstanding == 0; } }
-
-        /// <summary>
-        /// The errors of the requests that failed.
-        /// </summary>
-        public List<string> errors { get { return mErrors; } }
 
         public void AddRequest()
         {
             mOutstanding++;
         }
 
-        public void RequestFinished(string error)
+        public void RequestFinished()
         {
             mOutstanding--;
-            if (!string.IsNullOrEmpty(error))
-            {
-                mErrors.Add(error);
-            }
-
-            if (isDone)
+            if (mOutstanding == 0)
             {
                 NotifyWaiters();
             }
@@ -48,7 +32,7 @@ namespace EVVONEX.Unity
         public void Wait(Action<MultiAssetRequest> callback)
         {
             mWaiters.Add(callback);
-            if (isDone)
+            if (mOutstanding == 0)
             {
                 NotifyWaiters();
             }

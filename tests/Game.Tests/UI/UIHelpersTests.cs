@@ -1,0 +1,49 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.UI
+{
+    /// <summary>
+    /// How the screens write times and read colours.
+    /// </summary>
+    public class UIHelpersTests
+    {
+        [Fact]
+        public void Durations_ShowTheirTwoLargestUnits_AndTimeLeftCountsAStartedSecond()
+        {
+            Assert.Equal("45s", UIHelpers.SecondsToTimeString(45));
+            Assert.Equal("4m 0s", UIHelpers.SecondsToTimeString(240));
+            Assert.Equal("1h 5m", UIHelpers.SecondsToTimeString(3600 + 5 * 60 + 59));
+            Assert.Equal("2d 3h", UIHelpers.SecondsToTimeString(2 * 86400 + 3 * 3600 + 120));
+            Assert.Equal("0s", UIHelpers.SecondsToTimeString(-5));
+
+            Assert.Equal("1s", UIHelpers.ToTimeString(TimeSpan.FromMilliseconds(200)));
+            Assert.Equal("1m 1s", UIHelpers.ToTimeString(TimeSpan.FromSeconds(60.5)));
+
+            Assert.Equal("2:05", UIHelpers.GetTimeRemaining(125));
+            Assert.Equal("75:00", UIHelpers.GetTimeRemaining(4500));
+        }
+
+        [Fact]
+        public void PastTimes_ShowTheirLargestUnit_AndDatesReadMillisecondsSinceTheEpoch()
+        {
+            Assert.Equal("3h", UIHelpers.PastTimeToString(DateTime.UtcNow - TimeSpan.FromMinutes(200)));
+            Assert.Equal("2d", UIHelpers.PastTimeToString(DateTime.UtcNow - TimeSpan.FromHours(50)));
+            Assert.Equal("0s", UIHelpers.PastTimeToString(DateTime.UtcNow + TimeSpan.FromMinutes(1)));
+
+            long millis = (long)(new DateTime(2024, 3, 5, 12, 0, 0, DateTimeKind.Utc) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+            string expected = new DateTime(2024, 3, 5, 12, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString("M/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Equal(expected, UIHelpers.ToDateString(millis, "M/dd/yyyy"));
+        }
+
+        [Fact]
+        public void HexColours_ReadRGBAndAnOptionalAlpha()
+        {
+            Color gold = UIHelpers.HexToColor("FFCE00FF");
+            Assert.Equal(new Color(1f, 206f / 255f, 0f, 1f), gold);
+            Assert.Equal(new Color(0f, 0f, 1f, 1f), UIHelpers.HexToColor("#0000FF"));
+            Assert.Equal(0.5f, UIHelpers.HexToColor("00000080").a, 2);
+        }
+    }
+}
