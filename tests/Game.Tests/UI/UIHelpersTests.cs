@@ -5,10 +5,42 @@ using Xunit;
 namespace Game.Tests.UI
 {
     /// <summary>
-    /// How the screens write times and read colours.
+    /// How the screens write times and read colours, and fill their containers.
     /// </summary>
-    public class UIHelpersTests
+    [Collection("EngineLoop")]
+    public class UIHelpersTests : IDisposable
     {
+        public UIHelpersTests()
+        {
+            EngineLoop.Reset();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+        }
+
+        [Fact]
+        public void AContainer_ReusesItsChildren_MakesWhatIsMissing_AndHidesWhatIsLeftOver()
+        {
+            GameObject panel = new GameObject("Costs");
+            GameObject template = new GameObject("CostText");
+            template.AddComponent<TMPro.TextMeshProUGUI>();
+            template.transform.SetParent(panel.transform, false);
+
+            var shown = UIHelpers.SetupContainer<TMPro.TextMeshProUGUI, int>(template, panel, new[] { 5, 10, 20 }, (text, amount) => text.SetText(amount.ToString()));
+            Assert.Equal(3, panel.transform.childCount);
+            Assert.Same(template.transform, shown[0]);
+            Assert.Equal(new[] { "5", "10", "20" }, shown.ConvertAll(t => t.GetComponent<TMPro.TextMeshProUGUI>().text));
+
+            shown = UIHelpers.SetupContainer(template, panel, 1);
+            Assert.Single(shown);
+            Assert.Equal(3, panel.transform.childCount);
+            Assert.True(panel.transform.GetChild(0).gameObject.activeSelf);
+            Assert.False(panel.transform.GetChild(1).gameObject.activeSelf);
+            Assert.False(panel.transform.GetChild(2).gameObject.activeSelf);
+        }
+
         [Fact]
         public void Durations_ShowTheirTwoLargestUnits_AndTimeLeftCountsAStartedSecond()
         {
