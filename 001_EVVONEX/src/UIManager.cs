@@ -64,9 +64,13 @@ public partial class UIManager : MonoBehaviour
 
     public Vector2 ScreenDimensions { get { return new Vector2(Screen.width, Screen.height); } }
 
+    /// <summary>Makes the managers the UI manager holds for everyone (where they are built in).</summary>
+    partial void CreateHeldInstances();
+
     protected virtual void Awake()
     {
         Instance = this;
+        CreateHeldInstances();
     }
 
     protected virtual void OnDestroy()
