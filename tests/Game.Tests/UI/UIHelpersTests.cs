@@ -42,6 +42,24 @@ namespace Game.Tests.UI
         }
 
         [Fact]
+        public void AWorldObjectsIndicator_SitsAtItsScreenPoint_RaisedByAnOffsetInCanvasUnits()
+        {
+            Camera camera = new GameObject("Camera").AddComponent<Camera>();
+            GameObject building = new GameObject("Building");
+            building.transform.position = new Vector3(0f, 0f, 10f);
+            Canvas canvas = new GameObject("Overlay").AddComponent<Canvas>();
+            canvas.scaleFactor = 2f;
+            GameObject indicator = new GameObject("Indicator");
+            indicator.transform.SetParent(canvas.transform, false);
+
+            Vector3 position = UIHelpers.PositionOffsetFromGameObject(camera, building, indicator.transform, new Vector3(0f, 70f));
+
+            Assert.Equal(Screen.width / 2f, position.x, 3);
+            Assert.Equal(Screen.height / 2f + 140f, position.y, 3);
+            Assert.Equal(0f, position.z);
+        }
+
+        [Fact]
         public void Durations_ShowTheirTwoLargestUnits_AndTimeLeftCountsAStartedSecond()
         {
             Assert.Equal("45s", UIHelpers.SecondsToTimeString(45));
