@@ -14,6 +14,7 @@ using EVVONEX.Server;
 using EVVONEX.Session;
 
 using Anvil = EVVONEX.Anvil;
+using ProtoData = EVVONEX.PELMEVEL.RTS.ProtoData;
 
 
 

@@ -1,5 +1,4 @@
 using UnityEngine.EventSystems;
-using Core;
 using UnityEngine.UI;
 using UnityEngine;
 

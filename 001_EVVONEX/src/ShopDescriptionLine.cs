@@ -1,6 +1,5 @@
 using System;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using Core;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using Core;
 using EVVONEX.Core;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.PELMEVEL.RTS;

@@ -15,6 +15,11 @@ public partial class UxManager : MonoBehaviour
     public event Action<BuilderUserCommand> OnUXBuilderCommand;
 
     /// <summary>
+    /// When the social lists (guild, friends, mail) are next fetched from the server.
+    /// </summary>
+    public DateTime NextTimeUpdateSocialFetch;
+
+    /// <summary>
     /// Runs a player's command on the town at the town's time. A command whose requirements or
     /// costs fail is refused and changes nothing; the refusal and its messages go to the log.
     /// With a server, a command that ran goes to it, and a server-first command goes to it first

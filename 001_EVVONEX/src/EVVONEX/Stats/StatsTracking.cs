@@ -11,6 +11,21 @@ namespace EVVONEX.Stats
     /// </summary>
     public static class StatsTracking
     {
+        /// <summary>
+        /// What the player did on a shop or dialog screen, as the market events name it.
+        /// </summary>
+        public enum UIAction
+        {
+            open,
+            exit,
+            market_open,
+            offer_open,
+            tab_open,
+            shopItem_open,
+            shopItem_close,
+            click_confirm_purchase,
+        }
+
         private static int sEventId = 1;
 
         /// <summary>
@@ -27,9 +42,60 @@ namespace EVVONEX.Stats
             BumpEventID();
         }
 
+        /// <summary>
+        /// A market screen event: the button that led here, the action and the screen it targets.
+        /// </summary>
+        public static void LogBFEMarketUI(string source, string action, string target)
+        {
+            Write("market_ui", string.Format("source={0} action={1} target={2}", source, action, target));
+        }
+
         public static void LogBFESessionStart()
         {
             Write("session_start", string.Empty);
+        }
+
+        public static void LogBFEGuildCreate()
+        {
+            Write("guild_create", string.Empty);
+        }
+
+        public static void LogBFEGuildJoin()
+        {
+            Write("guild_join", string.Empty);
+        }
+
+        public static void LogBFEGuildLeave()
+        {
+            Write("guild_leave", string.Empty);
+        }
+
+        /// <summary>
+        /// A guild member's rank or membership changed by the player: kick, promote, demote.
+        /// </summary>
+        public static void LogBFEGuildKick(long bfid)
+        {
+            Write("guild_kick", "bfid=" + bfid);
+        }
+
+        public static void LogBFEGuildPromote(long bfid)
+        {
+            Write("guild_promote", "bfid=" + bfid);
+        }
+
+        public static void LogBFEGuildDemote(long bfid)
+        {
+            Write("guild_demote", "bfid=" + bfid);
+        }
+
+        public static void LogBFEFriendAccept(long bfid)
+        {
+            Write("friend_accept", "bfid=" + bfid);
+        }
+
+        public static void LogBFEFriendDecline(long bfid)
+        {
+            Write("friend_decline", "bfid=" + bfid);
         }
 
         public static void LogBFEGuildStatus()

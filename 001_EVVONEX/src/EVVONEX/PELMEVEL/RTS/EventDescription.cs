@@ -24,7 +24,7 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
 
-        public EventDescription(string domain, string kingdom, string phylum, string family)
+        public EventDescription(string domain, string kingdom = "", string phylum = "", string family = "")
         {
             Fields.Add(domain);
             Fields.Add(kingdom);
