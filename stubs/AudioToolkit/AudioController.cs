@@ -83,6 +83,16 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
     #endregion
 
     /// <summary>True while a sound with this audio id is playing.</summary>
+    /// <summary>
+    /// The scene's enabled audio listener, where sounds without a place are played; null when
+    /// there is none.
+    /// </summary>
+    public static AudioListener GetCurrentAudioListener()
+    {
+        AudioListener listener = Object.FindObjectOfType<AudioListener>();
+        return listener != null && listener.isActiveAndEnabled ? listener : null;
+    }
+
     public static bool IsPlaying(string audioID)
     {
         AudioController controller = Instance;

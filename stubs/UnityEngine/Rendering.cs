@@ -909,4 +909,11 @@ namespace UnityEngine
             return layerName == null ? -1 : Array.IndexOf(sBuiltinLayers, layerName);
         }
     }
+
+    /// <summary>
+    /// The component that hears the scene's sounds (on the camera); nothing is heard here.
+    /// </summary>
+    public sealed class AudioListener : Behaviour
+    {
+    }
 }
