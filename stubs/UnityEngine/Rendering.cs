@@ -1,4 +1,4 @@
-// Stands in for the Unity engine: cameras, renderers, materials, textures, meshes, lights and render settings.
+// Stands in for the Unity engine: cameras, renderers, materials, textures, meshes, lights, render settings and the audio listener.
 // Nothing is drawn; every value set is kept so that code reading it back gets it.
 using System;
 using System.Collections.Generic;
