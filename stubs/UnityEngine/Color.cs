@@ -1,4 +1,4 @@
-// Stands in for the Unity engine: Color, Color32, ColorUtility and Rect.
+// Stands in for the Unity engine: Color, ColorUtility, Rect and RectOffset.
 using System;
 using System.Globalization;
 
