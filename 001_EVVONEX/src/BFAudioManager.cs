@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using EVVONEX.Unity;
 
 /// <summary>
 /// Static audio front end: all calls do nothing until Initialize has run and after Cleanup.

@@ -364,7 +364,7 @@ public class BattleOverlay : DialogBaseWithListener, IPointerDownHandler, IPoint
 
         mTimeRemainingAnimator = TimeRemaining.GetComponent<Animator>();
 
-        int displayTime = battleSim.MaxDuration;
+        int displayTime = battleSim.MaxDuration.IntSeconds();
         SetTimeRemaining(displayTime);
 
         if (!mBattleMode.mBattleSim.SandboxMode)
@@ -443,14 +443,14 @@ public class BattleOverlay : DialogBaseWithListener, IPointerDownHandler, IPoint
         // already has a loss. In that case the gold cost is hidden and wood shows 0.
         if (currentPvPNode == null || currentPvPNode.LossCount > 0)
         {
-            this.WoodCostFindNewOpponent.Setup(RTSResource.Wood, 0);
+            this.WoodCostFindNewOpponent.Setup(RTSResource.wood, 0);
             this.GoldCostFindNewOpponent.transform.parent.gameObject.SetActive(false);
         }
         else
         {
             this.GoldCostFindNewOpponent.transform.parent.gameObject.SetActive(true);
-            this.WoodCostFindNewOpponent.Setup(RTSResource.Wood, level.WoodCostRefreshOpponent);
-            this.GoldCostFindNewOpponent.Setup(RTSResource.Gold, level.GoldCostRefreshOpponent);
+            this.WoodCostFindNewOpponent.Setup(RTSResource.wood, level.WoodCostRefreshOpponent);
+            this.GoldCostFindNewOpponent.Setup(RTSResource.gold, level.GoldCostRefreshOpponent);
         }
     }
 
@@ -663,7 +663,7 @@ public class BattleOverlay : DialogBaseWithListener, IPointerDownHandler, IPoint
             {
                 if (o != null && o.IsBuilding && o.Team == Team.Defender && o.ProtoBuilding.BuildingRewardId.IsNotNull)
                 {
-                    loot.AddRange(o.ProtoBuilding.BuildingRewardId.Proto.mItems);
+                    loot.AddRange(o.ProtoBuilding.BuildingRewardId.Proto.As<ProtoRandomTable>().mItems);
                 }
             }
         }
@@ -700,7 +700,7 @@ public class BattleOverlay : DialogBaseWithListener, IPointerDownHandler, IPoint
                             if (obj != null && obj.IsBuilding && obj.Team == Team.Defender &&
                                 obj.ProtoBuilding.BuildingRewardId.IsNotNull)
                             {
-                                loot.AddRange(obj.ProtoBuilding.BuildingRewardId.Proto.mItems);
+                                loot.AddRange(obj.ProtoBuilding.BuildingRewardId.Proto.As<ProtoRandomTable>().mItems);
                             }
                         }
                     }
@@ -1472,7 +1472,7 @@ public class BattleOverlay : DialogBaseWithListener, IPointerDownHandler, IPoint
             }
 
             this.Clouds.SetActive(true);
-            int displayTime = Anvil.BattleSim.MaxDuration;
+            int displayTime = Anvil.BattleSim.MaxDuration.IntSeconds();
             SetTimeRemaining(displayTime);
 
             if (IsScouting)

@@ -1406,7 +1406,7 @@ public class BattleResultsDialog : MonoBehaviour
                 }
                 else
                 {
-                    PVEPanel.Setup(Anvil.BattleSim.Map.CampaignId.Proto as ProtoCampaign);
+                    PVEPanel.Setup(Anvil.BattleSim.Map.CampaignId.Proto as ProtoCampaign, 0f);
                 }
             }
             else

@@ -72,7 +72,7 @@ public class BuildingContextMenu : MonoBehaviour
 		}
 
         UIHelperExtensions.SetText(Level, building.ProtoBuilding.Stars.ToString());
-        UIHelperExtensions.SetColor(RarityOutline, UIHelpers.HexToColor(building.ProtoBuilding.AssociatedProtoCard.Rarity.Proto.NonFrameColorHexcode));
+        UIHelperExtensions.SetColor(RarityOutline, UIHelpers.HexToColor(((ProtoCardRarity)building.ProtoBuilding.AssociatedProtoCard.Rarity.Proto).NonFrameColorHexcode));
         // Remove appears only when the card proto is removable. God switching and gifts appear
         // only on the headquarters. Swap is offered only for ordinary buildings.
         UIHelperExtensions.SetGameObjectActive(RemoveButton, _building.SimObject.RuntimeCardReference.CardProto.Removable);
@@ -89,8 +89,8 @@ public class BuildingContextMenu : MonoBehaviour
         // The gift button stays visible on the headquarters but is marked unavailable outside a
         // guild, with the locked reason as subtext.
         GiftButton.SetAvailable(GuildManagerUX.Instance.CurrentGuild != null,
-                                reason: RTSData.LocString("Gifting Locked!"), 
-                                inactiveSubtext: RTSData.LocString("You must be in a Guild to Gift!"));
+                                lockedTooltipTitle: RTSData.LocString("Gifting Locked!"), 
+                                lockedTooltipMessage: RTSData.LocString("You must be in a Guild to Gift!"));
 
         RTSCardInstanceData cardInstanceData = Anvil.BuilderSim.CardManager.GetInstance(_building.CardId);
 

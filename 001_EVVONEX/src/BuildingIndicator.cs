@@ -111,7 +111,7 @@ public class BuildingIndicator : MonoBehaviour
                 ResourceSprite.sprite = UIManager.GetUISpriteByName("icon_cards_generator");
                 break;
             default:
-                ResourceSprite.sprite = UIManager.GetSpriteForResource(RTSResource.None);
+                ResourceSprite.sprite = UIManager.GetSpriteForResource(RTSResource.cMaxResources);
                 break;
         }
     }
@@ -125,7 +125,7 @@ public class BuildingIndicator : MonoBehaviour
         ResourceSprite.gameObject.SetActive(true);
 
         //try to find icon
-        ArtComponentUX visual = _building?.Visual;
+        RTSBaseObjectVisual visual = _building?.Visual;
         // _usingOffset is never reset to false, so a later building without an anchor keeps the
         // previous flag.
         if (visual != null)

@@ -78,7 +78,7 @@ public class BuildingStarIndicator : MonoBehaviour
         name = string.Format("{0} (StarIndicator)", obj.Visual.name);
 
         UIHelperExtensions.SetText(LevelText, stars.ToString());
-        RarityStroke.SetColor(UIHelpers.HexToColor(obj.ProtoBuilding.AssociatedProtoCard.Rarity.Proto.NonFrameColorHexcode));
+        RarityStroke.SetColor(UIHelpers.HexToColor(((ProtoCardRarity)obj.ProtoBuilding.AssociatedProtoCard.Rarity.Proto).NonFrameColorHexcode));
         UpdatePosition();
     }
 

@@ -87,7 +87,7 @@ public class BuildingTitleDisplay : MonoBehaviour {
         if (BuilderOverlay.sAmbientDebug) {
             // In ambient debug mode a busy building shows its remaining task time after the name,
             // e.g. "Farm (12s)".
-            if (_building != null && _building.SimObject != null && ((RTSBuilderObject)_building.SimObject).Task != EVVONEX.PELMEVEL.RTS.RTSBuilderObject.TaskType.Idle) {
+            if (_building != null && _building.SimObject != null && ((RTSBuilderObject)_building.SimObject).Task != EVVONEX.PELMEVEL.RTS.RTSBuildingTask.Idle) {
                 RTSBuilderObject builder = _building.SimObject as RTSBuilderObject;
 
                 int time = 0;

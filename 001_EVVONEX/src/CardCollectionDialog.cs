@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Anvil = EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
+using ProtoData = EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Stats;
 using EVVONEX.UX.RTS;
 using EVVONEX.Core.Math;
@@ -278,7 +279,7 @@ public class CardCollectionDialog : DialogBase
 					}
 				}
 				
-				card.SetGlowing(cardInstance != null && cardInstance == _selectedCardInstance, card.SelectedGlow, refresh: false);
+				card.SetGlowing(cardInstance != null && cardInstance == _selectedCardInstance, card.SelectedGlow, bump: false);
 			};
 
 			CardScrollPanel.YSpacing = YSpacingNoStacks;
@@ -373,7 +374,7 @@ public class CardCollectionDialog : DialogBase
 						}
 						else if (proto.IsNew)
 						{
-							card.NewCardGlow();
+							card.NewCardGlow(true);
 						}
 						else if(proto.ProtoCard != oldCardProto)
 						{
@@ -511,7 +512,7 @@ public class CardCollectionDialog : DialogBase
 							card.PlayUpgradeArrows();
 						}
 
-						card.SetGlowing(proto.CardInstanceData == _selectedCardInstance, card.SelectedGlow, refresh: false);
+						card.SetGlowing(proto.CardInstanceData == _selectedCardInstance, card.SelectedGlow, bump: false);
 
 						// The sell value is shown only on the row of the selected copy.
 						if (proto.CardInstanceData != null && proto.CardInstanceData == _selectedCardInstance)
@@ -573,7 +574,7 @@ public class CardCollectionDialog : DialogBase
 			return;
 		}
 
-		Anvil.Anvil.UxManager.ProcessBuilderCommand(new UpdateCardPipsCommand(active: true));
+		Anvil.Anvil.UxManager.ProcessBuilderCommand(new UpdateCardPipsCommand(true));
 		UIManager.Instance.PopDialog(this);
 		Anvil.Anvil.ActiveUX.TerrainVisual.CameraGroundTransform.SetActive(true);
 		// The overlay comes back only when no other collection or world map dialog remains on the

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using EVVONEX;
 using EVVONEX.Anvil;
 using EVVONEX.Core;
@@ -183,7 +184,7 @@ public class CardUpgradeDialog : DialogBase
 			if (skillLevel2 > skillLevel)
 			{
 				SkillXPSlider skillXPSlider = UnityEngine.Object.Instantiate(SkillPrefab, StatPanel);
-				skillXPSlider.Setup(protoSkill, skillLevel2, _toLevel, _cardInstance.CardReference.CardProto, isUpgrade: true);
+				skillXPSlider.Setup(protoSkill, skillLevel2, _toLevel, _cardInstance.CardReference.CardProto, upgrade: true);
 				list.Add(skillXPSlider.transform);
 			}
 		}

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using EVVONEX.Utils;
 using UnityEngine.Events;
 using System;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
@@ -261,7 +260,7 @@ public class ChatDialog : MonoBehaviour
         _showing = true;
         Refresh();
 
-        EVVONEX.Utils.BFAudioManager.PlaySound("ui_slide_in");
+        BFAudioManager.PlaySound("ui_slide_in");
     }
     public void Hide()
     {
@@ -275,7 +274,7 @@ public class ChatDialog : MonoBehaviour
 
         _showing = false;
 
-        EVVONEX.Utils.BFAudioManager.PlaySound("ui_slide_out");
+        BFAudioManager.PlaySound("ui_slide_out");
     }
 
     /// <summary>

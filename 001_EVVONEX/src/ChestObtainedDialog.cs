@@ -9,6 +9,7 @@ using EVVONEX.Core.Localization;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
+using EVVONEX.Stats;
 using EVVONEX.UX.RTS;
 using TMPro;
 using UnityEngine;

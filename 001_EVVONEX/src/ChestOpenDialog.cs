@@ -5,6 +5,7 @@ using EVVONEX;
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
+using EVVONEX.Unity;
 using EVVONEX.UX.RTS;
 using TMPro;
 using UnityEngine;

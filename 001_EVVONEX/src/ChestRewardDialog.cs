@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UX.RTS;
+using EVVONEX.Unity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -268,7 +268,7 @@ public class ChestSlot : MonoBehaviour
 				if(!_isSelected && Activate(GemCost))
 				{
 					var premCost = Anvil.BuilderSim.GetPremiumCostForTime(remainingTime, RTSBuilderSim.CostForTime.Default);
-					GemCostText.Setup(RTSResource.PREMIUM, premCost);
+					GemCostText.Setup(RTSResource.gems, premCost);
 				}
 			}
 			else
@@ -314,7 +314,7 @@ public class ChestSlot : MonoBehaviour
 			var premCost = Anvil.BuilderSim.GetPremiumCostForTime(time, RTSBuilderSim.CostForTime.Default);
 			if (premCost != 0 && Activate(ImmediateOpenCost))
 			{
-				ImmediateOpenCost.Setup(RTSResource.PREMIUM, premCost);
+				ImmediateOpenCost.Setup(RTSResource.gems, premCost);
 			}
 		}
 	}

@@ -446,7 +446,7 @@ public class ConfirmCancel : MonoBehaviour
             }
         }
 
-        var realCost = new BuilderResourceCost( RTSResource.wood, cost, useGems );
+        var realCost = new BuilderResourceCost( RTSResource.wood, cost, useGems, null );
         
         return realCost;
     }
@@ -478,7 +478,7 @@ public class ConfirmCancel : MonoBehaviour
                 {
                     if( loc.x != mWallRange[ mWallConstStage - 1 ].x && loc.y != mWallRange[ mWallConstStage - 1 ].y )
                     {
-                        UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Invalid location", worldObject = ( WorldObject )Building } );
+                        UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Invalid location", worldObject = ( RTSBaseObjectUX )Building } );
                         return;
                     }
                 }
@@ -530,7 +530,7 @@ public class ConfirmCancel : MonoBehaviour
                             }
                             else
                             {
-                                UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Upgrade your " + intf.mBuilderSim.GetHeadquartersName() + " to build more walls", worldObject = ( WorldObject )Building, flySpeed = 4 } );
+                                UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Upgrade your " + intf.mBuilderSim.GetHeadquartersName() + " to build more walls", worldObject = ( RTSBaseObjectUX )Building, flySpeed = 4 } );
                             }
                         }
                         else if( realCost != null )
@@ -580,7 +580,7 @@ public class ConfirmCancel : MonoBehaviour
                             }
                             else
                             {
-                                UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Upgrade your " + intf.mBuilderSim.GetHeadquartersName() + " to build more walls", worldObject = ( WorldObject )Building, flySpeed = 4 } );
+                                UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Upgrade your " + intf.mBuilderSim.GetHeadquartersName() + " to build more walls", worldObject = ( RTSBaseObjectUX )Building, flySpeed = 4 } );
                             }
                         }
                     }
@@ -630,7 +630,7 @@ public class ConfirmCancel : MonoBehaviour
                 {
                     if( loc.x != mWallRange[ mWallConstStage - 1 ].x && loc.y != mWallRange[ mWallConstStage - 1 ].y )
                     {
-                        UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Invalid location", worldObject = ( WorldObject )Building } );
+                        UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Invalid location", worldObject = ( RTSBaseObjectUX )Building } );
                     }
                 }
 
@@ -688,19 +688,19 @@ public class ConfirmCancel : MonoBehaviour
                                     } );
                             } else
                             {
-                                UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Cannot Build", worldObject = ( WorldObject )Building } );
+                                UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Cannot Build", worldObject = ( RTSBaseObjectUX )Building } );
                             }
                         }
                         else
                         {
-                            UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Invalid location", worldObject = ( WorldObject )Building } );
+                            UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = "Invalid location", worldObject = ( RTSBaseObjectUX )Building } );
                         }
                     }
                 }
                 else
                 {
                     // Non-wall failures show the first error from the command.
-                    UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = errs[ 0 ], worldObject = ( WorldObject )Building } );
+                    UIManager.FlyOffInstance.PushFlyOff( transform.parent.gameObject, new FlyOff.FlyOffObject{ text = errs[ 0 ], worldObject = ( RTSBaseObjectUX )Building } );
                 }
             }
         }

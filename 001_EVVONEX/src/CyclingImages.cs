@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using EVVONEX.Core;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
+using EVVONEX.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -118,7 +119,7 @@ public class CyclingImages : MonoBehaviour, IEndDragHandler, IBeginDragHandler
             GameObject obj = new GameObject(string.Format("{0} - {1}", i, motd.Name));
             obj.transform.SetParent(ImagesContainer);
             obj.transform.SetAsFirstSibling();
-            TemplateDialog.Setup(obj, proto, pMotd, mAssetRequestCache);
+            TemplateDialog.Setup(obj, proto, pMotd, mAssetRequestCache, null);
 
             if (pMotd.actions != null && pMotd.actions.Count > 0)
             {

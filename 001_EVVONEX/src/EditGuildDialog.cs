@@ -26,7 +26,7 @@ public class EditGuildDialog : DialogBase
 
         // For anyone other than the leader, the motto field is disabled, so OnClickDone sends an
         // empty motto.
-        if(GuildManagerUX.Instance.GetGuildMemberRank(Anvil.BuilderSim.Player.BFID) != GuildMemberRank.Leader)
+        if(GuildManagerUX.Instance.GetGuildMemberRank(Anvil.BuilderSim.Player.BFID) != Guild.MemberType.Leader)
         {
             LockedMotto.SetGameObjectActive(true);
             MottoInput.enabled = false;

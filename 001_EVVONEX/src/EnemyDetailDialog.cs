@@ -8,6 +8,7 @@ using EVVONEX.Core;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
+using ProtoData = EVVONEX.PELMEVEL.RTS.ProtoData;
 using TMPro;
 using UnityEngine.UI;
 

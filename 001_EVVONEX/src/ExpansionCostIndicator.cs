@@ -65,8 +65,8 @@ public class ExpansionCostIndicator : MonoBehaviour
     public void RefreshExpansionCosts()
     {
         var protoData = ((RTSBuilderObject) _object.SimObject).ExpansionTier.Proto as ProtoExpansionPriceTier;
-        GoldCost.Setup(RTSResource.Gold, protoData.GoldCost);        
-        WoodCost.Setup(RTSResource.Wood, protoData.WoodCost);        
+        GoldCost.Setup(RTSResource.gold, protoData.GoldCost);        
+        WoodCost.Setup(RTSResource.wood, protoData.WoodCost);        
     }
     
     public void	PublicUpdate(RTSBuildModeUX buildMode)

@@ -1,4 +1,5 @@
 using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
 using System;
 using TMPro;
 

@@ -136,7 +136,7 @@ public class HealthIndicator : MonoBehaviour
         private void SetupBar()
         {
             this._parentRect = base.transform.parent.parent.GetComponent<RectTransform>();
-            if (this._object.SimObject.Team == SimObject.TeamType.A)
+            if (this._object.SimObject.Team == Team.Attacker)
             {
                 this.HealthBarImage.color = UIManager.Instance.Blue;
                 this.HealthUnderSliderImage.color = UIManager.Instance.RedButton;

@@ -132,7 +132,7 @@ public class InspectRewardPackDialog : DialogBase
             // runs. Otherwise it covers the chest's full unlock duration.
             if (_setupState.rewardChest.IsUnlocking(EVVONEX.Anvil.Anvil.BuilderSim.Now))
             {
-                seconds = (_setupState.rewardChest.UnlockFinishTime - EVVONEX.Anvil.Anvil.BuilderSim.Now).TotalSeconds;
+                seconds = (FixedPointNumber)(_setupState.rewardChest.UnlockFinishTime - EVVONEX.Anvil.Anvil.BuilderSim.Now).TotalSeconds;
             }
             else
             {
@@ -140,7 +140,7 @@ public class InspectRewardPackDialog : DialogBase
             }
 
             premiumCost = EVVONEX.Anvil.Anvil.BuilderSim.GetPremiumCostForTime(seconds, RTSBuilderSim.CostForTime.Default);
-            Cost.Setup(RTSResource.ResourceType.Diamonds, premiumCost);
+            Cost.Setup(RTSResource.gems, premiumCost);
         }
     }
 

@@ -87,13 +87,13 @@ public class ItemIconSquare : MonoBehaviour
             switch (name)
             {
                 case "gold":
-                    sprite = UIManager.GetSpriteForResource(RTSResource.Gold);
+                    sprite = UIManager.GetSpriteForResource(RTSResource.gold);
                     break;
                 case "wood":
-                    sprite = UIManager.GetSpriteForResource(RTSResource.Wood);
+                    sprite = UIManager.GetSpriteForResource(RTSResource.wood);
                     break;
                 case "gems":
-                    sprite = UIManager.GetSpriteForResource(RTSResource.BR);
+                    sprite = UIManager.GetSpriteForResource(RTSResource.gems);
                     break;
                 default:
                     // If the lookup finds no ProtoResource for the name, reading ResourceType

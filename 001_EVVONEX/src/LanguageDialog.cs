@@ -1,6 +1,7 @@
 using EVVONEX.Anvil;
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

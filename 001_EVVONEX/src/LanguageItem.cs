@@ -1,5 +1,6 @@
 using EVVONEX.Core.Localization;
 using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
 using System;
 using TMPro;
 using UnityEngine;

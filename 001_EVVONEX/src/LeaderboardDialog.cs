@@ -210,7 +210,7 @@ public class LeaderboardDialog : global::DialogBaseWithListener
                 BFDebug.Assert("RefreshLeaderboard: PlayerLeaderboardCard.transform.parent is null");
             }
 			this.SetupLeaderboard(guild);
-		}, guild: guild);
+		}, social: guild);
 		
 	}
 }

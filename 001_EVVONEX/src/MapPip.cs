@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
+using ProtoData = EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX;
 using EVVONEX.Anvil;

@@ -79,7 +79,7 @@ public class OtherPlayerActionMenu : DialogBase
                     KickButton.SetActive(true);
                 }
 
-                if (GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.GuildMaster)
+                if (GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.Leader)
                 {
                     PromoteButton.SetActive(true);
                     // Only the Demote text is set here. Promote is left to the prefab's default
@@ -94,7 +94,7 @@ public class OtherPlayerActionMenu : DialogBase
             else
             {
                 InviteButton.SetActive(true);
-                if (GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.GuildMaster || GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.Officer)
+                if (GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.Leader || GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.Officer)
                 {
 
                     // Only a guild master or officer sees Disinvite. Any other rank keeps the
@@ -266,7 +266,7 @@ public class OtherPlayerActionMenu : DialogBase
                 // The same rank rule as in Setup: a lower enum value ranks higher.
                 KickButton.SetActive(GuildManagerUX.Instance.Player.GuildRank < rank);
 
-                if (GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.GuildMaster)
+                if (GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.Leader)
                 {
                     PromoteButton.SetActive(true);
                     PromoteText.SetText(rank == Guild.MemberType.Officer ? RTSData.LocString("Demote") : RTSData.LocString("Promote"));
@@ -284,7 +284,7 @@ public class OtherPlayerActionMenu : DialogBase
                 PromoteButton.SetActive(false);
                 MakeGuildmasterButton.SetActive(false);
                 InviteButton.SetActive(true);
-                if (GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.GuildMaster || GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.Officer)
+                if (GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.Leader || GuildManagerUX.Instance.Player.GuildRank == Guild.MemberType.Officer)
                 {
                     InviteText.SetText(GuildManagerUX.Instance.IsUserInvited(_setupData.BFID) ? RTSData.LocString("Disinvite") : RTSData.LocString("INVITE to GUILD"));
                 }

@@ -81,7 +81,7 @@ public class PlaceCardOverlay : DialogBaseWithListener
             }
             else
             {
-                BuildingMana.EndGhost(false);
+                BuildingMana.EndGhost(false, false);
             }
         }
     }
@@ -126,8 +126,8 @@ public class PlaceCardOverlay : DialogBaseWithListener
 
         InfoButton.SetAvailable(false);
 
-        float parentWidth = transform.rect.width;
-        float width = SideSlider.transform.rect.width;
+        float parentWidth = transform.AsRectTransform().rect.width;
+        float width = SideSlider.transform.AsRectTransform().rect.width;
 
         // The cards panel fills the parent's width minus the side slider, plus 5 units of overlap.
         // For example, a parent 1000 wide with a slider 200 wide gives a panel 805 wide.
@@ -178,7 +178,7 @@ public class PlaceCardOverlay : DialogBaseWithListener
     {
         switch (simEvent.Type)
         {
-            case (int)SimEvents.Defended:
+            case (int)RTSBuilderEvents.BuilderEvents.AttackRecordProcessed:
                 SetupBuildingCards();
                 break;
         }

@@ -399,7 +399,7 @@ public Button AbilityReadyButton;
         {
             switch (simEvent.Type)
             {
-                case (int)EVVONEX.PELMEVEL.RTS.ProtoData.ProtoBuilderSimCommand.CommandType.Upgrade:
+                case (int)RTSBuilderEvents.BuilderEvents.CardUpgraded:
                     {
                         UpgradeGlowReady = true;
                     }
@@ -858,7 +858,7 @@ private List<int> _upgradeTweens;
                 }
 
             }
-            else if (card.TagBits[(int)ProtoTag.Tag.IsBuilding] || card.IsFakeCard)
+            else if (card.TagBits[(int)ProtoCard.Tags.building] || card.IsFakeCard)
             {
                 costString = string.Empty;
                 if (!card.IsFakeCard && !card.IsTemple && !card.IsGoldStorage && !card.IsWoodStorage && !((ProtoBuilding)card.GetProtoForLvl(1)).IsWall)
@@ -883,12 +883,12 @@ private List<int> _upgradeTweens;
                     costString = manaCost == -1 ? string.Empty : manaCost.ToString();
                 }
             }
-            else if (card.TagBits[(int)ProtoTag.Tag.Territory])
+            else if (card.TagBits[(int)ProtoCard.Tags.resource])
             {
                 costString = string.Empty;
                 Name.SetGameObjectActive(true);
             }
-            else if (card.TagBits[(int)ProtoTag.Tag.IsMonument] || card.IsStarCard)
+            else if (card.TagBits[(int)ProtoCard.Tags.myth] || card.IsStarCard)
             {
                 costString = string.Empty;
                 Name.SetGameObjectActive(true);
@@ -950,12 +950,12 @@ private List<int> _upgradeTweens;
                 _cardOriginalAnchorMin = CardImageTransform.anchorMin;
             }
 
-            var sizeDelta = _setupState.ProtoCard.TagBits[(int) ProtoTag.Tag.IsBuilding] ? BuildingImageTransform.sizeDelta : _cardOriginalSizeDelta.Value;
+            var sizeDelta = _setupState.ProtoCard.TagBits[(int) ProtoCard.Tags.building] ? BuildingImageTransform.sizeDelta : _cardOriginalSizeDelta.Value;
             FadeImage.sizeDelta = sizeDelta;
             CardImageTransform.sizeDelta = sizeDelta;
 
-            CardImageTransform.anchorMax = _setupState.ProtoCard.TagBits[(int) ProtoTag.Tag.IsBuilding] ? BuildingImageTransform.anchorMax : _cardOriginalAnchorMax.Value;
-            CardImageTransform.anchorMin = _setupState.ProtoCard.TagBits[(int) ProtoTag.Tag.IsBuilding] ? BuildingImageTransform.anchorMin : _cardOriginalAnchorMin.Value;
+            CardImageTransform.anchorMax = _setupState.ProtoCard.TagBits[(int) ProtoCard.Tags.building] ? BuildingImageTransform.anchorMax : _cardOriginalAnchorMax.Value;
+            CardImageTransform.anchorMin = _setupState.ProtoCard.TagBits[(int) ProtoCard.Tags.building] ? BuildingImageTransform.anchorMin : _cardOriginalAnchorMin.Value;
         }
 
         _suppressInspect = _setupState.SuppressInspect;
@@ -1420,7 +1420,7 @@ private List<int> _upgradeTweens;
         }
 
         // The glow sprite follows the card shape: building cards use the building glow.
-        CardGlowL.sprite = CardGlowR.sprite = _setupState.ProtoCard != null && _setupState.ProtoCard.TagBits[(int)ProtoTag.Tag.IsBuilding] ? BuildingGlowSprite : RegularGlowSprite;
+        CardGlowL.sprite = CardGlowR.sprite = _setupState.ProtoCard != null && _setupState.ProtoCard.TagBits[(int)ProtoCard.Tags.building] ? BuildingGlowSprite : RegularGlowSprite;
 
         SelectedFX.SetGameObjectActive(glowing);
         var main = SelectedFX.main;

@@ -76,7 +76,7 @@ public class PlayerInfoManagerUX
 	/// If any bfid is missing from the cache, the whole list is requested again, not just the
 	/// missing ones. When all are cached, the callback runs synchronously.
 	/// </summary>
-	public void GetNeededPlayerInfo(List<long> bfids, Action<List<UserInfo>> callback)
+	public void GetNeededPlayerInfo(List<long> bfids, Action<List<UserInfo>> callback = null)
 	{
 		List<long> neededPlayerInfoList = GetNeededPlayerInfoList(bfids);
 		if (neededPlayerInfoList.Count > 0)

@@ -134,7 +134,7 @@ public class Profile : MonoBehaviour
             ProfileGuildName.SetText(guildName);
             // Another user's rank is known only when they are a GuildMember; otherwise the local
             // player's own rank is looked up.
-            GuildRank.SetText(UIHelpers.GuildMemberRankLocString(user is GuildMember ? (user as GuildMember).GuildRank : GuildManagerUX.Instance.GetGuildMemberRank(player.BFID)));
+            GuildRank.SetText(UIHelpers.GuildMemberRankLocString(user is Guild.GuildMember ? (user as Guild.GuildMember).GuildRank : GuildManagerUX.Instance.GetGuildMemberRank(player.BFID)));
         }
         else
         {

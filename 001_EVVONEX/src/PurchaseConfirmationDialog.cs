@@ -12,7 +12,6 @@ using EVVONEX.Core.Time;
 using EVVONEX.Session;
 using EVVONEX.Stats;
 using UnityEngine.UI;
-using Logger = EVVONEX.Core.Logging.Logger;
 
 /// <summary>
 /// Confirmation pop-up for one shop item. It routes the purchase as an in-app purchase, a self
@@ -119,7 +118,7 @@ public class PurchaseConfirmationDialog : DialogBaseWithListener
                     // Warns before the purchase would reach or pass the most slots the player's
                     // current rank allows, base plus purchasable. The command only runs if the
                     // player confirms.
-                    if (_shopItem.Type == ProtoShopItem.ProtoShopItemType.connection_slots && (nextRankData.ConnectionSlots + nextRankData.PurchasableConnectionSlots) <= (Anvil.BuilderSim.ConnectionSlots + _shopItem.Quantity))
+                    if (_shopItem.Type == ProtoShopItem.ProtoShopItemType.connections && (nextRankData.ConnectionSlots + nextRankData.PurchasableConnectionSlots) <= (Anvil.BuilderSim.ConnectionSlots + _shopItem.Quantity))
                     {
                         UIManager.Instance.ShowMessageBox(
                             MessageBox.ButtonState.CheckAndX,

@@ -3,7 +3,6 @@ using EVVONEX.Anvil;
 using EVVONEX.Core;
 using EVVONEX.UX.RTS;
 using EVVONEX.PELMEVEL.RTS;
-using Dbg = EVVONEX.Core.BFPlatformDebug;
 using System.Collections.Generic;
 using EVVONEX.Core.Math;
 using System;

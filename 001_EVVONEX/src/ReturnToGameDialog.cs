@@ -71,7 +71,7 @@ public class ReturnToGameDialog : DialogBase
         foreach (AttackRecord attackRecord in _setupState.AttackRecords)
         {
             totalTrophyCountLost += attackRecord.TrophyDelta;
-            ResourceDollarsPair totalResourcesLost = attackRecord.TotalResourcesLost;
+            RaidableResources totalResourcesLost = attackRecord.TotalResourcesLost;
 
             // Lost amounts are made negative here, while TrophyDelta is summed with its own sign.
             totalGoldCountLost -= totalResourcesLost.Gold.ToInt();

@@ -579,7 +579,7 @@ public class RewardChestDialog : DialogBase
 			}
 			TimeToUnlock.SetText (UIHelpers.SecondsToTimeString ((int)time));
 			var chestCost = Anvil.BuilderSim.GetPremiumCostForTime (time);
-			GemCost.Setup (RTSResource.Premium, chestCost);
+			GemCost.Setup (RTSResource.gems, chestCost);
 		}
 	}
 

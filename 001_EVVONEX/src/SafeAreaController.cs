@@ -56,7 +56,7 @@ public class SafeAreaController : MonoBehaviour {
 	// Use this for initialization
 	void Awake () {
 		// Runs in Awake, so UIManager.Instance must already exist with screen values set.
-		if(updateTiming == eAreaUpdateTiming.immediate)
+		if(updateTiming == eAreaUpdateTiming.onAwake)
 		{
 			UpdateSafeArea(IgnoreVertical ? UIManager.Instance.ScreenSafeAreaIgnoreVertical : UIManager.Instance.ScreenSafeArea, UIManager.Instance.ScreenDimensions);
 		}

@@ -75,7 +75,7 @@ public class SandboxOverlay : DialogBase
         // num is only counted here and never read.
         num++;
 
-        ProtoManager loadedData = RTSData.LoadedData;
+        ProtoDatabase loadedData = RTSData.LoadedData;
         IEnumerable<ProtoBase> protoBases1 = loadedData.GetProtoInstances<ProtoBuilding>();
 
         foreach(var protoBase1 in protoBases1)
@@ -163,7 +163,7 @@ public class SandboxOverlay : DialogBase
         {
             ProtoCard protoCard   = (ProtoCard)cardProto;
             // Only cards carrying both the Summon and Squad tags are listed.
-            if(!protoCard.TagBits[(int)(RTSCardTag.Summon)] || !protoCard.TagBits[(int)RTSCardTag.Squad])
+            if(!protoCard.TagBits[(int)(ProtoCard.Tags.unit)] || !protoCard.TagBits[(int)ProtoCard.Tags.spell])
                 continue; // not Summoning and an unit only ability
 
             // The level 1 unit decides whether a detail list opens; cards with no level 1 unit are

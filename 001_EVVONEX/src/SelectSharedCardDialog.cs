@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
+using EVVONEX.Stats;
 using UnityEngine;
 using TMPro;
 

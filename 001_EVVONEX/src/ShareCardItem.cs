@@ -2,7 +2,7 @@ using System;
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
-using EVVONEX.PELMEVEL.RTS.RTSBuilderSim;
+using static EVVONEX.PELMEVEL.RTS.RTSBuilderSim;
 using UnityEngine;
 
 /// <summary>
@@ -31,7 +31,7 @@ public class ShareCardItem : MonoBehaviour
         Card.Setup(new PlayableCard.SetupState
                    {
                        CardReference   = data.SharedCard,
-                       Mode            = data.SharedCard.IsNull ? PlayableCard.Mode.EquipBubbleGhost : PlayableCard.Mode.EquipBubble,
+                       Mode            = data.SharedCard.IsNull ? PlayableCard.Mode.EmptySlot : PlayableCard.Mode.ShareCard,
                        ShareFriendData = data,
                        Callback        = callback
                    });
@@ -92,7 +92,7 @@ public class ShareCardItem : MonoBehaviour
                 {
                     UIHelperExtensions.SetText(ShareCooldown, UIHelpers.SecondsToTimeString((int)cooldown.TotalSeconds));
                     // Reuse cost grows with uses: a base cost of 5 after 3 uses shows 15 Forge.
-                    FriendRefreshCost.Setup(RTSResource.Forge, RTSData.ProtoGlobals.ReuseFriendCardCost * cardUsageData.NumUses);
+                    FriendRefreshCost.Setup(RTSResource.aether, RTSData.ProtoGlobals.ReuseFriendCardCost * cardUsageData.NumUses);
 
                     UIHelperExtensions.SetGameObjectActive(ShareCooldown, true);
                     UIHelperExtensions.SetGameObjectActive(FriendRefreshCost, true);

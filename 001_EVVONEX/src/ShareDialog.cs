@@ -1,6 +1,7 @@
 using EVVONEX.Anvil;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
+using EVVONEX.Stats;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -99,7 +99,7 @@ public class ShopItem : MonoBehaviour
         else
         {
             Name.SetText(item.FriendlyName);
-            if (item.CostType == ProtoShopItem.ProtoCostType.money)
+            if (item.CostType == ProtoShopItem.ProtoShopItemCostType.IAP)
             {
                 CostTextField.SetupDollars(string.Format("${0:0.00}", item.CostAmount.ToFloat()));
             }

@@ -146,7 +146,7 @@ public class ShopItemDetailDialog : DialogBase
         else
         {
             Title.SetText(_protoShopItem.FriendlyName);
-            if (_protoShopItem.CostType == ProtoShopItem.ProtoCostType.money)
+            if (_protoShopItem.CostType == ProtoShopItem.ProtoShopItemCostType.IAP)
             {
                 Cost.SetupDollars(string.Format("${0:0.00}", _protoShopItem.CostAmount.ToFloat()));
             }
@@ -229,7 +229,7 @@ public class ShopItemDetailDialog : DialogBase
                 // This warns when the purchase would reach or exceed the rank's slot maximum. For
                 // example, with a maximum of 10, 9 owned and Quantity 2, it offers only 1 more
                 // slot. The purchase runs only on confirm.
-                if (_shopItem.Type == ProtoShopItem.ProtoShopItemType.connection_slot && rank.ConnectionSlots + rank.PurchasableConnectionSlots <= Anvil.BuilderSim.ConnectionSlots + _shopItem.Quantity)
+                if (_shopItem.Type == ProtoShopItem.ProtoShopItemType.connections && rank.ConnectionSlots + rank.PurchasableConnectionSlots <= Anvil.BuilderSim.ConnectionSlots + _shopItem.Quantity)
                 {
                     UIManager.Instance.ShowMessageBox(MessageBox.ButtonState.CheckAndX, RTSData.LocString("are_you_sure?"), RTSData.LocStringFormat("buy_connection_slots_overflow", rank.ConnectionSlots + rank.PurchasableConnectionSlots - Anvil.BuilderSim.ConnectionSlots, Anvil.BuilderSim.ConnectionSlots, rank.ConnectionSlots + rank.PurchasableConnectionSlots), "Purchase", "Cancel", () =>
                     {

@@ -953,7 +953,7 @@ public class SocialDialog : DialogBaseWithListener
 		ProtoShopItem focusShopItem = null;
 		foreach (ProtoShopItem shopItem in ProtoShopItem.GetFilteredShopItemsByCategory(Anvil.BuilderSim, shopCategory))
 		{
-			if (shopItem.Type == ProtoShopItem.ShopItemType.friendSize)
+			if (shopItem.Type == ProtoShopItem.ProtoShopItemType.connections)
 			{
 				focusShopItem = shopItem;
 				break;
@@ -1454,7 +1454,7 @@ public class SocialDialog : DialogBaseWithListener
 			// mark. They are only flagged read on the client.
 			if (message.BFID != -1 || message.GID != -1)
 			{
-				MailManagerUX.Mailbox.MarkMailRead(message.Id);
+				MailManagerUX.Mailbox.MarkMailRead(new[]{message.Id});
 			}
 		}
 
@@ -1847,7 +1847,7 @@ public class SocialDialog : DialogBaseWithListener
 		SetAudioLevel(MusicLabel, RTSData.LocString("Music"), _currentMusicVolume);
 		SetAudioLevel(SoundFXLabel, RTSData.LocString("Sound FX"), _currentSFXVolume);
 
-		var languageButton = UtilityExtensions.GetNamedChild(OptionsPanel, "LanguageButton");
+		var languageButton = Utility.GetNamedChild(OptionsPanel, "LanguageButton");
 		if (languageButton != null)
 		{
 			languageButton.SetActive(_canChangeGameLanguage);

@@ -6,6 +6,7 @@ using System;
 using System.IO;
 using TMPro;
 
+using EVVONEX.Unity;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Core;
 

@@ -11,16 +11,18 @@ public partial class UIManager
         PushDialog<MessageBox>(MessageBoxState(buttons, title, body, okText, cancelText, okCallback, cancelCallback));
     }
 
-    /// <summary>A message box with an ok action and no cancel text.</summary>
-    public void ShowMessageBox(MessageBox.ButtonState buttons, string title, string body, string okText, Action okCallback)
-    {
-        ShowMessageBox(buttons, title, body, okText, null, okCallback, null);
-    }
-
-    /// <summary>A message box with ok and cancel actions and no cancel text.</summary>
-    public void ShowMessageBox(MessageBox.ButtonState buttons, string title, string body, string okText, Action okCallback, Action cancelCallback)
+    /// <summary>A message box with an ok text, an ok action and maybe a cancel action.</summary>
+    public void ShowMessageBox(MessageBox.ButtonState buttons, string title, string body, string okText, Action okCallback, Action cancelCallback = null)
     {
         ShowMessageBox(buttons, title, body, okText, null, okCallback, cancelCallback);
+    }
+
+    /// <summary>
+    /// A message box with the prefab's button texts and ok and cancel actions (either may be null).
+    /// </summary>
+    public void ShowMessageBox(MessageBox.ButtonState buttons, string title, string body, Action okCallback, Action cancelCallback)
+    {
+        ShowMessageBox(buttons, title, body, null, null, okCallback, cancelCallback);
     }
 
     /// <summary>A message the server sent back, in the server's own box.</summary>
@@ -29,10 +31,10 @@ public partial class UIManager
         PushDialog<ServerMessageBox>(MessageBoxState(buttons, title, body, okText, cancelText, null, null));
     }
 
-    /// <summary>An error to acknowledge.</summary>
+    /// <summary>An error to acknowledge, in the error box.</summary>
     public void ShowErrorBox(string title, string message)
     {
-        ShowMessageBox(MessageBox.ButtonState.CheckOnly, title, message);
+        PushDialog<ErrorBox>(MessageBoxState(MessageBox.ButtonState.CheckOnly, title, message, null, null, null, null));
     }
 
     private static MessageBox.SetupState MessageBoxState(MessageBox.ButtonState buttons, string title, string body, string okText, string cancelText, Action okCallback, Action cancelCallback)

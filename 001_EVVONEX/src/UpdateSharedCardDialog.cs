@@ -91,7 +91,7 @@ public class UpdateSharedCardDialog : DialogBase
 	{
 		// Logged on every exit path, including after a successful share, with whether a card was
 		// chosen.
-		Stats.StatsTracking.LogBFEUpdateSharedCard(CurrentSharedCard.CardReference, NewSharedCard.CardReference, DidPlayerChooseCard);
+		EVVONEX.Stats.StatsTracking.LogBFEUpdateSharedCard(CurrentSharedCard.CardReference, NewSharedCard.CardReference, DidPlayerChooseCard);
 		base.OnExitButtonClicked ();
 	}
 }

@@ -36,6 +36,12 @@ public static class Utility
 		return null;
 	}
 
+	/// <summary>The nearest descendant of the component's object with the given name (see above).</summary>
+	public static GameObject GetNamedChild(this Component root, string name)
+	{
+		return root == null ? null : GetNamedChild(root.gameObject, name);
+	}
+
 	/// <summary>The component T on the named descendant; null when the child or the component is missing.</summary>
 	public static T GetNamedChild<T>(this GameObject root, string name) where T : Component
 	{

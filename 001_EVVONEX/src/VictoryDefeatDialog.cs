@@ -101,8 +101,8 @@ public class VictoryDefeatDialog : DialogBaseWorld
 
 			// On victory the gods anchor toward the centre; on defeat they anchor toward the outer
 			// edges.
-			UIHelpers.SetGodImage(GodLeftImage, missingGod, _battleData.Victorious ? ProtoDialog.AnchorPresets.RIGHT_CENTER : ProtoDialog.AnchorPresets.LEFT_CENTER, _battleData.Victorious ? ProtoDialog.PivotPresets.RIGHT_CENTER : ProtoDialog.PivotPresets.LEFT_CENTER);
-			UIHelpers.SetGodImage(GodRightImage, godName, _battleData.Victorious ? ProtoDialog.AnchorPresets.LEFT_CENTER : ProtoDialog.AnchorPresets.RIGHT_CENTER, _battleData.Victorious ? ProtoDialog.PivotPresets.LEFT_CENTER : ProtoDialog.PivotPresets.RIGHT_CENTER);
+			UIHelpers.SetGodImage(GodLeftImage, missingGod, _battleData.Victorious ? ProtoDialog.AnchorPresets.MiddleRight : ProtoDialog.AnchorPresets.MiddleLeft, _battleData.Victorious ? ProtoDialog.PivotPresets.MiddleRight : ProtoDialog.PivotPresets.MiddleLeft);
+			UIHelpers.SetGodImage(GodRightImage, godName, _battleData.Victorious ? ProtoDialog.AnchorPresets.MiddleLeft : ProtoDialog.AnchorPresets.MiddleRight, _battleData.Victorious ? ProtoDialog.PivotPresets.MiddleLeft : ProtoDialog.PivotPresets.MiddleRight);
 
 			DarkBG.Show();
 

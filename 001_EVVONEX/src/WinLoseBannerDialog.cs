@@ -48,7 +48,7 @@ public class WinLoseBannerDialog : DialogBase
         ColoredGodBackground.SetSprite(UIManager.GetUISpriteByName(currentGod.VersusBackgroundImage));
 
         // The god image is anchored right on victory and left on defeat.
-        UIHelpers.SetGodImage(GodImage, currentGod.GodSmallIcon, _setupState.victory ? ProtoDialog.AnchorPresets.middleRight : ProtoDialog.AnchorPresets.middleLeft, _setupState.victory ? ProtoDialog.PivotPresets.MiddleRight : ProtoDialog.PivotPresets.MiddleLeft);
+        UIHelpers.SetGodImage(GodImage, currentGod.GodSmallIcon, _setupState.victory ? ProtoDialog.AnchorPresets.MiddleRight : ProtoDialog.AnchorPresets.MiddleLeft, _setupState.victory ? ProtoDialog.PivotPresets.MiddleRight : ProtoDialog.PivotPresets.MiddleLeft);
 
         base.Setup(state, callback);
     }

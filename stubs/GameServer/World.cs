@@ -136,6 +136,7 @@ namespace GameServer
                 case "/game/gift/read": return MarkRead(me, Fields(form, "id"));
                 case "/game/friend/invite": return SendMail(me, LongField(form, "to"), "friend_invite", new Dictionary<string, object>());
                 case "/game/friend/accept": return AcceptFriend(me, Field(form, "id"));
+                case "/game/friend/remove": return RemoveFriend(me, LongField(form, "bfid"));
                 case "/game/feed": return Feed("main", form);
                 case "/game/feed/guild": return Feed("guild:" + me.Gid, form);
                 case "/game/feed/connections": return Feed("connections:" + me.Bfid, form);
@@ -485,6 +486,16 @@ namespace GameServer
             me.Friends.Add(other);
             mPlayers[other].Friends.Add(me.Bfid);
             return new Dictionary<string, object> { { "bfid", other } };
+        }
+
+        object RemoveFriend(Player me, long other)
+        {
+            me.Friends.Remove(other);
+            if (mPlayers.ContainsKey(other))
+            {
+                mPlayers[other].Friends.Remove(me.Bfid);
+            }
+            return new Dictionary<string, object>();
         }
 
         Dictionary<string, object> FeedEntry(Player owner, string type)

@@ -1,18 +1,96 @@
 // Stand-in for the app store's billing service. No store can be reached here: the service is
-// ready and takes any product id, but it never reports a purchase as paid on its own.
+// ready and takes any product id, but it never reports a purchase as paid on its own. Its
+// catalogue holds only the products listed in it (AddProduct), and a purchase it starts waits
+// for the store's answer (FinishPurchase), which only the one standing in for the store gives.
+using System;
+using System.Collections.Generic;
+
 namespace Billing
 {
     /// <summary>
-    /// The billing service as the game asks it whether a real-money purchase can start.
+    /// How a purchase in the store ended.
+    /// </summary>
+    public enum PurchaseResult
+    {
+        Paid,
+        Failed,
+        Canceled,
+    }
+
+    /// <summary>
+    /// A product as the store lists it: its id and its price in the player's currency.
+    /// </summary>
+    public sealed class ProductInfo
+    {
+        public string productId;
+        public string priceString;
+    }
+
+    /// <summary>
+    /// The billing service as the game asks it for products and purchases.
     /// </summary>
     public static class BillingService
     {
+        private static readonly Dictionary<string, ProductInfo> sProducts = new Dictionary<string, ProductInfo>();
+        private static readonly Dictionary<string, Action<PurchaseResult>> sPending = new Dictionary<string, Action<PurchaseResult>>();
+
         /// <summary>
         /// A purchase can start for any named product.
         /// </summary>
         public static bool CanStartPurchase(string productId)
         {
             return !string.IsNullOrEmpty(productId);
+        }
+
+        /// <summary>
+        /// Lists a product in the store's catalogue with its price.
+        /// </summary>
+        public static void AddProduct(string productId, string priceString)
+        {
+            sProducts[productId] = new ProductInfo { productId = productId, priceString = priceString };
+        }
+
+        /// <summary>
+        /// The product as the store lists it, or null when the catalogue doesn't hold it.
+        /// </summary>
+        public static ProductInfo GetProductInfo(string productId)
+        {
+            ProductInfo info;
+            return productId != null && sProducts.TryGetValue(productId, out info) ? info : null;
+        }
+
+        /// <summary>
+        /// Starts buying the product; finished gets the store's answer. False (and no answer)
+        /// when the purchase can't start or one for the product is already waiting.
+        /// </summary>
+        public static bool StartPurchase(string productId, Action<PurchaseResult> finished)
+        {
+            if (!CanStartPurchase(productId) || sPending.ContainsKey(productId))
+            {
+                return false;
+            }
+
+            sPending[productId] = finished;
+            return true;
+        }
+
+        /// <summary>
+        /// The store's answer to a waiting purchase of the product; false when none waits.
+        /// </summary>
+        public static bool FinishPurchase(string productId, PurchaseResult result)
+        {
+            Action<PurchaseResult> finished;
+            if (productId == null || !sPending.TryGetValue(productId, out finished))
+            {
+                return false;
+            }
+
+            sPending.Remove(productId);
+            if (finished != null)
+            {
+                finished(result);
+            }
+            return true;
         }
     }
 }

@@ -54,6 +54,12 @@ namespace UnityEngine
             return mGameObject.GetComponent<T>();
         }
 
+        /// <summary>The component whose class has this name, as GameObject.GetComponent(string).</summary>
+        public Component GetComponent(string type)
+        {
+            return mGameObject.GetComponent(type);
+        }
+
         public bool TryGetComponent<T>(out T component)
         {
             return mGameObject.TryGetComponent(out component);

@@ -10,6 +10,7 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Component> mComponents = new List<Component>();
         [NonSerialized] bool mActiveSelf = true;
         [NonSerialized] Transform mTransform;
+        [NonSerialized] readonly bool mAsset;
 
         public GameObject() : this("New Game Object")
         {
@@ -30,14 +31,32 @@ namespace UnityEngine
             }
         }
 
-        internal GameObject(string name, bool active)
+        internal GameObject(string name, bool active) : this(name, active, false)
+        {
+        }
+
+        /// <summary>
+        /// An asset object (a loaded prefab) is not in the scene: the frame loop doesn't hold it, so it is
+        /// never updated, found or reset, and it is never active in the hierarchy.
+        /// </summary>
+        GameObject(string name, bool active, bool asset)
         {
             this.name = name;
             mActiveSelf = active;
+            mAsset = asset;
             // Every object gets a RectTransform, so UI code finds one whatever the object was made from.
             mTransform = new RectTransform();
             Attach(mTransform);
-            EngineLoop.Register(this);
+            if (!asset)
+            {
+                EngineLoop.Register(this);
+            }
+        }
+
+        /// <summary>A prefab asset with only its Transform; Instantiate makes scene objects from it.</summary>
+        internal static GameObject CreateAsset(string name)
+        {
+            return new GameObject(name, true, true);
         }
 
         public Transform transform
@@ -63,7 +82,7 @@ namespace UnityEngine
         {
             get
             {
-                if (mDestroyed || !mActiveSelf)
+                if (mDestroyed || !mActiveSelf || mAsset)
                 {
                     return false;
                 }

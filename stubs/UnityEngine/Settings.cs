@@ -1,4 +1,5 @@
-// Stands in for the Unity engine: PlayerPrefs, Screen, Input and Resources.
+// Stands in for the Unity engine: PlayerPrefs, Screen, Input and Resources (placeholder prefabs from
+// the Resources folder beside the program).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -164,9 +165,16 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Assets loaded by path: none ship here, so every Load returns null, as Unity does for a missing asset.</summary>
+    /// <summary>
+    /// Assets loaded by path from the Resources folder in the program's base directory. Only prefabs
+    /// ship there, as blank placeholder files Resources/&lt;path&gt;.prefab: each loads as a GameObject with
+    /// only its Transform, named after the path's last part, made once per path and kept. Anything
+    /// else returns null, as Unity does for a missing asset.
+    /// </summary>
     public static class Resources
     {
+        static readonly Dictionary<string, GameObject> sPrefabs = new Dictionary<string, GameObject>();
+
         public static Object Load(string path)
         {
             return Load(path, typeof(Object));
@@ -174,7 +182,21 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
-            return null;
+            if (string.IsNullOrEmpty(path) || (systemTypeInstance != typeof(GameObject) && systemTypeInstance != typeof(Object)))
+            {
+                return null;
+            }
+            GameObject prefab;
+            if (!sPrefabs.TryGetValue(path, out prefab))
+            {
+                if (!File.Exists(Path.Combine(AppContext.BaseDirectory, "Resources", path + ".prefab")))
+                {
+                    return null;
+                }
+                prefab = GameObject.CreateAsset(path.Substring(path.LastIndexOf('/') + 1));
+                sPrefabs[path] = prefab;
+            }
+            return prefab;
         }
 
         public static T Load<T>(string path) where T : Object

@@ -58,7 +58,8 @@ namespace Game.Tests.Battle
             RTSBattleSim battle = BattleJobsTests.StartCampaignBattle(BattleJobsTests.NewTown(), 1, null);
             battle.SimCommandBattleAutoStartCommand();
             RTSBattleObject unit = SummonWarrior(battle, new Vec2i16(12, 30));
-            RTSBattleObject storage = battle.DefenderUnits.First(u => u.ProtoBuilding != null && u.ProtoBuilding.IsGoldResourceStorage);
+            // The town hall holds gold too; the storage is the gold building that is not the town hall.
+            RTSBattleObject storage = battle.DefenderUnits.First(u => u.ProtoBuilding != null && u.ProtoBuilding.IsGoldResourceStorage && !u.ProtoUnit.Tags[ProtoUnitTag.Headquarters]);
 
             for (int step = 0; step < 200 && unit.Target == null; step++)
             {

@@ -4,8 +4,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using EVVONEX.Core.Math;
+using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.Server;
 using EVVONEX.Session;
+using Game.Tests.Battle;
 using UnityEngine;
 using Xunit;
 
@@ -190,6 +193,29 @@ namespace Game.Tests.Server
             Assert.Equal(1001, line.channel);
             Assert.Empty(Rows(Wait<Response>(cb => listener.GetChat(1001, "english", line.timestamp, cb))));
             Assert.Empty(Rows(Wait<Response>(cb => listener.GetChat(0, "english", 0, cb))));
+        }
+
+        [Fact]
+        public void ReplayUploadedIsFetchedBackUnderItsRecordsKey()
+        {
+            RTSSession session = NewPlayer();
+            RTSBattleSim battle = BattleJobsTests.StartCampaignBattle(BattleJobsTests.NewTown(), 42, null);
+            BattleSimReplay replay = BattleSimReplay.Create(battle);
+            BattleJobsTests.FightToTheEnd(battle);
+            AttackRecord record = new AttackRecord { RecordId = 7 };
+            AttackRecord other = new AttackRecord { RecordId = 8 };
+
+            Assert.False(Wait<Response>(cb => session.UploadReplay(record, replay, cb)).IsError);
+            Wait<bool>(cb => session.UpdateReplaysStatus(new List<AttackRecord> { record, other }, () => cb(true)));
+            Assert.True(record.HasReplay);
+            Assert.False(other.HasReplay);
+
+            object got = Wait<object>(cb => session.GetReplay(record, (key, r) => cb(r), e => cb(e)));
+            BattleSimReplay fetched = Assert.IsType<BattleSimReplay>(got);
+            Assert.NotEmpty(replay.Film.Commands);
+            Assert.Equal(replay.Film.Commands.Select(c => c.GetType()), fetched.Film.Commands.Select(c => c.GetType()));
+            Assert.Equal(replay.Film.StartTime, fetched.Film.StartTime);
+            Assert.Equal("NoReplay", Wait<object>(cb => session.GetReplay(other, (key, r) => cb(r), e => cb(e))));
         }
 
         [Fact]

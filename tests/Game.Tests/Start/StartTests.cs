@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using EVVONEX.Anvil;
 using EVVONEX.Core.Loader;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
+using EVVONEX.Server;
 using EVVONEX.Session;
 using UnityEngine;
 using Xunit;
@@ -13,41 +15,60 @@ using Xunit;
 namespace Game.Tests.Start
 {
     /// <summary>
-    /// The start as the host runs it: the loader's object in the scene and the frame loop, then a
-    /// town command sent as the screens send it, through Anvil.UxManager.
+    /// The start as the host runs it: the server stand-in, the loader's object in the scene and
+    /// the frame loop, then a town command sent as the screens send it, through Anvil.UxManager.
     /// </summary>
     [Collection("EngineLoop")]
     public class StartTests : IDisposable
     {
+        readonly GameServer.Server mServer = new GameServer.Server();
+
         public StartTests()
         {
-            EngineLoop.Reset();
-            Anvil.BuilderSim = null;
-            Anvil.UxManager = null;
-            // The town alone: no server to send the commands to.
-            Anvil.Session = null;
+            ResetTheGame();
+            mServer.Start(0);
         }
 
         public void Dispose()
         {
-            EngineLoop.Reset();
+            ResetTheGame();
+            mServer.Dispose();
         }
 
-        private static RTSBuilderSim LoadTheGame()
+        /// <summary>The engine, the request queue and Anvil's town, screens and session dropped.</summary>
+        internal static void ResetTheGame()
         {
-            new GameObject("Loader").AddComponent<RTSLoader>();
-            for (int frame = 0; frame < 10; frame++)
+            RequestManager.ClearRequestQueue();
+            EngineLoop.Reset();
+            Anvil.BuilderSim = null;
+            Anvil.UxManager = null;
+            Anvil.Session = null;
+        }
+
+        /// <summary>Runs frames until done (bounded), giving the server's answers time to come.</summary>
+        internal static void FramesUntil(Func<bool> done)
+        {
+            for (int frame = 0; frame < 1500 && !done(); frame++)
             {
                 EngineLoop.Step(1f / 30f);
+                Thread.Sleep(2);
             }
+            Assert.True(done(), "not done in time");
+        }
 
+        /// <summary>The game started against the server until the loader's last stage.</summary>
+        internal static RTSBuilderSim LoadTheGame(GameServer.Server server)
+        {
+            PlayerPrefs.SetString("ServerURL", server.Url);
+            new GameObject("Loader").AddComponent<RTSLoader>();
+            FramesUntil(() => EngineLoop.Log.Contains("LOADING... (FINISHED)"));
             return Anvil.BuilderSim;
         }
 
         [Fact]
         public void Loader_RunsItsStagesToFinished_AndLeavesTheTownOfTheDataFile()
         {
-            RTSBuilderSim town = LoadTheGame();
+            RTSBuilderSim town = LoadTheGame(mServer);
 
             string[] stages = { "GAMEAWAKE", "LOCALPROTODATA", "LOGIN", "POSTLOGIN", "PRELOADING", "FINISHED" };
             List<string> logged = EngineLoop.Log.Where(line => line.StartsWith("LOADING... (")).ToList();
@@ -55,6 +76,8 @@ namespace Game.Tests.Start
 
             Assert.NotNull(town);
             Assert.NotNull(Anvil.UxManager);
+            Assert.True(Anvil.Session.BFID > 0);
+            Assert.Equal(Anvil.Session.BFID, town.BFID);
             Assert.Equal(ProtoMap.HomeworldMap.PlacedBuildings.Count, town.Buildings.Count);
             Assert.Equal("town_hall_1", town.GetHeadquarters().ProtoBuilding.Name);
         }
@@ -62,7 +85,7 @@ namespace Game.Tests.Start
         [Fact]
         public void ProcessBuilderCommand_RunsTheCommandOnTheTown_AndCallsBackWithTheResult()
         {
-            RTSBuilderSim town = LoadTheGame();
+            RTSBuilderSim town = LoadTheGame(mServer);
             ProtoCard tower = RTSData.LoadedData.GetProtoObject<ProtoCard>("tower");
             List<BuilderUserCommand> told = new List<BuilderUserCommand>();
             Anvil.UxManager.OnUXBuilderCommand += told.Add;
@@ -74,14 +97,18 @@ namespace Game.Tests.Start
 
             Assert.Equal(before + 1, town.Buildings.Count);
             Assert.Equal(new Vec2i16(10, 30), town.Buildings[before].Position.ToVec2i16());
+            // Logged in, the command goes to the server, whose answer brings the callback.
+            FramesUntil(() => results != null);
             Assert.True(results.SimProcessed);
+            Assert.Null(results.ErrorCode);
+            Assert.Contains(EngineLoop.Log, line => line.Contains("game/commands"));
             Assert.Equal(new BuilderUserCommand[] { buy }, told);
         }
 
         [Fact]
         public void ProcessBuilderCommand_RefusesACommandWhoseRequirementsFail_WithItsErrorMessages()
         {
-            RTSBuilderSim town = LoadTheGame();
+            RTSBuilderSim town = LoadTheGame(mServer);
             ProtoCard tower = RTSData.LoadedData.GetProtoObject<ProtoCard>("tower");
             // The defenses limit at town hall level 1 is four.
             for (int i = 0; i < 4; i++)
@@ -103,6 +130,36 @@ namespace Game.Tests.Start
             Assert.Equal(string.Join("\n", errors), results.GetJoinedErrorMessages());
             string refusal = Assert.Single(EngineLoop.Log, line => line.Contains("BuyBuildingCommand refused"));
             Assert.All(errors, error => Assert.Contains(error, refusal));
+        }
+    
+        [Fact]
+        public void LogIn_SavesTheNewPlayersTown_AndTheNextStartGetsItBack()
+        {
+            RTSBuilderSim first = LoadTheGame(mServer);
+            RTSSession session = Anvil.Session;
+            Response saved = null;
+            session.GetTownUserInfoByBFID(session.BFID, res => saved = res);
+            FramesUntil(() => saved != null);
+            Assert.NotNull(((Dictionary<string, object>)((List<object>)saved.Data).Single())["data"]);
+
+            // The player builds a tower and the town is saved with it.
+            Assert.True(Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(RTSData.LoadedData.GetProtoObject<ProtoCard>("tower"), new Vec2i16(10, 30))));
+            Response resaved = null;
+            session.SaveTown(first.SerializeToBase64(), 0, res => resaved = res);
+            FramesUntil(() => resaved != null);
+
+            // The game starts again on the same device, which keeps its player id and token.
+            string bfid = PlayerPrefs.GetString("BFID", null);
+            string token = PlayerPrefs.GetString("BFToken", null);
+            ResetTheGame();
+            PlayerPrefs.SetString("BFID", bfid);
+            PlayerPrefs.SetString("BFToken", token);
+            RTSBuilderSim second = LoadTheGame(mServer);
+
+            Assert.NotSame(first, second);
+            Assert.Equal(first.BFID, second.BFID);
+            Assert.Equal(first.Buildings.Select(b => (b.ProtoBuilding.Name, b.Position.ToVec2i16())), second.Buildings.Select(b => (b.ProtoBuilding.Name, b.Position.ToVec2i16())));
+            Assert.Equal(ProtoMap.HomeworldMap.PlacedBuildings.Count + 1, second.Buildings.Count);
         }
     }
 }

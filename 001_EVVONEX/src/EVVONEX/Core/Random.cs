@@ -15,6 +15,13 @@ namespace EVVONEX.Core
             mState = (ulong)seed;
         }
 
+        /// <summary>
+        /// A sequence seeded from the clock, for client-side choices that need not repeat.
+        /// </summary>
+        public Random() : this(System.DateTime.UtcNow.Ticks)
+        {
+        }
+
         public long CurrentSeed { get { return (long)mState; } }
 
         ulong Next()

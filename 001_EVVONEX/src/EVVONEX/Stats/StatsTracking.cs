@@ -132,5 +132,138 @@ namespace EVVONEX.Stats
 
             Write("card_gain", text.ToString());
         }
+
+        public static void LogBFEDailyRewardClaim()
+        {
+            Write("daily_reward_claim", string.Empty);
+        }
+
+        /// <summary>
+        /// A deck edit: the deck when the collection opened, the deck it was left with, and the god.
+        /// </summary>
+        public static void LogBFEEditDeck(List<BattleCardData> oldDeck, List<BattleCardData> newDeck, ProtoGod god)
+        {
+            Write("edit_deck", string.Format("god={0} old={1} new={2}", god != null ? god.Name : string.Empty, DeckText(oldDeck), DeckText(newDeck)));
+        }
+
+        private static string DeckText(List<BattleCardData> deck)
+        {
+            StringBuilder text = new StringBuilder();
+            foreach (BattleCardData card in deck)
+            {
+                if (text.Length > 0)
+                {
+                    text.Append(',');
+                }
+                text.Append(card.Card.Id.Name).Append('*').Append(card.Card.Stars);
+            }
+            return text.ToString();
+        }
+
+        /// <summary>
+        /// Gift events; a gift is named by its stat id (the card's statId and two-digit stars).
+        /// </summary>
+        public static void LogBFEGiftClaim(string giftId, int quantity)
+        {
+            Write("gift_claim", string.Format("gift={0} qty={1}", giftId, quantity));
+        }
+
+        public static void LogBFEGiftSelect(string giftId, int available)
+        {
+            Write("gift_select", string.Format("gift={0} available={1}", giftId, available));
+        }
+
+        /// <summary>The gift-sending screen opened from the named button source.</summary>
+        public static void LogBFEGiftSendUI(string session)
+        {
+            Write("gift_send_ui", "session=" + session);
+        }
+
+        public static void LogBFEGiftSent(string giftId, int giftsDistributed, int playersSent, int totalAmount)
+        {
+            Write("gift_sent", string.Format("gift={0} distributed={1} players={2} total={3}", giftId, giftsDistributed, playersSent, totalAmount));
+        }
+
+        /// <summary>
+        /// A battle started against another player's town; source names the button that led there.
+        /// </summary>
+        public static void LogBFEPVPStart(string source, OpponentBuilderData opponent)
+        {
+            Write("pvp_start", string.Format("source={0} opponent={1} trophies={2}", source, opponent.User.BFID, opponent.DefenderTrophies));
+        }
+
+        /// <summary>
+        /// The scouted town of another player passed over for a new opponent; source names the
+        /// button that led there, when known.
+        /// </summary>
+        public static void LogBFEPVPSkip(OpponentBuilderData opponent, string source)
+        {
+            Write("pvp_skip", string.Format("source={0} opponent={1} trophies={2}", source ?? string.Empty, opponent.User.BFID, opponent.DefenderTrophies));
+        }
+
+        /// <summary>
+        /// A campaign battle started on a map, and whether it is a replay of a won one.
+        /// </summary>
+        public static void LogBFEPVEStart(string source, bool replay, ProtoId map)
+        {
+            Write("pve_start", string.Format("source={0} replay={1} map={2}", source, replay, map.Name));
+        }
+
+        /// <summary>Whether the player thanked the friend whose card was used in the battle.</summary>
+        public static void LogBFESharedCardThankYes(RTSBuilderSim.SharedFriendData friend)
+        {
+            Write("shared_card_thank", SharedFriendText(friend) + " thanked=True");
+        }
+
+        public static void LogBFESharedCardThankNo(RTSBuilderSim.SharedFriendData friend, bool cardUsed)
+        {
+            Write("shared_card_thank", SharedFriendText(friend) + string.Format(" thanked=False used={0}", cardUsed));
+        }
+
+        /// <summary>The shared card picked again from the list of friends' cards.</summary>
+        public static void LogBFESharedCardRefresh(RTSBuilderSim.SharedFriendData friend)
+        {
+            Write("shared_card_refresh", SharedFriendText(friend));
+        }
+
+        private static string SharedFriendText(RTSBuilderSim.SharedFriendData friend)
+        {
+            if (friend == null || friend.SharedCard.IsNull)
+            {
+                return "friend=none";
+            }
+            return string.Format("friend={0} card={1} {2}", friend.BFID, friend.SharedCard.Id.Name, friend.SharedCard.Stars);
+        }
+
+        /// <summary>
+        /// The player's own shared card changed, and whether they chose it or it was chosen for them.
+        /// </summary>
+        public static void LogBFEUpdateSharedCard(RuntimeCardReference oldCard, RuntimeCardReference newCard, bool chosen)
+        {
+            Write("update_shared_card", string.Format("{0} {1} was {2} {3} chosen={4}", newCard.Id.Name, newCard.Stars, oldCard.Id.Name, oldCard.Stars, chosen));
+        }
+
+        /// <summary>The tips panel of a battle map opened or closed, at a step of the tips.</summary>
+        public static void LogBFETipsButtonOpen(ProtoId map, int tip)
+        {
+            Write("tips_open", string.Format("map={0} tip={1}", map.Name, tip));
+        }
+
+        public static void LogBFETipsButtonClose(ProtoId map, int tip)
+        {
+            Write("tips_close", string.Format("map={0} tip={1}", map.Name, tip));
+        }
+
+        /// <summary>A chest taken away from the player without opening it.</summary>
+        public static void LogBFEPackDestroy(ProtoChest chest)
+        {
+            Write("pack_destroy", "chest=" + chest.Name);
+        }
+
+        /// <summary>A battle replay shared: who attacked whom and how it ended.</summary>
+        public static void LogBFEShareReplay(BattleSummary battle)
+        {
+            Write("share_replay", string.Format("attacker={0} defender={1} stars={2} won={3}", battle.Attacker.BFID, battle.Defender.BFID, battle.Stars, battle.AttackerWins));
+        }
     }
 }

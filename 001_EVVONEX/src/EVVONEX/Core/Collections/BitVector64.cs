@@ -63,6 +63,15 @@ namespace EVVONEX.Core.Collections
             return clear == 0 ? -1 : System.Numerics.BitOperations.TrailingZeroCount(clear);
         }
 
+        /// <summary>The first set bit after start (so -1 gives the first set bit), or -1.</summary>
+        public int NextBitIndex(int start)
+        {
+            if (start >= 63)
+                return -1;
+            ulong set = mBits & (ulong.MaxValue << System.Math.Max(start + 1, 0));
+            return set == 0 ? -1 : System.Numerics.BitOperations.TrailingZeroCount(set);
+        }
+
         public void Clear()
         {
             mBits = 0;

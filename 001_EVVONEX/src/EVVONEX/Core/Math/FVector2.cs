@@ -32,6 +32,8 @@ namespace EVVONEX.Core.Math
 
         /// <summary>True when either coordinate is below zero (off the grid).</summary>
         public bool IsNegative { get { return x.IsNegative || y.IsNegative; } }
+        /// <summary>True when both coordinates are zero.</summary>
+        public bool IsZero { get { return x.IsZero && y.IsZero; } }
 
         public FixedPointNumber SqrMagnitude()
         {

@@ -60,6 +60,12 @@ namespace EVVONEX.Core.Math
             return FromDouble(value);
         }
 
+        /// <summary>The nearest fixed-point value to a double (data constants only).</summary>
+        public static FixedPointNumber Create(double value)
+        {
+            return FromDouble(value);
+        }
+
         static FixedPointNumber FromDouble(double value)
         {
             // Scaling by a power of two is exact; only the final rounding converts.
@@ -330,6 +336,11 @@ namespace EVVONEX.Core.Math
             return new FixedPointNumber(Saturate((Int128)a.mRawValue * b));
         }
 
+        public static FixedPointNumber operator *(FixedPointNumber a, long b)
+        {
+            return new FixedPointNumber(Saturate((Int128)a.mRawValue * b));
+        }
+
         /// <summary>
         /// Quotient, truncated toward zero. Dividing by zero gives MaxValue or MinValue by the
         /// dividend's sign (zero for 0/0), so a sim never throws on it.
@@ -361,6 +372,26 @@ namespace EVVONEX.Core.Math
         public static bool operator >=(FixedPointNumber a, FixedPointNumber b) { return a.mRawValue >= b.mRawValue; }
         public static bool operator >(long a, FixedPointNumber b) { return (FixedPointNumber)a > b; }
         public static bool operator <(long a, FixedPointNumber b) { return (FixedPointNumber)a < b; }
+
+        // Int overloads beside the long ones: without them an int operand fits both the long
+        // overload and the FixedPointNumber one through the implicit conversion, and is ambiguous.
+        public static bool operator >(int a, FixedPointNumber b) { return (FixedPointNumber)a > b; }
+        public static bool operator <(int a, FixedPointNumber b) { return (FixedPointNumber)a < b; }
+
+        public static FixedPointNumber operator +(long a, FixedPointNumber b) { return (FixedPointNumber)a + b; }
+        public static FixedPointNumber operator +(int a, FixedPointNumber b) { return (FixedPointNumber)a + b; }
+        public static FixedPointNumber operator -(FixedPointNumber a, long b) { return a - (FixedPointNumber)b; }
+        public static FixedPointNumber operator -(FixedPointNumber a, int b) { return a - (FixedPointNumber)b; }
+        public static FixedPointNumber operator /(long a, FixedPointNumber b) { return (FixedPointNumber)a / b; }
+        public static FixedPointNumber operator /(int a, FixedPointNumber b) { return (FixedPointNumber)a / b; }
+
+        /// <summary>Quotient by a whole number, truncated toward zero; by zero as operator /.</summary>
+        public static FixedPointNumber operator /(FixedPointNumber a, long b)
+        {
+            if (b == 0)
+                return DivideByZero(a);
+            return new FixedPointNumber(Saturate((Int128)a.mRawValue / b));
+        }
         #endregion
 
         public int CompareTo(FixedPointNumber other)
@@ -386,6 +417,12 @@ namespace EVVONEX.Core.Math
         public override string ToString()
         {
             return ToDouble().ToString("0.####", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The value in a numeric format ("N0": whole, with group separators).</summary>
+        public string ToString(string format)
+        {
+            return ToDouble().ToString(format, CultureInfo.InvariantCulture);
         }
 
         /// <summary>Writes the raw value.</summary>

@@ -39,7 +39,7 @@ namespace EVVONEX.PELMEVEL.RTS
         /// <summary>
         /// Reward items hidden in the defender's buildings, by the building's instance id.
         /// </summary>
-        public Dictionary<int, RandomItemResult> LootMap = new Dictionary<int, RandomItemResult>();
+        public Dictionary<int, List<RandomItemResult>> LootMap = new Dictionary<int, List<RandomItemResult>>();
 
         /// <summary>
         /// The chests the UX may show as this battle's reward.
@@ -176,10 +176,10 @@ namespace EVVONEX.PELMEVEL.RTS
             writer.Write7BitEncodedInt32(BestStarRatingBefore);
             writer.Write(BattleDuration);
             writer.WriteCount(LootMap.Count);
-            foreach (KeyValuePair<int, RandomItemResult> pair in LootMap)
+            foreach (KeyValuePair<int, List<RandomItemResult>> pair in LootMap)
             {
                 writer.Write7BitEncodedInt32(pair.Key);
-                registry.Write(writer, pair.Value);
+                registry.WriteList(writer, pair.Value);
             }
 
             writer.WriteCount(PossibleChestsToUseForUX.Count);
@@ -214,7 +214,7 @@ namespace EVVONEX.PELMEVEL.RTS
             for (int i = 0; i < count; i++)
             {
                 int key = reader.Read7BitEncodedInt32();
-                LootMap[key] = registry.Read<RandomItemResult>(reader);
+                LootMap[key] = registry.ReadList<RandomItemResult>(reader) ?? new List<RandomItemResult>();
             }
 
             PossibleChestsToUseForUX.Clear();

@@ -35,6 +35,28 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
+        /// How far the god's temple level (its temple card's stars) has taken a passive ability:
+        /// 0 while below the ability's required temple level, 1 at it, one more for each upgrade
+        /// whose required level is reached.
+        /// </summary>
+        public int GetGodPassiveAbilityLevel(ProtoId abilityId, ProtoId godId, RTSBuilderSim sim)
+        {
+            ProtoGod god = godId.Proto as ProtoGod;
+            RTSCardInstanceData templeCard = god != null ? sim.CardManager.GetFirstInstanceofProtoID(god.TempleCardId) : null;
+            int templeLevel = templeCard != null ? templeCard.Stars : 0;
+
+            int level = 0;
+            ProtoAbility ability = abilityId.Proto as ProtoAbility;
+            while (ability != null && ability.RequiredTempleLevel <= templeLevel && level < ProtoCard.cMaxCardLevel)
+            {
+                level++;
+                ability = ability.UpgradeToId.Proto as ProtoAbility;
+            }
+
+            return level;
+        }
+
+        /// <summary>
         /// The god's temple is in the town: it counts as unlocked from now on.
         /// </summary>
         public void InitializeGod(ProtoGod god)

@@ -26,7 +26,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
         private AttackRecord FindRecord(RTSBuilderSim builderSim)
         {
-            return builderSim.AttackRecordManager.AttackRecords.Find(r => r.RecordId == mRecordId);
+            return builderSim.AttackRecordManager.GetRecord(mRecordId);
         }
 
         protected override bool BuilderRequirementsMet(RTSBuilderSim builderSim, List<string> errors = null, List<string> requirementErrors = null)

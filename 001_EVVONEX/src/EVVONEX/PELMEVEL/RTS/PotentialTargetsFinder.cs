@@ -168,11 +168,12 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Last changes before the cells are searched: units that cannot be targeted are left out.
+        /// Last changes before the cells are searched: units that cannot take damage are left out
+        /// (ExcludeUnTargeted is not for this: it keeps only units some unit already targets).
         /// </summary>
         protected void ModifyQueryPreGetObjectsInCells(SimObjectQuery query)
         {
-            query.ExcludeUnTargeted = true;
+            query.ExcludeCannotTakeDamage = true;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace EVVONEX.PELMEVEL.RTS
         {
             Dictionary<string, object> details = new Dictionary<string, object>();
             details.Add("category", RTSBuilderSim.transactionType.Other);
-            foreach (AttackRecord record in builderSim.AttackRecordManager.AttackRecords)
+            foreach (AttackRecord record in builderSim.AttackRecordManager.AttackRecords.Values)
             {
                 if (record.Processed || !record.IsDefenseRecord(builderSim.BFID))
                 {

@@ -53,6 +53,19 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
+        /// What a counter row shows: the counter's description and image, its count and target
+        /// (empty texts and zeros for a counter the quest lacks).
+        /// </summary>
+        public void GetCounterInfo(string name, out string description, out string image, out int current, out int target)
+        {
+            ProtoQuestCounter counter = Proto != null ? Proto.GetProtoCounter(name) : null;
+            description = counter != null ? (string)counter.Description : string.Empty;
+            image = counter != null ? counter.Image : string.Empty;
+            current = GetCounter(name);
+            target = counter != null ? counter.TargetValue : 0;
+        }
+
+        /// <summary>
         /// Done when its completion requirements hold; a quest without them is done when every
         /// counter has reached its target.
         /// </summary>

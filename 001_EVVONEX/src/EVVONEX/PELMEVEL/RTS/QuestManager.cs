@@ -12,9 +12,9 @@ namespace EVVONEX.PELMEVEL.RTS
     /// and waiting for their rewards to be claimed, which are finished, and the first-time
     /// (FTUE) progress.
     /// </summary>
-    public sealed class QuestManager : IRegisteredSerializable
+    public sealed partial class QuestManager : IRegisteredSerializable
     {
-        private const ushort cVersion = 1;
+        private const ushort cVersion = 2;
 
         public RTSBuilderSim mSimulation;
 
@@ -173,6 +173,7 @@ namespace EVVONEX.PELMEVEL.RTS
         {
             instance.Completed = true;
             ProtoQuest proto = instance.Proto;
+            ApplyCompletionEffects(proto);
             if (proto.CompleteFTUEOnCompletion)
             {
                 mIsFTUEComplete = true;
@@ -238,6 +239,7 @@ namespace EVVONEX.PELMEVEL.RTS
         /// </summary>
         public void CheckForQuestsToActivate()
         {
+            ResetDailyQuestsOnNewDay();
             bool activated = true;
             while (activated)
             {
@@ -252,6 +254,7 @@ namespace EVVONEX.PELMEVEL.RTS
                     QuestInstance instance = new QuestInstance(quest);
                     mActiveQuests.Add(instance);
                     activated = true;
+                    ApplyActivationEffects(quest);
                     RTSBuilderEvents.SimEventQuestMessage(mSimulation, true, quest.Id);
 
                     ProtoRandomTable table = quest.RewardsToGrantOnActivationId.IsNotNull ? quest.RewardsToGrantOnActivationId.Proto as ProtoRandomTable : null;
@@ -412,6 +415,8 @@ namespace EVVONEX.PELMEVEL.RTS
             {
                 writer.Write7BitEncodedInt32(uid);
             }
+
+            SaveScreenState(writer);
         }
 
         public void Load(SerializationTypeRegistry registry, BinaryReader reader)
@@ -437,6 +442,11 @@ namespace EVVONEX.PELMEVEL.RTS
                 {
                     mUXLogicNodePassed.Add(reader.Read7BitEncodedInt32());
                 }
+            }
+
+            if (version >= 2)
+            {
+                LoadScreenState(reader);
             }
         }
     }

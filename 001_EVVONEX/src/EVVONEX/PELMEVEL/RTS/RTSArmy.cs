@@ -126,8 +126,9 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Gives each battle card the handle of its place in the team's spells and ties its
-        /// ability to the battle.
+        /// Gives each battle card the handle of its place in the team's spells, ties its ability
+        /// to the battle and makes it ready to cast from the start (a new ability's ready time is
+        /// invalid, which counts as a cooldown that never ends).
         /// </summary>
         public void InitForBattle(RTSBattleSim sim, Team team)
         {
@@ -138,6 +139,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 {
                     card.Ability.Handle = RTSAbilityHandle.FromSpell(sim, team, i);
                     card.Ability.SetSimForSpellHack(card, sim);
+                    card.Ability.SetReadyTimer(sim.CurrentGameTime);
                 }
             }
         }

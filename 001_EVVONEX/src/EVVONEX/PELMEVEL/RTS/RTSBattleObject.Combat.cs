@@ -40,7 +40,8 @@ namespace EVVONEX.PELMEVEL.RTS
 
         /// <summary>
         /// One runtime ability per ability of the unit (and per ability its card's skills add),
-        /// sorted into passive (on update), attack, on-deal-damage and on-ability-executed sets.
+        /// sorted into passive (on update), attack, on-deal-damage and on-ability-executed sets;
+        /// each is ready after its warmup.
         /// </summary>
         private void InitializeAbilities()
         {
@@ -89,6 +90,10 @@ namespace EVVONEX.PELMEVEL.RTS
                 ability.SetCachedValues(CachedValues, CachedValues.GetAbilityValues(proto));
             }
 
+            // A new ability's ready time is invalid, which counts as a cooldown that never ends:
+            // it is first ready once its warmup is over (at once without one).
+            TimeSpan warmup = ability.WarmupTimeSpan;
+            ability.SetReadyTimer(warmup > TimeSpan.Zero ? mSimulation.GameTimerCreate(warmup) : mSimulation.CurrentGameTime);
             Abilities.Add(ability);
             mPassiveAbilities[index] = ability.RespondsToTrigger(cPassiveAbilityTriggerType);
             mNonPassiveAbilities[index] = ability.RespondsToTrigger(cNonPassiveAbilityTriggerType);
@@ -331,12 +336,13 @@ namespace EVVONEX.PELMEVEL.RTS
         #region Damage, healing and death
 
         /// <summary>
-        /// The damage this unit takes from a raw amount, after its defense modifier.
+        /// The damage this unit takes from a raw amount, scaled by its defense modifier: a
+        /// multiplier whose base value is One (UnitStats), so an unmodified unit takes it all.
         /// </summary>
         public FixedPointNumber CurrentDamageReceived(FixedPointNumber damage)
         {
-            FixedPointNumber defense = StatModifiers != null ? StatModifiers.GetCurrentValue(UnitStatType.DefenseMod) : FixedPointNumber.Zero;
-            FixedPointNumber factor = FixedPointNumber.Max(FixedPointNumber.Zero, FixedPointNumber.One - defense);
+            FixedPointNumber defense = StatModifiers != null ? StatModifiers.GetCurrentValue(UnitStatType.DefenseMod) : FixedPointNumber.One;
+            FixedPointNumber factor = FixedPointNumber.Max(FixedPointNumber.Zero, defense);
             return damage * factor;
         }
 

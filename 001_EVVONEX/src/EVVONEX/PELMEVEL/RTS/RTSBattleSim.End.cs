@@ -349,12 +349,15 @@ namespace EVVONEX.PELMEVEL.RTS
                 this.UxEventResourcesStolen(building.InstanceID, 0, gold, wood);
             }
 
-            RandomItemResult item;
+            List<RandomItemResult> items;
             if (building.BuilderObject != null && mGeneratedBattle.LootMap != null
-                && mGeneratedBattle.LootMap.TryGetValue(building.BuilderObject.InstanceID, out item))
+                && mGeneratedBattle.LootMap.TryGetValue(building.BuilderObject.InstanceID, out items))
             {
                 mClaimedLootIds.Add(building.BuilderObject.InstanceID);
-                this.UxEventRewardItemsReleased(building.InstanceID, item);
+                for (int i = 0; i < items.Count; i++)
+                {
+                    this.UxEventRewardItemsReleased(building.InstanceID, items[i]);
+                }
             }
         }
 

@@ -128,9 +128,10 @@ namespace EVVONEX.PELMEVEL.RTS
                     continue;
                 }
 
-                RTSBattleObject obj = NewBattleObject(Team.Defender);
+                // The building's card gives the object its protos before the builder state (its
+                // rotation, which only a building takes) is copied.
+                RTSBattleObject obj = CreateUnit(building.RuntimeCardReference, Team.Defender);
                 obj.InitializeFromBuilderState(building);
-                obj.SetCachedValues(GetCardCachedValues(building.RuntimeCardReference, Team.Defender));
                 AddToBattle(obj);
                 placed.Add(obj);
             }

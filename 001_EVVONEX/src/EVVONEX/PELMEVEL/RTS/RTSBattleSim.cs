@@ -307,9 +307,9 @@ namespace EVVONEX.PELMEVEL.RTS
         public BitSet ScratchCellMap { get; private set; }
 
         /// <summary>
-        /// Counts the shared (per group) update timers of the UX.
+        /// The subtype the UX's frame-time metrics are logged under while the battle runs (none: null).
         /// </summary>
-        public int mSharedUpdateTimerSubType1;
+        public string mSharedUpdateTimerSubType1;
 
         #endregion
 

@@ -24,21 +24,29 @@ namespace EVVONEX.PELMEVEL.RTS
         /// </summary>
         private ProtoRandomTable CalendarMonthTable
         {
-            get
-            {
-                ProtoRandomTable table = RTSData.LoadedData.GetProtoObject<ProtoRandomTable>(cCalendarMonthTable + (CalendarRewardMonth + 1), false);
-                return table ?? RTSData.LoadedData.GetProtoObject<ProtoRandomTable>(cCalendarMonthTable + 1, false);
-            }
+            get { return GetCalendarMonthTable(CalendarRewardMonth); }
+        }
+
+        /// <summary>
+        /// The table of the calendar month counted from 0, or the first one.
+        /// </summary>
+        private static ProtoRandomTable GetCalendarMonthTable(int month)
+        {
+            ProtoRandomTable table = RTSData.LoadedData.GetProtoObject<ProtoRandomTable>(cCalendarMonthTable + (month + 1), false);
+            return table ?? RTSData.LoadedData.GetProtoObject<ProtoRandomTable>(cCalendarMonthTable + 1, false);
         }
 
         /// <summary>
         /// One day's reward can be taken once between two daily reset hours, while the month has
-        /// days left.
+        /// days left; at a new month (which the command moves to first) from its first day.
         /// </summary>
         public bool IsCalendarRewardReady()
         {
-            ProtoRandomTable table = CalendarMonthTable;
-            return table != null && CalendarNow >= CalendarRewardAvailableTime && CalendarRewardDaysConsumed < table.Items.Count;
+            bool newMonth = IsCalendarReadyToAdvanceToNextMonth();
+            int month = newMonth && CalendarRewardMonthStartTime != DateTime.MinValue ? CalendarRewardMonth + 1 : CalendarRewardMonth;
+            ProtoRandomTable table = GetCalendarMonthTable(month);
+            int consumed = newMonth ? 0 : CalendarRewardDaysConsumed;
+            return table != null && CalendarNow >= CalendarRewardAvailableTime && consumed < table.Items.Count;
         }
 
         /// <summary>

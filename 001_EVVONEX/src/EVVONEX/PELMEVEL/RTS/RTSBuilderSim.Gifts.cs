@@ -27,7 +27,8 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Grants a gift's payload: a card ("giftcard", "qty"), a random table to roll ("table"),
+        /// Grants a gift's payload: a card ("giftcard", "qty"; a resource gift card gives its value
+        /// in its resource), a random table to roll ("table"),
         /// or a reward list rolled by the sender ("thank" or "base", base-64).
         /// </summary>
         private void ProcessGiftMessage(Dictionary<string, object> gift, string msgId, transactionType category)
@@ -66,7 +67,15 @@ namespace EVVONEX.PELMEVEL.RTS
                 ProtoCard card = RTSData.LoadedData.GetProtoObject<ProtoCard>((string)item);
                 object qty;
                 int count = payload.TryGetValue("qty", out qty) && qty is long ? (int)(long)qty : 1;
-                if (card != null)
+                ProtoResource resource = card != null && card.Type == ProtoCard.CardProtoType.ResourceGift ? card.GetProtoResource() : null;
+                if (resource != null)
+                {
+                    // A resource gift card is worth its value in its resource, each (within the cap).
+                    GrantItem(new RandomItemResult(resource.Id, ProtoRandomItem.ItemType.resource, count * card.ResourceValue, resource.Name, 0, false), ref granted, details);
+                    claimed.GiftId = card.Id;
+                    claimed.Qty = count;
+                }
+                else if (card != null)
                 {
                     GrantItem(new RandomItemResult(card.Id, ProtoRandomItem.ItemType.card, count, card.Name, card.MinStars, false), ref granted, details);
                     claimed.GiftId = card.Id;

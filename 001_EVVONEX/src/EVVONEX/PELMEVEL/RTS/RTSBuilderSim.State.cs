@@ -59,6 +59,7 @@ namespace EVVONEX.PELMEVEL.RTS
             QuestManager.mSimulation = this;
             GodManager = new GodManager();
             AttackRecordManager = new AttackRecordManager();
+            AttackRecordManager.mSimulation = this;
             mRewardChestManager = new RewardChestManager();
             mRewardChestManager.mSimulation = this;
             ScheduledEventManager = new ScheduledEventManager(this);
@@ -236,6 +237,11 @@ namespace EVVONEX.PELMEVEL.RTS
             if (mRewardChestManager != null)
             {
                 mRewardChestManager.mSimulation = this;
+            }
+
+            if (AttackRecordManager != null)
+            {
+                AttackRecordManager.mSimulation = this;
             }
 
             if (MigrationManager != null)

@@ -63,11 +63,22 @@ namespace EVVONEX.PELMEVEL.RTS
         /// </summary>
         public sealed class SharedFriendData : IRegisteredSerializable
         {
-            private const ushort cVersion = 1;
+            private const ushort cVersion = 2;
+
+            /// <summary>
+            /// Where the shared card comes from (shown on the card's row).
+            /// </summary>
+            public enum Source
+            {
+                Friend,
+                Guild,
+                Suggested,
+            }
 
             public RuntimeCardReference SharedCard = RuntimeCardReference.Null;
             public long BFID = -1;
             public string PlayerName = string.Empty;
+            public Source source = Source.Friend;
 
             public void Save(SerializationTypeRegistry registry, BinaryWriter writer)
             {
@@ -75,6 +86,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 writer.Write(SharedCard);
                 writer.Write(BFID);
                 writer.Write(PlayerName ?? string.Empty);
+                writer.Write7BitEncodedInt32((int)source);
             }
 
             public void Load(SerializationTypeRegistry registry, BinaryReader reader)
@@ -85,6 +97,11 @@ namespace EVVONEX.PELMEVEL.RTS
                     SharedCard = reader.Read<RuntimeCardReference>();
                     BFID = reader.ReadInt64();
                     PlayerName = reader.ReadString();
+                }
+
+                if (version >= 2)
+                {
+                    source = (Source)reader.Read7BitEncodedInt32();
                 }
             }
         }

@@ -10,7 +10,7 @@ namespace EVVONEX.PELMEVEL.RTS
     /// One owned card: its star level, the tokens gathered toward the next star, its durability,
     /// whether it is a favourite, and the buildings placed from it.
     /// </summary>
-    public sealed class RTSCardInstanceData : IRegisteredSerializable
+    public sealed partial class RTSCardInstanceData : IRegisteredSerializable
     {
         private const ushort cVersion = 1;
 

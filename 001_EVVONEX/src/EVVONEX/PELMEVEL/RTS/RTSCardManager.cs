@@ -10,7 +10,7 @@ namespace EVVONEX.PELMEVEL.RTS
     /// The player's card inventory, one instance per card id; a card gained again turns into
     /// tokens toward its next star.
     /// </summary>
-    public sealed class RTSCardManager : IRegisteredSerializable
+    public sealed partial class RTSCardManager : IRegisteredSerializable
     {
         private const ushort cVersion = 1;
 

@@ -11,7 +11,7 @@ namespace EVVONEX.PELMEVEL.RTS
     /// <summary>
     /// Base for simulation events; Type stays -1 until a subclass or creator sets it.
     /// </summary>
-    public abstract class RTSSimEvent
+    public abstract partial class RTSSimEvent
     {
         public int Type = -1;
 

@@ -60,6 +60,48 @@ namespace EVVONEX.PELMEVEL.RTS
             return Chest.SecondsToUnlock == 0 || (UnlockFinishTime != DateTime.MinValue && now >= UnlockFinishTime);
         }
 
+        /// <summary>
+        /// Cards among the rewards, counting each copy.
+        /// </summary>
+        public int GetTotalCardCount()
+        {
+            int count = 0;
+            for (int i = 0; i < Rewards.Count; i++)
+            {
+                if (Rewards[i].Type == ProtoRandomItem.ItemType.card)
+                {
+                    count += Rewards[i].ItemQty;
+                }
+            }
+
+            return count;
+        }
+
+        public int GetTotalGoldCount()
+        {
+            return GetTotalResourceCount(RTSResource.gold);
+        }
+
+        public int GetTotalWoodCount()
+        {
+            return GetTotalResourceCount(RTSResource.wood);
+        }
+
+        private int GetTotalResourceCount(RTSResource resource)
+        {
+            int count = 0;
+            for (int i = 0; i < Rewards.Count; i++)
+            {
+                ProtoResource proto = Rewards[i].Type == ProtoRandomItem.ItemType.resource ? Rewards[i].ProtoId.Proto as ProtoResource : null;
+                if (proto != null && proto.ResourceType == resource)
+                {
+                    count += Rewards[i].ItemQty;
+                }
+            }
+
+            return count;
+        }
+
         public void Save(SerializationTypeRegistry registry, BinaryWriter writer)
         {
             writer.Write(cVersion);

@@ -28,6 +28,11 @@ namespace EVVONEX.PELMEVEL.RTS
         /// </summary>
         public RewardChest UXChestForPVEOverflow;
 
+        /// <summary>
+        /// A chest went into a slot since the chest dialog was last shown (the dialog clears it).
+        /// </summary>
+        public bool HasnewUnseenChests;
+
         private int SlotLimit
         {
             get { return RTSData.ProtoGlobals != null ? RTSData.ProtoGlobals.RewardChestsLimit : 0; }
@@ -53,6 +58,7 @@ namespace EVVONEX.PELMEVEL.RTS
             }
 
             RewardChestSlots[index] = chest;
+            HasnewUnseenChests = true;
             return index;
         }
 
@@ -67,6 +73,87 @@ namespace EVVONEX.PELMEVEL.RTS
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// The slot whose chest is unlocking at now, or -1.
+        /// </summary>
+        public int GetCurrentUnlockingChestIdx(DateTime now)
+        {
+            for (int i = 0; i < RewardChestSlots.Count; i++)
+            {
+                if (RewardChestSlots[i] != null && RewardChestSlots[i].IsUnlocking(now))
+                {
+                    return i;
+                }
+            }
+
+            return -1;
+        }
+
+        public bool IsAnyChestReadyToOpen(DateTime now)
+        {
+            for (int i = 0; i < RewardChestSlots.Count; i++)
+            {
+                if (RewardChestSlots[i] != null && RewardChestSlots[i].IsReadyToOpen(now))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// No slot holds a chest (one whose data was deleted counts as gone). Emptiness doesn't
+        /// change with time; now is the caller's clock.
+        /// </summary>
+        public bool AreAllChestSlotsEmpty(DateTime now)
+        {
+            for (int i = 0; i < RewardChestSlots.Count; i++)
+            {
+                RewardChest chest = RewardChestSlots[i];
+                if (chest != null && chest.Chest != null)
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Slots holding a chest.
+        /// </summary>
+        public int NumSlotsFull()
+        {
+            int count = 0;
+            for (int i = 0; i < RewardChestSlots.Count; i++)
+            {
+                if (RewardChestSlots[i] != null)
+                {
+                    count++;
+                }
+            }
+
+            return count;
+        }
+
+        /// <summary>
+        /// Slots whose chest can be opened now.
+        /// </summary>
+        public int NumSlotsReadyForOpening()
+        {
+            int count = 0;
+            for (int i = 0; i < RewardChestSlots.Count; i++)
+            {
+                if (RewardChestSlots[i] != null && RewardChestSlots[i].IsReadyToOpen(mSimulation.Now))
+                {
+                    count++;
+                }
+            }
+
+            return count;
         }
 
         /// <summary>

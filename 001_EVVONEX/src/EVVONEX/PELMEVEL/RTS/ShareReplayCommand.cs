@@ -27,7 +27,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
         protected override bool BuilderRequirementsMet(RTSBuilderSim builderSim, List<string> errors = null, List<string> requirementErrors = null)
         {
-            AttackRecord record = builderSim.AttackRecordManager.AttackRecords.Find(r => r.RecordId == mRecordId);
+            AttackRecord record = builderSim.AttackRecordManager.GetRecord(mRecordId);
             if (record == null)
             {
                 errors.ConditionallyAdd("No attack record " + mRecordId);
@@ -45,7 +45,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
         protected override void BuilderExecute(RTSBuilderSim builderSim)
         {
-            AttackRecord record = builderSim.AttackRecordManager.AttackRecords.Find(r => r.RecordId == mRecordId);
+            AttackRecord record = builderSim.AttackRecordManager.GetRecord(mRecordId);
             record.SharedTime = builderSim.Now;
             builderSim.QuestManager.OnEventFired(new EventDescription("replay", "share", string.Empty, "1"));
         }

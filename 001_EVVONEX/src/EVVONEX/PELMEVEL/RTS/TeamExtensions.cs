@@ -61,10 +61,17 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Like the team test, and the object itself counts as Self (only when Self is asked for).
+        /// A query's test: with no relation asked for, every object passes (an effect's query
+        /// gets relations only from a target restriction); otherwise like the team test, and the
+        /// object itself counts as Self (only when Self is asked for).
         /// </summary>
         public static bool TestRelation(BitVector32 relationTypes, Team teamToRelate, RTSSimObject selfObject, Team testTeam, RTSSimObject testObj)
         {
+            if (relationTypes.Cardinality == 0)
+            {
+                return true;
+            }
+
             if (selfObject != null && testObj == selfObject)
             {
                 return relationTypes[(int)RelationType.Self] || relationTypes[(int)RelationType.Any];

@@ -1,6 +1,7 @@
 namespace EVVONEX.UX.RTS
 {
     using UnityEngine;
+    using EVVONEX.PELMEVEL.RTS.ProtoData;
 
     /// <summary>
     /// A default implementation of the IVisualUxComponentResolver interface.

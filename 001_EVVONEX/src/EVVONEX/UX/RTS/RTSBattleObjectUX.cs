@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using EVVONEX.PELMEVEL.RTS; using EVVONEX.Core; using EVVONEX.Anvil; using EVVONEX.Core.Debug; using EVVONEX.Core.Math; using EVVONEX.Core.Time; using EVVONEX.PELMEVEL.RTS.ProtoData;
+using EVVONEX.PELMEVEL.RTS; using EVVONEX.Core; using EVVONEX.Anvil; using EVVONEX.Core.Math; using EVVONEX.Core.Time; using EVVONEX.PELMEVEL.RTS.ProtoData;
 
 namespace EVVONEX.UX.RTS
 {
@@ -444,9 +444,9 @@ namespace EVVONEX.UX.RTS
                 return;
 
             if (ProtoBuildingUx != null && ProtoBuildingUx.RotateTurret)
-                mTurret = Util.Utility.GetNamedChild(Visual.gameObject, "turret");
+                mTurret = Utility.GetNamedChild(Visual.gameObject, "turret");
 
-            mTurretPitch = Util.Utility.GetNamedChild(Visual.gameObject, "pitch");
+            mTurretPitch = Utility.GetNamedChild(Visual.gameObject, "pitch");
         }
 
         public override void SetUX(RTSBaseModeUX ux)

@@ -620,7 +620,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData {
     public sealed class ProtoBuildLimitsReferenceAttribute : ProtoDataReferenceAttribute { }
 
     [ProtoDataCategoryName("campaign")]
-    public class ProtoCampaign : ProtoBase
+    public partial class ProtoCampaign : ProtoBase
     {
         private ProtoId mUxId;
         public ProtoId UxId { get { return mUxId; } }

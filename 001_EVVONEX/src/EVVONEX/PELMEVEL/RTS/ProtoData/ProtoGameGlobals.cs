@@ -8,9 +8,9 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
 {
     /// <summary>
     /// The game-wide settings of the data file, read as RTSData.ProtoGlobals, with the battle,
-    /// path finding, networking and mail groups. Load reads the fields in declaration order. The
-    /// class name differs from the property's so that ProtoGlobals.X under "using static RTSData"
-    /// names the property.
+    /// path finding, networking, mail and render groups. Load reads the fields in declaration
+    /// order. The class name differs from the property's so that ProtoGlobals.X under "using
+    /// static RTSData" names the property.
     /// </summary>
     public sealed partial class ProtoGameGlobals
     {
@@ -18,6 +18,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         public ProtoPathFindingGlobals PathFinding = new ProtoPathFindingGlobals();
         public ProtoNetworkingGlobals Networking = new ProtoNetworkingGlobals();
         public ProtoMailGlobals MailGlobals = new ProtoMailGlobals();
+        public ProtoRenderGlobals Render = new ProtoRenderGlobals();
 
         #region Town
         public int CitizenCount;
@@ -135,6 +136,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
             PathFinding.Load(reader);
             Networking.Load(reader);
             MailGlobals.Load(reader);
+            Render.Load(reader);
 
             CitizenCount = reader.Read7BitEncodedInt32();
             StartingCityExpansions = reader.ReadList(StartingCityExpansions);
