@@ -38,6 +38,8 @@ namespace Game.Tests.Start
         /// <summary>The engine, the request queue and Anvil's town, screens and session dropped.</summary>
         internal static void ResetTheGame()
         {
+            // The queue is made with the manager: it has to be there before it is cleared.
+            RequestManager.Initialize();
             RequestManager.ClearRequestQueue();
             EngineLoop.Reset();
             Anvil.BuilderSim = null;

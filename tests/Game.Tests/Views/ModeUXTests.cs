@@ -115,6 +115,31 @@ namespace Game.Tests.Views
         }
 
         [Fact]
+        public void Battle_ABuildingsDeathReachesItsObjectUX()
+        {
+            RTSBuildModeUX town;
+            RTSBattleModeUX battle = StartTheBattle(out town);
+            List<UnitDiedEvent> deaths = new List<UnitDiedEvent>();
+            battle.mBattleSim.OnSimEvent += e => { if (e is UnitDiedEvent) deaths.Add((UnitDiedEvent)e); };
+            RTSBattleObjectUX destroyed = null;
+
+            battle.SetSelectedCard(0, false);
+            for (int frame = 0; frame < 5000 && destroyed == null; frame++)
+            {
+                if (battle.mBattleSim.AttackingArmy.CanPayAbilityCost(0) && battle.mBattleSim.Commands.Count == 0)
+                {
+                    battle.CastSelectedCard(cLandingCell);
+                }
+                Frames(1);
+                destroyed = deaths.Select(d => battle.GetUnitByInstanceID(d.TargetId)).FirstOrDefault(ux => ux != null && ux.IsBuilding);
+            }
+
+            Assert.NotNull(destroyed);
+            Frames(1);
+            Assert.Equal(destroyed.SimID, battle.LastBuildingDestroyed);
+        }
+
+        [Fact]
         public void Battle_TheEndReturnsToTheBuildMode()
         {
             RTSBuildModeUX town;
