@@ -38,6 +38,8 @@ namespace Game.Tests.Start
         /// <summary>The engine, the request queue and Anvil's town, screens and session dropped.</summary>
         internal static void ResetTheGame()
         {
+            // The queue exists once the manager does (a test run alone may start before any).
+            RequestManager.Initialize();
             RequestManager.ClearRequestQueue();
             EngineLoop.Reset();
             Anvil.BuilderSim = null;
