@@ -8,8 +8,8 @@ using Xunit;
 namespace Game.Tests.Battle
 {
     /// <summary>
-    /// Rules of the battle: path finding around walls and buildings, the choice of target, and the
-    /// ends of a battle other than victory.
+    /// Rules of the battle: path finding around walls and buildings, the choice of target, damage
+    /// by type, and the ends of a battle other than victory.
     /// </summary>
     [Collection("ProtoData")]
     public class BattleRulesTests
@@ -67,6 +67,43 @@ namespace Game.Tests.Battle
             }
 
             Assert.Same(storage, unit.Target);
+        }
+
+        /// <summary>The hits one unit dealt another (the sim's health events).</summary>
+        private static List<DamageValue> Hits(List<RTSSimEvent> events, RTSBattleObject attacker, RTSBattleObject target)
+        {
+            return events.OfType<ModifyHealthEvent>().Where(e => e.Instigator.UnitId == attacker.InstanceID && e.TargetId == target.InstanceID).Select(e => e.Damage).ToList();
+        }
+
+        [Fact]
+        public void DamageByType_KeywordsAndResistancesOfTheCardsSkills_ScaleTheHits()
+        {
+            List<RTSSimEvent> events = new List<RTSSimEvent>();
+            RTSBattleSim battle = BattleJobsTests.StartCampaignBattle(BattleJobsTests.NewTown(), 1, events);
+            battle.SimCommandBattleAutoStartCommand();
+            RTSBattleObject tower = battle.DefenderUnits.First(u => u.ProtoUnit.Name == "tower_unit_1");
+            RTSBattleObject storage = battle.DefenderUnits.First(u => u.ProtoBuilding != null && u.ProtoBuilding.IsGoldResourceStorage && !u.ProtoUnit.Tags[ProtoUnitTag.Headquarters]);
+            // One warrior by the tower, one by the storage, out of the tower's range.
+            RTSBattleObject atTower = SummonWarrior(battle, new Vec2i16(23, 12));
+            RTSBattleObject atStorage = SummonWarrior(battle, new Vec2i16(12, 30));
+
+            for (int step = 0; step < 1000 && (Hits(events, atTower, tower).Count == 0 || Hits(events, tower, atTower).Count == 0 || Hits(events, atStorage, storage).Count == 0); step++)
+            {
+                battle.Update();
+            }
+
+            // The warrior card's skill: half as hard again against stone (the tower is stone,
+            // the storage is not).
+            FixedPointNumber warriorDamage = Hits(events, atStorage, storage)[0].FinalValue;
+            Assert.True(warriorDamage.IsGreaterThanZero);
+            Assert.Equal(FixedPointNumber.One, Hits(events, atStorage, storage)[0].Modifier);
+            Assert.Equal(warriorDamage * FixedPointNumber.Create(3) / FixedPointNumber.Create(2), Hits(events, atTower, tower)[0].FinalValue);
+            // The tower shoots piercing bolts; the warrior card's other skill halves them.
+            DamageValue bolt = Hits(events, tower, atTower)[0];
+            Assert.Equal(FixedPointNumber.OneHalf, bolt.PercentResistance);
+            Assert.True(bolt.FinalValue.IsGreaterThanZero);
+            Assert.Equal(bolt.BaseValue * bolt.Modifier / FixedPointNumber.Create(2), bolt.FinalValue);
+            Assert.Equal(atTower.MaxHP - bolt.FinalValue * Hits(events, tower, atTower).Count, atTower.Hitpoints);
         }
 
         [Fact]
