@@ -82,6 +82,12 @@ namespace EVVONEX.PELMEVEL.RTS
             UserGodData data;
             if (!mGods.TryGetValue(godId, out data) || data.Deck.Count == 0)
             {
+                // The army's deck stays; it keeps its first slot for the god power.
+                if (sim.Army.BattleDeck.Count == 0)
+                {
+                    sim.Army.BattleDeck.Add(ProtoId.Null);
+                }
+
                 return;
             }
 

@@ -219,6 +219,19 @@ namespace EVVONEX.PELMEVEL.RTS
             }
         }
 
+        /// <summary>
+        /// Takes over a producing task moved here from another building: production goes on at
+        /// this building's rate so that it is full when the task ends.
+        /// </summary>
+        internal void ResumeProduction(RTSBuildingTaskCommand task)
+        {
+            mProductionRatePerHour = GetEffectiveProductionRate();
+            mProductionStart = Now;
+            TimeSpan left = task.EndTime > Now ? task.EndTime - Now : TimeSpan.Zero;
+            FixedPointNumber toProduce = mProductionRatePerHour * left.ToFixedPointNumber() / (FixedPointNumber.Sixty * FixedPointNumber.Sixty);
+            mProductionBase = FixedPointNumber.Max(ProductionCapacity - toProduce, FixedPointNumber.Zero);
+        }
+
         private FixedPointNumber GetEffectiveProductionRate()
         {
             ProtoGod god = BuilderSim != null ? BuilderSim.GetCurrentGod() : null;

@@ -147,13 +147,19 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Moves a queued task to another building, as when two buildings swap places.
+        /// Moves a queued task to another building, as when two buildings swap places; a
+        /// producing task takes its production along.
         /// </summary>
         public void SetCommandId(RTSBuildingTaskCommand task, int buildingId)
         {
             if (task != null)
             {
                 task.BuildingId = buildingId;
+                RTSBuilderObject building = InstanceTable.GetBuildingByInstanceID(buildingId);
+                if (building != null && task.Task == RTSBuildingTask.Producing)
+                {
+                    building.ResumeProduction(task);
+                }
             }
         }
 
