@@ -43,7 +43,7 @@ namespace EVVONEX.PELMEVEL.RTS
             foreach (int id in targetIds)
             {
                 RTSBattleObject target = sim.InstanceTable.GetUnitIfAlive(id);
-                if (target == null || target.IsBuilding || target.ImmuneToStun)
+                if (target == null || target.ImmuneToStun)
                 {
                     continue;
                 }
