@@ -163,7 +163,7 @@ namespace EVVONEX.Server
                 _current = null;
             }
 
-            _requests.Clear();
+            _requests?.Clear();
 
             if (_nonQueuedRequests != null)
             {
@@ -178,7 +178,7 @@ namespace EVVONEX.Server
 
             // Also cancels pending request coroutines, including non-queued ones whose completion
             // lambda would otherwise run.
-            _instance_.StopAllCoroutines();
+            _instance_?.StopAllCoroutines();
         }
 
         /// <summary>
