@@ -90,11 +90,19 @@ namespace GameServer
                 body = Json.Serialize(new Dictionary<string, object> { { "error", e.Message } });
             }
             byte[] bytes = Encoding.UTF8.GetBytes(body);
-            ctx.Response.StatusCode = status;
-            ctx.Response.ContentType = "application/json";
-            ctx.Response.ContentLength64 = bytes.Length;
-            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            ctx.Response.Close();
+            try
+            {
+                ctx.Response.StatusCode = status;
+                ctx.Response.ContentType = "application/json";
+                ctx.Response.ContentLength64 = bytes.Length;
+                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                ctx.Response.Close();
+            }
+            catch (Exception)
+            {
+                // The server was stopped (Dispose) while answering: the connection is gone with
+                // its listener, and the answer is dropped.
+            }
         }
 
         /// <summary>application/x-www-form-urlencoded fields; a key given twice keeps every value.</summary>
