@@ -107,6 +107,29 @@ namespace Game.Tests.Battle
         }
 
         [Fact]
+        public void ZeusGodPower_CastFromTheDecksGodSlot_StrikesTheEnemiesInItsRadius()
+        {
+            // The town's own deck: its temple put Zeus's pinned god card in the god-power slot.
+            RTSBuilderSim town = BattleJobsTests.NewTown();
+            town.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(BattleJobsTests.CampaignMap.CostToAttack));
+            Assert.True(town.ProcessCommand(new StartPveBattleCommand(BattleJobsTests.CampaignMap)));
+            RTSBattleSim battle = new RTSBattleSim(town.GeneratedBattle, 42);
+            battle.AttackingArmy.CurrentPowerPoints = FixedPointNumber.Create(100);
+            RTSBattleObject tower = Tower(battle);
+            RTSBattleObject wall = Defender(battle, u => u.IsWall);
+
+            // The god button's index, as the battle overlay finds it (the pinned god card).
+            int index = battle.AttackingArmy.BattleAbilities.FindIndex(c => c.Card.CardProto.IsPinnedGodCard);
+            Assert.Equal("zeus_lightning", battle.AttackingArmy.BattleAbilities[index].Card.CardProto.Name);
+            Assert.Same(battle.AttackingArmy.BattleAbilities[index].Ability, battle.GetGodAbility(Team.Attacker));
+            BattleJobsTests.CastCard(battle, index, new Vec2i16(21, 15));
+            Steps(battle, 3);
+
+            Assert.True(tower.Hitpoints < tower.MaxHP);
+            Assert.Equal(wall.MaxHP, wall.Hitpoints);
+        }
+
+        [Fact]
         public void HealCast_HealsTheCastersWoundedTroopsInItsRadius_NeverAboveFullHealth()
         {
             RTSBattleSim battle = Battle(null, "heal", "heal", "warrior");
@@ -213,6 +236,21 @@ namespace Game.Tests.Battle
             BattleJobsTests.CastCard(other, 0, new Vec2i16(21, 15));
             Steps(other, 2);
             Assert.False(immune.IsStunned);
+        }
+
+        [Fact]
+        public void DamageTypeImmunity_TheArchersSkill_TakesNothingFromTheTowersPiercingBolts()
+        {
+            List<RTSSimEvent> events = new List<RTSSimEvent>();
+            RTSBattleSim battle = Battle(events, "archer");
+            battle.SimCommandBattleAutoStartCommand();
+            RTSBattleObject tower = Tower(battle);
+            // In the tower's range; the archer card's skill makes it immune to piercing.
+            RTSBattleObject archer = Spawn(battle, "archer", new Vec2i16(20, 11));
+            Run(battle, 5);
+
+            Assert.True(TowerShot(events, tower));
+            Assert.Equal(archer.MaxHP, archer.Hitpoints);
         }
 
         [Fact]

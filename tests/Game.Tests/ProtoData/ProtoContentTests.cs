@@ -28,7 +28,7 @@ namespace Game.Tests.ProtoData
             Assert.Equal(new Vec2i16(40, 40), home.MapSize);
             Assert.Equal(3, home.GridZoneIds.Count);
             var townHall = home.PlacedBuildings[0];
-            Assert.Equal("town_hall_1", townHall.RuntimeCardReference.ProtoBuilding.Name);
+            Assert.Equal("zeus_town_hall_1", townHall.RuntimeCardReference.ProtoBuilding.Name);
             Assert.Equal("town_hall", townHall.RuntimeCardReference.CardProto.Name);
             Assert.Equal(new Vec2i16(18, 18), townHall.Position);
             // The campaign map names its campaign, rewards and star conditions.

@@ -81,7 +81,7 @@ namespace Game.Tests.Start
             Assert.True(Anvil.Session.BFID > 0);
             Assert.Equal(Anvil.Session.BFID, town.BFID);
             Assert.Equal(ProtoMap.HomeworldMap.PlacedBuildings.Count, town.Buildings.Count);
-            Assert.Equal("town_hall_1", town.GetHeadquarters().ProtoBuilding.Name);
+            Assert.Equal("zeus_town_hall_1", town.GetHeadquarters().ProtoBuilding.Name);
         }
 
         [Fact]

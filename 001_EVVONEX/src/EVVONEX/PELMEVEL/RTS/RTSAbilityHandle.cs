@@ -128,7 +128,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
                     return unit.Abilities[SpellPassiveIndex];
                 case RTSAbilityHandleTarget.God:
-                    return sim.GetGodAbility(Team, Index);
+                    return sim.GetGodAbility(Team);
             }
 
             return null;

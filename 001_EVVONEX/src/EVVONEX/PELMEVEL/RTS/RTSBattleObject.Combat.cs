@@ -347,12 +347,13 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Takes a hit: armor absorbs first, then health; the unit dies at zero health. Returns
-        /// whether the hit killed it.
+        /// Takes a hit: armor absorbs first, then health; the unit dies at zero health. A unit
+        /// immune to a damage type the hitting effect's card deals takes nothing. Returns whether
+        /// the hit killed it.
         /// </summary>
         public bool ApplyAttackManual(DamageValue damage, int attackerId, RTSBaseEffect effect)
         {
-            if (IsDead || CannotTakeDamage)
+            if (IsDead || CannotTakeDamage || (effect != null && effect.IsTargetImmuneToEffects(this)))
             {
                 return false;
             }

@@ -301,18 +301,22 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// The god power of a team (the first battle card of the attacker's deck).
+        /// The god power of a team: the ability of its pinned god card (the god's signature card,
+        /// which the deck's god-power slot holds), or null when the team has none. The slot may be
+        /// empty, so the god card is not always the first battle card.
         /// </summary>
-        public RTSAbility GetGodAbility(Team team, int index)
+        public RTSAbility GetGodAbility(Team team)
         {
             IList<BattleCardData> cards = GetBattleCards(team);
-            int i = index < 0 ? 0 : index;
-            if (i >= cards.Count || cards[i] == null)
+            for (int i = 0; i < cards.Count; i++)
             {
-                return null;
+                if (cards[i] != null && cards[i].Card.CardProto != null && cards[i].Card.CardProto.IsPinnedGodCard)
+                {
+                    return cards[i].Ability;
+                }
             }
 
-            return cards[i].Ability;
+            return null;
         }
 
         /// <summary>

@@ -69,6 +69,8 @@ namespace EVVONEX.PELMEVEL.RTS
             SimStats = new SimStats(this);
             AmbientManager = new AmbientManager();
             Army = new RTSArmy();
+            // The deck's first slot is the god power's; the temple's god fills it below.
+            Army.BattleDeck.Add(ProtoId.Null);
 
             ProtoBuilding templeProto = null;
             foreach (ProtoMap.BuildingPlacementData placed in map.PlacedBuildings)
