@@ -83,6 +83,16 @@ namespace Game.Tests.Battle
             }
         }
 
+        /// <summary>Presses the unit's ability button (as PlayableCard's button does) and steps once.</summary>
+        private static void Press(RTSBattleSim battle, RTSBattleObject unit, string ability)
+        {
+            RTSEffectArgs args = RTSEffectArgs.Empty;
+            args.SourceId = unit.InstanceID;
+            args.SourceAbilityHandle = unit.Abilities.First(a => a.Proto.Name == ability).Handle;
+            battle.SimCommandInvokeUserActivatedAbility(args);
+            Steps(battle, 1);
+        }
+
         private static bool TowerShot(List<RTSSimEvent> events, RTSBattleObject tower)
         {
             return events.OfType<AttackEvent>().Any(e => e.Attacker.UnitId == tower.InstanceID);
@@ -269,6 +279,115 @@ namespace Game.Tests.Battle
 
             Assert.Contains(events, e => e is CastAbilityInvalidEvent);
             Assert.Equal(afterFirst, tower.Hitpoints);
+        }
+
+        [Fact]
+        public void UnitEffectRules_TauntMeteorShowerAndSelfDestruct_OnTheEnemies()
+        {
+            // Taunt: the tower shoots the nearer warrior until the archer further off taunts it.
+            List<RTSSimEvent> events = new List<RTSSimEvent>();
+            RTSBattleSim battle = Battle(events, "archer", "warrior");
+            battle.SimCommandBattleAutoStartCommand();
+            RTSBattleObject tower = Tower(battle);
+            Spawn(battle, "warrior", new Vec2i16(20, 11));
+            RTSBattleObject taunter = Spawn(battle, "archer", new Vec2i16(25, 11));
+            Press(battle, taunter, "archer_taunt");
+            Steps(battle, 2);
+            Assert.Same(taunter, tower.TauntTarget);
+            events.Clear();
+            Run(battle, 3);
+            Assert.All(events.OfType<AttackEvent>().Where(e => e.Attacker.UnitId == tower.InstanceID), e => Assert.Equal(taunter.InstanceID, e.TargetId));
+            Assert.True(TowerShot(events, tower));
+
+            // Meteors fall within a cell of the archer beside the wall: the wall is hit, the far tower not.
+            battle = Battle(null, "archer");
+            RTSBattleObject wall = Defender(battle, u => u.IsWall);
+            tower = Tower(battle);
+            RTSBattleObject caster = Spawn(battle, "archer", new Vec2i16(17, 11));
+            Press(battle, caster, "archer_meteors");
+            Run(battle, 2);
+            Assert.True(wall.Hitpoints < wall.MaxHP);
+            Assert.Equal(tower.MaxHP, tower.Hitpoints);
+
+            // Self destruct: a second later the archer is dead and its blast has hit the wall.
+            events.Clear();
+            battle = Battle(events, "archer");
+            battle.SimCommandBattleAutoStartCommand();
+            wall = Defender(battle, u => u.IsWall);
+            RTSBattleObject bomber = Spawn(battle, "archer", new Vec2i16(17, 10));
+            Press(battle, bomber, "archer_self_destruct");
+            Assert.False(bomber.IsDead);
+            Run(battle, 1.5);
+            Assert.True(bomber.IsDead);
+            Assert.Contains(events.OfType<ModifyHealthEvent>(), e => e.TargetId == wall.InstanceID && e.Instigator.Ability != null && e.Instigator.Ability.Proto.Name == "archer_blast");
+        }
+
+        [Fact]
+        public void UnitEffectRules_StatModSetPropertyLifespanAndHealFromDamage_OnItself()
+        {
+            RTSBattleSim battle = Battle(null, "archer");
+            // Far from the defences: nothing hits these archers but the test.
+            RTSBattleObject archer = Spawn(battle, "archer", new Vec2i16(2, 2));
+            FixedPointNumber maxHP = archer.MaxHP;
+
+            // Rally: 50 more health for three seconds, then back.
+            Press(battle, archer, "archer_rally");
+            Assert.Equal(maxHP + FixedPointNumber.Create(50), archer.MaxHP);
+            Run(battle, 3.5);
+            Assert.Equal(maxHP, archer.MaxHP);
+
+            // Leech: heals half its damage (10) back.
+            archer.ApplyAttackManual(new DamageValue(FixedPointNumber.Create(30)), -1, null);
+            FixedPointNumber wounded = archer.Hitpoints;
+            Press(battle, archer, "archer_leech");
+            Steps(battle, 2);
+            Assert.Equal(wounded + FixedPointNumber.Create(5), archer.Hitpoints);
+
+            // Shield: no damage taken while it lasts.
+            Press(battle, archer, "archer_shield");
+            FixedPointNumber shielded = archer.Hitpoints;
+            archer.ApplyAttackManual(new DamageValue(FixedPointNumber.Create(30)), -1, null);
+            Assert.Equal(shielded, archer.Hitpoints);
+
+            // Last stand: the archer dies two seconds later.
+            RTSBattleObject doomed = Spawn(battle, "archer", new Vec2i16(4, 2));
+            Press(battle, doomed, "archer_last_stand");
+            Run(battle, 1.5);
+            Assert.False(doomed.IsDead);
+            Run(battle, 1);
+            Assert.True(doomed.IsDead);
+        }
+
+        [Fact]
+        public void UnitEffectRules_AFlareDrawsTheTroops_ASpawnLandsWarriorsBesideItsUnit()
+        {
+            // The flare is cast on the town hall (the battle view sends the unit tapped): the
+            // warrior by the tower turns to the hall.
+            RTSBattleSim battle = Battle(null, "flare", "archer", "warrior");
+            RTSBattleObject hall = Defender(battle, u => u.ProtoUnit.Tags[ProtoUnitTag.Headquarters]);
+            RTSBattleObject warrior = Spawn(battle, "warrior", new Vec2i16(20, 11));
+            battle.SimCommandBattleAutoStartCommand();
+            Run(battle, 3);
+            Assert.NotNull(warrior.Target);
+            Assert.NotSame(hall, warrior.Target);
+            RTSEffectArgs args = RTSEffectArgs.Empty;
+            args.Trigger = ProtoAbility.AbilityTrigger.Activate;
+            args.SourceAbilityHandle = RTSAbilityHandle.FromSpell(battle, Team.Attacker, 0);
+            args.TargetId = hall.InstanceID;
+            args.TargetPosition = hall.Position.ToVec2i16();
+            battle.SimCommandCastAbility(args);
+            Steps(battle, 3);
+            Assert.Same(hall, battle.FlareAttackTarget);
+            Assert.Same(hall, warrior.Target);
+
+            // The archer's call: two warriors land beside it.
+            RTSBattleObject archer = Spawn(battle, "archer", new Vec2i16(2, 2));
+            int before = battle.Units.Count(u => u != null && u.Team == Team.Attacker);
+            Press(battle, archer, "archer_call");
+            List<RTSBattleObject> called = battle.Units.Where(u => u != null && u.Team == Team.Attacker).Skip(before).ToList();
+            Assert.Equal(2, called.Count);
+            Assert.All(called, u => Assert.Equal("warrior_1", u.ProtoUnit.Name));
+            Assert.All(called, u => Assert.True(FVector2.Distance(u.Position, archer.Position) < FixedPointNumber.Create(3)));
         }
     }
 }

@@ -422,6 +422,11 @@ namespace EVVONEX.PELMEVEL.RTS
                 return;
             }
 
+            if (IsDeadBySelfDestruction)
+            {
+                CastOnSelfDestructAbilities();
+            }
+
             mHitpoints = FixedPointNumber.Zero;
             IsDead = true;
             if (CachedValues != null)
@@ -440,6 +445,29 @@ namespace EVVONEX.PELMEVEL.RTS
             ClearTargetWithoutPrevTracking();
             RemoveFromIdleUnitState();
             mSimulation.OnUnitDied(this, attackerId, effect != null ? effect.ParentAbility : null);
+        }
+
+        /// <summary>
+        /// A self-destructing unit's blast: its on-self-destruct abilities are cast from it, while it
+        /// still stands, around its centre.
+        /// </summary>
+        private void CastOnSelfDestructAbilities()
+        {
+            for (int i = 0; i < Abilities.Count; i++)
+            {
+                RTSAbility ability = Abilities[i];
+                if (!ability.RespondsToTrigger(ProtoAbility.AbilityTrigger.OnSelfDestruct))
+                {
+                    continue;
+                }
+
+                RTSEffectArgs args = RTSEffectArgs.Empty;
+                args.SetSourceAbility(ability);
+                args.SourceId = InstanceID;
+                args.TargetPosition = CenterPoint.ToVec2i16();
+                args.Trigger = ProtoAbility.AbilityTrigger.OnSelfDestruct;
+                ability.ForceCastEffects(mSimulation, args);
+            }
         }
 
         /// <summary>

@@ -51,13 +51,15 @@ namespace EVVONEX.PELMEVEL.RTS
             RTSBattleSim sim = meteor.Sim;
             RTSMeteorShowerEffect effect = meteor.Effect;
             sim.UxEventPlayEffectInWorld(meteor.Point, effect.ParentAbility, effect.mProtoMeteors.MeteorUX.Proto as ProtoAbilityUx);
+            // The shared list is made (and cleared) before the query fills it.
+            var targetIds = effect.GetTargetUnitIdsContainer();
             effect.PrepareQueryForInvoke(sim, meteor.Args);
             if (!effect.QueryGetObjectsInCells(sim, meteor.Point, FixedPointNumber.One))
             {
                 return;
             }
 
-            foreach (int id in effect.GetTargetUnitIdsContainer())
+            foreach (int id in targetIds)
             {
                 RTSBattleObject target = sim.InstanceTable.GetUnitIfAlive(id);
                 if (target != null)
