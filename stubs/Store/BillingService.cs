@@ -1,7 +1,7 @@
 // Stand-in for the app store's billing service. No store can be reached here: the service is
-// ready and takes any product id, but it never reports a purchase as paid on its own. Its
-// catalogue holds only the products listed in it (AddProduct), and a purchase it starts waits
-// for the store's answer (FinishPurchase), which only the one standing in for the store gives.
+// ready and takes any product id, but it never reports a purchase as paid on its own. It lists no
+// product (the store's catalogue can't be fetched), and a purchase it starts waits for the store's
+// answer (FinishPurchase), which only the one standing in for the store gives.
 using System;
 using System.Collections.Generic;
 
@@ -18,11 +18,10 @@ namespace Billing
     }
 
     /// <summary>
-    /// A product as the store lists it: its id and its price in the player's currency.
+    /// A product as the store lists it: its price in the player's currency.
     /// </summary>
     public sealed class ProductInfo
     {
-        public string productId;
         public string priceString;
     }
 
@@ -31,7 +30,6 @@ namespace Billing
     /// </summary>
     public static class BillingService
     {
-        private static readonly Dictionary<string, ProductInfo> sProducts = new Dictionary<string, ProductInfo>();
         private static readonly Dictionary<string, Action<PurchaseResult>> sPending = new Dictionary<string, Action<PurchaseResult>>();
 
         /// <summary>
@@ -43,20 +41,11 @@ namespace Billing
         }
 
         /// <summary>
-        /// Lists a product in the store's catalogue with its price.
-        /// </summary>
-        public static void AddProduct(string productId, string priceString)
-        {
-            sProducts[productId] = new ProductInfo { productId = productId, priceString = priceString };
-        }
-
-        /// <summary>
-        /// The product as the store lists it, or null when the catalogue doesn't hold it.
+        /// The product as the store lists it: none, as the store's catalogue can't be fetched here.
         /// </summary>
         public static ProductInfo GetProductInfo(string productId)
         {
-            ProductInfo info;
-            return productId != null && sProducts.TryGetValue(productId, out info) ? info : null;
+            return null;
         }
 
         /// <summary>

@@ -1,47 +1,32 @@
-// Stands in for the Unity engine: the legacy Animation component (keeps its clips by name and the clip
-// asked to play; plays nothing).
-using System.Collections.Generic;
-
+// Stands in for the Unity engine: the legacy Animation component. Its clips are assets of a mesh's
+// import, which can't be had here, so it holds none and plays nothing.
 namespace UnityEngine
 {
     /// <summary>Plays named clips on a mesh without an Animator controller.</summary>
     public sealed class Animation : Behaviour
     {
-        readonly Dictionary<string, AnimationClip> mClips = new Dictionary<string, AnimationClip>();
-        string mPlaying;
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            mClips[newName] = clip;
-        }
-
-        /// <summary>The clip held under that name, or null.</summary>
+        /// <summary>The clip held under that name: none, as no clip asset is loaded.</summary>
         public AnimationClip GetClip(string name)
         {
-            AnimationClip clip;
-            return name != null && mClips.TryGetValue(name, out clip) ? clip : null;
+            return null;
         }
 
         /// <summary>Starts the named clip; false when the component holds no clip of that name.</summary>
         public bool Play(string animation)
         {
-            if (GetClip(animation) == null)
-            {
-                return false;
-            }
-            mPlaying = animation;
-            return true;
+            return GetClip(animation) != null;
         }
 
-        /// <summary>Blends into the named clip; here it simply becomes the playing one.</summary>
+        /// <summary>Blends into the named clip, as Play starts it.</summary>
         public void CrossFade(string animation)
         {
             Play(animation);
         }
 
+        /// <summary>Whether the named clip plays: none can.</summary>
         public bool IsPlaying(string name)
         {
-            return mPlaying != null && mPlaying == name;
+            return GetClip(name) != null;
         }
     }
 }
