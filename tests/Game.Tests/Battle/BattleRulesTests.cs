@@ -113,7 +113,7 @@ namespace Game.Tests.Battle
             // Use up every card: with nothing left to cast and nobody fighting, the countdown runs.
             battle.AttackingArmy.BattleAbilities[0].Ability.NumUses = 0;
             battle.SimCommandBattleAutoStartCommand();
-            battle.RunToEnd(BattleJobsTests.cMaxSteps);
+            BattleJobsTests.RunToEnd(battle, BattleJobsTests.cMaxSteps);
 
             Assert.Equal(RTSBattleSim.BattleEndReason.IdleUnits, battle.EndReason);
             Assert.True(battle.Summary.Duration < battle.MaxDuration);

@@ -379,21 +379,6 @@ namespace EVVONEX.PELMEVEL.RTS
             UpdateEndConditions();
         }
 
-        /// <summary>
-        /// Runs steps until the battle ends or maxSteps have run; returns the steps run.
-        /// </summary>
-        public int RunToEnd(int maxSteps)
-        {
-            int steps = 0;
-            while (!mSimEndReached && steps < maxSteps)
-            {
-                Update();
-                steps++;
-            }
-
-            return steps;
-        }
-
         private void ProcessDueCommands()
         {
             RTSSimCommand command;
