@@ -55,6 +55,8 @@ namespace Host
                 last = now;
             }
 
+            // The player quits: Unity writes the settings (the device's player id among them) for the next start.
+            PlayerPrefs.Save();
             return 0;
         }
     }

@@ -103,7 +103,7 @@ namespace GameServer
             switch (path)
             {
                 case "/game/town/save": me.Town = Field(form, "town", null); me.Score = LongField(form, "score", me.Score); return new Dictionary<string, object>();
-                case "/game/commands": me.Commands.Add(Field(form, "batch")); return Fetch(me, Field(form, "fetch"));
+                case "/game/commands": me.Commands.Add(Field(form, "batch")); me.Town = Field(form, "town", me.Town); me.Score = LongField(form, "score", me.Score); return Fetch(me, Field(form, "fetch"));
                 case "/game/user": return Fields(form, "bfid").Select(s => { long b; return long.TryParse(s, out b) && mPlayers.ContainsKey(b) ? (object)UserInfo(mPlayers[b]) : null; }).Where(u => u != null).ToList();
                 case "/game/user/find": return mPlayers.Values.Where(p => string.Equals(p.Name, Field(form, "name"), StringComparison.OrdinalIgnoreCase)).Select(p => (object)UserInfo(p)).ToList();
                 case "/game/user/town": return TownInfo(form);
@@ -456,7 +456,9 @@ namespace GameServer
 
         /// <summary>
         /// What a server-first command asked for, as session data: "msgs_mail" or "msgs_gifts"
-        /// with a mail id claims that mail (it leaves the inbox) and answers it keyed by id.
+        /// with a mail id claims that mail (it leaves the inbox) and answers it keyed by id;
+        /// "pvp_data" is answered with the saved town of another player, the nearest in score (as
+        /// user/town gives it), or not at all when no other player has one.
         /// </summary>
         object Fetch(Player me, string fetchJson)
         {
@@ -469,6 +471,16 @@ namespace GameServer
                     List<Dictionary<string, object>> claimed = me.Mail.Where(m => (string)m["msgid"] == pair.Value as string).ToList();
                     me.Mail.RemoveAll(claimed.Contains);
                     sessionData[pair.Key] = claimed.ToDictionary(m => (string)m["msgid"], m => m["payload"]);
+                }
+                else if (pair.Key == "pvp_data")
+                {
+                    Player opponent = mPlayers.Values.Where(p => p != me && p.Town != null).OrderBy(p => Math.Abs(p.Score - me.Score)).ThenBy(p => p.Bfid).FirstOrDefault();
+                    if (opponent != null)
+                    {
+                        Dictionary<string, object> info = UserInfo(opponent);
+                        info["data"] = opponent.Town;
+                        sessionData[pair.Key] = info;
+                    }
                 }
             }
             return new Dictionary<string, object> { { "session_data", sessionData } };

@@ -8,10 +8,36 @@ using System.Text;
 
 namespace UnityEngine
 {
-    /// <summary>Saved settings, kept in memory; Save writes them to a file in the temp folder.</summary>
+    /// <summary>
+    /// Saved settings, kept in memory: read at the start from the file Save writes in
+    /// Application.persistentDataPath, so that they last from one run to the next as on a device.
+    /// </summary>
     public static class PlayerPrefs
     {
+        const string cFileName = "playerprefs.txt";
+
         static readonly Dictionary<string, object> sValues = new Dictionary<string, object>();
+
+        static PlayerPrefs()
+        {
+            string file = Path.Combine(Application.persistentDataPath, cFileName);
+            if (!File.Exists(file))
+            {
+                return;
+            }
+            foreach (string line in File.ReadAllLines(file))
+            {
+                int equals = line.IndexOf('=');
+                string key = line.Substring(0, equals);
+                string value = Uri.UnescapeDataString(line.Substring(equals + 2));
+                switch (line[equals + 1])
+                {
+                    case 'i': sValues[key] = int.Parse(value, CultureInfo.InvariantCulture); break;
+                    case 'f': sValues[key] = float.Parse(value, CultureInfo.InvariantCulture); break;
+                    default: sValues[key] = value; break;
+                }
+            }
+        }
 
         public static void SetInt(string key, int value)
         {
@@ -45,17 +71,21 @@ namespace UnityEngine
             sValues.Clear();
         }
 
-        /// <summary>Writes the settings as "key=value" lines to a file in the temp folder.</summary>
+        /// <summary>
+        /// Writes the settings as "key=" lines, each value after its type (i, f or s), escaped, to
+        /// the file read at the next start.
+        /// </summary>
         public static void Save()
         {
             StringBuilder sb = new StringBuilder();
             foreach (KeyValuePair<string, object> pair in sValues)
             {
-                sb.Append(pair.Key).Append('=').Append(Convert.ToString(pair.Value, CultureInfo.InvariantCulture)).Append('\n');
+                char type = pair.Value is int ? 'i' : pair.Value is float ? 'f' : 's';
+                sb.Append(pair.Key).Append('=').Append(type).Append(Uri.EscapeDataString(Convert.ToString(pair.Value, CultureInfo.InvariantCulture))).Append('\n');
             }
             string dir = Application.persistentDataPath;
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "playerprefs.txt"), sb.ToString());
+            File.WriteAllText(Path.Combine(dir, cFileName), sb.ToString());
         }
     }
 

@@ -138,9 +138,10 @@ namespace UnityEngine
             get { return false; }
         }
 
+        /// <summary>The program's own data folder, beside it (a device keeps one per installed game).</summary>
         public static string persistentDataPath
         {
-            get { return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-standin"); }
+            get { return System.IO.Path.Combine(AppContext.BaseDirectory, "PersistentData"); }
         }
 
         /// <summary>True once Quit was called; the host ends its loop on it.</summary>

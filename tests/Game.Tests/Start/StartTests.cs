@@ -144,11 +144,18 @@ namespace Game.Tests.Start
             FramesUntil(() => saved != null);
             Assert.NotNull(((Dictionary<string, object>)((List<object>)saved.Data).Single())["data"]);
 
-            // The player builds a tower and the town is saved with it.
-            Assert.True(Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(RTSData.LoadedData.GetProtoObject<ProtoCard>("tower"), new Vec2i16(10, 30))));
-            Response resaved = null;
-            session.SaveTown(first.SerializeToBase64(), 0, res => resaved = res);
-            FramesUntil(() => resaved != null);
+            // The player builds three towers: each command goes to the server with the town and its trophies.
+            first.DirectlySetResource(RTSResource.trophies, FixedPointNumber.Create(100));
+            int answered = 0;
+            for (int i = 0; i < 3; i++)
+            {
+                Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(RTSData.LoadedData.GetProtoObject<ProtoCard>("tower"), new Vec2i16(10 + 3 * i, 30)), result => answered++);
+            }
+            FramesUntil(() => answered == 3);
+            object board = null;
+            session.GetLeaderboard(false, data => board = data, null);
+            FramesUntil(() => board != null);
+            Assert.Equal(100L, ((Dictionary<string, object>)((List<object>)board).Single())["score"]);
 
             // The game starts again on the same device, which keeps its player id and token.
             string bfid = PlayerPrefs.GetString("BFID", null);
@@ -161,7 +168,7 @@ namespace Game.Tests.Start
             Assert.NotSame(first, second);
             Assert.Equal(first.BFID, second.BFID);
             Assert.Equal(first.Buildings.Select(b => (b.ProtoBuilding.Name, b.Position.ToVec2i16())), second.Buildings.Select(b => (b.ProtoBuilding.Name, b.Position.ToVec2i16())));
-            Assert.Equal(ProtoMap.HomeworldMap.PlacedBuildings.Count + 1, second.Buildings.Count);
+            Assert.Equal(ProtoMap.HomeworldMap.PlacedBuildings.Count + 3, second.Buildings.Count);
         }
     }
 }

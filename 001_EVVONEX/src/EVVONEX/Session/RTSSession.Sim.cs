@@ -5,6 +5,7 @@ using System.Linq;
 using EVVONEX.Core;
 using EVVONEX.PELMEVEL;
 using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.Server;
 
 namespace EVVONEX.Session
@@ -70,8 +71,9 @@ namespace EVVONEX.Session
         }
 
         /// <summary>
-        /// Merges session data into the sim's: a dictionary value adds its entries to the one
-        /// held (gifts claimed in two fetches are both kept), any other value replaces it.
+        /// Merges session data into the sim's: a PvP opponent ("pvp_data") becomes its node, a
+        /// dictionary value adds its entries to the one held (gifts claimed in two fetches are
+        /// both kept), any other value replaces it.
         /// </summary>
         partial void ApplySessionData(Dictionary<string, object> sessionData)
         {
@@ -87,7 +89,11 @@ namespace EVVONEX.Session
             {
                 object held;
                 Dictionary<string, object> incoming = pair.Value as Dictionary<string, object>;
-                if (incoming != null && Sim.SessionData.TryGetValue(pair.Key, out held) && held is Dictionary<string, object>)
+                if (pair.Key == FindPVPOpponentCommand.cPvpDataKey && incoming != null)
+                {
+                    Sim.SessionData[pair.Key] = PvpNode(incoming);
+                }
+                else if (incoming != null && Sim.SessionData.TryGetValue(pair.Key, out held) && held is Dictionary<string, object>)
                 {
                     foreach (KeyValuePair<string, object> entry in incoming)
                     {
@@ -102,10 +108,31 @@ namespace EVVONEX.Session
         }
 
         /// <summary>
-        /// Sends a command the sim has checked (eval) to the server as a one-command batch; the
-        /// callback gets the sim's result with the server's error code and data added. A
-        /// server-first command also sends what its GetFetchData names, which the server answers
-        /// as session data before the callback runs the command.
+        /// The node FindPVPOpponentCommand takes for an opponent the server sent (as user/town
+        /// gives a player: id, name, trophies and "data", the saved town): a snapshot of the town
+        /// under that id, name and trophies, defended by the town's god.
+        /// </summary>
+        private static RTSPvpNodeData PvpNode(Dictionary<string, object> opponent)
+        {
+            RTSBuilderSim town = (RTSBuilderSim)SimSerializationTypeRegistry.Instance.Base64DecodeAndDeserialize((string)opponent["data"], (registry, reader) => registry.Read<RTSSimulation>(reader));
+            OpponentBuilderData builderData = OpponentBuilderData.CreateFromSim(town);
+            builderData.User.BFID = (long)opponent["bfid"];
+            builderData.User.Name = (string)opponent["name"];
+            builderData.User.Trophies = builderData.DefenderTrophies = (int)(long)opponent["trophies"];
+            RTSPvpNodeData node = new RTSPvpNodeData();
+            node.OpponentBFID = builderData.User.BFID;
+            node.BuilderData = builderData;
+            node.GodType = builderData.User.Patron;
+            return node;
+        }
+
+        /// <summary>
+        /// Sends a command the sim has checked (eval) to the server as a one-command batch, with
+        /// the town as it stands (base-64) and its trophies, which the server keeps as the
+        /// player's town and score; the callback gets the sim's result with the server's error
+        /// code and data added. A server-first command also sends what its GetFetchData names,
+        /// which the server answers as session data before the callback runs the command; the
+        /// town it leaves is saved then.
         /// </summary>
         public void SendCommand(BuilderUserCommand command, BuilderUserCommand.EvalResult eval, Action<ProcessResults> callback)
         {
@@ -126,7 +153,12 @@ namespace EVVONEX.Session
                 {
                     callback(results);
                 }
-            }, "batch", batch.FinalizeBatch(), "fetch", fetch != null ? MiniJSON.Json.Serialize(fetch) : null);
+                if (serverFirst != null)
+                {
+                    SaveTown(Sim.SerializeToBase64(), Sim.GetResourceAmount(RTSResource.trophies).ToInt(), null);
+                }
+            }, "batch", batch.FinalizeBatch(), "fetch", fetch != null ? MiniJSON.Json.Serialize(fetch) : null,
+                "town", Sim.SerializeToBase64(), "score", Sim.GetResourceAmount(RTSResource.trophies).ToInt());
         }
 
         /// <summary>Stores a battle's replay on the server under its record's replay key.</summary>
