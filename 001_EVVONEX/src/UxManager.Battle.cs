@@ -149,7 +149,8 @@ public partial class UxManager
 
     /// <summary>
     /// Brings a fought battle that has ended home to the town (loot, rewards, experience,
-    /// progress) once: nothing for a scouting look, a replay, or a battle the town no longer holds.
+    /// progress, its attack record) once: nothing for a scouting look, a replay, or a battle the
+    /// town no longer holds. The battle's replay goes to the server under its record's key.
     /// </summary>
     public void ApplyBattleToTown(RTSBattleSim battleSim)
     {
@@ -160,7 +161,17 @@ public partial class UxManager
             return;
         }
 
-        ProcessBuilderCommand(new EndBattleCommand(battleSim.Summary, battleSim.ClaimedLootIds));
+        long lastRecord = builderSim.AttackRecordManager.LastRecordCreated;
+        if (!ProcessBuilderCommand(new EndBattleCommand(battleSim.Summary, battleSim.ClaimedLootIds)))
+        {
+            return;
+        }
+
+        AttackRecord record = builderSim.AttackRecordManager.GetRecord(builderSim.AttackRecordManager.LastRecordCreated);
+        if (record != null && record.RecordId != lastRecord && Anvil.BattleReplay != null && Anvil.Session != null)
+        {
+            Anvil.Session.UploadReplay(record, Anvil.BattleReplay, res => record.HasReplay = !res.IsError);
+        }
     }
 
     /// <summary>

@@ -70,16 +70,18 @@ namespace Game.Tests.Battle
             Assert.Contains(events, e => e is AttackEvent);
             Assert.Contains(battle.Units, u => u != null && u.Team == Team.Attacker && u.Position.ToVec2i16() != landing);
 
-            // The battle's end was brought home in the frame it came: loot and map progress.
+            // The battle's end was brought home in the frame it came: loot and map progress (the
+            // stars' reward tables may add gold of their own).
             Assert.True(battle.TotalGoldRewarded > 0);
             Assert.Null(town.GeneratedBattle);
-            Assert.Equal(goldBefore + (FixedPointNumber)battle.TotalGoldRewarded, town.GetResourceAmount(RTSResource.gold));
+            FixedPointNumber goldAfter = town.GetResourceAmount(RTSResource.gold);
+            Assert.True(goldAfter >= goldBefore + (FixedPointNumber)battle.TotalGoldRewarded);
             Assert.Equal(battle.Summary.Stars, town.MapProgress[BattleJobsTests.CampaignMap.Id]);
 
             Anvil.UxManager.ReturnToBuilderAfterBattle();
             Assert.Same(townMode, Anvil.ActiveUX);
             Assert.Null(Anvil.BattleSim);
-            Assert.Equal(goldBefore + (FixedPointNumber)battle.TotalGoldRewarded, town.GetResourceAmount(RTSResource.gold));
+            Assert.Equal(goldAfter, town.GetResourceAmount(RTSResource.gold));
         }
     }
 }

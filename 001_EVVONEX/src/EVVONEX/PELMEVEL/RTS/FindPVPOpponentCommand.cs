@@ -25,6 +25,26 @@ namespace EVVONEX.PELMEVEL.RTS
             return new Dictionary<string, object>() { { cPvpDataKey, null } };
         }
 
+        /// <summary>
+        /// The temple level's price for skipping the opponent in hand; free with none, or with
+        /// one already lost to (as the battle overlay shows it).
+        /// </summary>
+        public override BuilderResourceCost[] GetCosts(RTSBuilderSim builderSim)
+        {
+            RTSPvpNodeData node = builderSim.PopulatedPVPNode;
+            ProtoTempleLevel level = builderSim.GetProtoTempleLevel();
+            if (node == null || node.LossCount > 0 || level == null)
+            {
+                return null;
+            }
+
+            return new BuilderResourceCost[]
+            {
+                new BuilderResourceCost(RTSResource.gold, FixedPointNumber.Create(level.GoldCostRefreshOpponent)),
+                new BuilderResourceCost(RTSResource.wood, FixedPointNumber.Create(level.WoodCostRefreshOpponent))
+            };
+        }
+
         protected override bool BuilderRequirementsMet(RTSBuilderSim builderSim, List<string> errors = null, List<string> requirementErrors = null)
         {
             if (!builderSim.QuestManager.IsFTUEComplete)

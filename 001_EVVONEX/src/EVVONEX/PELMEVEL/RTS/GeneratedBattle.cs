@@ -112,9 +112,33 @@ namespace EVVONEX.PELMEVEL.RTS
                 }
 
                 battle.BattleDuration = GetBattleDuration(trophies);
+                RollLoot(builder, battle);
             }
 
             return battle;
+        }
+
+        /// <summary>
+        /// Rolls the reward table of each of the defender's buildings that has one, with the
+        /// builder's random stream, into the loot map: a building destroyed in the battle releases
+        /// its items.
+        /// </summary>
+        private static void RollLoot(RTSBuilderSim builder, GeneratedBattle battle)
+        {
+            if (battle.OpponentData == null)
+            {
+                return;
+            }
+
+            for (int i = 0; i < battle.OpponentData.Buildings.Count; i++)
+            {
+                RTSBuilderObject building = battle.OpponentData.Buildings[i];
+                ProtoRandomTable table = building != null && building.ProtoBuilding != null ? building.ProtoBuilding.BuildingRewardId.Proto as ProtoRandomTable : null;
+                if (table != null)
+                {
+                    battle.LootMap[building.InstanceID] = builder.Roll(table);
+                }
+            }
         }
 
         /// <summary>

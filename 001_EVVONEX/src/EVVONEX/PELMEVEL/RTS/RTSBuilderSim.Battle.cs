@@ -125,8 +125,10 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Applies a finished battle to the town: loot and rewards, experience, trophies and the
-        /// map's best stars; then the battle is gone.
+        /// Applies a finished battle to the town: the claimed loot, the rewards of a win (one
+        /// table per star: the campaign map's, or the trophy tier's battle chests), resources,
+        /// trophies and the map's best stars; the experience waits in XPGained for the results
+        /// screen. Then the battle is gone.
         /// </summary>
         public void EndBattle(List<int> claimedLootIds, BattleSummary summary)
         {
@@ -173,12 +175,88 @@ namespace EVVONEX.PELMEVEL.RTS
                 AddResource(RTSResource.wood, (FixedPointNumber)wood, sessionData, false);
             }
 
+            List<RandomItemResult> granted = new List<RandomItemResult>();
+            for (int i = 0; claimedLootIds != null && i < claimedLootIds.Count; i++)
+            {
+                List<RandomItemResult> items;
+                if (battle.LootMap.TryGetValue(claimedLootIds[i], out items))
+                {
+                    for (int j = 0; j < items.Count; j++)
+                    {
+                        GrantItem(items[j], ref granted, sessionData);
+                    }
+                }
+            }
+
+            for (int i = 0; summary.AttackerWins && i < summary.Stars; i++)
+            {
+                RollAndGrant(GetBattleRewardTable(battle, summary.PreviousBestStar, i), ref granted, sessionData);
+            }
+
             if (summary.TrophyDelta != 0)
             {
                 AddResource(RTSResource.trophies, (FixedPointNumber)summary.TrophyDelta, sessionData, true);
             }
 
-            AddPlayerXp(summary.XpEarned.ToInt());
+            XPGained += summary.XpEarned;
+            KeepAttackRecord(battle, summary);
+        }
+
+        /// <summary>
+        /// Keeps the fought battle as the player's newest attack record (its replay is stored on
+        /// the server under the record's key).
+        /// </summary>
+        private void KeepAttackRecord(GeneratedBattle battle, BattleSummary summary)
+        {
+            AttackRecord record = new AttackRecord();
+            record.RecordId = Now.Ticks;
+            record.StartTime = summary.StartTime;
+            record.Duration = (int)summary.Duration.TotalSeconds;
+            record.NumStars = summary.Stars;
+            record.TrophyDelta = summary.TrophyDelta;
+            record.TotalResourcesStolen.Gold = (FixedPointNumber)summary.GoldLooted;
+            record.TotalResourcesStolen.Wood = (FixedPointNumber)summary.WoodLooted;
+            record.TotalResourcesLost = new RaidableResources(record.TotalResourcesStolen);
+            record.IsFTUE = battle.IsFTUEBattle;
+            record.IsAvenge = battle.IsAvenge;
+            record.Processed = true;
+            record.Viewed = true;
+            record.AttackerInfo.SetInfoFields(summary.Attacker ?? battle.Attacker ?? UserInfo.CreateFrom(this));
+            UserInfo defender = summary.Defender ?? (battle.OpponentData != null ? battle.OpponentData.User : null);
+            if (defender != null)
+            {
+                record.DefenderInfo.SetInfoFields(defender);
+            }
+
+            AttackRecordManager.AttackRecords[record.RecordId] = record;
+            AttackRecordManager.CleanupAttackRecords();
+        }
+
+        /// <summary>
+        /// The reward table of a won battle's star (0 for the first): on a campaign map its table,
+        /// or the secondary one for a star won before; in a player battle the battle chest table
+        /// of the attacker's trophy tier. Null where there is none.
+        /// </summary>
+        private ProtoRandomTable GetBattleRewardTable(GeneratedBattle battle, int previousBestStar, int star)
+        {
+            List<ProtoId> tables;
+            if (battle.IsPvE)
+            {
+                ProtoMap map = battle.OpponentData != null ? battle.OpponentData.Map : null;
+                if (map == null)
+                {
+                    return null;
+                }
+
+                tables = previousBestStar <= star ? map.RewardTableIds : map.SecondaryRewardTableIds;
+            }
+            else
+            {
+                ProtoLeaderboardTier tier = ProtoLeaderboardTier.GetTierForTrophies(GetResourceAmount(RTSResource.trophies).ToInt());
+                tables = tier != null ? tier.BattleChestTableIds : new List<ProtoId>();
+            }
+
+            return star < tables.Count ? tables[star].Proto as ProtoRandomTable : null;
         }
 
         #endregion

@@ -40,7 +40,7 @@ namespace EVVONEX.PELMEVEL.RTS
         /// Grants one rolled item: cards to the inventory (a card owned at its top star is burnt
         /// for its rarity's sell value in gold when canBurnCards), resources (within the caps
         /// unless ignoreCap), player XP, chests to a slot, and tables rolled in turn. The granted
-        /// item is added to granted.
+        /// item is added to granted. The slot of a chest granted last is LastProtoChestRewarded.
         /// </summary>
         public void GrantItem(RandomItemResult item, ref List<RandomItemResult> granted, Dictionary<string, object> details = null, FVector2 location = default(FVector2), bool ignoreCap = false, bool canBurnCards = true)
         {
@@ -89,7 +89,11 @@ namespace EVVONEX.PELMEVEL.RTS
                     ProtoChest chest = item.ProtoId.Proto as ProtoChest;
                     for (int i = 0; chest != null && i < Math.Max(1, item.ItemQty); i++)
                     {
-                        mRewardChestManager.AddChest(new RewardChest(chest, null, this));
+                        int slot = mRewardChestManager.AddChest(new RewardChest(chest, null, this));
+                        if (slot != -1)
+                        {
+                            LastProtoChestRewarded = slot;
+                        }
                     }
 
                     break;
