@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using EVVONEX.Anvil;
 using EVVONEX.Server;
+using EVVONEX.UX.RTS;
 using UnityEngine;
 
 /// <summary>
@@ -88,7 +89,10 @@ public class ChatManagerUX
 		});
 	}
 
-	/// <summary>Adds the lines newer than the last one held, in the server's order.</summary>
+	/// <summary>
+	/// Adds the lines newer than the last one held, in the server's order, and tells the chat
+	/// screens (ChatUpdated) when there were any.
+	/// </summary>
 	void Populate(Response res, long since)
 	{
 		List<object> lines = res.IsError ? null : res.Data as List<object>;
@@ -96,6 +100,7 @@ public class ChatManagerUX
 		{
 			return;
 		}
+		bool added = false;
 		for (int i = 0; i < lines.Count; i++)
 		{
 			ChatMessage chat = ChatMessage.FromServer(lines[i] as Dictionary<string, object>);
@@ -103,7 +108,12 @@ public class ChatManagerUX
 			{
 				_messageList.Add(chat);
 				newMessages = true;
+				added = true;
 			}
+		}
+		if (added && Anvil.ActiveUX != null)
+		{
+			Anvil.ActiveUX.RaiseEvent(RTSBaseModeUX.RTSUXEventType.ChatUpdated);
 		}
 	}
 }

@@ -36,6 +36,19 @@ public partial class UxManager
     }
 
     /// <summary>
+    /// Every frame while logged in: the global chat and the guild's (GuildManagerUX.Update) poll
+    /// their channels.
+    /// </summary>
+    private void Update()
+    {
+        if (LoggedInSession != null && Anvil.BuilderSim != null)
+        {
+            ChatManagerUX.Instance.Update();
+            GuildManagerUX.Instance.Update();
+        }
+    }
+
+    /// <summary>
     /// The session once it has logged in, else null.
     /// </summary>
     private static RTSSession LoggedInSession

@@ -1,7 +1,11 @@
-// Stands in for the game's server: its state (players, towns, guilds, mail, gifts, feeds, replays, chat) in memory and the routes over it. No game rules.
+// Stands in for the game's server: its state (players, towns, guilds, mail, gifts, feeds, replays, chat) in memory and the routes over it. No game rules; a command batch is read with the game's own command classes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using EVVONEX.PELMEVEL;
+using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
 
 namespace GameServer
 {
@@ -21,7 +25,8 @@ namespace GameServer
             public long Score;
             public long Level = 1;
             public long Gid;
-            public HashSet<long> Friends = new HashSet<long>();
+            /// <summary>Friends by id, with when the friendship began (seconds).</summary>
+            public Dictionary<long, long> Friends = new Dictionary<long, long>();
             public List<string> Commands = new List<string>();
             public List<Dictionary<string, object>> Mail = new List<Dictionary<string, object>>();
         }
@@ -32,7 +37,7 @@ namespace GameServer
             public string Name = "";
             public string Motto = "";
             public string Motd = "";
-            public string Lang = "en";
+            public string Lang = "english";
             public string Cc = "";
             public bool Open = true;
             public long Created;
@@ -103,23 +108,22 @@ namespace GameServer
             switch (path)
             {
                 case "/game/town/save": me.Town = Field(form, "town", null); me.Score = LongField(form, "score", me.Score); return new Dictionary<string, object>();
-                case "/game/commands": me.Commands.Add(Field(form, "batch")); return Fetch(me, Field(form, "fetch"));
+                case "/game/commands": me.Commands.Add(Field(form, "batch")); return WithSessionData(me, RunCommands(me, Field(form, "batch"), Fetch(me, Field(form, "fetch"))));
                 case "/game/user": return Fields(form, "bfid").Select(s => { long b; return long.TryParse(s, out b) && mPlayers.ContainsKey(b) ? (object)UserInfo(mPlayers[b]) : null; }).Where(u => u != null).ToList();
                 case "/game/user/find": return mPlayers.Values.Where(p => string.Equals(p.Name, Field(form, "name"), StringComparison.OrdinalIgnoreCase)).Select(p => (object)UserInfo(p)).ToList();
                 case "/game/user/town": return TownInfo(form);
                 case "/game/user/name": return SetName(me, Field(form, "name"));
-                case "/game/guild/create": return CreateGuild(me, form);
                 case "/game/guild/search": return SearchGuilds(form);
                 case "/game/guild": return LoadGuild(LongField(form, "gid"));
                 case "/game/guild/mine": return me.Gid == 0 ? Fail("NoGuild") : LoadGuild(me.Gid);
                 case "/game/guild/info": return mGuilds.ContainsKey(LongField(form, "gid")) ? GuildSummary(mGuilds[LongField(form, "gid")]) : Fail("NoGuild");
-                case "/game/guild/membership": return Membership(me);
-                case "/game/guild/join": return JoinGuild(me, LongField(form, "gid"), false);
-                case "/game/guild/leave": return LeaveGuild(me);
+                case "/game/guild/membership": return WithSessionData(me, new Dictionary<string, object>());
+                case "/game/guild/join": return WithSessionData(me, JoinGuild(me, LongField(form, "gid"), false));
+                case "/game/guild/leave": return WithSessionData(me, LeaveGuild(me));
                 case "/game/guild/invite": return Invite(me, LongField(form, "bfid"));
                 case "/game/guild/uninvite": return Officer(me, g => { g.Invites.Remove(LongField(form, "bfid")); return true; });
-                case "/game/guild/accept": return AcceptInvite(me, Field(form, "msgid"));
-                case "/game/guild/decline": me.Mail.RemoveAll(m => (string)m["msgid"] == Field(form, "msgid")); return new Dictionary<string, object>();
+                case "/game/guild/accept": return WithSessionData(me, AcceptInvite(me, Field(form, "msgid")));
+                case "/game/guild/decline": return DeclineInvite(me, Field(form, "msgid"));
                 case "/game/guild/invited": return mGuilds.ContainsKey(LongField(form, "gid")) && mGuilds[LongField(form, "gid")].Invites.Contains(me.Bfid);
                 case "/game/guild/kick": return Kick(me, LongField(form, "bfid"));
                 case "/game/guild/rank": return Officer(me, g => SetRank(g, me, LongField(form, "bfid"), LongField(form, "rank")));
@@ -135,8 +139,8 @@ namespace GameServer
                 case "/game/gift/fetch": return FetchGifts(me, Fields(form, "id"));
                 case "/game/gift/read": return MarkRead(me, Fields(form, "id"));
                 case "/game/friend/invite": return SendMail(me, LongField(form, "to"), "friend_invite", new Dictionary<string, object>());
-                case "/game/friend/accept": return AcceptFriend(me, Field(form, "id"));
-                case "/game/friend/remove": return RemoveFriend(me, LongField(form, "bfid"));
+                case "/game/friend/accept": return WithSessionData(me, AcceptFriend(me, Field(form, "id")));
+                case "/game/friend/remove": return WithSessionData(me, RemoveFriend(me, LongField(form, "bfid")));
                 case "/game/feed": return Feed("main", form);
                 case "/game/feed/guild": return Feed("guild:" + me.Gid, form);
                 case "/game/feed/connections": return Feed("connections:" + me.Bfid, form);
@@ -171,7 +175,7 @@ namespace GameServer
             return new Dictionary<string, object>
             {
                 { "session", me.Session }, { "bfid", me.Bfid }, { "token", me.Token }, { "name", me.Name },
-                { "now", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }, { "town", me.Town }
+                { "now", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }, { "town", me.Town }, { "session_data", SessionData(me) }
             };
         }
 
@@ -212,16 +216,56 @@ namespace GameServer
             return new Dictionary<string, object> { { "name", name } };
         }
 
-        object CreateGuild(Player me, Dictionary<string, List<string>> form)
+        /// <summary>
+        /// Runs the server's side of the batch's commands (a guild created, a feed entry shared)
+        /// into the answer; a refusal answers for the whole batch.
+        /// </summary>
+        object RunCommands(Player me, string batch, object answer)
+        {
+            if (RTSData.LoadedData == null)
+            {
+                // The commands name protos by their ids in the game's data file.
+                RTSData.Load();
+            }
+            foreach (KeyValuePair<BuilderUserCommand, ICommandValidationData> pair in batch.Length == 0 ? new List<KeyValuePair<BuilderUserCommand, ICommandValidationData>>() : CommandBatch.Deserialize(batch))
+            {
+                if (pair.Key is CreateGuildCommand)
+                {
+                    object guild = CreateGuild(me, FieldOf<string>(pair.Key, "_guildName"));
+                    if (guild is Dictionary<string, object> && ((Dictionary<string, object>)guild).ContainsKey("error"))
+                    {
+                        return guild;
+                    }
+                    ((Dictionary<string, object>)answer)["guild"] = guild;
+                }
+                else if (pair.Key is ShareGameFeedCommand)
+                {
+                    Share(me, FieldOf<ProtoId>(pair.Key, "mFeedTypeId").Proto as ProtoFeedType, FieldOf<string>(pair.Key, "mMessage"), FieldOf<Dictionary<string, string>>(pair.Key, "mArgs"));
+                }
+            }
+            return answer;
+        }
+
+        /// <summary>A command's field as the game's server reads it (the stand-in has no accessor for it).</summary>
+        static T FieldOf<T>(object command, string name)
+        {
+            return (T)command.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(command);
+        }
+
+        object CreateGuild(Player me, string name)
         {
             if (me.Gid != 0)
             {
                 return Fail("InGuild");
             }
-            Guild g = new Guild { Gid = mNextGid++, Name = Field(form, "name"), Motto = Field(form, "motto"), Open = Field(form, "open", "1") == "1", Created = Now(), Updated = Now(), Master = me.Bfid };
-            mGuilds[g.Gid] = g;
-            AddMember(g, me, 0);
-            return new Dictionary<string, object> { { "guild", LoadGuild(g.Gid) } };
+            if (string.IsNullOrWhiteSpace(name) || mGuilds.Values.Any(g => string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase)))
+            {
+                return Fail("Taken");
+            }
+            Guild created = new Guild { Gid = mNextGid++, Name = name, Created = Now(), Updated = Now(), Master = me.Bfid };
+            mGuilds[created.Gid] = created;
+            AddMember(created, me, 0);
+            return LoadGuild(created.Gid);
         }
 
         void AddMember(Guild g, Player p, long rank)
@@ -231,7 +275,7 @@ namespace GameServer
             g.Joined[p.Bfid] = Now();
             g.Invites.Remove(p.Bfid);
             g.Updated = Now();
-            FeedList("guild:" + g.Gid).Add(FeedEntry(p, "guild_join"));
+            FeedList("guild:" + g.Gid).Add(FeedEntry(p, "GuildMembershipNew", "guild_membership", "new", new Dictionary<string, object>()));
         }
 
         Dictionary<string, object> GuildSummary(Guild g)
@@ -270,12 +314,44 @@ namespace GameServer
             return found.Take((int)LongField(form, "count", 20)).Select(g => (object)GuildSummary(g)).ToList();
         }
 
-        /// <summary>The player's guild (-1: none) and rank, as the session data "guild_membership" keyed by player id.</summary>
-        object Membership(Player me)
+        /// <summary>
+        /// The player's social session data: "guild_membership" (the guild, -1: none, and rank,
+        /// keyed by player id) and "social" (the friends, with "added_ts", and the guild mates,
+        /// each keyed by id).
+        /// </summary>
+        Dictionary<string, object> SessionData(Player me)
         {
             Dictionary<string, object> membership = new Dictionary<string, object> { { "gid", me.Gid == 0 ? -1L : me.Gid }, { "rank", me.Gid == 0 ? -1L : mGuilds[me.Gid].Ranks[me.Bfid] } };
-            Dictionary<string, object> byPlayer = new Dictionary<string, object> { { me.Bfid.ToString(), membership } };
-            return new Dictionary<string, object> { { "session_data", new Dictionary<string, object> { { "guild_membership", byPlayer } } } };
+            Dictionary<string, object> friends = me.Friends.Where(f => mPlayers.ContainsKey(f.Key)).ToDictionary(f => f.Key.ToString(), f =>
+            {
+                Dictionary<string, object> info = UserInfo(mPlayers[f.Key]);
+                info["added_ts"] = f.Value;
+                return (object)info;
+            });
+            Dictionary<string, object> mates = me.Gid == 0 ? new Dictionary<string, object>() : mGuilds[me.Gid].Ranks.Keys.Where(b => b != me.Bfid).ToDictionary(b => b.ToString(), b => (object)UserInfo(mPlayers[b]));
+            return new Dictionary<string, object>
+            {
+                { "guild_membership", new Dictionary<string, object> { { me.Bfid.ToString(), membership } } },
+                { "social", new Dictionary<string, object> { { "friends", friends }, { "guild", mates } } }
+            };
+        }
+
+        /// <summary>An answer with the player's social session data added to it (a refusal as it is).</summary>
+        object WithSessionData(Player me, object answer)
+        {
+            Dictionary<string, object> data = answer as Dictionary<string, object>;
+            if (data == null || data.ContainsKey("error"))
+            {
+                return answer;
+            }
+            object held;
+            Dictionary<string, object> sessionData = data.TryGetValue("session_data", out held) ? (Dictionary<string, object>)held : new Dictionary<string, object>();
+            foreach (KeyValuePair<string, object> pair in SessionData(me))
+            {
+                sessionData[pair.Key] = pair.Value;
+            }
+            data["session_data"] = sessionData;
+            return data;
         }
 
         object JoinGuild(Player me, long gid, bool invited)
@@ -311,7 +387,7 @@ namespace GameServer
             g.Ranks.Remove(me.Bfid);
             g.Joined.Remove(me.Bfid);
             me.Gid = 0;
-            FeedList("guild:" + g.Gid).Add(FeedEntry(me, "guild_leave"));
+            FeedList("guild:" + g.Gid).Add(FeedEntry(me, "GuildMembershipLeave", "guild_membership", "leave", new Dictionary<string, object>()));
             if (g.Ranks.Count == 0)
             {
                 mGuilds.Remove(g.Gid);
@@ -366,6 +442,21 @@ namespace GameServer
             }
             me.Mail.Remove(mail);
             return JoinGuild(me, (long)((Dictionary<string, object>)mail["payload"])["gid"], true);
+        }
+
+        /// <summary>Drops the invite mail and the guild's invite with it.</summary>
+        object DeclineInvite(Player me, string msgid)
+        {
+            foreach (Dictionary<string, object> mail in me.Mail.Where(m => (string)m["msgid"] == msgid && (string)m["type"] == "guild_invite"))
+            {
+                Guild g;
+                if (mGuilds.TryGetValue((long)((Dictionary<string, object>)mail["payload"])["gid"], out g))
+                {
+                    g.Invites.Remove(me.Bfid);
+                }
+            }
+            me.Mail.RemoveAll(m => (string)m["msgid"] == msgid);
+            return new Dictionary<string, object>();
         }
 
         object Kick(Player me, long bfid)
@@ -483,8 +574,8 @@ namespace GameServer
             }
             me.Mail.Remove(mail);
             long other = (long)((Dictionary<string, object>)mail["from"])["bfid"];
-            me.Friends.Add(other);
-            mPlayers[other].Friends.Add(me.Bfid);
+            me.Friends[other] = Now();
+            mPlayers[other].Friends[me.Bfid] = Now();
             return new Dictionary<string, object> { { "bfid", other } };
         }
 
@@ -498,13 +589,38 @@ namespace GameServer
             return new Dictionary<string, object>();
         }
 
-        Dictionary<string, object> FeedEntry(Player owner, string type)
+        /// <summary>A feed entry of a feed type (its category and sub-category in the data file) by its owner.</summary>
+        Dictionary<string, object> FeedEntry(Player owner, string type, string category, string subCategory, Dictionary<string, object> payload)
         {
             return new Dictionary<string, object>
             {
-                { "id", (mNextId++).ToString() }, { "type", type }, { "created", Now() }, { "visibility", "public" },
-                { "owner", new Dictionary<string, object> { { "bfid", owner.Bfid }, { "name", owner.Name } } }, { "payload", new Dictionary<string, object>() }
+                { "id", (mNextId++).ToString() }, { "type", type }, { "created", Now() }, { "visibility", "public" }, { "owner", owner.Bfid },
+                { "info", new Dictionary<string, object> { { "name", owner.Name } } }, { "category", category }, { "sub_category", subCategory }, { "payload", payload }
             };
+        }
+
+        /// <summary>
+        /// An entry the player shares (ShareGameFeedCommand: a feed type, a message and its
+        /// values "sval" and "lval") goes to the main feed, the player's timeline and the
+        /// connections feed of each friend.
+        /// </summary>
+        void Share(Player me, ProtoFeedType feedType, string message, Dictionary<string, string> args)
+        {
+            string sval;
+            string lval;
+            long number;
+            Dictionary<string, object> payload = new Dictionary<string, object>
+            {
+                { "msg", message }, { "sval", args.TryGetValue("sval", out sval) ? sval : "" },
+                { "lval", args.TryGetValue("lval", out lval) && long.TryParse(lval, out number) ? number : 0L }
+            };
+            Dictionary<string, object> entry = FeedEntry(me, feedType.Name, feedType.Category, feedType.SubCategory, payload);
+            FeedList("main").Add(entry);
+            FeedList("timeline:" + me.Bfid).Add(entry);
+            foreach (long friend in me.Friends.Keys)
+            {
+                FeedList("connections:" + friend).Add(entry);
+            }
         }
 
         List<Dictionary<string, object>> FeedList(string name)
@@ -527,7 +643,7 @@ namespace GameServer
         /// <summary>Players by score, highest first; the social board holds only the player and friends.</summary>
         List<object> Leaderboard(Player me, bool social)
         {
-            IEnumerable<Player> players = social ? mPlayers.Values.Where(p => p == me || me.Friends.Contains(p.Bfid)) : mPlayers.Values;
+            IEnumerable<Player> players = social ? mPlayers.Values.Where(p => p == me || me.Friends.ContainsKey(p.Bfid)) : mPlayers.Values;
             long rank = 0;
             return players.OrderByDescending(p => p.Score).ThenBy(p => p.Bfid).Select(p => (object)new Dictionary<string, object>
             {

@@ -95,28 +95,6 @@ namespace Game.Tests.Server
         }
 
         [Fact]
-        public void GuildIsFoundJoinedByAnotherPlayerAndLeft()
-        {
-            RTSSession master = NewPlayer();
-            long gid = (long)((Dictionary<string, object>)PostAs(master, "guild/create", "name", "Harbour Guard", "motto", "Hold").JSONObject["guild"])["gid"];
-            RTSSession other = NewPlayer();
-
-            Dictionary<string, object> found = Rows(Wait<Response>(cb => other.GuildSearch(string.Empty, "harbour", string.Empty, 20, cb))).Single();
-            Assert.Equal(gid, found["gid"]);
-
-            Response joined = Wait<Response>(cb => other.JoinGuild(gid, cb));
-            Assert.False(joined.IsError);
-            Assert.Equal(2, ((Dictionary<string, object>)joined.JSONObject["members"]).Count);
-            Assert.Equal("InGuild", Wait<Response>(cb => other.JoinGuild(gid, cb)).ErrorMessage);
-            Dictionary<string, object> membership = (Dictionary<string, object>)((Dictionary<string, object>)Wait<Response>(cb => other.FetchGuildMembership(cb, null, true)).JSONObject["session_data"])["guild_membership"];
-            Assert.Equal(gid, ((Dictionary<string, object>)membership[other.BFID.ToString()])["gid"]);
-
-            Assert.False(Wait<Response>(other.LeaveGuild).IsError);
-            Dictionary<string, object> members = (Dictionary<string, object>)Wait<Response>(cb => master.LoadGuild(gid, cb)).JSONObject["members"];
-            Assert.Equal(master.BFID.ToString(), members.Keys.Single());
-        }
-
-        [Fact]
         public void MailSentIsReadByItsReceiver()
         {
             RTSSession sender = NewPlayer();

@@ -16,9 +16,27 @@ namespace EVVONEX.Session
     public partial class RTSSession
     {
         private readonly TimedMetricTracker mClientMetrics = new TimedMetricTracker();
+        private RTSBuilderSim mSim;
+        private Dictionary<string, object> mPendingSessionData;
 
-        /// <summary>The player's town simulation, set once it is loaded after log in.</summary>
-        public RTSBuilderSim Sim { get; set; }
+        /// <summary>
+        /// The player's town simulation, set once it is loaded after log in; the session data that
+        /// came before it (with the log in) goes to it then.
+        /// </summary>
+        public RTSBuilderSim Sim
+        {
+            get { return mSim; }
+            set
+            {
+                mSim = value;
+                Dictionary<string, object> pending = mPendingSessionData;
+                if (mSim != null && pending != null)
+                {
+                    mPendingSessionData = null;
+                    ApplySessionData(pending);
+                }
+            }
+        }
 
         /// <summary>Client timings (frame times, screen changes) kept for the server.</summary>
         public TimedMetricTracker ClientMetrics
@@ -71,12 +89,14 @@ namespace EVVONEX.Session
 
         /// <summary>
         /// Merges session data into the sim's: a dictionary value adds its entries to the one
-        /// held (gifts claimed in two fetches are both kept), any other value replaces it.
+        /// held (gifts claimed in two fetches are both kept), any other value replaces it. Without
+        /// a sim yet, the latest is kept for it.
         /// </summary>
         partial void ApplySessionData(Dictionary<string, object> sessionData)
         {
             if (Sim == null)
             {
+                mPendingSessionData = sessionData;
                 return;
             }
             if (Sim.SessionData == null)

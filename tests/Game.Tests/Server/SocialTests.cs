@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVVONEX.Anvil;
+using EVVONEX.Core.Math;
+using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
+using EVVONEX.Server;
+using EVVONEX.Session;
+using EVVONEX.UX.RTS;
+using Game.Tests.Start;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Server
+{
+    /// <summary>
+    /// The social side as the game's screens use it (GuildManagerUX, the mailboxes, FriendManagerUX,
+    /// the chats, FeedManagerUX), the game started against the server stand-in beside another
+    /// player who only has a session.
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class SocialTests : IDisposable
+    {
+        readonly GameServer.Server mServer = new GameServer.Server();
+        readonly RTSSession mOther;
+
+        public SocialTests()
+        {
+            StartTests.ResetTheGame();
+            KillTheManagers();
+            mServer.Start(0);
+            PlayerPrefs.DeleteAll();
+            PlayerPrefs.SetString("ServerURL", mServer.Url);
+            mOther = new RTSSession();
+            mOther.LogIn(r => { });
+            StartTests.FramesUntil(() => mOther.SessionID != null);
+            // The game's player is a new one on this device.
+            PlayerPrefs.DeleteAll();
+        }
+
+        public void Dispose()
+        {
+            StartTests.ResetTheGame();
+            KillTheManagers();
+            mServer.Dispose();
+        }
+
+        /// <summary>The screens' managers live on from one start to the next; each test starts with new ones.</summary>
+        static void KillTheManagers()
+        {
+            GuildManagerUX.Instance.Kill();
+            FriendManagerUX.Instance.Kill();
+            FeedManagerUX.Instance.Kill();
+            MailManagerUX.Kill();
+        }
+
+        static Response Wait(Action<Action<Response>> call)
+        {
+            Response got = null;
+            call(r => got = r);
+            StartTests.FramesUntil(() => got != null);
+            return got;
+        }
+
+        static List<Dictionary<string, object>> Rows(Response res)
+        {
+            Assert.False(res.IsError, res.ErrorMessage);
+            return ((List<object>)res.Data).Cast<Dictionary<string, object>>().ToList();
+        }
+
+        static void CreateGuild(string name)
+        {
+            bool created = false;
+            GuildManagerUX.Instance.CreateGuild(name, () => created = true);
+            StartTests.FramesUntil(() => created);
+        }
+
+        [Fact]
+        public void GuildCreatedInTheGame_IsJoinedByAnother_AndTheLeaverDeclinesTheClosedGuildAndCreatesAnother()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            town.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(5000));
+
+            CreateGuild("Harbour Guard");
+            long gid = GuildManagerUX.Instance.CurrentGuild.GID;
+            Assert.Equal(gid, town.Player.GuildID);
+            Assert.Equal(gid, Rows(Wait(cb => mOther.GuildSearch(string.Empty, "harbour", string.Empty, 20, cb))).Single()["gid"]);
+            Assert.False(Wait(cb => mOther.JoinGuild(gid, cb)).IsError);
+
+            bool left = false;
+            GuildManagerUX.Instance.LeaveGuild(() => left = true);
+            StartTests.FramesUntil(() => left);
+            Assert.False(town.Player.HasGuild);
+
+            // The new leader closes the guild and invites the player back, who declines.
+            Wait(cb => mOther.SetGuildOptions(string.Empty, string.Empty, string.Empty, false, string.Empty, string.Empty, cb));
+            Wait(cb => mOther.InviteToGuild(Anvil.Session.BFID.ToString(), "Player", cb));
+            string invite = (string)Rows(Wait(Anvil.Session.GetMail)).Single()["msgid"];
+            Wait(cb => Anvil.Session.DeclineGuildInvite(invite, cb));
+            Assert.Equal("uninvited", Wait(cb => Anvil.Session.JoinGuild(gid, cb)).ErrorMessage);
+
+            CreateGuild("Second Watch");
+            Assert.Equal("Second Watch", GuildManagerUX.Instance.CurrentGuild.Name);
+            Assert.Equal(GuildManagerUX.Instance.CurrentGuild.GID, town.Player.GuildID);
+        }
+
+        [Fact]
+        public void FriendRequestPolledAndAccepted_FillsTheGamesFriendList()
+        {
+            StartTests.LoadTheGame(mServer);
+            Wait(cb => mOther.SendFriendInvite(Anvil.Session.BFID, cb));
+
+            // The mailboxes' poll, as the screens make it.
+            MailManagerUX.lastPoll = DateTime.MinValue;
+            MailManagerUX.Update();
+            StartTests.FramesUntil(() => MailManagerUX.FriendMailbox.PendingInvites.Count > 0);
+            MailMessage request = Assert.Single(MailManagerUX.FriendMailbox.PendingInvites);
+            Assert.Equal(mOther.BFID, request.BFID);
+            Assert.Empty(FriendManagerUX.Instance.Friends);
+
+            // Accepted as FriendItem does it.
+            Wait(cb => Anvil.Session.AcceptFriendInvite(request.Id, res => { FriendManagerUX.Instance.Update(true); cb(res); }));
+            Assert.Equal(mOther.BFID, Assert.Single(FriendManagerUX.Instance.Friends).BFID);
+        }
+
+        [Fact]
+        public void ChatLines_ReachTheGlobalChatEveryFrame_AndComeBackOnTheGuildChat()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            int updates = 0;
+            Anvil.ActiveUX.OnUxEvent += e => updates += e.Type == RTSBaseModeUX.RTSUXEventType.ChatUpdated ? 1 : 0;
+
+            // Another player writes on the global chat, in the language the game's chat sends in.
+            Wait(cb => mOther.SendChat(0, "Other", "Hello all", "english", cb));
+            StartTests.FramesUntil(() => ChatManagerUX.Instance._messageList.Any(line => line.message == "Hello all"));
+            Assert.True(updates > 0);
+
+            // The guild chat, as Chat.cs sends on it.
+            town.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(5000));
+            CreateGuild("Harbour Guard");
+            ChatManagerUX guildChat = GuildManagerUX.Instance.GuildChatManagerInstance;
+            guildChat.SendChatMessage(town.Player.Name, "Gates at dawn", "english");
+            StartTests.FramesUntil(() => guildChat._messageList.Any(line => line.message == "Gates at dawn"));
+        }
+
+        [Fact]
+        public void EntryTheGameShares_ReachesTheMainFeed_AndTheConnectionsFeedOfAFriend()
+        {
+            StartTests.LoadTheGame(mServer);
+            string request = null;
+            Wait(cb => mOther.SendFriendInvite(Anvil.Session.BFID, cb));
+            Wait(cb => Anvil.Session.GetFriendMail(res => { request = (string)Rows(res).Single()["msgid"]; cb(res); }));
+            Wait(cb => Anvil.Session.AcceptFriendInvite(request, cb));
+
+            FeedManagerUX.ShareRankUp(2, "Up I go");
+            FeedManagerUX.Instance.InitialGetGameFeedEntries();
+            StartTests.FramesUntil(() => FeedManagerUX.Instance.mBigFeedMessages.Count == 1);
+            FeedMessage shared = FeedManagerUX.Instance.mBigFeedMessages[0];
+            Assert.Equal(ProtoFeedType.RankUp, shared.FeedType.Id);
+            Assert.Equal(Anvil.Session.BFID, shared.OwnerId);
+            Assert.Equal(2, shared.GetIntFromPayload("lval"));
+
+            Dictionary<string, object> connections = (Dictionary<string, object>)Wait(cb => mOther.GetConnectionsFeed(string.Empty, cb)).Data;
+            FeedMessage seen = FeedMessage.ParseFromData(((List<object>)connections["feed"]).Single());
+            Assert.Equal(shared.Id, seen.Id);
+        }
+    }
+}
