@@ -222,12 +222,16 @@ namespace GameServer
         /// </summary>
         object RunCommands(Player me, string batch, object answer)
         {
+            if (batch.Length == 0)
+            {
+                return answer;
+            }
             if (RTSData.LoadedData == null)
             {
                 // The commands name protos by their ids in the game's data file.
                 RTSData.Load();
             }
-            foreach (KeyValuePair<BuilderUserCommand, ICommandValidationData> pair in batch.Length == 0 ? new List<KeyValuePair<BuilderUserCommand, ICommandValidationData>>() : CommandBatch.Deserialize(batch))
+            foreach (KeyValuePair<BuilderUserCommand, ICommandValidationData> pair in CommandBatch.Deserialize(batch))
             {
                 if (pair.Key is CreateGuildCommand)
                 {

@@ -108,7 +108,7 @@ namespace Game.Tests.Server
         [Fact]
         public void FriendRequestPolledAndAccepted_FillsTheGamesFriendList()
         {
-            StartTests.LoadTheGame(mServer);
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
             Wait(cb => mOther.SendFriendInvite(Anvil.Session.BFID, cb));
 
             // The mailboxes' poll, as the screens make it.
@@ -122,6 +122,12 @@ namespace Game.Tests.Server
             // Accepted as FriendItem does it.
             Wait(cb => Anvil.Session.AcceptFriendInvite(request.Id, res => { FriendManagerUX.Instance.Update(true); cb(res); }));
             Assert.Equal(mOther.BFID, Assert.Single(FriendManagerUX.Instance.Friends).BFID);
+
+            // The friend is one a gift can go to.
+            ProtoId gift = RTSData.LoadedData.GetProtoObject<ProtoCard>("gold_gift").Id;
+            town.CardManager.SetGiftQuantity(gift, 1);
+            List<string> errors = new List<string>();
+            Assert.True(new SendGiftsCommand(gift, new Dictionary<long, int> { { mOther.BFID, 1 } }).CanExecute(town, errors), string.Join("; ", errors));
         }
 
         [Fact]
