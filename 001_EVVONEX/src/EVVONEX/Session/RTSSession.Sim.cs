@@ -17,6 +17,7 @@ namespace EVVONEX.Session
     {
         private readonly TimedMetricTracker mClientMetrics = new TimedMetricTracker();
         private RTSBuilderSim mSim;
+        /// <summary>The latest session data that came without a sim (with the log in), kept for it.</summary>
         private Dictionary<string, object> mPendingSessionData;
 
         /// <summary>
@@ -89,8 +90,7 @@ namespace EVVONEX.Session
 
         /// <summary>
         /// Merges session data into the sim's: a dictionary value adds its entries to the one
-        /// held (gifts claimed in two fetches are both kept), any other value replaces it. Without
-        /// a sim yet, the latest is kept for it.
+        /// held (gifts claimed in two fetches are both kept), any other value replaces it.
         /// </summary>
         partial void ApplySessionData(Dictionary<string, object> sessionData)
         {
