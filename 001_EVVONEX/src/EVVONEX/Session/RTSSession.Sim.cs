@@ -17,9 +17,28 @@ namespace EVVONEX.Session
     public partial class RTSSession
     {
         private readonly TimedMetricTracker mClientMetrics = new TimedMetricTracker();
+        private RTSBuilderSim mSim;
+        /// <summary>The latest session data that came without a sim (with the log in), kept for it.</summary>
+        private Dictionary<string, object> mPendingSessionData;
 
-        /// <summary>The player's town simulation, set once it is loaded after log in.</summary>
-        public RTSBuilderSim Sim { get; set; }
+        /// <summary>
+        /// The player's town simulation, set once it is loaded after log in; the session data that
+        /// came before it (with the log in) goes to it then.
+        /// </summary>
+        public RTSBuilderSim Sim
+        {
+            get { return mSim; }
+            set
+            {
+                mSim = value;
+                Dictionary<string, object> pending = mPendingSessionData;
+                if (mSim != null && pending != null)
+                {
+                    mPendingSessionData = null;
+                    ApplySessionData(pending);
+                }
+            }
+        }
 
         /// <summary>Client timings (frame times, screen changes) kept for the server.</summary>
         public TimedMetricTracker ClientMetrics
@@ -79,6 +98,7 @@ namespace EVVONEX.Session
         {
             if (Sim == null)
             {
+                mPendingSessionData = sessionData;
                 return;
             }
             if (Sim.SessionData == null)
