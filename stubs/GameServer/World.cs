@@ -103,11 +103,10 @@ namespace GameServer
             switch (path)
             {
                 case "/game/town/save": me.Town = Field(form, "town", null); me.Score = LongField(form, "score", me.Score); return new Dictionary<string, object>();
-                case "/game/commands": me.Commands.Add(Field(form, "batch")); return Fetch(me, Field(form, "fetch"));
+                case "/game/commands": return Commands(me, form);
                 case "/game/user": return Fields(form, "bfid").Select(s => { long b; return long.TryParse(s, out b) && mPlayers.ContainsKey(b) ? (object)UserInfo(mPlayers[b]) : null; }).Where(u => u != null).ToList();
                 case "/game/user/find": return mPlayers.Values.Where(p => string.Equals(p.Name, Field(form, "name"), StringComparison.OrdinalIgnoreCase)).Select(p => (object)UserInfo(p)).ToList();
                 case "/game/user/town": return TownInfo(form);
-                case "/game/user/name": return SetName(me, Field(form, "name"));
                 case "/game/guild/create": return CreateGuild(me, form);
                 case "/game/guild/search": return SearchGuilds(form);
                 case "/game/guild": return LoadGuild(LongField(form, "gid"));
@@ -202,11 +201,11 @@ namespace GameServer
         {
             if (string.IsNullOrWhiteSpace(name))
             {
-                return Fail("InvalidName");
+                return Fail("Unacceptable");
             }
             if (mPlayers.Values.Any(p => p != me && string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)))
             {
-                return Fail("NameTaken");
+                return Fail("Taken");
             }
             me.Name = name;
             return new Dictionary<string, object> { { "name", name } };
@@ -445,18 +444,41 @@ namespace GameServer
             return new Dictionary<string, object>();
         }
 
-        /// <summary>Claims gifts: they leave the inbox and come back as the session's "msgs_gifts", keyed by id.</summary>
+        /// <summary>Claims gifts: they leave the inbox and come back whole (payload, sender) as the session's "msgs_gifts", keyed by id.</summary>
         object FetchGifts(Player me, List<string> ids)
         {
             List<Dictionary<string, object>> gifts = me.Mail.Where(m => (string)m["type"] == "gift" && ids.Contains((string)m["msgid"])).ToList();
             me.Mail.RemoveAll(gifts.Contains);
-            Dictionary<string, object> claimed = gifts.ToDictionary(m => (string)m["msgid"], m => m["payload"]);
+            Dictionary<string, object> claimed = gifts.ToDictionary(m => (string)m["msgid"], m => (object)m);
             return new Dictionary<string, object> { { "session_data", new Dictionary<string, object> { { "msgs_gifts", claimed } } } };
         }
 
         /// <summary>
+        /// A command batch, kept; what comes beside it is acted on first: "name" renames the
+        /// player (a refusal refuses the batch), "gifts" (a JSON list of "to_bfid" and "payload")
+        /// go to each recipient's gift mail. Answers what "fetch" asks for.
+        /// </summary>
+        object Commands(Player me, Dictionary<string, List<string>> form)
+        {
+            if (form.ContainsKey("name"))
+            {
+                Dictionary<string, object> renamed = (Dictionary<string, object>)SetName(me, Field(form, "name"));
+                if (renamed.ContainsKey("error"))
+                {
+                    return renamed;
+                }
+            }
+            foreach (Dictionary<string, object> gift in (MiniJSON.Json.Deserialize(Field(form, "gifts", "[]")) as List<object> ?? new List<object>()).OfType<Dictionary<string, object>>())
+            {
+                SendMail(me, gift["to_bfid"] is long ? (long)gift["to_bfid"] : 0, "gift", gift["payload"] as Dictionary<string, object>);
+            }
+            me.Commands.Add(Field(form, "batch"));
+            return Fetch(me, Field(form, "fetch"));
+        }
+
+        /// <summary>
         /// What a server-first command asked for, as session data: "msgs_mail" or "msgs_gifts"
-        /// with a mail id claims that mail (it leaves the inbox) and answers it keyed by id.
+        /// with a mail id claims that mail (it leaves the inbox) and answers it whole, keyed by id.
         /// </summary>
         object Fetch(Player me, string fetchJson)
         {
@@ -468,7 +490,7 @@ namespace GameServer
                 {
                     List<Dictionary<string, object>> claimed = me.Mail.Where(m => (string)m["msgid"] == pair.Value as string).ToList();
                     me.Mail.RemoveAll(claimed.Contains);
-                    sessionData[pair.Key] = claimed.ToDictionary(m => (string)m["msgid"], m => m["payload"]);
+                    sessionData[pair.Key] = claimed.ToDictionary(m => (string)m["msgid"], m => (object)m);
                 }
             }
             return new Dictionary<string, object> { { "session_data", sessionData } };

@@ -143,7 +143,10 @@ namespace Game.Tests.Server
             string id = (string)Rows(Wait<Response>(taker.GetGiftMail)).Single()["msgid"];
             Response claimed = Wait<Response>(cb => taker.FetchGiftMail(cb, new List<string> { id }));
             Dictionary<string, object> gifts = (Dictionary<string, object>)((Dictionary<string, object>)claimed.JSONObject["session_data"])["msgs_gifts"];
-            Assert.Equal("card_archer", ((Dictionary<string, object>)gifts[id])["giftcard"]);
+            // The whole mail: its payload and its sender, as the claim reads them.
+            Dictionary<string, object> gift = (Dictionary<string, object>)gifts[id];
+            Assert.Equal("card_archer", ((Dictionary<string, object>)gift["payload"])["giftcard"]);
+            Assert.Equal(giver.BFID, ((Dictionary<string, object>)gift["from"])["bfid"]);
             Assert.Empty(Rows(Wait<Response>(taker.GetGiftMail)));
         }
 

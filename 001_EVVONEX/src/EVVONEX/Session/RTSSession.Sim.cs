@@ -105,7 +105,9 @@ namespace EVVONEX.Session
         /// Sends a command the sim has checked (eval) to the server as a one-command batch; the
         /// callback gets the sim's result with the server's error code and data added. A
         /// server-first command also sends what its GetFetchData names, which the server answers
-        /// as session data before the callback runs the command.
+        /// as session data before the callback runs the command. What the server acts on goes
+        /// beside the batch: a rename's name (refused "Taken" or "Unacceptable"), the gift mails
+        /// of gifts sent.
         /// </summary>
         public void SendCommand(BuilderUserCommand command, BuilderUserCommand.EvalResult eval, Action<ProcessResults> callback)
         {
@@ -113,6 +115,8 @@ namespace EVVONEX.Session
             batch.AddCommand(command);
             ServerFirstCommand serverFirst = command as ServerFirstCommand;
             Dictionary<string, object> fetch = serverFirst != null ? serverFirst.GetFetchData(Sim) : null;
+            ChangeNameCommand rename = command as ChangeNameCommand;
+            SendGiftsCommand gifts = command as SendGiftsCommand;
             Post("commands", "SendCommand", res =>
             {
                 ProcessResults results = new ProcessResults(eval);
@@ -126,7 +130,8 @@ namespace EVVONEX.Session
                 {
                     callback(results);
                 }
-            }, "batch", batch.FinalizeBatch(), "fetch", fetch != null ? MiniJSON.Json.Serialize(fetch) : null);
+            }, "batch", batch.FinalizeBatch(), "fetch", fetch != null ? MiniJSON.Json.Serialize(fetch) : null,
+                "name", rename != null ? rename.Name : null, "gifts", gifts != null && gifts.Gifts != null ? MiniJSON.Json.Serialize(gifts.Gifts) : null);
         }
 
         /// <summary>Stores a battle's replay on the server under its record's replay key.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.Server;
 using UnityEngine;
 
@@ -159,19 +160,40 @@ namespace EVVONEX.Session
             Post("user/town", "GetTownUserInfoByBFID", callback, "bfid", bfid);
         }
 
-        /// <summary>onFailure gets the server's reason, e.g. "NameTaken".</summary>
+        /// <summary>
+        /// Renames the player as the town's ChangeNameCommand, sent as the screens send commands:
+        /// the server takes the name, then the town runs the command, so both hold it. onFailure
+        /// gets the server's reason ("Taken", "Unacceptable"), "Taken" for a name the town keeps
+        /// for another player, else the town's messages (e.g. its cost); a refused command is not
+        /// sent.
+        /// </summary>
         public void SetPlayerName(string name, Action onSuccess, Action<string> onFailure)
         {
-            Post("user/name", "SetPlayerName", res =>
+            ChangeNameCommand command = new ChangeNameCommand(name);
+            BuilderUserCommand.EvalResult eval = command.EvaluateExecute(Sim);
+            if (!eval.Passed)
             {
-                if (res.VerifyNoError("SetPlayerName", onFailure))
+                if (onFailure != null)
+                {
+                    onFailure(eval.RequirementsPassed ? eval.GetJoinedErrorMessages() : "Taken");
+                }
+                return;
+            }
+
+            EVVONEX.Anvil.Anvil.UxManager.ProcessBuilderCommand(command, results =>
+            {
+                if (results.SimProcessed)
                 {
                     if (onSuccess != null)
                     {
                         onSuccess();
                     }
                 }
-            }, "name", name);
+                else if (onFailure != null)
+                {
+                    onFailure(results.ErrorCode ?? results.GetJoinedErrorMessages());
+                }
+            });
         }
 
         #endregion

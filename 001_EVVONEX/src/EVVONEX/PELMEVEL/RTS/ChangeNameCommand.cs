@@ -27,6 +27,14 @@ namespace EVVONEX.PELMEVEL.RTS
 		public ChangeNameCommand (string name) {
 			mName = name;
 		}
+
+		/// <summary>
+		/// The new name, which the server takes with the command.
+		/// </summary>
+		public string Name
+		{
+			get { return mName; }
+		}
 		
 		protected override bool BuilderRequirementsMet(RTSBuilderSim builderSim, List<string> errors = null, List<string> requirementErrors = null)
 		{

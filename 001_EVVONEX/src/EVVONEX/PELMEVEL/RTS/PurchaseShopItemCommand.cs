@@ -10,7 +10,8 @@ namespace EVVONEX.PELMEVEL.RTS
 {
     /// <summary>
     /// Buys a shop item with its resource (gems, gold...) and grants it; a real-money item needs
-    /// the store's receipt, and without one it is not bought.
+    /// the receipt of a transaction the server verified, which it then completes (granted once).
+    /// A rotating item is bought only while the town's rotation holds it.
     /// </summary>
     public sealed class PurchaseShopItemCommand : BuilderUserCommand
     {
@@ -54,13 +55,13 @@ namespace EVVONEX.PELMEVEL.RTS
                 return false;
             }
 
-            if (item.CostType == ProtoShopItem.ProtoShopItemCostType.IAP && string.IsNullOrEmpty(mReceipt))
+            if (item.CostType == ProtoShopItem.ProtoShopItemCostType.IAP && VerifiedTransaction(builderSim) == null)
             {
                 errors.ConditionallyAdd("Purchase not paid.");
                 return false;
             }
 
-            if (!item.PassesUserCriteria(builderSim))
+            if (!item.PassesUserCriteria(builderSim) || !item.CanPurchaseRotatingShopItem(builderSim))
             {
                 errors.ConditionallyAdd("Shop item not available.");
                 return false;
@@ -69,9 +70,32 @@ namespace EVVONEX.PELMEVEL.RTS
             return true;
         }
 
+        /// <summary>
+        /// The id of the server-verified transaction whose receipt this command carries, or null.
+        /// </summary>
+        private string VerifiedTransaction(RTSBuilderSim builderSim)
+        {
+            foreach (KeyValuePair<string, string> transaction in builderSim.Player.VerifiedIAPTransactions)
+            {
+                if (!string.IsNullOrEmpty(mReceipt) && transaction.Value == mReceipt)
+                {
+                    return transaction.Key;
+                }
+            }
+
+            return null;
+        }
+
         protected override void BuilderExecute(RTSBuilderSim builderSim)
         {
             ProtoShopItem item = Item;
+            string transaction = VerifiedTransaction(builderSim);
+            if (transaction != null)
+            {
+                builderSim.Player.VerifiedIAPTransactions.Remove(transaction);
+                builderSim.Player.CompletedIAPTransactions.Add(transaction);
+            }
+
             Dictionary<string, object> details = new Dictionary<string, object>();
             details.Add("category", RTSBuilderSim.transactionType.ShopPurchase);
             List<RandomItemResult> granted = new List<RandomItemResult>();

@@ -29,7 +29,7 @@ namespace EVVONEX.PELMEVEL.RTS
         public FixedPointNumber CurrentPowerPoints = FixedPointNumber.Zero;
 
         /// <summary>
-        /// The battle cards the deck may hold at the temple level (the god power not counted).
+        /// The battle cards the deck may hold at the temple level, the god power's slot counted.
         /// </summary>
         public int NumberOfCardsInDeck
         {

@@ -106,13 +106,22 @@ namespace EVVONEX.PELMEVEL.RTS
 
         /// <summary>
         /// Gains count copies of a card at a star level (-1: its lowest). The first copy is the card,
-        /// each other copy its tokens. raiseEvent tells the client of the gain.
+        /// each other copy its tokens; a gift card goes to the gift inventory instead (no instance).
+        /// raiseEvent tells the client of the gain.
         /// </summary>
         public RTSCardInstanceData AddCardInstance(ProtoId cardId, int stars, int count, bool markSeen, bool raiseEvent = false)
         {
             ProtoCard proto = cardId.Proto as ProtoCard;
             if (proto == null || count <= 0)
             {
+                return null;
+            }
+
+            if (proto.IsGift)
+            {
+                int held;
+                GiftInventory.TryGetValue(cardId, out held);
+                SetGiftQuantity(cardId, held + count);
                 return null;
             }
 

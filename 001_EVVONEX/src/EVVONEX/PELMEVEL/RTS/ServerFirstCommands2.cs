@@ -242,6 +242,11 @@ namespace EVVONEX.PELMEVEL.RTS
             mBfidToQuantity = BfidToQuantity;
         }
 
+        /// <summary>
+        /// The gift mails the command made when it ran ("to_bfid", "payload"), for the server to deliver.
+        /// </summary>
+        public List<Object> Gifts { get; private set; }
+
         protected override bool BuilderRequirementsMet(RTSBuilderSim builderSim, List<String> errors = null, List<String> requirementErrors = null)
         {
             bool retVal = true;
@@ -354,8 +359,7 @@ namespace EVVONEX.PELMEVEL.RTS
         protected override void BuilderExecute(RTSBuilderSim builderSim)
         {
             int totalRewardCount = 0;
-            // The gift list is built but not stored or sent from here.
-            List<Object> gifts = new List<object>();
+            List<Object> gifts = Gifts = new List<object>();
             foreach (KeyValuePair<long, int> pair in mBfidToQuantity)
             {
                 totalRewardCount += pair.Value;
