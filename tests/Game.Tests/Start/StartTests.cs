@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using EVVONEX.Anvil;
 using EVVONEX.Core.Loader;
@@ -45,6 +46,8 @@ namespace Game.Tests.Start
             Anvil.BuilderSim = null;
             Anvil.UxManager = null;
             Anvil.Session = null;
+            // The global chat's poll time is kept on the engine's clock, which starts again at 0.
+            typeof(ChatManagerUX).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         /// <summary>Runs frames until done (bounded), giving the server's answers time to come.</summary>

@@ -152,7 +152,8 @@ namespace EVVONEX.Session
         /// player's town and score; the callback gets the sim's result with the server's error
         /// code and data added. A server-first command also sends what its GetFetchData names,
         /// which the server answers as session data before the callback runs the command; the
-        /// town it leaves is saved then.
+        /// town it leaves is saved then. What the server acts on goes beside the batch too: a
+        /// rename's name (refused "Taken" or "Unacceptable"), the gift mails of gifts sent.
         /// </summary>
         public void SendCommand(BuilderUserCommand command, BuilderUserCommand.EvalResult eval, Action<ProcessResults> callback)
         {
@@ -160,6 +161,8 @@ namespace EVVONEX.Session
             batch.AddCommand(command);
             ServerFirstCommand serverFirst = command as ServerFirstCommand;
             Dictionary<string, object> fetch = serverFirst != null ? serverFirst.GetFetchData(Sim) : null;
+            ChangeNameCommand rename = command as ChangeNameCommand;
+            SendGiftsCommand gifts = command as SendGiftsCommand;
             Post("commands", "SendCommand", res =>
             {
                 ProcessResults results = new ProcessResults(eval);
@@ -178,7 +181,8 @@ namespace EVVONEX.Session
                     SaveTown(Sim.SerializeToBase64(), Sim.GetResourceAmount(RTSResource.trophies).ToInt(), null);
                 }
             }, "batch", batch.FinalizeBatch(), "fetch", fetch != null ? MiniJSON.Json.Serialize(fetch) : null,
-                "town", Sim.SerializeToBase64(), "score", Sim.GetResourceAmount(RTSResource.trophies).ToInt());
+                "town", Sim.SerializeToBase64(), "score", Sim.GetResourceAmount(RTSResource.trophies).ToInt(),
+                "name", rename != null ? rename.Name : null, "gifts", gifts != null && gifts.Gifts != null ? MiniJSON.Json.Serialize(gifts.Gifts) : null);
         }
 
         /// <summary>Stores a battle's replay on the server under its record's replay key.</summary>
