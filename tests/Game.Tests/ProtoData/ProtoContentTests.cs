@@ -25,12 +25,12 @@ namespace Game.Tests.ProtoData
             var home = ProtoMap.HomeworldMap;
 
             Assert.Equal("homeworld", home.Name);
-            Assert.Equal(new Vec2i16(40, 40), home.MapSize);
-            Assert.Equal(3, home.GridZoneIds.Count);
+            Assert.Equal(new Vec2i16(48, 48), home.MapSize);
+            Assert.Equal(6, home.GridZoneIds.Count);
             var townHall = home.PlacedBuildings[0];
             Assert.Equal("zeus_town_hall_1", townHall.RuntimeCardReference.ProtoBuilding.Name);
             Assert.Equal("town_hall", townHall.RuntimeCardReference.CardProto.Name);
-            Assert.Equal(new Vec2i16(18, 18), townHall.Position);
+            Assert.Equal(new Vec2i16(24, 24), townHall.Position);
             // The campaign map names its campaign, rewards and star conditions.
             var camp = data.GetProtoObject<ProtoMap>("bandit_camp");
             Assert.Equal("greek_isles", camp.GetCampaign().Name);
@@ -53,7 +53,7 @@ namespace Game.Tests.ProtoData
         }
 
         [Fact]
-        public void BuildingPlacement_OnTheHomeMap_LeavesOutTheUnbuildableShore()
+        public void BuildingPlacement_OnTheHomeMap_LeavesOutTheUnbuildableSea()
         {
             var data = Load();
             var home = ProtoMap.HomeworldMap;
@@ -63,12 +63,12 @@ namespace Game.Tests.ProtoData
             home.SetupBuildingPlacementCells(mine, ref cells);
             home.ConstrainBuildingPlacementCellsToBuildableZones(mine, cells);
 
-            // The shore is the bottom two rows: 80 of the 1600 cells.
-            Assert.Equal(1600 - 80, cells.Cardinality);
-            Assert.True(home.TestCellsFullyIntersect(new Vec2i16(18, 18), mine.Footprint, cells));
-            Assert.False(home.TestCellsIntersection(new Vec2i16(10, 38), new Vec2i16(3, 2), cells));
-            Assert.False(home.TestCellsFullyIntersect(new Vec2i16(10, 36), mine.Footprint, cells));
-            Assert.False(home.TestCellsFullyIntersect(new Vec2i16(38, 10), mine.Footprint, cells));
+            // The island is the 41x41 cells from 6 to 46; the sea and shore around it are not.
+            Assert.Equal(41 * 41, cells.Cardinality);
+            Assert.True(home.TestCellsFullyIntersect(new Vec2i16(24, 24), mine.Footprint, cells));
+            Assert.False(home.TestCellsIntersection(new Vec2i16(10, 0), new Vec2i16(3, 6), cells));
+            Assert.False(home.TestCellsFullyIntersect(new Vec2i16(10, 45), mine.Footprint, cells));
+            Assert.False(home.TestCellsFullyIntersect(new Vec2i16(46, 10), mine.Footprint, cells));
         }
 
         [Fact]

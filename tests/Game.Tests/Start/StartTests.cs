@@ -94,11 +94,11 @@ namespace Game.Tests.Start
             int before = town.Buildings.Count;
             RTSSession.ProcessResults results = null;
 
-            BuyBuildingCommand buy = new BuyBuildingCommand(tower, new Vec2i16(10, 30));
+            BuyBuildingCommand buy = new BuyBuildingCommand(tower, new Vec2i16(16, 36));
             Anvil.UxManager.ProcessBuilderCommand(buy, result => results = result);
 
             Assert.Equal(before + 1, town.Buildings.Count);
-            Assert.Equal(new Vec2i16(10, 30), town.Buildings[before].Position.ToVec2i16());
+            Assert.Equal(new Vec2i16(16, 36), town.Buildings[before].Position.ToVec2i16());
             // Logged in, the command goes to the server, whose answer brings the callback.
             FramesUntil(() => results != null);
             Assert.True(results.SimProcessed);
@@ -115,19 +115,19 @@ namespace Game.Tests.Start
             // The defenses limit at town hall level 1 is four.
             for (int i = 0; i < 4; i++)
             {
-                Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(tower, new Vec2i16(10 + 3 * i, 30)));
+                Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(tower, new Vec2i16(16 + 3 * i, 36)));
             }
             List<BuilderUserCommand> told = new List<BuilderUserCommand>();
             Anvil.UxManager.OnUXBuilderCommand += told.Add;
             int before = town.Buildings.Count;
             RTSSession.ProcessResults results = null;
 
-            Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(tower, new Vec2i16(24, 30)), result => results = result);
+            Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(tower, new Vec2i16(30, 36)), result => results = result);
 
             Assert.Equal(before, town.Buildings.Count);
             Assert.Empty(told);
             Assert.False(results.SimProcessed);
-            List<string> errors = new BuyBuildingCommand(tower, new Vec2i16(24, 30)).EvaluateExecute(town).ErrorMessages;
+            List<string> errors = new BuyBuildingCommand(tower, new Vec2i16(30, 36)).EvaluateExecute(town).ErrorMessages;
             Assert.NotEmpty(errors);
             Assert.Equal(string.Join("\n", errors), results.GetJoinedErrorMessages());
             string refusal = Assert.Single(EngineLoop.Log, line => line.Contains("BuyBuildingCommand refused"));
@@ -145,7 +145,7 @@ namespace Game.Tests.Start
             Assert.NotNull(((Dictionary<string, object>)((List<object>)saved.Data).Single())["data"]);
 
             // The player builds a tower and the town is saved with it.
-            Assert.True(Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(RTSData.LoadedData.GetProtoObject<ProtoCard>("tower"), new Vec2i16(10, 30))));
+            Assert.True(Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(RTSData.LoadedData.GetProtoObject<ProtoCard>("tower"), new Vec2i16(16, 36))));
             Response resaved = null;
             session.SaveTown(first.SerializeToBase64(), 0, res => resaved = res);
             FramesUntil(() => resaved != null);

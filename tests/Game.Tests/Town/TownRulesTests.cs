@@ -40,9 +40,9 @@ namespace Game.Tests.Town
             RTSBuilderSim sim = TownJobsTests.NewTown();
             ProtoBuilding tower = RTSData.LoadedData.GetProtoObject<ProtoBuilding>("tower_1");
 
-            // The town hall stands on 18..21; a free spot inside the town is valid.
-            Assert.False(sim.IsBuildingPositionValid(new Vec2i16(19, 19), tower));
-            Assert.True(sim.IsBuildingPositionValid(new Vec2i16(10, 30), tower));
+            // The town hall stands on 24..27; a free spot inside the town is valid.
+            Assert.False(sim.IsBuildingPositionValid(new Vec2i16(25, 25), tower));
+            Assert.True(sim.IsBuildingPositionValid(new Vec2i16(16, 36), tower));
         }
 
         [Fact]

@@ -87,7 +87,7 @@ namespace Game.Tests.Views
             Assert.Equal(town.Buildings.Select(b => b.InstanceID).OrderBy(id => id), mode.SimIDToUnityMap.Keys.OrderBy(id => id));
 
             ProtoCard tower = RTSData.LoadedData.GetProtoObject<ProtoCard>("tower");
-            Assert.True(Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(tower, new Vec2i16(10, 30))));
+            Assert.True(Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(tower, new Vec2i16(16, 36))));
             Frames(1);
 
             RTSBuilderObject bought = town.Buildings.Last();

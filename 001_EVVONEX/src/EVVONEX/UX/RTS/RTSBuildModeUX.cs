@@ -531,8 +531,9 @@ namespace EVVONEX.UX.RTS
         }
 
         /// <summary>
-        /// Makes the preview of a building to buy, selects it and opens its confirm/cancel panel;
-        /// the resources are spent only when the player confirms.
+        /// Makes the preview of a building to buy, selects it, makes it the grid's building being
+        /// placed (whose cells the confirm checks) and opens its confirm/cancel panel; the resources
+        /// are spent only when the player confirms.
         /// </summary>
         public void PlaceUXObjectBeforeBuild(ProtoId buildingId, Vec2i16 grid, ProtoId cardId)
         {
@@ -540,6 +541,10 @@ namespace EVVONEX.UX.RTS
 
             SetSelectedObject(null, false, false, true);
             mSelectedObject = preview;
+            if (TerrainVisual != null && TerrainVisual.Grid != null)
+            {
+                TerrainVisual.Grid.HighlightBuilding(preview);
+            }
 
             if (BuilderOverlay != null)
             {
@@ -603,7 +608,11 @@ namespace EVVONEX.UX.RTS
             }
 
             mSelectedObject = selected;
-            UIManager.Instance.BuildingContextMenu.SetBuilding(selected, TerrainVisual);
+            // The context menu is a piece of the screens' prefab; without it the selection still holds.
+            if (UIManager.Instance.BuildingContextMenu != null)
+            {
+                UIManager.Instance.BuildingContextMenu.SetBuilding(selected, TerrainVisual);
+            }
 
             if (playSound)
             {

@@ -135,6 +135,15 @@ namespace EVVONEX.UX.RTS
         {
             mGridPosition = location;
             PlaceVisualAt(location.ToVector2());
+
+            // The building being placed (selected, not yet in the sim) shows on the grid where it
+            // now stands.
+            RTSBuildModeUX buildMode = ParentBuilderUX;
+            if (SimObject == null && buildMode != null && buildMode.mSelectedObject == this
+                && buildMode.TerrainVisual != null && buildMode.TerrainVisual.Grid != null)
+            {
+                buildMode.TerrainVisual.Grid.HighlightBuilding(this);
+            }
         }
 
         /// <summary>
