@@ -121,14 +121,20 @@ public partial class UxManager
 
     /// <summary>
     /// Leaves the battle for the town: a fought battle not yet applied to the town is applied
-    /// (applyResults), the battle's view goes, the town's overlay comes back and ReturnAction
-    /// runs. fromBattle marks the return as coming from a battle's results.
+    /// (applyResults), a scouted one never started is dropped from the town, the battle's view
+    /// goes, the town's overlay comes back and ReturnAction runs. fromBattle marks the return as
+    /// coming from a battle's results.
     /// </summary>
     public void ReturnToBuilderAfterBattle(bool fromBattle = true, bool applyResults = true)
     {
         if (applyResults && Anvil.BattleSim != null)
         {
             ApplyBattleToTown(Anvil.BattleSim);
+        }
+
+        if (StartBattleCmd != null && Anvil.BuilderSim != null)
+        {
+            Anvil.BuilderSim.EndBattle(null, null);
         }
 
         LeaveBattle();

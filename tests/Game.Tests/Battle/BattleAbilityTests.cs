@@ -166,13 +166,17 @@ namespace Game.Tests.Battle
         {
             List<RTSSimEvent> events = new List<RTSSimEvent>();
             RTSBattleSim battle = Battle(events, "freeze", "warrior");
+            battle.SimCommandBattleAutoStartCommand();
             RTSBattleObject tower = Tower(battle);
+            // A warrior in the tower's range, already being shot.
+            Spawn(battle, "warrior", new Vec2i16(20, 11));
+            Run(battle, 2);
+            Assert.True(TowerShot(events, tower));
 
             BattleJobsTests.CastCard(battle, 0, new Vec2i16(21, 15));
             Steps(battle, 1);
             Assert.True(tower.IsStunned);
-            // A warrior in the tower's range: not shot while the tower is frozen (4 s).
-            Spawn(battle, "warrior", new Vec2i16(20, 11));
+            // Not shot while the tower is frozen (4 s).
             events.Clear();
             Run(battle, 3.5);
             Assert.False(TowerShot(events, tower));

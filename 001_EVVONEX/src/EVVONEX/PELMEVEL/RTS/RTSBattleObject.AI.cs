@@ -474,7 +474,6 @@ namespace EVVONEX.PELMEVEL.RTS
 
             ClearCurrentOrder();
             SetCurrentAbility(abilityIndex);
-            Target.AddTargeter(this);
 
             AIState = AIStateType.Attacking;
             return true;

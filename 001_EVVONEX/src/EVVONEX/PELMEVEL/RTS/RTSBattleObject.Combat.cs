@@ -261,10 +261,16 @@ namespace EVVONEX.PELMEVEL.RTS
 
         /// <summary>
         /// Each step: passive abilities fire when ready; an attacking unit starts its ability at
-        /// the target when it is ready and in range, and finishes it when its time is up.
+        /// the target when it is ready and in range, and finishes it when its time is up. A
+        /// stunned unit does none of it until the stun ends.
         /// </summary>
         private void UpdateAbilities()
         {
+            if (IsStunned)
+            {
+                return;
+            }
+
             UpdateScheduledAbilityCasts();
             for (int i = 0; i < Abilities.Count; i++)
             {

@@ -126,7 +126,8 @@ namespace EVVONEX.PELMEVEL.RTS
 
         /// <summary>
         /// Applies a finished battle to the town: loot and rewards, experience, trophies and the
-        /// map's best stars; then the battle is gone.
+        /// map's best stars; then the battle is gone. Without a summary (a scouted battle left
+        /// unfought) nothing is applied.
         /// </summary>
         public void EndBattle(List<int> claimedLootIds, BattleSummary summary)
         {

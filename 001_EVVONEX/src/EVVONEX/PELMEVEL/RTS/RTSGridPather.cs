@@ -649,27 +649,15 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Whether a unit standing on cell has target within its attack range (measured from the
-        /// cell's centre to the edge of the target's footprint).
+        /// Whether a unit standing on cell has target within the range of its current ability,
+        /// measured as the unit measures it to attack (IsTargetWithinRange): from its action shape
+        /// on the cell to the target's edge, or to a building's centre for a ranged attacker.
         /// </summary>
         private static bool IsInAttackRange(RTSBattleObject unit, RTSBattleObject target, Vec2i16 cell)
         {
-            FixedPointNumber minRange;
-            FixedPointNumber maxRange;
-            unit.ProtoUnit.GetAttackRange(out minRange, out maxRange);
-            if (maxRange < FixedPointNumber.One)
-            {
-                maxRange = FixedPointNumber.One;
-            }
-
-            FVector2 centre = cell.ToFVector2() + FVector2.OneHalf;
-            FVector2 low = target.Position;
-            Vec2i16 size = target.Proto != null ? target.Proto.Footprint : new Vec2i16(1, 1);
-            FVector2 high = low + size.ToFVector2();
-            FixedPointNumber dx = FixedPointNumber.Max(FixedPointNumber.Zero, FixedPointNumber.Max(low.x - centre.x, centre.x - high.x));
-            FixedPointNumber dy = FixedPointNumber.Max(FixedPointNumber.Zero, FixedPointNumber.Max(low.y - centre.y, centre.y - high.y));
-            FixedPointNumber distance = (dx * dx + dy * dy).Sqrt();
-            return distance <= maxRange && (minRange == FixedPointNumber.MaxValue || distance >= minRange || minRange <= FixedPointNumber.Zero);
+            Shape shape = unit.ActionObstruction.Clone();
+            shape.UpdatePosition(cell.ToFVector2());
+            return unit.GetRangeResultForCurrentAbility(shape, target.ActionObstruction, unit.ShouldAttackTargetCenter(target.IsBuilding)).Result == ShapeRangeResult.InRange;
         }
 
         #endregion
