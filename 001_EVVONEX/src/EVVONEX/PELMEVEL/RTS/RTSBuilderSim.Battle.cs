@@ -128,7 +128,8 @@ namespace EVVONEX.PELMEVEL.RTS
         /// Applies a finished battle to the town: the claimed loot, the rewards of a win (one
         /// table per star: the campaign map's, or the trophy tier's battle chests), resources,
         /// trophies and the map's best stars; the experience waits in XPGained for the results
-        /// screen. Then the battle is gone.
+        /// screen. Then the battle is gone. Without a summary (a scouted battle left unfought)
+        /// nothing is applied.
         /// </summary>
         public void EndBattle(List<int> claimedLootIds, BattleSummary summary)
         {
