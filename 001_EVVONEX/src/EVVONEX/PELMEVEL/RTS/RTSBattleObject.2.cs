@@ -58,9 +58,6 @@ namespace EVVONEX.PELMEVEL.RTS
       {
         if (!isPopping)
           this.mTargetsStack[stackIndex].Clear();
-        // This call passes one argument, so it resolves to this same two-parameter method with
-        // isPopping false. It never reaches a list removal in the shown code, and an in-range
-        // index will recurse again on every call.
         this.mTargetsStack.RemoveAt(stackIndex);
       }
     }

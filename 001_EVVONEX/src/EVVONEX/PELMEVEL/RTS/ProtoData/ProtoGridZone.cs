@@ -103,7 +103,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
 
         private void ClearData(GridZoneAreaType excludingType)
         {
-            // Depends on the enum order: every value from Cells up to, but not including, Unknown
+            // Depends on the enum order: every value from Cells up to, but not including, cNumberOf
             // is cleared. A new type placed in that range needs a case here, or the assert fires.
             for (var t = GridZoneAreaType.Cells; t < GridZoneAreaType.cNumberOf; ++t)
             {

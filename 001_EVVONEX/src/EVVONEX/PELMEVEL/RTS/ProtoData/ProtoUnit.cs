@@ -176,7 +176,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData {
 
         public bool CanAttackWalls(Team myTeam)
         {
-            // The flag only applies to Team.Two; any other team always gets false.
+            // The flag only applies to Team.Attacker; any other team always gets false.
             return myTeam == Team.Attacker && CanAttackWallsFlag;
         }
 
