@@ -221,7 +221,8 @@ public partial class UIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Takes only this dialog off the stack, wherever it is; the dialogs above it stay.
+    /// Takes only this dialog off the stack, wherever it is; the dialogs above it stay, each a
+    /// place lower in z-order too, so that the next push goes above the top one.
     /// </summary>
     public void CloseDialog(DialogBase dialog)
     {
@@ -233,6 +234,13 @@ public partial class UIManager : MonoBehaviour
 
         bool wasTop = index == mDialogStack.Count - 1;
         RemoveAt(index);
+        for (int i = index; i < mDialogStack.Count; i++)
+        {
+            if (mDialogStack[i].dialog != null)
+            {
+                mDialogStack[i].dialog.SetZOrder(i);
+            }
+        }
         if (wasTop)
         {
             FocusTop();
