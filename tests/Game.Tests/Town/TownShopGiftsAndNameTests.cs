@@ -142,29 +142,32 @@ namespace Game.Tests.Town
         [Fact]
         public void Gift_BoughtSentToAFriend_ArrivesInTheirGiftMail_ClaimedOnce()
         {
-            // The friend plays first.
-            RTSBuilderSim friendTown = StartTests.LoadTheGame(mServer);
-            long friend = friendTown.BFID;
+            // The friend has played before (a session of their own); the player is a new one on this device.
+            PlayerPrefs.SetString("ServerURL", mServer.Url);
+            RTSSession friend = new RTSSession();
+            friend.LogIn(r => { });
+            StartTests.FramesUntil(() => friend.SessionID != null);
             string friendBfid = PlayerPrefs.GetString("BFID", null);
             string friendToken = PlayerPrefs.GetString("BFToken", null);
+            PlayerPrefs.DeleteAll();
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
 
-            // A new player buys three gifts of gold: they go to the gift inventory.
-            RTSBuilderSim town = StartAs(null, null);
-            Assert.NotEqual(friend, town.BFID);
+            // Friends through the server: the friend's invite, accepted in the game.
+            Wait<Response>(cb => friend.SendFriendInvite(town.BFID, cb));
+            string invite = (string)((Dictionary<string, object>)((List<object>)Wait<Response>(Anvil.Session.GetFriendMail).Data).Single())["msgid"];
+            Wait<Response>(cb => Anvil.Session.AcceptFriendInvite(invite, cb));
+
+            // Three gifts of gold bought go to the gift inventory, and are sent to the friend.
             town.DirectlySetResource(RTSResource.gems, FixedPointNumber.Create(10));
             ProtoId goldGift = RTSData.LoadedData.GetProtoObject<ProtoCard>("gold_gift").Id;
             Assert.True(Send(new PurchaseShopItemCommand(ShopItem("gold_gifts_for_gems").Id, string.Empty)));
             Assert.Equal(3, town.CardManager.GiftInventory[goldGift]);
             Assert.Null(town.CardManager.GetInstance(goldGift));
-
-            // The two are friends (the social session data), and the gifts are sent.
-            Dictionary<string, object> friends = new Dictionary<string, object> { { friend.ToString(), new Dictionary<string, object>() } };
-            town.SessionData = new Dictionary<string, object> { { "social", new Dictionary<string, object> { { "friends", friends }, { "guild", friends } } } };
-            Assert.True(Send(new SendGiftsCommand(goldGift, new Dictionary<long, int> { { friend, 3 } })));
+            Assert.True(Send(new SendGiftsCommand(goldGift, new Dictionary<long, int> { { friend.BFID, 3 } })));
             Assert.Empty(town.CardManager.GiftInventory);
 
-            // The friend starts again: the gift is in their gift mail; fetched, it is claimed.
-            friendTown = StartAs(friendBfid, friendToken);
+            // The friend starts the game: the gift is in their gift mail; fetched, it is claimed.
+            RTSBuilderSim friendTown = StartAs(friendBfid, friendToken);
             int gold = Amount(friendTown, RTSResource.gold);
             List<object> mail = (List<object>)Wait<Response>(Anvil.Session.GetGiftMail).Data;
             string id = (string)((Dictionary<string, object>)mail.Single())["msgid"];
