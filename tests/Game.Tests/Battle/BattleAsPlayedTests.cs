@@ -83,19 +83,23 @@ namespace Game.Tests.Battle
         [Fact]
         public void PvpAttackOnATownWithAFoundation_FoughtToTheEnd_ItsStarsAndTrophies()
         {
-            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
-            Deck(town, "warrior");
-            town.DirectlySetResource(RTSResource.trophies, FixedPointNumber.Create(100));
-            // The opponent: a home-map town that cleared expansion land, now a bare foundation at (16,8), beside the town.
-            RTSBuilderSim other = BattleJobsTests.NewTown();
-            other.FillBuilderWithExpansionsAndFoundations();
+            // The opponent: another player on the server whose town cleared expansion land, now a bare foundation at (16,8), beside the town.
+            RTSBuilderSim other = StartTests.LoadTheGame(mServer);
             RTSBuilderObject plot = other.Buildings.First(b => b.IsExpansionBlocker && b.Position.ToVec2i16() == new Vec2i16(16, 8));
             other.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(500));
             other.DirectlySetResource(RTSResource.wood, FixedPointNumber.Create(500));
-            Assert.True(other.ProcessCommand(new ClearExpansionCommand(plot.InstanceID)));
+            bool cleared = false;
+            Anvil.UxManager.ProcessBuilderCommand(new ClearExpansionCommand(plot.InstanceID), result => cleared = result.SimProcessed);
+            StartTests.FramesUntil(() => cleared);
 
-            // As GetPvpOpponent shows an opponent: scouted, then started with the overlay's command.
-            Anvil.UxManager.StartBattle(GeneratedBattle.CreatePvp(town, null, OpponentBuilderData.CreateFromSim(other), town.Army, 0));
+            // A new player past the tutorial finds it (GetPvpOpponent), scouts it and starts with the overlay's command.
+            StartTests.ResetTheGame();
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            Assert.True(Anvil.UxManager.ProcessBuilderCommand(new CheckForQuestsToActivateCommand()));
+            Deck(town, "warrior");
+            town.DirectlySetResource(RTSResource.trophies, FixedPointNumber.Create(100));
+            Anvil.UxManager.GetPvpOpponent();
+            StartTests.FramesUntil(() => Anvil.ActiveUX is RTSBattleModeUX);
             RTSBattleSim battle = Anvil.BattleSim;
             RTSBattleObject foundation = battle.DefenderUnits.Single(u => u.ProtoUnit.Name == "foundation_unit_1");
             bool started = false;

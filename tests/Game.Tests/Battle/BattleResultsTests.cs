@@ -117,10 +117,17 @@ namespace Game.Tests.Battle
         [Fact]
         public void SkipPvpOpponent_TooLittleGold_Refused()
         {
+            // Another player's town on the server; a new player past the tutorial finds it, free.
+            StartTests.LoadTheGame(mServer);
+            StartTests.ResetTheGame();
             RTSBuilderSim town = StartTests.LoadTheGame(mServer);
             Assert.True(Anvil.UxManager.ProcessBuilderCommand(new CheckForQuestsToActivateCommand()));
-            // An opponent in hand, not yet lost to: the overlay shows the temple level's price.
-            town.PopulatedPVPNode = new RTSPvpNodeData();
+            Anvil.UxManager.GetPvpOpponent();
+            StartTests.FramesUntil(() => Anvil.ActiveUX is RTSBattleModeUX);
+            RTSBattleSim first = Anvil.BattleSim;
+            Assert.NotNull(town.PopulatedPVPNode);
+
+            // With the opponent in hand, not yet lost to, the overlay shows the temple level's price.
             ProtoTempleLevel level = town.GetProtoTempleLevel();
             Assert.True(level.GoldCostRefreshOpponent > 0);
             town.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(level.GoldCostRefreshOpponent - 1));
@@ -129,12 +136,12 @@ namespace Game.Tests.Battle
 
             Anvil.UxManager.GetPvpOpponent();
             StartTests.FramesUntil(() => EngineLoop.Log.Any(line => line.Contains("FindPVPOpponentCommand refused")));
-            Assert.False(Anvil.ActiveUX is RTSBattleModeUX);
+            Assert.Same(first, Anvil.BattleSim);
 
-            // With the price in hand the skip is paid and a new opponent is scouted.
+            // With the price in hand the skip is paid and the opponent the server sends is scouted.
             town.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(level.GoldCostRefreshOpponent));
             Anvil.UxManager.GetPvpOpponent();
-            StartTests.FramesUntil(() => Anvil.ActiveUX is RTSBattleModeUX);
+            StartTests.FramesUntil(() => Anvil.BattleSim != first && Anvil.ActiveUX is RTSBattleModeUX);
             Assert.Equal(FixedPointNumber.Zero, town.GetResourceAmount(RTSResource.gold));
             Assert.Equal(FixedPointNumber.Zero, town.GetResourceAmount(RTSResource.wood));
         }
