@@ -188,7 +188,7 @@ namespace GameServer
             return info;
         }
 
-        /// <summary>The player's info with "data", the town as its owner last saved it, in a one-entry list.</summary>
+        /// <summary>The player's info with "data", the town as its owner last saved it (as an opponent's snapshot), in a one-entry list.</summary>
         object TownInfo(Dictionary<string, List<string>> form)
         {
             Player p;
@@ -197,8 +197,27 @@ namespace GameServer
                 return Fail("NoUser");
             }
             Dictionary<string, object> info = UserInfo(p);
-            info["data"] = p.Town;
+            info["data"] = Snapshot(p);
             return new List<object> { info };
+        }
+
+        /// <summary>
+        /// A player's saved town in the form other players get it (OpponentBuilderData, base 64,
+        /// as the game's visit and PvP read it), made with the game's own classes; null for none.
+        /// </summary>
+        static string Snapshot(Player p)
+        {
+            if (p.Town == null)
+            {
+                return null;
+            }
+            if (RTSData.LoadedData == null)
+            {
+                // The town names protos by their ids in the game's data file.
+                RTSData.Load();
+            }
+            RTSBuilderSim town = (RTSBuilderSim)SimSerializationTypeRegistry.Instance.Base64DecodeAndDeserialize(p.Town, (registry, reader) => registry.Read<RTSSimulation>(reader));
+            return OpponentBuilderData.CreateFromSim(town).SerializeToBase64();
         }
 
         object SetName(Player me, string name)
@@ -599,7 +618,7 @@ namespace GameServer
                     if (opponent != null)
                     {
                         Dictionary<string, object> info = UserInfo(opponent);
-                        info["data"] = opponent.Town;
+                        info["data"] = Snapshot(opponent);
                         sessionData[pair.Key] = info;
                     }
                 }

@@ -89,9 +89,6 @@ namespace Game.Tests.Server
             Assert.Equal(first.BFID, again.BFID);
             Assert.NotEqual(first.SessionID, again.SessionID);
             Assert.Equal("dG93bg==", res.JSONObject["town"]);
-
-            RTSSession visitor = NewPlayer();
-            Assert.Equal("dG93bg==", Rows(Wait<Response>(cb => visitor.GetTownUserInfoByBFID(first.BFID, cb))).Single()["data"]);
         }
 
         [Fact]

@@ -42,6 +42,7 @@ namespace Game.Tests.Server
         public void Dispose()
         {
             StartTests.ResetTheGame();
+            Anvil.ActiveUX = null;
             KillTheManagers();
             mServer.Dispose();
         }
@@ -128,6 +129,26 @@ namespace Game.Tests.Server
             town.CardManager.SetGiftQuantity(gift, 1);
             List<string> errors = new List<string>();
             Assert.True(new SendGiftsCommand(gift, new Dictionary<long, int> { { mOther.BFID, 1 } }).CanExecute(town, errors), string.Join("; ", errors));
+        }
+
+        [Fact]
+        public void AnotherPlayersTown_IsVisitedFromThePlayersMenu()
+        {
+            // A player starts the game, its town saved on the server.
+            RTSBuilderSim visited = StartTests.LoadTheGame(mServer);
+            long visitedId = Anvil.Session.BFID;
+
+            // A new player on another device visits it, as OtherPlayerActionMenu's Visit does.
+            StartTests.ResetTheGame();
+            PlayerPrefs.DeleteAll();
+            StartTests.LoadTheGame(mServer);
+            OtherPlayerActionMenu menu = new GameObject("OtherPlayerActionMenu").AddComponent<OtherPlayerActionMenu>();
+            menu.ViewTownResponse(Wait(cb => Anvil.Session.GetTownUserInfoByBFID(visitedId, cb)));
+            StartTests.FramesUntil(() => Anvil.ActiveUX is RTSBattleModeUX);
+
+            OpponentBuilderData town = Anvil.BattleSim.GeneratedBattle.OpponentData;
+            Assert.Equal(visitedId, town.User.BFID);
+            Assert.Equal(visited.Buildings.Count, town.Buildings.Count);
         }
 
         [Fact]

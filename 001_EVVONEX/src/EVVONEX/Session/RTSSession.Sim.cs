@@ -129,13 +129,12 @@ namespace EVVONEX.Session
 
         /// <summary>
         /// The node FindPVPOpponentCommand takes for an opponent the server sent (as user/town
-        /// gives a player: id, name, trophies and "data", the saved town): a snapshot of the town
+        /// gives a player: id, name, trophies and "data", the saved town's snapshot): the snapshot
         /// under that id, name and trophies, defended by the town's god.
         /// </summary>
         private static RTSPvpNodeData PvpNode(Dictionary<string, object> opponent)
         {
-            RTSBuilderSim town = (RTSBuilderSim)SimSerializationTypeRegistry.Instance.Base64DecodeAndDeserialize((string)opponent["data"], (registry, reader) => registry.Read<RTSSimulation>(reader));
-            OpponentBuilderData builderData = OpponentBuilderData.CreateFromSim(town);
+            OpponentBuilderData builderData = OpponentBuilderData.Base64DecodeAndDeserialize((string)opponent["data"], null);
             builderData.User.BFID = (long)opponent["bfid"];
             builderData.User.Name = (string)opponent["name"];
             builderData.User.Trophies = builderData.DefenderTrophies = (int)(long)opponent["trophies"];
