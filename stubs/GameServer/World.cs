@@ -25,6 +25,8 @@ namespace GameServer
             public long Score;
             public long Level = 1;
             public long Gid;
+            /// <summary>The PvP opponent sent last.</summary>
+            public long LastOpponent;
             /// <summary>Friends by id, with when the friendship began (seconds).</summary>
             public Dictionary<long, long> Friends = new Dictionary<long, long>();
             public List<string> Commands = new List<string>();
@@ -597,8 +599,9 @@ namespace GameServer
         /// <summary>
         /// What a server-first command asked for, as session data: "msgs_mail" or "msgs_gifts"
         /// with a mail id claims that mail (it leaves the inbox) and answers it whole, keyed by id;
-        /// "pvp_data" is answered with the saved town of another player, the nearest in score (as
-        /// user/town gives it), or not at all when no other player has one.
+        /// "pvp_data" is answered with the saved town of another player, the nearest in score
+        /// other than the one sent last (a skipped opponent), as user/town gives it, or not at all
+        /// when no other player has one.
         /// </summary>
         object Fetch(Player me, string fetchJson)
         {
@@ -614,9 +617,10 @@ namespace GameServer
                 }
                 else if (pair.Key == "pvp_data")
                 {
-                    Player opponent = mPlayers.Values.Where(p => p != me && p.Town != null).OrderBy(p => Math.Abs(p.Score - me.Score)).ThenBy(p => p.Bfid).FirstOrDefault();
+                    Player opponent = mPlayers.Values.Where(p => p != me && p.Town != null).OrderBy(p => p.Bfid == me.LastOpponent).ThenBy(p => Math.Abs(p.Score - me.Score)).ThenBy(p => p.Bfid).FirstOrDefault();
                     if (opponent != null)
                     {
+                        me.LastOpponent = opponent.Bfid;
                         Dictionary<string, object> info = UserInfo(opponent);
                         info["data"] = Snapshot(opponent);
                         sessionData[pair.Key] = info;
