@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using EVVONEX.Anvil;
+using EVVONEX.Core.Collections;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
 using EVVONEX.UX.RTS;
@@ -21,7 +22,8 @@ public class BuilderGridVisual : MonoBehaviour
     public float CellSize = 2f;
 
     /// <summary>
-    /// True when a cell under the building being placed is off the map or taken by another object.
+    /// True when a cell under the building being placed is off the map, outside the zones it may
+    /// stand in or taken by another object.
     /// </summary>
     public bool mMovingBuildingIsObstructed;
 
@@ -31,6 +33,7 @@ public class BuilderGridVisual : MonoBehaviour
     private Vec2i16 mMovingPosition;
     private Vec2i16 mMovingFootprint;
     private readonly List<int> mIgnore = new List<int>();
+    private BitSet mZoneCells;
 
     public float SimUnitsToWorldUnitsScale1D
     {
@@ -153,7 +156,7 @@ public class BuilderGridVisual : MonoBehaviour
 
     /// <summary>
     /// True when a building is being moved and every cell under it, where it stands now, is on the
-    /// map and free of other objects.
+    /// map, in the zones it may stand in and free of other objects.
     /// </summary>
     public bool IsMovingBuildingInPlaceableLocation()
     {
@@ -186,8 +189,10 @@ public class BuilderGridVisual : MonoBehaviour
             return true;
         }
 
-        Vec2i16 far = new Vec2i16(position.x + footprint.x - 1, position.y + footprint.y - 1);
-        if (!grid.ProtoMap.IsCellInGrid(position) || !grid.ProtoMap.IsCellInGrid(far))
+        // The town's own placement rule: only cells of the zones the building may stand in.
+        grid.ProtoMap.SetupBuildingPlacementCells(building.ProtoBuilding, ref mZoneCells);
+        grid.ProtoMap.ConstrainBuildingPlacementCellsToBuildableZones(building.ProtoBuilding, mZoneCells);
+        if (!grid.ProtoMap.TestCellsFullyIntersect(position, footprint, mZoneCells))
         {
             return true;
         }

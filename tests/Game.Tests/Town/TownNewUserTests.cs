@@ -71,7 +71,7 @@ namespace Game.Tests.Town
         }
 
         [Fact]
-        public void PlaceFromTheView_ConfirmOnAFreeCellBuys_OnTheTownHallIsRefused()
+        public void PlaceFromTheView_ConfirmOnAFreeCellBuys_OnTheTownHallOrInTheSeaIsRefused()
         {
             RTSBuilderSim town = StartTests.LoadTheGame(mServer);
             RTSBuildModeUX mode = Assert.IsType<RTSBuildModeUX>(Anvil.ActiveUX);
@@ -88,6 +88,13 @@ namespace Game.Tests.Town
 
             // Dragged onto the town hall, the view's own check refuses it.
             preview.SetGridPositionInternal(town.GetHeadquarters().Position.ToVec2i16());
+            confirm.ClickConfirm();
+            Assert.Equal(before, town.Buildings.Count);
+
+            // In the sea round the island, where the town's placement rule says no, it is refused too.
+            Vec2i16 sea = new Vec2i16(2, 30);
+            Assert.False(town.IsBuildingPositionValid(sea, tower1));
+            preview.SetGridPositionInternal(sea);
             confirm.ClickConfirm();
             Assert.Equal(before, town.Buildings.Count);
 
