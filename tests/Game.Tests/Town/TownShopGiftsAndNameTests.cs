@@ -95,6 +95,33 @@ namespace Game.Tests.Town
         }
 
         [Fact]
+        public void Deck_TempleLevelRaised_AtTheNextStartTheDeckScreensSaveIsTaken()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            string bfid = PlayerPrefs.GetString("BFID", null);
+            string token = PlayerPrefs.GetString("BFToken", null);
+            // The town hall's card upgraded a star: temple level 2.
+            town.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(1000));
+            town.DirectlySetResource(RTSResource.wood, FixedPointNumber.Create(1000));
+            Assert.True(Send(new FuseCardCommand(town.GetHeadquarters().AssociatedCard)));
+            Assert.Equal(2, town.GetTempleLevel());
+
+            // The next start: every slot of temple level 2, five battle cards and two consumables.
+            town = StartAs(bfid, token);
+            Assert.Equal(7, town.Army.BattleDeck.Count);
+            ProtoId warrior = RTSData.LoadedData.GetProtoObject<ProtoCard>("warrior").Id;
+            town.CardManager.AddCardInstance(warrior, -1, 1, true);
+            List<ProtoId> cards = new List<ProtoId> { town.Army.BattleDeck[0], warrior };
+            while (cards.Count < town.Army.BattleDeck.Count)
+            {
+                cards.Add(ProtoId.Null);
+            }
+
+            Assert.True(Send(new SetDeckCommand(cards)));
+            Assert.Equal(warrior, town.Army.BattleDeck[1]);
+        }
+
+        [Fact]
         public void Shop_RotatingItem_OnOfferAfterTheRoll_BoughtOnlyWhileOffered()
         {
             RTSBuilderSim town = StartTests.LoadTheGame(mServer);

@@ -89,7 +89,9 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Takes the owner's level, temple level and id from the town the cards belong to.
+        /// Takes the owner's level, temple level and id from the town the cards belong to, and pads
+        /// the deck to every slot of that temple level, empty ones null: the god power's, the
+        /// battle cards' and the consumables'.
         /// </summary>
         public void AssignProtosFromCards(RTSCardManager cardManager)
         {
@@ -102,6 +104,10 @@ namespace EVVONEX.PELMEVEL.RTS
             PlayerLevel = sim.GetPlayerLevel();
             TempleLevel = sim.GetTempleLevel();
             BFID = sim.BFID;
+            while (BattleDeck.Count < NumberOfCardsInDeck + NumberOfConsumableCardsInDeck)
+            {
+                BattleDeck.Add(ProtoId.Null);
+            }
         }
 
         /// <summary>

@@ -95,13 +95,8 @@ namespace EVVONEX.PELMEVEL.RTS
                 }
             }
 
-            // The deck holds every slot of the temple's level, empty ones null: the god power's,
-            // the battle cards' and the consumables'.
+            // The deck holds every slot of the temple's level (the army pads it).
             Army.AssignProtosFromCards(CardManager);
-            while (Army.BattleDeck.Count < Army.NumberOfCardsInDeck + Army.NumberOfConsumableCardsInDeck)
-            {
-                Army.BattleDeck.Add(ProtoId.Null);
-            }
 
             UpdateResourceCaps();
             FillBuilderWithExpansionsAndFoundations();
