@@ -101,12 +101,14 @@ namespace EVVONEX.PELMEVEL.RTS
                 return;
             }
 
+            int battleSlots = NumberOfCardsInDeck;
             PlayerLevel = sim.GetPlayerLevel();
             TempleLevel = sim.GetTempleLevel();
             BFID = sim.BFID;
             while (BattleDeck.Count < NumberOfCardsInDeck + NumberOfConsumableCardsInDeck)
             {
-                BattleDeck.Add(ProtoId.Null);
+                // Slots are read by position: new battle slots go before the consumables'.
+                BattleDeck.Insert(battleSlots < NumberOfCardsInDeck && battleSlots < BattleDeck.Count ? battleSlots++ : BattleDeck.Count, ProtoId.Null);
             }
         }
 
