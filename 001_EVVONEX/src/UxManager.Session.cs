@@ -8,12 +8,13 @@ public partial class UxManager
     /// <summary>
     /// Runs the command as ProcessBuilderCommand(command) does, and calls back with the results:
     /// the town's own at once without a server, else the server's answer added to them. A
-    /// server-first command runs on the town when the server has answered, with the data it sent.
+    /// server-first command the town's check passes runs on the town when the server has
+    /// answered, with the data it sent; one it refuses is refused there and not sent.
     /// </summary>
     public void ProcessBuilderCommand(BuilderUserCommand command, Action<RTSSession.ProcessResults> callback)
     {
         RTSSession session = LoggedInSession;
-        if (session != null && command.IsServerFirst)
+        if (session != null && command.IsServerFirst && command.EvaluateExecute(Anvil.BuilderSim).Passed)
         {
             session.SendCommand(command, null, answer => RunAnswered(command, answer, callback));
             return;
@@ -63,7 +64,7 @@ public partial class UxManager
     partial void SendServerFirst(BuilderUserCommand command, ref bool sent)
     {
         RTSSession session = LoggedInSession;
-        if (session != null && command.IsServerFirst)
+        if (session != null && command.IsServerFirst && command.EvaluateExecute(Anvil.BuilderSim).Passed)
         {
             session.SendCommand(command, null, answer => RunAnswered(command, answer, null));
             sent = true;

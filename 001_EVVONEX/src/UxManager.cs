@@ -22,8 +22,8 @@ public partial class UxManager : MonoBehaviour
     /// <summary>
     /// Runs a player's command on the town at the town's time. A command whose requirements or
     /// costs fail is refused and changes nothing; the refusal and its messages go to the log.
-    /// With a server, a command that ran goes to it, and a server-first command goes to it first
-    /// and runs when it answers. Returns whether the command ran now.
+    /// With a server, a command that ran goes to it, and a server-first command the town's check
+    /// passes goes to it first and runs when it answers. Returns whether the command ran now.
     /// </summary>
     public bool ProcessBuilderCommand(BuilderUserCommand command)
     {
@@ -45,8 +45,8 @@ public partial class UxManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The session's half: sends a server-first command to the logged-in server (sent), to run
-    /// when the server answers.
+    /// The session's half: sends a server-first command the town's check passes to the
+    /// logged-in server (sent), to run when the server answers.
     /// </summary>
     partial void SendServerFirst(BuilderUserCommand command, ref bool sent);
 

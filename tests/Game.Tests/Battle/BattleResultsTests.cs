@@ -117,7 +117,9 @@ namespace Game.Tests.Battle
         [Fact]
         public void SkipPvpOpponent_TooLittleGold_Refused()
         {
-            // Another player's town on the server; a new player past the tutorial finds it, free.
+            // Two other players' towns on the server; a new player past the tutorial finds one, free.
+            StartTests.LoadTheGame(mServer);
+            StartTests.ResetTheGame();
             StartTests.LoadTheGame(mServer);
             StartTests.ResetTheGame();
             RTSBuilderSim town = StartTests.LoadTheGame(mServer);
@@ -125,7 +127,7 @@ namespace Game.Tests.Battle
             Anvil.UxManager.GetPvpOpponent();
             StartTests.FramesUntil(() => Anvil.ActiveUX is RTSBattleModeUX);
             RTSBattleSim first = Anvil.BattleSim;
-            Assert.NotNull(town.PopulatedPVPNode);
+            long firstOpponent = town.PopulatedPVPNode.OpponentBFID;
 
             // With the opponent in hand, not yet lost to, the overlay shows the temple level's price.
             ProtoTempleLevel level = town.GetProtoTempleLevel();
@@ -138,10 +140,12 @@ namespace Game.Tests.Battle
             StartTests.FramesUntil(() => EngineLoop.Log.Any(line => line.Contains("FindPVPOpponentCommand refused")));
             Assert.Same(first, Anvil.BattleSim);
 
-            // With the price in hand the skip is paid and the opponent the server sends is scouted.
+            // With the price in hand the skip is paid and the other opponent the server sends is
+            // scouted: the refused skip, checked on the town, never reached the server.
             town.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(level.GoldCostRefreshOpponent));
             Anvil.UxManager.GetPvpOpponent();
             StartTests.FramesUntil(() => Anvil.BattleSim != first && Anvil.ActiveUX is RTSBattleModeUX);
+            Assert.NotEqual(firstOpponent, town.PopulatedPVPNode.OpponentBFID);
             Assert.Equal(FixedPointNumber.Zero, town.GetResourceAmount(RTSResource.gold));
             Assert.Equal(FixedPointNumber.Zero, town.GetResourceAmount(RTSResource.wood));
         }
