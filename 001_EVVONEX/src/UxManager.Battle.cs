@@ -156,7 +156,9 @@ public partial class UxManager
     /// <summary>
     /// Brings a fought battle that has ended home to the town (loot, rewards, experience,
     /// progress, its attack record) once: nothing for a scouting look, a replay, or a battle the
-    /// town no longer holds. The battle's replay goes to the server under its record's key.
+    /// town no longer holds. A battle on the PvP opponent found for the town uses it up
+    /// (ConsumePVPOpponentCommand), so it isn't offered again. The battle's replay goes to the
+    /// server under its record's key.
     /// </summary>
     public void ApplyBattleToTown(RTSBattleSim battleSim)
     {
@@ -171,6 +173,11 @@ public partial class UxManager
         if (!ProcessBuilderCommand(new EndBattleCommand(battleSim.Summary, battleSim.ClaimedLootIds)))
         {
             return;
+        }
+
+        if (builderSim.PopulatedPVPNode != null && builderSim.PopulatedPVPNode.OpponentBFID == battleSim.GeneratedBattle.OpponentData.User.BFID)
+        {
+            ProcessBuilderCommand(new ConsumePVPOpponentCommand());
         }
 
         AttackRecord record = builderSim.AttackRecordManager.GetRecord(builderSim.AttackRecordManager.LastRecordCreated);

@@ -115,6 +115,8 @@ namespace Game.Tests.Battle
             Assert.Equal(3, battle.Summary.Stars);
             Assert.True(battle.Summary.TrophyDelta > 0);
             Assert.Equal(100 + battle.Summary.TrophyDelta, town.GetResourceAmount(RTSResource.trophies).ToInt());
+            // The opponent is used up: Find Match looks for a new one, not the town just destroyed.
+            Assert.Null(town.PopulatedPVPNode);
         }
 
         [Fact]
