@@ -14,8 +14,8 @@ namespace Game.Tests.Battle
     /// <summary>
     /// A battle's results brought home, the game started with the loader and the server stand-in:
     /// the loot, chest and experience of a won campaign battle; its attack record and replay,
-    /// played back from the server as the results screen's View Replay does; the price of
-    /// skipping a PvP opponent.
+    /// played back from the server as the results screen's View Replay does; a PvP battle's loot,
+    /// rolled when it is taken on; the price of skipping a PvP opponent.
     /// </summary>
     [Collection("EngineLoop")]
     public class BattleResultsTests : IDisposable
@@ -112,6 +112,32 @@ namespace Game.Tests.Battle
             Assert.Equal(fought.EndReason, played.EndReason);
             Assert.Equal(fought.Summary.Stars, played.Summary.Stars);
             Assert.Equal(fought.Summary.Duration, played.Summary.Duration);
+        }
+
+        [Fact]
+        public void PvpLoot_RolledWhenTheScoutedBattleIsTakenOn_NotForLooks()
+        {
+            // Another player's town on the server; a new player past the tutorial finds it.
+            StartTests.LoadTheGame(mServer);
+            StartTests.ResetTheGame();
+            StartTests.LoadTheGame(mServer);
+            Assert.True(Anvil.UxManager.ProcessBuilderCommand(new CheckForQuestsToActivateCommand()));
+
+            // Scouting it and the town's emulated self-battle (refreshed on the overlay's focus)
+            // roll no loot on the town's random stream.
+            Anvil.UxManager.GetPvpOpponent();
+            StartTests.FramesUntil(() => Anvil.ActiveUX is RTSBattleModeUX);
+            GeneratedBattle battle = Anvil.BattleSim.GeneratedBattle;
+            Anvil.UxManager.RefreshBattleSimEmulation();
+            Assert.Empty(battle.LootMap);
+            Assert.Empty(Anvil.UxManager.EmulatedBattleSim.GeneratedBattle.LootMap);
+
+            // The overlay's start command takes the battle on: the town hall's loot is rolled.
+            bool started = false;
+            Anvil.UxManager.StartBattleCommand(Anvil.UxManager.StartBattleCmd, () => started = true);
+            StartTests.FramesUntil(() => started);
+            RTSBuilderObject hall = battle.OpponentData.Buildings.Single(b => b.ProtoBuilding.Name == "zeus_town_hall_1");
+            Assert.Equal(new[] { hall.InstanceID }, battle.LootMap.Keys);
         }
 
         [Fact]

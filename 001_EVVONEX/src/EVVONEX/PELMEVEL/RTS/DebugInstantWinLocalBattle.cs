@@ -99,6 +99,7 @@ namespace EVVONEX.PELMEVEL.RTS
             var stat = EVVONEX.PELMEVEL.RTS.CheatStat.ForBuilder("InstantWinLocalBattle", Map.Name);
             stat.Log(builderSim);
             builderSim.GeneratePveBattle(Map);
+            GeneratedBattle.RollLoot(builderSim, builderSim.GeneratedBattle);
 
             // Captured before EndBattle, which clears GeneratedBattle, so the completed event can
             // still carry it.

@@ -37,7 +37,8 @@ namespace EVVONEX.PELMEVEL.RTS
         public TimeSpan BattleDuration = cDefaultBattleDuration;
 
         /// <summary>
-        /// Reward items hidden in the defender's buildings, by the building's instance id.
+        /// Reward items hidden in the defender's buildings, by the building's instance id (rolled
+        /// when the town takes the battle on, see RollLoot).
         /// </summary>
         public Dictionary<int, List<RandomItemResult>> LootMap = new Dictionary<int, List<RandomItemResult>>();
 
@@ -112,7 +113,6 @@ namespace EVVONEX.PELMEVEL.RTS
                 }
 
                 battle.BattleDuration = GetBattleDuration(trophies);
-                RollLoot(builder, battle);
             }
 
             return battle;
@@ -121,9 +121,10 @@ namespace EVVONEX.PELMEVEL.RTS
         /// <summary>
         /// Rolls the reward table of each of the defender's buildings that has one, with the
         /// builder's random stream, into the loot map: a building destroyed in the battle releases
-        /// its items.
+        /// its items. Done by the command with which the town takes the battle on, never for a
+        /// battle only looked at (scouted, inspected).
         /// </summary>
-        private static void RollLoot(RTSBuilderSim builder, GeneratedBattle battle)
+        public static void RollLoot(RTSBuilderSim builder, GeneratedBattle battle)
         {
             if (battle.OpponentData == null)
             {

@@ -79,6 +79,7 @@ namespace EVVONEX.PELMEVEL.RTS
             }
 
             builderSim.GeneratePveBattle(Map, true, definition != null, definition, false);
+            GeneratedBattle.RollLoot(builderSim, builderSim.GeneratedBattle);
         }
 
         public override void Save(SerializationTypeRegistry registry, BinaryWriter writer)

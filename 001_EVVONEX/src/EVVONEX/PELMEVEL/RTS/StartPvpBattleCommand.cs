@@ -41,6 +41,7 @@ namespace EVVONEX.PELMEVEL.RTS
         {
             RTSPvpNodeData node = builderSim.PopulatedPVPNode;
             builderSim.StartPvpBattle(GeneratedBattle.CreatePvp(builderSim, node, new OpponentBuilderData(node.BuilderData), builderSim.Army, 0, true, IsAvenge));
+            GeneratedBattle.RollLoot(builderSim, builderSim.GeneratedBattle);
         }
 
         public override void Save(SerializationTypeRegistry registry, BinaryWriter writer)

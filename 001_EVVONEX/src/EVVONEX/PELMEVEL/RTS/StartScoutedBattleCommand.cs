@@ -85,17 +85,20 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// <para>Asserts if no costs could be calculated for a battle that is not PvP.
+        /// <para>Asserts if no costs could be calculated for a battle that is not PvP; else the
+        /// town takes the scouted battle on: its loot is rolled.
         /// </para>
         /// </summary>
         protected override void BuilderExecute(RTSBuilderSim builderSim)
         {
-            // A missing cost for a PvE battle only asserts; nothing is done to the sim either way.
+            // A missing cost for a PvE battle only asserts, and nothing is done to the sim.
             if (mCosts == null && !builderSim.GeneratedBattle.IsPvp)
             {
                 BFDebug.Assert("no costs could be calculated specified");
                 return;
             }
+
+            GeneratedBattle.RollLoot(builderSim, builderSim.GeneratedBattle);
         }
 
         public override void Save(SerializationTypeRegistry registry, BinaryWriter writer)
