@@ -14,8 +14,8 @@ namespace Game.Tests.Battle
     /// <summary>
     /// A battle's results brought home, the game started with the loader and the server stand-in:
     /// the loot, chest and experience of a won campaign battle; its attack record and replay,
-    /// played back from the server as the results screen's View Replay does; the price of
-    /// skipping a PvP opponent.
+    /// played back from the server as the results screen's View Replay does; a PvP battle's loot,
+    /// rolled when it is taken on; the price of skipping a PvP opponent.
     /// </summary>
     [Collection("EngineLoop")]
     public class BattleResultsTests : IDisposable
@@ -115,9 +115,37 @@ namespace Game.Tests.Battle
         }
 
         [Fact]
+        public void PvpLoot_RolledWhenTheScoutedBattleIsTakenOn_NotForLooks()
+        {
+            // Another player's town on the server; a new player past the tutorial finds it.
+            StartTests.LoadTheGame(mServer);
+            StartTests.ResetTheGame();
+            StartTests.LoadTheGame(mServer);
+            Assert.True(Anvil.UxManager.ProcessBuilderCommand(new CheckForQuestsToActivateCommand()));
+
+            // Scouting it and the town's emulated self-battle (refreshed on the overlay's focus)
+            // roll no loot on the town's random stream.
+            Anvil.UxManager.GetPvpOpponent();
+            StartTests.FramesUntil(() => Anvil.ActiveUX is RTSBattleModeUX);
+            GeneratedBattle battle = Anvil.BattleSim.GeneratedBattle;
+            Anvil.UxManager.RefreshBattleSimEmulation();
+            Assert.Empty(battle.LootMap);
+            Assert.Empty(Anvil.UxManager.EmulatedBattleSim.GeneratedBattle.LootMap);
+
+            // The overlay's start command takes the battle on: the town hall's loot is rolled.
+            bool started = false;
+            Anvil.UxManager.StartBattleCommand(Anvil.UxManager.StartBattleCmd, () => started = true);
+            StartTests.FramesUntil(() => started);
+            RTSBuilderObject hall = battle.OpponentData.Buildings.Single(b => b.ProtoBuilding.Name == "zeus_town_hall_1");
+            Assert.Equal(new[] { hall.InstanceID }, battle.LootMap.Keys);
+        }
+
+        [Fact]
         public void SkipPvpOpponent_TooLittleGold_Refused()
         {
-            // Another player's town on the server; a new player past the tutorial finds it, free.
+            // Two other players' towns on the server; a new player past the tutorial finds one, free.
+            StartTests.LoadTheGame(mServer);
+            StartTests.ResetTheGame();
             StartTests.LoadTheGame(mServer);
             StartTests.ResetTheGame();
             RTSBuilderSim town = StartTests.LoadTheGame(mServer);
@@ -125,7 +153,7 @@ namespace Game.Tests.Battle
             Anvil.UxManager.GetPvpOpponent();
             StartTests.FramesUntil(() => Anvil.ActiveUX is RTSBattleModeUX);
             RTSBattleSim first = Anvil.BattleSim;
-            Assert.NotNull(town.PopulatedPVPNode);
+            long firstOpponent = town.PopulatedPVPNode.OpponentBFID;
 
             // With the opponent in hand, not yet lost to, the overlay shows the temple level's price.
             ProtoTempleLevel level = town.GetProtoTempleLevel();
@@ -138,10 +166,12 @@ namespace Game.Tests.Battle
             StartTests.FramesUntil(() => EngineLoop.Log.Any(line => line.Contains("FindPVPOpponentCommand refused")));
             Assert.Same(first, Anvil.BattleSim);
 
-            // With the price in hand the skip is paid and the opponent the server sends is scouted.
+            // With the price in hand the skip is paid and the other opponent the server sends is
+            // scouted: the refused skip, checked on the town, never reached the server.
             town.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(level.GoldCostRefreshOpponent));
             Anvil.UxManager.GetPvpOpponent();
             StartTests.FramesUntil(() => Anvil.BattleSim != first && Anvil.ActiveUX is RTSBattleModeUX);
+            Assert.NotEqual(firstOpponent, town.PopulatedPVPNode.OpponentBFID);
             Assert.Equal(FixedPointNumber.Zero, town.GetResourceAmount(RTSResource.gold));
             Assert.Equal(FixedPointNumber.Zero, town.GetResourceAmount(RTSResource.wood));
         }
