@@ -37,7 +37,8 @@ public partial class UxManager
 
     /// <summary>
     /// Every frame while logged in: the global chat and the guild's (GuildManagerUX.Update) poll
-    /// their channels.
+    /// their channels, and once the town's time passes NextTimeUpdateSocialFetch the guild
+    /// membership and the social lists are fetched again.
     /// </summary>
     private void Update()
     {
@@ -45,6 +46,10 @@ public partial class UxManager
         {
             ChatManagerUX.Instance.Update();
             GuildManagerUX.Instance.Update();
+            if (Anvil.BuilderSim.Now > NextTimeUpdateSocialFetch)
+            {
+                GuildManagerUX.Instance.RefreshGuildMembership();
+            }
         }
     }
 

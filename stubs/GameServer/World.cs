@@ -23,13 +23,11 @@ namespace GameServer
             public string Name;
             public string Town;
             public long Score;
-            public long Level = 1;
             public long Gid;
             /// <summary>The PvP opponent sent last.</summary>
             public long LastOpponent;
             /// <summary>Friends by id, with when the friendship began (seconds).</summary>
             public Dictionary<long, long> Friends = new Dictionary<long, long>();
-            public List<string> Commands = new List<string>();
             public List<Dictionary<string, object>> Mail = new List<Dictionary<string, object>>();
         }
 
@@ -119,7 +117,7 @@ namespace GameServer
                 case "/game/guild/mine": return me.Gid == 0 ? Fail("NoGuild") : LoadGuild(me.Gid);
                 case "/game/guild/info": return mGuilds.ContainsKey(LongField(form, "gid")) ? GuildSummary(mGuilds[LongField(form, "gid")]) : Fail("NoGuild");
                 case "/game/guild/membership": return WithSessionData(me, new Dictionary<string, object>());
-                case "/game/guild/join": return WithSessionData(me, JoinGuild(me, LongField(form, "gid"), false));
+                case "/game/guild/join": return WithSessionData(me, JoinGuild(me, LongField(form, "gid")));
                 case "/game/guild/leave": return WithSessionData(me, LeaveGuild(me));
                 case "/game/guild/invite": return Invite(me, LongField(form, "bfid"));
                 case "/game/guild/uninvite": return Officer(me, g => { g.Invites.Remove(LongField(form, "bfid")); return true; });
@@ -136,7 +134,6 @@ namespace GameServer
                 case "/game/mail/read": return MarkRead(me, Fields(form, "id"));
                 case "/game/mail/delete": me.Mail.RemoveAll(m => Fields(form, "id").Contains((string)m["msgid"])); return new Dictionary<string, object>();
                 case "/game/mail/unread": return new Dictionary<string, object> { { "mail", (long)MailOf(me, "mail").Count(m => !(bool)((Dictionary<string, object>)m)["read"]) }, { "friends", (long)MailOf(me, "friends").Count(m => !(bool)((Dictionary<string, object>)m)["read"]) }, { "gifts", (long)MailOf(me, "gifts").Count(m => !(bool)((Dictionary<string, object>)m)["read"]) } };
-                case "/game/gift/send": return SendMail(me, LongField(form, "to"), "gift", new Dictionary<string, object> { { "giftcard", Field(form, "giftcard") }, { "qty", LongField(form, "qty", 1) } });
                 case "/game/gift/fetch": return FetchGifts(me, Fields(form, "id"));
                 case "/game/gift/read": return MarkRead(me, Fields(form, "id"));
                 case "/game/friend/invite": return SendMail(me, LongField(form, "to"), "friend_invite", new Dictionary<string, object>());
@@ -166,6 +163,8 @@ namespace GameServer
                 me = new Player { Bfid = mNextBfid++, Token = Guid.NewGuid().ToString("N") };
                 me.Name = "Player" + me.Bfid;
                 mPlayers[me.Bfid] = me;
+                // From no player (id 0): the game shows it as a system mail, its text from the data file.
+                SendMail(new Player { Name = "" }, me.Bfid, "welcome", new Dictionary<string, object>());
             }
             if (me.Session != null)
             {
@@ -182,7 +181,7 @@ namespace GameServer
 
         Dictionary<string, object> UserInfo(Player p)
         {
-            Dictionary<string, object> info = new Dictionary<string, object> { { "bfid", p.Bfid }, { "name", p.Name }, { "level", p.Level }, { "trophies", p.Score } };
+            Dictionary<string, object> info = new Dictionary<string, object> { { "bfid", p.Bfid }, { "name", p.Name }, { "level", Level(p) }, { "trophies", p.Score } };
             if (p.Gid != 0)
             {
                 info["guild"] = new Dictionary<string, object> { { "gid", p.Gid }, { "name", mGuilds[p.Gid].Name } };
@@ -209,6 +208,20 @@ namespace GameServer
         /// </summary>
         static string Snapshot(Player p)
         {
+            RTSBuilderSim town = TownOf(p);
+            return town == null ? null : OpponentBuilderData.CreateFromSim(town).SerializeToBase64();
+        }
+
+        /// <summary>The player's level as the game reads it from their saved town (its rank); 1 before a town is saved.</summary>
+        static long Level(Player p)
+        {
+            RTSBuilderSim town = TownOf(p);
+            return town == null ? 1 : town.GetPlayerLevel();
+        }
+
+        /// <summary>A player's saved town read with the game's own classes; null for none.</summary>
+        static RTSBuilderSim TownOf(Player p)
+        {
             if (p.Town == null)
             {
                 return null;
@@ -218,8 +231,7 @@ namespace GameServer
                 // The town names protos by their ids in the game's data file.
                 RTSData.Load();
             }
-            RTSBuilderSim town = (RTSBuilderSim)SimSerializationTypeRegistry.Instance.Base64DecodeAndDeserialize(p.Town, (registry, reader) => registry.Read<RTSSimulation>(reader));
-            return OpponentBuilderData.CreateFromSim(town).SerializeToBase64();
+            return (RTSBuilderSim)SimSerializationTypeRegistry.Instance.Base64DecodeAndDeserialize(p.Town, (registry, reader) => registry.Read<RTSSimulation>(reader));
         }
 
         object SetName(Player me, string name)
@@ -237,8 +249,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Runs the server's side of the batch's commands (a guild created, a feed entry shared)
-        /// into the answer; a refusal answers for the whole batch.
+        /// Runs the server's side of the batch's commands (a guild created, a feed entry shared,
+        /// a gift claimed: it leaves the inbox) into the answer; a refusal answers for the whole batch.
         /// </summary>
         object RunCommands(Player me, string batch, object answer)
         {
@@ -265,6 +277,10 @@ namespace GameServer
                 else if (pair.Key is ShareGameFeedCommand)
                 {
                     Share(me, FieldOf<ProtoId>(pair.Key, "mFeedTypeId").Proto as ProtoFeedType, FieldOf<string>(pair.Key, "mMessage"), FieldOf<Dictionary<string, string>>(pair.Key, "mArgs"));
+                }
+                else if (pair.Key is ClaimPlayerGiftCommand)
+                {
+                    me.Mail.RemoveAll(m => (string)m["type"] == "gift" && (string)m["msgid"] == ((ClaimPlayerGiftCommand)pair.Key).msgId);
                 }
             }
             return answer;
@@ -378,7 +394,7 @@ namespace GameServer
             return data;
         }
 
-        object JoinGuild(Player me, long gid, bool invited)
+        object JoinGuild(Player me, long gid)
         {
             Guild g;
             if (!mGuilds.TryGetValue(gid, out g))
@@ -393,7 +409,7 @@ namespace GameServer
             {
                 return Fail("full");
             }
-            if (!g.Open && !invited && !g.Invites.Contains(me.Bfid))
+            if (!g.Open && !g.Invites.Contains(me.Bfid))
             {
                 return Fail("uninvited");
             }
@@ -465,7 +481,7 @@ namespace GameServer
                 return Fail("uninvited");
             }
             me.Mail.Remove(mail);
-            return JoinGuild(me, (long)((Dictionary<string, object>)mail["payload"])["gid"], true);
+            return JoinGuild(me, (long)((Dictionary<string, object>)mail["payload"])["gid"]);
         }
 
         /// <summary>Drops the invite mail and the guild's invite with it.</summary>
@@ -560,17 +576,18 @@ namespace GameServer
             return new Dictionary<string, object>();
         }
 
-        /// <summary>Claims gifts: they leave the inbox and come back whole (payload, sender) as the session's "msgs_gifts", keyed by id.</summary>
+        /// <summary>
+        /// Gifts whole (payload, sender) as the session's "msgs_gifts", keyed by id; they stay in
+        /// the inbox until a batch claims them (ClaimPlayerGiftCommand).
+        /// </summary>
         object FetchGifts(Player me, List<string> ids)
         {
-            List<Dictionary<string, object>> gifts = me.Mail.Where(m => (string)m["type"] == "gift" && ids.Contains((string)m["msgid"])).ToList();
-            me.Mail.RemoveAll(gifts.Contains);
-            Dictionary<string, object> claimed = gifts.ToDictionary(m => (string)m["msgid"], m => (object)m);
-            return new Dictionary<string, object> { { "session_data", new Dictionary<string, object> { { "msgs_gifts", claimed } } } };
+            Dictionary<string, object> gifts = me.Mail.Where(m => (string)m["type"] == "gift" && ids.Contains((string)m["msgid"])).ToDictionary(m => (string)m["msgid"], m => (object)m);
+            return new Dictionary<string, object> { { "session_data", new Dictionary<string, object> { { "msgs_gifts", gifts } } } };
         }
 
         /// <summary>
-        /// A command batch, kept; what comes beside it is acted on first: "name" renames the
+        /// A command batch; what comes beside it is acted on first: "name" renames the
         /// player (a refusal refuses the batch), "gifts" (a JSON list of "to_bfid" and "payload")
         /// go to each recipient's gift mail. The town and score sent with it are kept as the
         /// player's; answers what "fetch" asks for and the batch's server side, with the social
@@ -590,15 +607,14 @@ namespace GameServer
             {
                 SendMail(me, gift["to_bfid"] is long ? (long)gift["to_bfid"] : 0, "gift", gift["payload"] as Dictionary<string, object>);
             }
-            me.Commands.Add(Field(form, "batch"));
             me.Town = Field(form, "town", me.Town);
             me.Score = LongField(form, "score", me.Score);
             return WithSessionData(me, RunCommands(me, Field(form, "batch"), Fetch(me, Field(form, "fetch"))));
         }
 
         /// <summary>
-        /// What a server-first command asked for, as session data: "msgs_mail" or "msgs_gifts"
-        /// with a mail id claims that mail (it leaves the inbox) and answers it whole, keyed by id;
+        /// What a server-first command asked for, as session data: "msgs_mail" with a mail id
+        /// claims that mail (it leaves the inbox) and answers it whole, keyed by id;
         /// "pvp_data" is answered with the saved town of another player, the nearest in score
         /// other than the one sent last (a skipped opponent), as user/town gives it, or not at all
         /// when no other player has one.
@@ -609,7 +625,7 @@ namespace GameServer
             Dictionary<string, object> sessionData = new Dictionary<string, object>();
             foreach (KeyValuePair<string, object> pair in fetch ?? new Dictionary<string, object>())
             {
-                if (pair.Key == "msgs_mail" || pair.Key == "msgs_gifts")
+                if (pair.Key == "msgs_mail")
                 {
                     List<Dictionary<string, object>> claimed = me.Mail.Where(m => (string)m["msgid"] == pair.Value as string).ToList();
                     me.Mail.RemoveAll(claimed.Contains);
@@ -712,7 +728,7 @@ namespace GameServer
             long rank = 0;
             return players.OrderByDescending(p => p.Score).ThenBy(p => p.Bfid).Select(p => (object)new Dictionary<string, object>
             {
-                { "id", p.Bfid.ToString() }, { "name", p.Name }, { "score", p.Score }, { "level", p.Level }, { "rank", ++rank },
+                { "id", p.Bfid.ToString() }, { "name", p.Name }, { "score", p.Score }, { "level", Level(p) }, { "rank", ++rank },
                 { "gid", p.Gid }, { "guild_name", p.Gid == 0 ? "" : mGuilds[p.Gid].Name }
             }).ToList();
         }

@@ -99,30 +99,14 @@ namespace Game.Tests.Server
             Assert.False(Wait<Response>(cb => sender.SendMail(receiver.BFID, "Hello", "See you at the gate", cb)).IsError);
             Assert.Equal("InvalidRequest", Wait<Response>(cb => sender.SendMail(-5, "Hello", "nobody", cb)).ErrorMessage);
 
-            Dictionary<string, object> mail = Rows(Wait<Response>(receiver.GetMail)).Single();
+            Dictionary<string, object> mail = Rows(Wait<Response>(receiver.GetMail)).Single(m => (string)m["type"] == "user");
             Assert.Equal("See you at the gate", ((Dictionary<string, object>)mail["payload"])["msg"]);
             Assert.Equal(sender.BFID, ((Dictionary<string, object>)mail["from"])["bfid"]);
-            Assert.Equal(1L, Wait<Response>(receiver.CheckMailUnread).JSONObject["mail"]);
+            // This one and the welcome mail.
+            Assert.Equal(2L, Wait<Response>(receiver.CheckMailUnread).JSONObject["mail"]);
 
             receiver.MarkMailRead(new[] { (string)mail["msgid"] });
-            Assert.Equal(0L, Wait<Response>(receiver.CheckMailUnread).JSONObject["mail"]);
-        }
-
-        [Fact]
-        public void GiftSentIsClaimedIntoSessionDataAndLeavesTheInbox()
-        {
-            RTSSession giver = NewPlayer();
-            RTSSession taker = NewPlayer();
-            PostAs(giver, "gift/send", "to", taker.BFID.ToString(), "giftcard", "card_archer", "qty", "2");
-
-            string id = (string)Rows(Wait<Response>(taker.GetGiftMail)).Single()["msgid"];
-            Response claimed = Wait<Response>(cb => taker.FetchGiftMail(cb, new List<string> { id }));
-            Dictionary<string, object> gifts = (Dictionary<string, object>)((Dictionary<string, object>)claimed.JSONObject["session_data"])["msgs_gifts"];
-            // The whole mail: its payload and its sender, as the claim reads them.
-            Dictionary<string, object> gift = (Dictionary<string, object>)gifts[id];
-            Assert.Equal("card_archer", ((Dictionary<string, object>)gift["payload"])["giftcard"]);
-            Assert.Equal(giver.BFID, ((Dictionary<string, object>)gift["from"])["bfid"]);
-            Assert.Empty(Rows(Wait<Response>(taker.GetGiftMail)));
+            Assert.Equal(1L, Wait<Response>(receiver.CheckMailUnread).JSONObject["mail"]);
         }
 
         [Fact]
@@ -130,8 +114,8 @@ namespace Game.Tests.Server
         {
             RTSSession low = NewPlayer();
             RTSSession high = NewPlayer();
-            Wait<Response>(cb => low.SaveTown("bG93", 50, cb));
-            Wait<Response>(cb => high.SaveTown("aGk=", 80, cb));
+            Wait<Response>(cb => low.SaveTown(BattleJobsTests.NewTown().SerializeToBase64(), 50, cb));
+            Wait<Response>(cb => high.SaveTown(BattleJobsTests.NewTown().SerializeToBase64(), 80, cb));
 
             List<object> board = Wait<object>(cb => low.GetLeaderboard(false, cb, e => cb(e))) as List<object>;
             Dictionary<string, object> top = (Dictionary<string, object>)board[0];

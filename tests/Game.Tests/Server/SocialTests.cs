@@ -70,6 +70,12 @@ namespace Game.Tests.Server
             return ((List<object>)res.Data).Cast<Dictionary<string, object>>().ToList();
         }
 
+        /// <summary>The id of the guild invite in the player's mail.</summary>
+        static string GuildInvite()
+        {
+            return (string)Rows(Wait(Anvil.Session.GetMail)).Single(m => (string)m["type"] == "guild_invite")["msgid"];
+        }
+
         static void CreateGuild(string name)
         {
             bool created = false;
@@ -78,7 +84,7 @@ namespace Game.Tests.Server
         }
 
         [Fact]
-        public void GuildCreatedInTheGame_IsJoinedByAnother_AndTheLeaverDeclinesTheClosedGuildAndCreatesAnother()
+        public void GuildCreatedInTheGame_IsJoinedByAnother_AndTheLeaverDeclinesTheClosedGuild_IsRefusedByAWithdrawnInvite_AndCreatesAnother()
         {
             RTSBuilderSim town = StartTests.LoadTheGame(mServer);
             town.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(5000));
@@ -97,9 +103,14 @@ namespace Game.Tests.Server
             // The new leader closes the guild and invites the player back, who declines.
             Wait(cb => mOther.SetGuildOptions(string.Empty, string.Empty, string.Empty, false, string.Empty, string.Empty, cb));
             Wait(cb => mOther.InviteToGuild(Anvil.Session.BFID.ToString(), "Player", cb));
-            string invite = (string)Rows(Wait(Anvil.Session.GetMail)).Single()["msgid"];
+            string invite = GuildInvite();
             Wait(cb => Anvil.Session.DeclineGuildInvite(invite, cb));
             Assert.Equal("uninvited", Wait(cb => Anvil.Session.JoinGuild(gid, cb)).ErrorMessage);
+
+            // Invited again and the invite withdrawn: its mail no longer lets the player in.
+            Wait(cb => mOther.InviteToGuild(Anvil.Session.BFID.ToString(), "Player", cb));
+            Wait(cb => mOther.UninviteToGuild(Anvil.Session.BFID, cb));
+            Assert.Equal("uninvited", Wait(cb => Anvil.Session.AcceptGuildInvite(GuildInvite(), cb)).ErrorMessage);
 
             CreateGuild("Second Watch");
             Assert.Equal("Second Watch", GuildManagerUX.Instance.CurrentGuild.Name);
@@ -129,6 +140,61 @@ namespace Game.Tests.Server
             town.CardManager.SetGiftQuantity(gift, 1);
             List<string> errors = new List<string>();
             Assert.True(new SendGiftsCommand(gift, new Dictionary<long, int> { { mOther.BFID, 1 } }).CanExecute(town, errors), string.Join("; ", errors));
+        }
+
+        [Fact]
+        public void FriendshipAcceptedByAnother_ReachesTheGame_AtThePeriodicSocialFetch()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            // The first fetch, at the start, sets the next one's time.
+            StartTests.FramesUntil(() => Anvil.UxManager.NextTimeUpdateSocialFetch > town.Now);
+            Wait(cb => Anvil.Session.SendFriendInvite(mOther.BFID, cb));
+            string request = (string)Rows(Wait(mOther.GetFriendMail)).Single()["msgid"];
+            Wait(cb => mOther.AcceptFriendInvite(request, cb));
+            FriendManagerUX.Instance.Update(true);
+            Assert.Empty(FriendManagerUX.Instance.Friends);
+
+            // The town's time passes it: the friend comes with the next fetch.
+            town.Update(Anvil.UxManager.NextTimeUpdateSocialFetch.AddSeconds(1));
+            StartTests.FramesUntil(() =>
+            {
+                FriendManagerUX.Instance.Update(true);
+                return FriendManagerUX.Instance.Friends.Count > 0;
+            });
+            Assert.Equal(mOther.BFID, Assert.Single(FriendManagerUX.Instance.Friends).BFID);
+        }
+
+        [Fact]
+        public void PlayersLevel_OnTheLeaderboard_IsTheRankTheirTownReached()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            // A battle's 100 experience, added on its results screen: rank 2.
+            town.XPGained = FixedPointNumber.Create(100);
+            RTSSession.ProcessResults results = null;
+            Anvil.UxManager.ProcessBuilderCommand(new ConsumePlayerXPCommand(), r => results = r);
+            StartTests.FramesUntil(() => results != null);
+            Assert.Equal(2, town.GetPlayerLevel());
+
+            List<LeaderboardItem.LeaderboardData> board = null;
+            LeaderboardManagerUX.Instance.GetLeaderboard(entries => board = entries);
+            StartTests.FramesUntil(() => board != null);
+            Assert.Equal(2, board.Single(e => e.playerBfid == town.BFID).level);
+        }
+
+        [Fact]
+        public void NewPlayer_FindsTheWelcomeMail_InTheMailboxAtTheStart()
+        {
+            StartTests.LoadTheGame(mServer);
+            // The mailboxes' poll, as the screens make it.
+            MailManagerUX.lastPoll = DateTime.MinValue;
+            MailManagerUX.Update();
+            StartTests.FramesUntil(() => MailManagerUX.Mailbox._messageList.Count > 0);
+
+            MailMessage welcome = Assert.Single(MailManagerUX.Mailbox._messageList);
+            Assert.Equal("welcome", welcome.Type);
+            Assert.True(welcome.IsSystem);
+            Assert.Equal("Welcome!", welcome.Subject);
+            Assert.Equal("Welcome to your town! Build it up and lead it to battle.", welcome.Message);
         }
 
         [Fact]

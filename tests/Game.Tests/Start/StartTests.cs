@@ -102,12 +102,12 @@ namespace Game.Tests.Start
 
             Assert.Equal(before + 1, town.Buildings.Count);
             Assert.Equal(new Vec2i16(16, 36), town.Buildings[before].Position.ToVec2i16());
+            Assert.Equal(new BuilderUserCommand[] { buy }, told);
             // Logged in, the command goes to the server, whose answer brings the callback.
             FramesUntil(() => results != null);
             Assert.True(results.SimProcessed);
             Assert.Null(results.ErrorCode);
             Assert.Contains(EngineLoop.Log, line => line.Contains("game/commands"));
-            Assert.Equal(new BuilderUserCommand[] { buy }, told);
         }
 
         [Fact]

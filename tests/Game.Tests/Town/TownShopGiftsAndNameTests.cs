@@ -61,6 +61,14 @@ namespace Game.Tests.Town
             return RTSData.LoadedData.GetProtoObject<ProtoShopItem>(name);
         }
 
+        /// <summary>The mailboxes' poll, as the screens make it, until a gift is in the town's session data.</summary>
+        private static void PollTheGift(RTSBuilderSim town)
+        {
+            MailManagerUX.lastPoll = DateTime.MinValue;
+            MailManagerUX.Update();
+            StartTests.FramesUntil(() => town.GetSessionData<Dictionary<string, object>>("msgs_gifts") != null);
+        }
+
         /// <summary>Starts the game as the player whose id and token are given (null: a new player).</summary>
         private RTSBuilderSim StartAs(string bfid, string token)
         {
@@ -140,7 +148,7 @@ namespace Game.Tests.Town
         }
 
         [Fact]
-        public void Gift_BoughtSentToAFriend_ArrivesInTheirGiftMail_ClaimedOnce()
+        public void Gift_BoughtSentToAFriend_FetchedAtTheirStart_IsFetchedAgainAfterARestart_ClaimedOnce()
         {
             // The friend has played before (a session of their own); the player is a new one on this device.
             PlayerPrefs.SetString("ServerURL", mServer.Url);
@@ -166,13 +174,20 @@ namespace Game.Tests.Town
             Assert.True(Send(new SendGiftsCommand(goldGift, new Dictionary<long, int> { { friend.BFID, 3 } })));
             Assert.Empty(town.CardManager.GiftInventory);
 
-            // The friend starts the game: the gift is in their gift mail; fetched, it is claimed.
+            // The friend starts the game, whose mail poll brings the gift (GiftManagerUX fetches it
+            // into the session data), and leaves without claiming it.
             RTSBuilderSim friendTown = StartAs(friendBfid, friendToken);
-            int gold = Amount(friendTown, RTSResource.gold);
-            List<object> mail = (List<object>)Wait<Response>(Anvil.Session.GetGiftMail).Data;
-            string id = (string)((Dictionary<string, object>)mail.Single())["msgid"];
-            Wait<Response>(cb => Anvil.Session.FetchGiftMail(cb, new List<string> { id }));
+            PollTheGift(friendTown);
 
+            // Started again, as a new process: a new gift mailbox, whose first fetch is a whole one.
+            GiftManagerUX.Instance.Kill();
+            GiftManagerUX.Instance.Reset();
+            friendTown = StartAs(friendBfid, friendToken);
+            PollTheGift(friendTown);
+            string id = Assert.Single(GiftManagerUX.Instance.MessageList).Id;
+            int gold = Amount(friendTown, RTSResource.gold);
+
+            // Claimed as the gift hub's claim button does it.
             Assert.True(Send(new ClaimPlayerGiftCommand(id)));
             Assert.Equal(gold + 150, Amount(friendTown, RTSResource.gold));
             Assert.Equal(town.BFID, Assert.Single(friendTown.GiftsClaimed).FromBFID);
