@@ -52,9 +52,11 @@ namespace Game.Tests.Battle
 
             // The player casts the warrior card whenever the mana allows; the view runs the sim.
             FixedPointNumber goldBefore = FixedPointNumber.Zero;
+            long seedBefore = 0;
             for (int frame = 0; frame < 5000 && !battle.SimEndReached; frame++)
             {
                 goldBefore = town.GetResourceAmount(RTSResource.gold);
+                seedBefore = town.Rand.CurrentSeed;
                 BattleJobsTests.CastWarriorIfTheManaAllows(battle);
                 EngineLoop.Step(0.25f);
             }
@@ -70,12 +72,30 @@ namespace Game.Tests.Battle
             Assert.Contains(events, e => e is AttackEvent);
             Assert.Contains(battle.Units, u => u != null && u.Team == Team.Attacker && u.Position.ToVec2i16() != landing);
 
-            // The battle's end was brought home in the frame it came: loot and map progress (the
-            // stars' reward tables may add gold of their own).
+            // The battle's end was brought home in the frame it came: loot, the map's reward, the
+            // gold of the stars' reward tables (rolled again from the town's random state before
+            // that frame, in EndBattle's order: a won chest's contents are rolled into its slot,
+            // not granted) and map progress.
             Assert.True(battle.TotalGoldRewarded > 0);
             Assert.Null(town.GeneratedBattle);
+            EVVONEX.Core.Random rand = new EVVONEX.Core.Random(seedBefore);
+            int tablesGold = 0;
+            for (int star = 0; star < battle.Summary.Stars; star++)
+            {
+                foreach (RandomItemResult item in ((ProtoRandomTable)BattleJobsTests.CampaignMap.RewardTableIds[star].Proto).Roll(town, 1, false, false, false, rand))
+                {
+                    if (item.Type == ProtoRandomItem.ItemType.chest)
+                    {
+                        ((ProtoRandomTable)item.ProtoAsChest.ChestTableId.Proto).Roll(town, 1, false, false, false, rand);
+                    }
+                    else if (item.Type == ProtoRandomItem.ItemType.resource && item.ProtoAsResource.ResourceType == RTSResource.gold)
+                    {
+                        tablesGold += item.ItemQty;
+                    }
+                }
+            }
             FixedPointNumber goldAfter = town.GetResourceAmount(RTSResource.gold);
-            Assert.True(goldAfter >= goldBefore + (FixedPointNumber)battle.TotalGoldRewarded);
+            Assert.Equal(goldBefore + (FixedPointNumber)(battle.TotalGoldRewarded + tablesGold), goldAfter);
             Assert.Equal(battle.Summary.Stars, town.MapProgress[BattleJobsTests.CampaignMap.Id]);
 
             Anvil.UxManager.ReturnToBuilderAfterBattle();

@@ -42,7 +42,7 @@ namespace Game.Tests.Battle
             Anvil.Session.SetPlayerName("Hector", () => named = true, null);
             other.DirectlySetResource(RTSResource.trophies, FixedPointNumber.Create(120));
             bool built = false;
-            Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(RTSData.LoadedData.GetProtoObject<ProtoCard>("tower"), new Vec2i16(16, 36)), result => built = true);
+            Anvil.UxManager.ProcessBuilderCommand(new BuyBuildingCommand(RTSData.LoadedData.GetProtoObject<ProtoCard>("tower"), new Vec2i16(16, 36)), result => built = result.SimProcessed);
             StartTests.FramesUntil(() => named && built);
 
             // A new player on another device, past the tutorial, looks for an opponent.
