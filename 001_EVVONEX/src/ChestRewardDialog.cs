@@ -441,7 +441,7 @@ public class ChestRewardDialog : DialogBaseWorld
                     InitAssetTransforms(cardPack, CardPackContainer.transform);
 
                     // Setup the card pack
-                    cardPackAnim = cardPack.gameObject.GetComponentInChildren<Animator>();
+                    cardPackAnim = cardPack.gameObject.GetComponentInChildren<Animator>(true);
                 }
             }
             else
@@ -452,7 +452,7 @@ public class ChestRewardDialog : DialogBaseWorld
                     InitAssetTransforms(cardPack, ChestContainer.transform);
 
                     // Setup the card pack
-                    cardPackAnim = cardPack.gameObject.GetComponentInChildren<Animator>();
+                    cardPackAnim = cardPack.gameObject.GetComponentInChildren<Animator>(true);
                 }
             }
         });

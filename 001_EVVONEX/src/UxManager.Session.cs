@@ -37,7 +37,7 @@ public partial class UxManager
 
     /// <summary>
     /// Every frame while logged in: the global chat and the guild's (GuildManagerUX.Update) poll
-    /// their channels.
+    /// their channels when due.
     /// </summary>
     private void Update()
     {

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using EVVONEX.Anvil;
 using EVVONEX.Core.Math;
 using EVVONEX.PELMEVEL.RTS;
+using EVVONEX.PELMEVEL.RTS.ProtoData;
 using EVVONEX.UX.RTS;
 using Game.Tests.Battle;
 using Game.Tests.Start;
@@ -19,6 +22,7 @@ namespace Game.Tests.UI
     public class ScreenDataTests : IDisposable
     {
         private readonly GameServer.Server mServer = new GameServer.Server();
+        private readonly List<string> mPrefabFiles = new List<string>();
 
         public ScreenDataTests()
         {
@@ -32,6 +36,36 @@ namespace Game.Tests.UI
             StartTests.ResetTheGame();
             Anvil.ActiveUX = null;
             mServer.Dispose();
+            mPrefabFiles.ForEach(File.Delete);
+        }
+
+        /// <summary>
+        /// The prefab at the path (a blank placeholder file beside the tests) holding T, each of
+        /// T's own object fields set to a child of the field's type, as the prefab's children would be.
+        /// </summary>
+        private T PrefabOf<T>(string path) where T : Component
+        {
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".prefab");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, string.Empty);
+            mPrefabFiles.Add(file);
+            GameObject prefab = Resources.Load<GameObject>(path);
+            T component = prefab.GetComponent<T>();
+            if (component != null)
+            {
+                return component;
+            }
+            component = prefab.AddComponent<T>();
+            foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.DeclaringType == typeof(T)))
+            {
+                if (field.FieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract))
+                {
+                    GameObject child = new GameObject(field.Name);
+                    child.transform.SetParent(prefab.transform, false);
+                    field.SetValue(component, field.FieldType == typeof(GameObject) ? (object)child : child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
+                }
+            }
+            return component;
         }
 
         /// <summary>A dialog made by hand, its prefab being a blank one with a canvas and the dialog.</summary>
@@ -63,6 +97,48 @@ namespace Game.Tests.UI
             }
 
             Assert.NotNull(damaged);
+            Assert.DoesNotContain(EngineLoop.Log.Skip(logged), line => line.Contains("Exception"));
+        }
+
+        [Fact]
+        public void ChestReward_TheWonChestsCards_DealtFlippedAndAdded()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            RTSBuildModeUX mode = Assert.IsType<RTSBuildModeUX>(Anvil.ActiveUX);
+            BattleResultsTests.WinCampaignBattle(town);
+            Anvil.UxManager.ReturnToBuilderAfterBattle();
+            RewardChest won = town.mRewardChestManager.RewardChestSlots[town.LastProtoChestRewarded];
+            // What the prefabs would give: the town's overlay (held inactive, as the stand-in can't
+            // run the whole HUD), the reward screen, the chest and the card.
+            GameObject overlay = new GameObject("BuilderOverlay");
+            overlay.SetActive(false);
+            mode.SetOverlayDialog(overlay.AddComponent<BuilderOverlay>());
+            PrefabOf<ChestRewardDialog>("UI/Dialogs/" + nameof(ChestRewardDialog)).CardPath = "UI/Cards/" + nameof(PlayableCard3D);
+            PrefabOf<PlayableCard3D>("UI/Cards/" + nameof(PlayableCard3D));
+            PrefabOf<Animator>(won.Chest.Chest3DPrefabName);
+            int logged = EngineLoop.Log.Count;
+
+            // As ChestObtainedDialog opens it for the chest.
+            UIManager.Instance.PushDialog<ChestRewardDialog>(new ChestRewardDialog.SetupData
+            {
+                NewRewards = won.Rewards,
+                CurRewards = won.Rewards,
+                Chest = won.Chest
+            });
+            ChestRewardDialog dialog = null;
+            StartTests.FramesUntil(() => (dialog = UIManager.Instance.GetTopDialog<ChestRewardDialog>()) != null && dialog.DoNotContinue && !dialog.CardsDealing);
+            Assert.Equal("New Cards!", dialog.ContinueText.text);
+            List<PlayableCard3D> cards = dialog.ActiveCards.Select(card => card.GetComponent<PlayableCard3D>()).ToList();
+            Assert.Equal(won.Rewards.Where(item => item.Type == ProtoRandomItem.ItemType.card).Select(item => item.ProtoId).Distinct().Count(), cards.Count);
+
+            // A tap flips the cards; once all are face up, the next adds them to the collection.
+            dialog.ClickRewardsPanel();
+            StartTests.FramesUntil(() => !dialog.DoNotContinue);
+            Assert.All(cards, card => Assert.True(card.Revealed));
+            Assert.Equal("Tap to continue", dialog.ContinueText.text);
+            dialog.ClickRewardsPanel();
+            StartTests.FramesUntil(() => !UIManager.Instance.IsDialogOnStack<ChestRewardDialog>());
+
             Assert.DoesNotContain(EngineLoop.Log.Skip(logged), line => line.Contains("Exception"));
         }
 
