@@ -38,8 +38,8 @@ public partial class UxManager
 
     /// <summary>
     /// Every frame while logged in: the global chat and the guild's (GuildManagerUX.Update) poll
-    /// their channels, and once the town's time passes NextTimeUpdateSocialFetch the guild
-    /// membership and the social lists are fetched again.
+    /// their channels when due, and once the town's time passes NextTimeUpdateSocialFetch the
+    /// guild membership and the social lists are fetched again.
     /// </summary>
     private void Update()
     {
