@@ -560,7 +560,7 @@ namespace GameServer
             }
             Dictionary<string, object> mail = new Dictionary<string, object>
             {
-                { "msgid", (mNextId++).ToString() }, { "type", type }, { "sent", Now() }, { "read", false }, { "payload", payload },
+                { "msgid", (mNextId++).ToString() }, { "type", type }, { "sent", Now() * 1000 }, { "read", false }, { "payload", payload },
                 { "from", new Dictionary<string, object> { { "bfid", from.Bfid }, { "user", from.Name }, { "icon", "" } } }
             };
             target.Mail.Add(mail);
