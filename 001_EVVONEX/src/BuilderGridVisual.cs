@@ -155,8 +155,8 @@ public class BuilderGridVisual : MonoBehaviour
     #region Placement
 
     /// <summary>
-    /// True when a building is being moved and every cell under it, where it stands now, is on the
-    /// map, in the zones it may stand in and free of other objects.
+    /// True when a building is being moved and every cell under it and its gutter, where it stands
+    /// now, is on the map, in the zones it may stand in and free of other objects.
     /// </summary>
     public bool IsMovingBuildingInPlaceableLocation()
     {
@@ -189,10 +189,12 @@ public class BuilderGridVisual : MonoBehaviour
             return true;
         }
 
-        // The town's own placement rule: only cells of the zones the building may stand in.
+        // The town's own placement rule: the building and its gutter only on cells of the zones
+        // it may stand in, free of other objects.
+        KeyValuePair<Vec2i16, Vec2i16> area = building.ProtoBuilding.GetWorldPositionAdjustedForGutters(position);
         grid.ProtoMap.SetupBuildingPlacementCells(building.ProtoBuilding, ref mZoneCells);
         grid.ProtoMap.ConstrainBuildingPlacementCellsToBuildableZones(building.ProtoBuilding, mZoneCells);
-        if (!grid.ProtoMap.TestCellsFullyIntersect(position, footprint, mZoneCells))
+        if (!grid.ProtoMap.TestCellsFullyIntersect(area.Key, area.Value, mZoneCells))
         {
             return true;
         }
@@ -204,7 +206,7 @@ public class BuilderGridVisual : MonoBehaviour
         {
             mIgnore.Add(simObject.InstanceID);
         }
-        return grid.HasObjectsInCells(position.x, position.y, footprint.ToFVector2(), mIgnore);
+        return grid.HasObjectsInCells(area.Key.x, area.Key.y, area.Value.ToFVector2(), mIgnore);
     }
 
     #endregion

@@ -71,7 +71,7 @@ namespace Game.Tests.Town
         }
 
         [Fact]
-        public void PlaceFromTheView_ConfirmOnAFreeCellBuys_OnTheTownHallOrInTheSeaIsRefused()
+        public void PlaceFromTheView_ConfirmOnAFreeCellBuys_OnTheTownHallOrOnTheShoreIsRefused()
         {
             RTSBuilderSim town = StartTests.LoadTheGame(mServer);
             RTSBuildModeUX mode = Assert.IsType<RTSBuildModeUX>(Anvil.ActiveUX);
@@ -91,10 +91,10 @@ namespace Game.Tests.Town
             confirm.ClickConfirm();
             Assert.Equal(before, town.Buildings.Count);
 
-            // In the sea round the island, where the town's placement rule says no, it is refused too.
-            Vec2i16 sea = new Vec2i16(2, 30);
-            Assert.False(town.IsBuildingPositionValid(sea, tower1));
-            preview.SetGridPositionInternal(sea);
+            // On the shore, its gutter over the sea, where the town's placement rule says no, it is refused too.
+            Vec2i16 shore = new Vec2i16(6, 6);
+            Assert.False(town.IsBuildingPositionValid(shore, tower1));
+            preview.SetGridPositionInternal(shore);
             confirm.ClickConfirm();
             Assert.Equal(before, town.Buildings.Count);
 
