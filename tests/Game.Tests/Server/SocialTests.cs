@@ -193,6 +193,7 @@ namespace Game.Tests.Server
             MailMessage welcome = Assert.Single(MailManagerUX.Mailbox._messageList);
             Assert.Equal("welcome", welcome.Type);
             Assert.True(welcome.IsSystem);
+            Assert.Equal("The Gods", welcome.UserName);
             Assert.Equal("Welcome!", welcome.Subject);
             Assert.Equal("Welcome to your town! Build it up and lead it to battle.", welcome.Message);
         }
