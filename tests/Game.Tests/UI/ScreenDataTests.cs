@@ -118,7 +118,7 @@ namespace Game.Tests.UI
             PrefabOf<Animator>(won.Chest.Chest3DPrefabName);
             int logged = EngineLoop.Log.Count;
 
-            // As ChestObtainedDialog opens it for the chest.
+            // As ChestObtainedDialog opens it for a card pack (the same setup data).
             UIManager.Instance.PushDialog<ChestRewardDialog>(new ChestRewardDialog.SetupData
             {
                 NewRewards = won.Rewards,
