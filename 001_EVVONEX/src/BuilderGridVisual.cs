@@ -146,7 +146,7 @@ public class BuilderGridVisual : MonoBehaviour
         }
 
         GetBox(building, out mMovingPosition, out mMovingFootprint);
-        mMovingBuildingIsObstructed = IsObstructed(building, mMovingPosition, mMovingFootprint);
+        mMovingBuildingIsObstructed = IsObstructed(building, mMovingPosition);
         SetBoxColor(mMovingPosition, mMovingFootprint, mMovingBuildingIsObstructed ? SquareIsPlacementInvalidColor : SquareIsPlacementValidColor);
     }
 
@@ -166,9 +166,8 @@ public class BuilderGridVisual : MonoBehaviour
         }
 
         Vec2i16 position;
-        Vec2i16 footprint;
-        GetBox(mMovingBuilding, out position, out footprint);
-        mMovingBuildingIsObstructed = IsObstructed(mMovingBuilding, position, footprint);
+        mMovingBuilding.GetGridPosition(out position);
+        mMovingBuildingIsObstructed = IsObstructed(mMovingBuilding, position);
         return !mMovingBuildingIsObstructed;
     }
 
@@ -181,7 +180,7 @@ public class BuilderGridVisual : MonoBehaviour
         footprint = building.Footprint;
     }
 
-    private bool IsObstructed(RTSBuilderObjectUX building, Vec2i16 position, Vec2i16 footprint)
+    private bool IsObstructed(RTSBuilderObjectUX building, Vec2i16 position)
     {
         MapGrid grid = SimGrid;
         if (grid == null)
