@@ -126,9 +126,10 @@ namespace GameServer
 
         public void Dispose()
         {
+            // Close alone: after Stop, Close would look the port's endpoint up again, bind a new one and
+            // start accepting on it, which can throw when a client is still connecting.
             if (mListener != null && mListener.IsListening)
             {
-                mListener.Stop();
                 mListener.Close();
             }
         }
