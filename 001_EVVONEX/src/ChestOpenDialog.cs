@@ -397,7 +397,7 @@ public class ChestOpenDialog : DialogBaseWorld
             if (string.IsNullOrEmpty(req.error))
             {
                 chest = Instantiate(req.asset, chestContainer.transform, false);
-                chestAnim = chest.GetComponentInChildren<Animator>();
+                chestAnim = chest.GetComponentInChildren<Animator>(true);
                 chest.SetActive(false);
                 chest.transform.localScale = Vector3.one;
                 chest.transform.localPosition = Vector3.zero;

@@ -675,7 +675,7 @@ namespace GameServer
         {
             return new Dictionary<string, object>
             {
-                { "id", (mNextId++).ToString() }, { "type", type }, { "created", Now() }, { "visibility", "public" }, { "owner", owner.Bfid },
+                { "id", (mNextId++).ToString() }, { "type", type }, { "created", Now() * 1000 }, { "visibility", "public" }, { "owner", owner.Bfid },
                 { "info", new Dictionary<string, object> { { "name", owner.Name } } }, { "category", category }, { "sub_category", subCategory }, { "payload", payload }
             };
         }

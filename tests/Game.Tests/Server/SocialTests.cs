@@ -254,6 +254,8 @@ namespace Game.Tests.Server
             Assert.Equal(ProtoFeedType.RankUp, shared.FeedType.Id);
             Assert.Equal(Anvil.Session.BFID, shared.OwnerId);
             Assert.Equal(2, shared.GetIntFromPayload("lval"));
+            // Its time in milliseconds, as the feed's entry shows its age.
+            Assert.InRange(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - shared.Timestamp, 0, 60000);
 
             Dictionary<string, object> connections = (Dictionary<string, object>)Wait(cb => mOther.GetConnectionsFeed(string.Empty, cb)).Data;
             FeedMessage seen = FeedMessage.ParseFromData(((List<object>)connections["feed"]).Single());

@@ -175,8 +175,11 @@ namespace Game.Tests.Town
             Assert.True(sim.QuestManager.IsQuestReadyToBeClaimed(quest));
             Assert.False(sim.QuestManager.IsQuestCompleted(quest));
 
+            QuestInstance claimed = sim.QuestManager.GetInstance(quest);
             Assert.True(sim.ProcessCommand(new ClaimQuestRewardCommand(quest)));
             Assert.Equal(FixedPointNumber.Create(2), sim.GetResourceAmount(RTSResource.gems));
+            // The quest's item reads the rewards after the claim, for its reward screen.
+            Assert.Equal(RTSResource.gems, Assert.Single(claimed.RewardsToGrantOnCompletion).ProtoAsResource.ResourceType);
             Assert.True(sim.QuestManager.IsQuestCompleted(quest));
             Assert.False(sim.ProcessCommand(new ClaimQuestRewardCommand(quest)));
             // The next quest of the line, which needs this one, is active now.

@@ -56,16 +56,29 @@ namespace Game.Tests.UI
                 return component;
             }
             component = prefab.AddComponent<T>();
-            foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.DeclaringType == typeof(T)))
+            AddFieldChildren(component);
+            return component;
+        }
+
+        /// <summary>
+        /// Sets each of the component's own object fields to a new child of the field's type, and
+        /// its lists to empty ones, as Unity loads a prefab.
+        /// </summary>
+        private static void AddFieldChildren(Component component)
+        {
+            foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.DeclaringType == component.GetType()))
             {
-                if (field.FieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract))
+                if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    field.SetValue(component, Activator.CreateInstance(field.FieldType));
+                }
+                else if (field.FieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract))
                 {
                     GameObject child = new GameObject(field.Name);
-                    child.transform.SetParent(prefab.transform, false);
+                    child.transform.SetParent(component.transform, false);
                     field.SetValue(component, field.FieldType == typeof(GameObject) ? (object)child : child.GetComponent(field.FieldType) ?? child.AddComponent(field.FieldType));
                 }
             }
-            return component;
         }
 
         /// <summary>A dialog made by hand, its prefab being a blank one with a canvas and the dialog.</summary>
@@ -139,6 +152,108 @@ namespace Game.Tests.UI
             dialog.ClickRewardsPanel();
             StartTests.FramesUntil(() => !UIManager.Instance.IsDialogOnStack<ChestRewardDialog>());
 
+            Assert.DoesNotContain(EngineLoop.Log.Skip(logged), line => line.Contains("Exception"));
+        }
+
+        [Fact]
+        public void SlotChest_ClaimedFromItsInspectScreen_ItsRevealDealsTheCardsThenTheScreenCloses()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            RTSBuildModeUX mode = Assert.IsType<RTSBuildModeUX>(Anvil.ActiveUX);
+            BattleResultsTests.WinCampaignBattle(town);
+            Anvil.UxManager.ReturnToBuilderAfterBattle();
+            int slot = town.LastProtoChestRewarded;
+            RewardChest won = town.mRewardChestManager.RewardChestSlots[slot];
+            GameObject overlay = new GameObject("BuilderOverlay");
+            overlay.SetActive(false);
+            mode.SetOverlayDialog(overlay.AddComponent<BuilderOverlay>());
+            PrefabOf<InspectRewardPackDialog>("UI/Dialogs/" + nameof(InspectRewardPackDialog));
+            ChestOpenDialog revealPrefab = PrefabOf<ChestOpenDialog>("UI/Dialogs/" + nameof(ChestOpenDialog));
+            revealPrefab.CardPath = "UI/Cards/" + nameof(PlayableCard3D);
+            revealPrefab.BackgroundPrefab.AddComponent<Animator>();
+            new GameObject("ChestContainer").transform.SetParent(revealPrefab.BackgroundPrefab.transform, false);
+            new GameObject("DooberSpawnPoint").transform.SetParent(revealPrefab.BackgroundPrefab.transform, false);
+            new GameObject("Camera").AddComponent<Camera>().transform.SetParent(revealPrefab.transform, false);
+            new[] { revealPrefab.GoldWidget, revealPrefab.GemsWidget, revealPrefab.WoodWidget }.ToList().ForEach(AddFieldChildren);
+            mode.TerrainVisual.CameraGroundTransform = new GameObject("CameraGround");
+            PrefabOf<PlayableCard3D>("UI/Cards/" + nameof(PlayableCard3D));
+            PrefabOf<Animator>(won.Chest.Chest3DPrefabName);
+            int logged = EngineLoop.Log.Count;
+
+            // The slot's chest, unlocking, inspected as its slot opens it; its time runs out.
+            Assert.True(Anvil.UxManager.ProcessBuilderCommand(new RewardChestStartUnlockCommand(slot)));
+            UIManager.Instance.PushDialog<InspectRewardPackDialog>(new InspectRewardPackDialog.SetupState { rewardChest = won, chestSlotIdx = slot });
+            InspectRewardPackDialog inspect = null;
+            StartTests.FramesUntil(() => (inspect = UIManager.Instance.GetTopDialog<InspectRewardPackDialog>()) != null);
+            won.UnlockFinishTime = town.Now;
+            StartTests.FramesUntil(() => !inspect.Cost.gameObject.activeSelf);
+            inspect.OnButtonClicked();
+
+            ChestOpenDialog reveal = null;
+            StartTests.FramesUntil(() => (reveal = UIManager.Instance.GetTopDialog<ChestOpenDialog>()) != null && reveal.DoNotContinue && !reveal.CardsDealing);
+            Assert.Null(town.mRewardChestManager.RewardChestSlots[slot]);
+            Assert.Equal(won.Rewards.Where(item => item.Type == ProtoRandomItem.ItemType.card).Select(item => item.ProtoId).Distinct().Count(), reveal.ActiveCards.Count);
+            reveal.ClickRewardsPanel();
+            StartTests.FramesUntil(() => !reveal.DoNotContinue);
+            reveal.ClickRewardsPanel();
+            StartTests.FramesUntil(() => !UIManager.Instance.IsDialogOnStack<ChestOpenDialog>() && !UIManager.Instance.IsDialogOnStack<InspectRewardPackDialog>());
+
+            Assert.DoesNotContain(EngineLoop.Log.Skip(logged), line => line.Contains("Exception"));
+        }
+
+        [Fact]
+        public void RankUp_OnABattlesResults_TheLevelUpScreenShowsTheNewRankAndItsRewards()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            town.DebugSetPlayerXP(90);
+            BattleResultsTests.WinCampaignBattle(town);
+            GameObject overlay = new GameObject("BattleOverlay");
+            overlay.SetActive(false);
+            Anvil.ActiveUX.SetOverlayDialog(overlay.AddComponent<BattleOverlay>());
+            GiftItem gift = PrefabOf<GiftItem>("UI/" + nameof(GiftItem));
+            AddFieldChildren(gift.Card);
+            PrefabOf<PlayerLevelUpDialog>("UI/Dialogs/" + nameof(PlayerLevelUpDialog)).GiftPreab = gift.gameObject;
+            int logged = EngineLoop.Log.Count;
+
+            // As the results screen adds the battle's experience.
+            Assert.True(Anvil.UxManager.ProcessBuilderCommand(new ConsumePlayerXPCommand()));
+            PlayerLevelUpDialog dialog = null;
+            StartTests.FramesUntil(() => (dialog = UIManager.Instance.GetTopDialog<PlayerLevelUpDialog>()) != null);
+
+            Assert.Equal("1", dialog.CurrentLevelLabel.text);
+            Assert.Equal("2", dialog.NewLevelLabel.text);
+            // rank_up's gems and card.
+            Assert.Equal(2, dialog.RewardsPanel.GetComponentsInChildren<GiftItem>().Length);
+            Assert.DoesNotContain(EngineLoop.Log.Skip(logged), line => line.Contains("Exception"));
+        }
+
+        [Fact]
+        public void Shop_ItemsTapped_TheChestOpensItsDetailsAndGoldAsksToBuy()
+        {
+            StartTests.LoadTheGame(mServer);
+            // The shop's row and the detail screen, with the fade's canvas group and the costs' labels.
+            ShopItem row = PrefabOf<ShopItem>("UI/Shop/" + nameof(ShopItem));
+            row.FadeIn.CanvasGroup = row.FadeIn.gameObject.AddComponent<CanvasGroup>();
+            foreach (CostText cost in new[] { row.CostTextField, PrefabOf<ShopItemDetailDialog>("UI/Dialogs/" + nameof(ShopItemDetailDialog)).Cost })
+            {
+                cost.Text = cost.CostType = cost.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            }
+            int logged = EngineLoop.Log.Count;
+
+            // As the shop screen's rows are set up and tapped: gold asks to confirm the purchase.
+            ShopItem gold = UnityEngine.Object.Instantiate(row);
+            gold.Setup(RTSData.LoadedData.GetProtoObject<ProtoShopItem>("gold_for_gems"), 0, true);
+            gold.OnClick();
+            Assert.True(UIManager.Instance.IsDialogOnStack<PurchaseConfirmationDialog>());
+            // The chest opens its details: its contents, its odds behind the info button.
+            ShopItem chest = UnityEngine.Object.Instantiate(row);
+            chest.Setup(RTSData.LoadedData.GetProtoObject<ProtoShopItem>("wooden_chest_for_gems"), 1, true);
+            chest.OnClick();
+            ShopItemDetailDialog details = null;
+            StartTests.FramesUntil(() => (details = UIManager.Instance.GetTopDialog<ShopItemDetailDialog>()) != null);
+
+            Assert.Equal(2, details.DescriptionScrollPanel.Data.Count);
+            Assert.True(details.InfoButton.activeSelf);
             Assert.DoesNotContain(EngineLoop.Log.Skip(logged), line => line.Contains("Exception"));
         }
 

@@ -26,6 +26,9 @@ namespace EVVONEX.Core.Loader
 
         private bool mFinished;
 
+        /// <summary>The town's view, made at the last stage.</summary>
+        private RTSBuildModeUX mTownView;
+
         /// <summary>
         /// Runs the stages again from the start, as after a reset; nothing when no loader runs.
         /// </summary>
@@ -64,6 +67,10 @@ namespace EVVONEX.Core.Loader
             if (mFinished && buildMode != null)
             {
                 buildMode.Update();
+            }
+            else if (mFinished && mTownView != null)
+            {
+                mTownView.HandleRewardSimEvents();
             }
         }
 
@@ -170,8 +177,8 @@ namespace EVVONEX.Core.Loader
             {
                 new GameObject("UIManager").AddComponent<UIManager>();
             }
-            RTSBuildModeUX townView = new RTSBuildModeUX(builderSim, new GameObject("BuilderTerrain").AddComponent<BuilderTerrain>());
-            townView.Show();
+            mTownView = new RTSBuildModeUX(builderSim, new GameObject("BuilderTerrain").AddComponent<BuilderTerrain>());
+            mTownView.Show();
             yield return null;
 
             LogStage(BuiltInStrings.Instance.FINISHED);

@@ -227,7 +227,6 @@ namespace EVVONEX.PELMEVEL.RTS
                 mSimulation.GrantItem(instance.RewardsToGrantOnCompletion[i], ref granted, details);
             }
 
-            instance.RewardsToGrantOnCompletion.Clear();
             mActiveQuests.Remove(instance);
             Finish(instance);
             CheckForQuestsToActivate();

@@ -340,10 +340,66 @@ namespace EVVONEX.UX.RTS
                 case RTSBuilderEvents.BuilderEvents.ItemGranted:
                 case RTSBuilderEvents.BuilderEvents.RewardsEarned:
                 case RTSBuilderEvents.BuilderEvents.PandorasBoxItemsGranted:
-                case RTSBuilderEvents.BuilderEvents.DefenseChestOpenItems:
                     CanPlaceBuildingDirty = true;
                     break;
+
+                case RTSBuilderEvents.BuilderEvents.DefenseChestOpenItems:
+                    CanPlaceBuildingDirty = true;
+                    ShowChestReveal(uxEvent as RTSDefenseChestOpenItemsGrantedSimEvent);
+                    break;
+
+                case RTSBuilderEvents.BuilderEvents.RankUp:
+                    {
+                        RTSRankUpSimEvent rankUp = uxEvent as RTSRankUpSimEvent;
+                        UIManager.Instance.PushDialog<PlayerLevelUpDialog>(new PlayerLevelUpDialog.SetupData
+                        {
+                            Rewards = rankUp.Rewards,
+                            From = rankUp.Value1,
+                            To = ((ProtoPlayerRank)rankUp.ProtoId.Proto).Level
+                        });
+                    }
+                    break;
             }
+        }
+
+        /// <summary>
+        /// A claimed chest's reveal, chosen as the chest popup's Open chooses it: the card-pack
+        /// screen for a card pack, else the chest opening.
+        /// </summary>
+        private static void ShowChestReveal(RTSDefenseChestOpenItemsGrantedSimEvent chestEvent)
+        {
+            ProtoChest chest = chestEvent.ProtoChestId.Proto as ProtoChest;
+            if (!chest.Chest3DPrefabName.Contains("CardPack"))
+            {
+                UIManager.Instance.PushDialog<ChestOpenDialog>(new ChestOpenDialog.SetupData
+                {
+                    NewRewards = chestEvent.Rewards,
+                    CurRewards = chestEvent.Rewards,
+                    Chest = chest,
+                    ResourceBefore = chestEvent.ResourcesBefore
+                });
+            }
+            else
+            {
+                UIManager.Instance.PushDialog<ChestRewardDialog>(new ChestRewardDialog.SetupData
+                {
+                    NewRewards = chestEvent.Rewards,
+                    CurRewards = chestEvent.Rewards,
+                    Chest = chest
+                });
+            }
+        }
+
+        /// <summary>
+        /// While a battle is shown, the rank-ups (its results screen adds the experience) and
+        /// claimed chests raised meanwhile show their screens; the town's other events wait for it.
+        /// </summary>
+        public void HandleRewardSimEvents()
+        {
+            Predicate<RTSSimEvent> isReward = simEvent => simEvent is RTSRankUpSimEvent || simEvent is RTSDefenseChestOpenItemsGrantedSimEvent;
+            List<RTSSimEvent> rewardEvents = mSimEventQueue.FindAll(isReward);
+            mSimEventQueue.RemoveAll(isReward);
+            rewardEvents.ForEach(HandleBuilderSimEvent);
         }
 
         #endregion
