@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using EVVONEX.Core.Math;
 using EVVONEX.Core.Serialization;
 using EVVONEX.PELMEVEL.RTS.ProtoData;
 
@@ -183,6 +184,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 return false;
             }
 
+            Dictionary<RTSResource, FixedPointNumber> resourcesBefore = GetResourceAmounts();
             Dictionary<string, object> details = new Dictionary<string, object>();
             details.Add("category", RTSBuilderSim.transactionType.BattleRewardPVP);
             List<RandomItemResult> granted = new List<RandomItemResult>();
@@ -193,7 +195,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
             RewardChestSlots[index] = null;
             mSimulation.QuestManager.OnEventFired(new EventDescription("chest", "open", chest.Chest.Name, "1"));
-            mSimulation.SimEventChestClaimed(chest.Rewards, chest.Chest.Id);
+            mSimulation.SimEventChestClaimed(chest.Rewards, chest.Chest.Id, null, null, resourcesBefore);
             return true;
         }
 
@@ -208,6 +210,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 return;
             }
 
+            Dictionary<RTSResource, FixedPointNumber> resourcesBefore = GetResourceAmounts();
             Dictionary<string, object> details = new Dictionary<string, object>();
             details.Add("category", RTSBuilderSim.transactionType.BattleRewardPVP);
             List<RandomItemResult> granted = new List<RandomItemResult>();
@@ -217,7 +220,21 @@ namespace EVVONEX.PELMEVEL.RTS
             }
 
             OverflowPVPChest = null;
-            mSimulation.SimEventChestClaimed(chest.Rewards, chest.Chest.Id);
+            mSimulation.SimEventChestClaimed(chest.Rewards, chest.Chest.Id, null, null, resourcesBefore);
+        }
+
+        /// <summary>
+        /// The town's resources as they stand, taken before a claim so that its reveal counts up
+        /// from them.
+        /// </summary>
+        private Dictionary<RTSResource, FixedPointNumber> GetResourceAmounts()
+        {
+            Dictionary<RTSResource, FixedPointNumber> amounts = new Dictionary<RTSResource, FixedPointNumber>();
+            for (RTSResource resource = RTSResource.gold; resource < RTSResource.cMaxResources; resource++)
+            {
+                amounts[resource] = mSimulation.GetResourceAmount(resource);
+            }
+            return amounts;
         }
 
         /// <summary>
