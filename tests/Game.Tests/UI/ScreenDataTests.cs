@@ -156,7 +156,7 @@ namespace Game.Tests.UI
         }
 
         [Fact]
-        public void SlotChest_ClaimedFromItsInspectScreen_ItsRevealDealsTheCardsThenTheScreenCloses()
+        public void SlotChest_ClaimedFromItsInspectScreen_ItsRevealDealsTheCardsItGrantedThenTheScreenCloses()
         {
             RTSBuilderSim town = StartTests.LoadTheGame(mServer);
             RTSBuildModeUX mode = Assert.IsType<RTSBuildModeUX>(Anvil.ActiveUX);
@@ -178,6 +178,11 @@ namespace Game.Tests.UI
             mode.TerrainVisual.CameraGroundTransform = new GameObject("CameraGround");
             PrefabOf<PlayableCard3D>("UI/Cards/" + nameof(PlayableCard3D));
             PrefabOf<Animator>(won.Chest.Chest3DPrefabName);
+            // One of its cards is owned at its top star: the copy still adds tokens, which the reveal counts up.
+            ProtoId rolledCard = won.Rewards.First(item => item.Type == ProtoRandomItem.ItemType.card).ProtoId;
+            RTSCardInstanceData topStar = town.CardManager.GetInstance(rolledCard) ?? town.CardManager.AddCardInstance(rolledCard, -1, 1, true);
+            topStar.SetStar(topStar.Proto.MaxStars);
+            int tokensShown = topStar.TokenCount + won.Rewards.Where(item => item.ProtoId == rolledCard).Sum(item => item.ItemQty * item.ProtoAsCard.GetTokensToGrantForLevel(item.Star));
             int logged = EngineLoop.Log.Count;
 
             // The slot's chest, unlocking, inspected as its slot opens it; its time runs out.
@@ -193,6 +198,7 @@ namespace Game.Tests.UI
             StartTests.FramesUntil(() => (reveal = UIManager.Instance.GetTopDialog<ChestOpenDialog>()) != null && reveal.DoNotContinue && !reveal.CardsDealing);
             Assert.Null(town.mRewardChestManager.RewardChestSlots[slot]);
             Assert.Equal(won.Rewards.Where(item => item.Type == ProtoRandomItem.ItemType.card).Select(item => item.ProtoId).Distinct().Count(), reveal.ActiveCards.Count);
+            Assert.Equal(tokensShown, topStar.TokenCount);
             reveal.ClickRewardsPanel();
             StartTests.FramesUntil(() => !reveal.DoNotContinue);
             reveal.ClickRewardsPanel();

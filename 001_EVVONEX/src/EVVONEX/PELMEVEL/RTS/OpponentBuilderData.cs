@@ -60,13 +60,18 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Snapshots a town: owner, map, copies of its buildings, wall cards, cleared expansions,
-        /// gold and wood, trophies.
+        /// Snapshots a town: owner (a map's town by the map's name), map, copies of its buildings,
+        /// wall cards, cleared expansions, gold and wood, trophies.
         /// </summary>
         public static OpponentBuilderData CreateFromSim(RTSBuilderSim sim)
         {
             OpponentBuilderData data = new OpponentBuilderData();
             data.User = UserInfo.CreateFrom(sim);
+            if (sim.Player.BFID == -1)
+            {
+                // A town made from a map has no player of its own: it goes by the map's name.
+                data.User.Name = sim.Map.FriendlyName;
+            }
             data.Map = sim.Map;
             data.DefenderTrophies = sim.GetResourceAmount(RTSResource.trophies).ToInt();
             data.ExpansionsClearedIds = new List<int>(sim.ClearedExpansionIds);

@@ -37,10 +37,10 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Grants one rolled item: cards to the inventory (a card owned at its top star is burnt
-        /// for its rarity's sell value in gold when canBurnCards), resources (within the caps
-        /// unless ignoreCap), player XP, chests to a slot, and tables rolled in turn. The granted
-        /// item is added to granted. The slot of a chest granted last is LastProtoChestRewarded.
+        /// Grants one rolled item: cards to the inventory (a card owned at its top star takes the
+        /// copy's tokens, which its reveal counts up; canBurnCards burns none), resources (within
+        /// the caps unless ignoreCap), player XP, chests to a slot, and tables rolled in turn. The
+        /// granted item is added to granted. The slot of a chest granted last is LastProtoChestRewarded.
         /// </summary>
         public void GrantItem(RandomItemResult item, ref List<RandomItemResult> granted, Dictionary<string, object> details = null, FVector2 location = default(FVector2), bool ignoreCap = false, bool canBurnCards = true)
         {
@@ -53,18 +53,7 @@ namespace EVVONEX.PELMEVEL.RTS
             {
                 case ProtoRandomItem.ItemType.card:
                 {
-                    RTSCardInstanceData owned = CardManager.GetInstance(item.ProtoId);
-                    ProtoCard card = item.ProtoId.Proto as ProtoCard;
-                    ProtoCardRarity rarity = card != null && card.Rarity.IsNotNull ? card.Rarity.Proto as ProtoCardRarity : null;
-                    if (canBurnCards && owned != null && owned.IsMaxStars() && rarity != null)
-                    {
-                        AddResource(RTSResource.gold, rarity.SellValue * item.ItemQty, details, ignoreCap);
-                    }
-                    else
-                    {
-                        CardManager.AddCardInstance(item.ProtoId, item.Star, item.ItemQty, false);
-                    }
-
+                    CardManager.AddCardInstance(item.ProtoId, item.Star, item.ItemQty, false);
                     QuestManager.OnEventFired(new EventDescription("card", "collect", item.ProtoId.Name, item.ItemQty.ToString()));
                     break;
                 }
