@@ -9,6 +9,7 @@ using EVVONEX.Server;
 using EVVONEX.Session;
 using EVVONEX.UX.RTS;
 using Game.Tests.Start;
+using Game.Tests.UI;
 using UnityEngine;
 using Xunit;
 
@@ -260,6 +261,29 @@ namespace Game.Tests.Server
             Dictionary<string, object> connections = (Dictionary<string, object>)Wait(cb => mOther.GetConnectionsFeed(string.Empty, cb)).Data;
             FeedMessage seen = FeedMessage.ParseFromData(((List<object>)connections["feed"]).Single());
             Assert.Equal(shared.Id, seen.Id);
+        }
+
+        [Fact]
+        public void FeedRows_OfARankUpShareAndAnotherPlayersGuildJoin_ShowTheirTextsAndNames()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            town.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(5000));
+            CreateGuild("Harbour Guard");
+            Assert.False(Wait(cb => mOther.JoinGuild(GuildManagerUX.Instance.CurrentGuild.GID, cb)).IsError);
+            FeedManagerUX.ShareRankUp(2, "Up I go");
+            FeedManagerUX.Instance.InitialGetGameFeedEntries();
+            StartTests.FramesUntil(() => FeedManagerUX.Instance.mBigFeedMessages.Count == 1 && FeedManagerUX.Instance.mGuildFeedMessages.Count == 2);
+
+            // Each set up on a row of a hand-made prefab, as the social screen's feeds do.
+            GameFeedElement prefab = new GameObject(nameof(GameFeedElement)).AddComponent<GameFeedElement>();
+            ScreenDataTests.AddFieldChildren(prefab);
+            GameFeedElement rankUp = UnityEngine.Object.Instantiate(prefab);
+            rankUp.Setup(FeedManagerUX.Instance.mBigFeedMessages[0]);
+            Assert.Equal(town.Player.Name + "\nreached rank 2", rankUp.BodyText.text);
+            GameFeedElement join = UnityEngine.Object.Instantiate(prefab);
+            join.Setup(FeedManagerUX.Instance.mGuildFeedMessages.Single(m => m.OwnerId == mOther.BFID));
+            // The stand-in names a new player after its id.
+            Assert.Equal("Player" + mOther.BFID + "\njoined the guild", join.BodyText.text);
         }
     }
 }

@@ -64,7 +64,7 @@ namespace Game.Tests.UI
         /// Sets each of the component's own object fields to a new child of the field's type, and
         /// its lists to empty ones, as Unity loads a prefab.
         /// </summary>
-        private static void AddFieldChildren(Component component)
+        internal static void AddFieldChildren(Component component)
         {
             foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.DeclaringType == component.GetType()))
             {
