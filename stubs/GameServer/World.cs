@@ -45,7 +45,8 @@ namespace GameServer
             public long Master;
             public Dictionary<long, long> Ranks = new Dictionary<long, long>();
             public Dictionary<long, long> Joined = new Dictionary<long, long>();
-            public HashSet<long> Invites = new HashSet<long>();
+            /// <summary>Pending invites: the invited player's id to the inviter's.</summary>
+            public Dictionary<long, long> Invites = new Dictionary<long, long>();
         }
 
         const int MaxGuildSize = 50;
@@ -123,7 +124,7 @@ namespace GameServer
                 case "/game/guild/uninvite": return Officer(me, g => { g.Invites.Remove(LongField(form, "bfid")); return true; });
                 case "/game/guild/accept": return WithSessionData(me, AcceptInvite(me, Field(form, "msgid")));
                 case "/game/guild/decline": return DeclineInvite(me, Field(form, "msgid"));
-                case "/game/guild/invited": return mGuilds.ContainsKey(LongField(form, "gid")) && mGuilds[LongField(form, "gid")].Invites.Contains(me.Bfid);
+                case "/game/guild/invited": return mGuilds.ContainsKey(LongField(form, "gid")) && mGuilds[LongField(form, "gid")].Invites.ContainsKey(me.Bfid);
                 case "/game/guild/kick": return Kick(me, LongField(form, "bfid"));
                 case "/game/guild/rank": return Officer(me, g => SetRank(g, me, LongField(form, "bfid"), LongField(form, "rank")));
                 case "/game/guild/options": return Officer(me, g => SetOptions(g, form));
@@ -181,7 +182,7 @@ namespace GameServer
 
         Dictionary<string, object> UserInfo(Player p)
         {
-            Dictionary<string, object> info = new Dictionary<string, object> { { "bfid", p.Bfid }, { "name", p.Name }, { "level", Level(p) }, { "trophies", p.Score } };
+            Dictionary<string, object> info = new Dictionary<string, object> { { "bfid", p.Bfid }, { "name", p.Name }, { "level", Level(p) }, { "trophies", p.Score }, { "patron", Patron(p) } };
             if (p.Gid != 0)
             {
                 info["guild"] = new Dictionary<string, object> { { "gid", p.Gid }, { "name", mGuilds[p.Gid].Name } };
@@ -217,6 +218,13 @@ namespace GameServer
         {
             RTSBuilderSim town = TownOf(p);
             return town == null ? 1 : town.GetPlayerLevel();
+        }
+
+        /// <summary>The name of the god of the player's saved town, as the game reads it; empty before a town is saved.</summary>
+        static string Patron(Player p)
+        {
+            RTSBuilderSim town = TownOf(p);
+            return town == null ? "" : town.GetCurrentGodName();
         }
 
         /// <summary>A player's saved town read with the game's own classes; null for none.</summary>
@@ -337,8 +345,8 @@ namespace GameServer
             data["updated"] = g.Updated;
             data["master"] = g.Master;
             data["members"] = g.Ranks.ToDictionary(m => m.Key.ToString(), m => (object)new Dictionary<string, object> { { "rank", m.Value }, { "join", g.Joined[m.Key] } });
-            data["invites"] = g.Invites.ToDictionary(b => b.ToString(), b => (object)new Dictionary<string, object>());
-            data["social"] = g.Ranks.Keys.Concat(g.Invites).Distinct().ToDictionary(b => b.ToString(), b => (object)UserInfo(mPlayers[b]));
+            data["invites"] = g.Invites.ToDictionary(i => i.Key.ToString(), i => (object)new Dictionary<string, object> { { "fromBfid", i.Value }, { "fromName", mPlayers[i.Value].Name } });
+            data["social"] = g.Ranks.Keys.Concat(g.Invites.Keys).Distinct().ToDictionary(b => b.ToString(), b => (object)UserInfo(mPlayers[b]));
             return data;
         }
 
@@ -409,7 +417,7 @@ namespace GameServer
             {
                 return Fail("full");
             }
-            if (!g.Open && !g.Invites.Contains(me.Bfid))
+            if (!g.Open && !g.Invites.ContainsKey(me.Bfid))
             {
                 return Fail("uninvited");
             }
@@ -465,9 +473,13 @@ namespace GameServer
             {
                 return Fail("NoUser");
             }
+            if (to.Gid != 0)
+            {
+                return Fail("InGuild");
+            }
             return Officer(me, g =>
             {
-                g.Invites.Add(bfid);
+                g.Invites[bfid] = me.Bfid;
                 SendMail(me, bfid, "guild_invite", new Dictionary<string, object> { { "gid", g.Gid }, { "guild_name", g.Name } });
                 return true;
             });
@@ -721,10 +733,10 @@ namespace GameServer
             return new Dictionary<string, object> { { "key", list.Count == 0 ? Field(form, "key") : (string)list[list.Count - 1]["id"] }, { "feed", list.Cast<object>().Reverse().ToList() } };
         }
 
-        /// <summary>Players by score, highest first; the social board holds only the player and friends.</summary>
+        /// <summary>Players by score, highest first; the social board holds only the player, friends and guild mates.</summary>
         List<object> Leaderboard(Player me, bool social)
         {
-            IEnumerable<Player> players = social ? mPlayers.Values.Where(p => p == me || me.Friends.ContainsKey(p.Bfid)) : mPlayers.Values;
+            IEnumerable<Player> players = social ? mPlayers.Values.Where(p => p == me || me.Friends.ContainsKey(p.Bfid) || (me.Gid != 0 && p.Gid == me.Gid)) : mPlayers.Values;
             long rank = 0;
             return players.OrderByDescending(p => p.Score).ThenBy(p => p.Bfid).Select(p => (object)new Dictionary<string, object>
             {

@@ -119,6 +119,32 @@ namespace Game.Tests.Server
         }
 
         [Fact]
+        public void GuildInvite_ShowsWhoInvited_NamesTheGuildInTheInvitedsMail_AndItsAcceptJoins_ThenAnotherInviteIsRefused()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            town.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(5000));
+            CreateGuild("Harbour Guard");
+            // Invited as OtherPlayerActionMenu does, the guild then polled as the guild tab does.
+            Assert.False(Wait(cb => Anvil.Session.InviteToGuild(mOther.BFID.ToString(), "Other", cb)).IsError);
+            Wait(cb => Anvil.Session.LoadPlayerGuild(res => { GuildManagerUX.Instance.SetupGuild(res); cb(res); }));
+            Guild guild = GuildManagerUX.Instance.CurrentGuild;
+            Assert.Equal(town.BFID, Assert.Single(guild.GuildMembers).BFID);
+            Guild.GuildInvite invite = Assert.Single(guild.GuildInvites);
+            Assert.Equal((mOther.BFID, town.BFID, town.Player.Name), (invite.ToBFID, invite.FromBFID, invite.FromName));
+
+            // The invited player's mail names the guild; opening it reads the guild (SocialDialog), its Accept joins.
+            Dictionary<string, object> mail = Rows(Wait(mOther.GetMail)).Single(m => (string)m["type"] == "guild_invite");
+            Dictionary<string, object> payload = (Dictionary<string, object>)mail["payload"];
+            Assert.Equal("Harbour Guard", payload["guild_name"]);
+            Guild opened = null;
+            GuildManagerUX.Instance.GetGuild((long)payload["gid"], g => opened = g);
+            StartTests.FramesUntil(() => opened != null);
+            Assert.Equal(town.Player.Name, opened.GetLeader().Name);
+            Assert.False(Wait(cb => mOther.AcceptGuildInvite((string)mail["msgid"], cb)).IsError);
+            Assert.Equal("InGuild", Wait(cb => Anvil.Session.InviteToGuild(mOther.BFID.ToString(), "Other", cb)).ErrorMessage);
+        }
+
+        [Fact]
         public void FriendRequestPolledAndAccepted_FillsTheGamesFriendList()
         {
             RTSBuilderSim town = StartTests.LoadTheGame(mServer);
