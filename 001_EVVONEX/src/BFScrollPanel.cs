@@ -50,6 +50,7 @@ public partial class BFScrollPanel : MonoBehaviour
     private readonly List<Transform> mFreeRows = new List<Transform>();
     private readonly List<Transform> mFreeCategoryRows = new List<Transform>();
     private readonly HashSet<Transform> mCategoryRows = new HashSet<Transform>();
+    private List<Category> mCategories;
     private bool mListening;
 
     /// <summary>Sets the category header's texts and button (where the header view is built in).</summary>
@@ -85,12 +86,21 @@ public partial class BFScrollPanel : MonoBehaviour
     {
         Listen();
         Data = data;
-        mLines.Clear();
+        mCategories = categories;
+        Refresh();
+    }
 
-        List<Category> sorted = categories != null ? new List<Category>(categories) : new List<Category>();
+    /// <summary>
+    /// Counts the lines anew from the data and sets up every shown row again; resetContent also
+    /// scrolls back to the start.
+    /// </summary>
+    public void Refresh(bool resetContent = true)
+    {
+        mLines.Clear();
+        List<Category> sorted = mCategories != null ? new List<Category>(mCategories) : new List<Category>();
         sorted.Sort((a, b) => a.Index.CompareTo(b.Index));
         int next = 0;
-        int count = data != null ? data.Count : 0;
+        int count = Data != null ? Data.Count : 0;
         for (int i = 0; i < count; i++)
         {
             while (next < sorted.Count && sorted[next].Index <= i)
@@ -110,14 +120,6 @@ public partial class BFScrollPanel : MonoBehaviour
             content.SetSizeWithCurrentAnchors(Horizontal ? RectTransform.Axis.Horizontal : RectTransform.Axis.Vertical, mLines.Count * YSpacing);
         }
 
-        Refresh();
-    }
-
-    /// <summary>
-    /// Sets up every shown row again; resetContent also scrolls back to the start.
-    /// </summary>
-    public void Refresh(bool resetContent = true)
-    {
         if (resetContent)
         {
             SetOffset(0f);
@@ -305,7 +307,7 @@ public partial class BFScrollPanel : MonoBehaviour
 
     /// <summary>
     /// Gives the lines in view a row each (reusing rows that left the view) and sets up the rows that
-    /// got a new line; all of them when setupAll.
+    /// got a new line; all of them when setupAll, each on the row that already shows its line.
     /// </summary>
     private void UpdateRows(bool setupAll)
     {
@@ -316,7 +318,7 @@ public partial class BFScrollPanel : MonoBehaviour
         List<int> leaving = new List<int>();
         foreach (KeyValuePair<int, Transform> shown in mShownRows)
         {
-            if (shown.Key < first || shown.Key >= last || setupAll)
+            if (shown.Key < first || shown.Key >= last || setupAll && mCategoryRows.Contains(shown.Value) != mLines[shown.Key].DataIndex < 0)
             {
                 leaving.Add(shown.Key);
             }
@@ -338,13 +340,14 @@ public partial class BFScrollPanel : MonoBehaviour
 
         for (int line = first; line < last; line++)
         {
-            if (mShownRows.ContainsKey(line))
+            bool shown = mShownRows.ContainsKey(line);
+            if (shown && !setupAll)
             {
                 continue;
             }
 
             Line entry = mLines[line];
-            Transform row = TakeRow(entry.DataIndex < 0);
+            Transform row = shown ? mShownRows[line] : TakeRow(entry.DataIndex < 0);
             if (row == null)
             {
                 continue;

@@ -264,6 +264,54 @@ namespace Game.Tests.UI
         }
 
         [Fact]
+        public void Mail_OneOfTwoDeleted_LeavesOneRow_AndEachRowKeepsItsSender()
+        {
+            // New mail and guild managers, as at a start of the program; another player, who sends
+            // the new player a mail beside the welcome mail.
+            GuildManagerUX.Instance.Kill();
+            MailManagerUX.Kill();
+            MailManagerUX.lastPoll = DateTime.MinValue;
+            PlayerPrefs.SetString("ServerURL", mServer.Url);
+            EVVONEX.Session.RTSSession other = new EVVONEX.Session.RTSSession();
+            other.LogIn(r => { });
+            StartTests.FramesUntil(() => other.SessionID != null);
+            PlayerPrefs.DeleteAll();
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            bool sent = false;
+            other.SendMail(town.BFID, "Hi", "Hello", r => sent = true);
+            StartTests.FramesUntil(() => sent);
+            // The mail tab's list with its rows, the buttons under their panel, the scene's loading screen.
+            SocialDialog prefab = PrefabOf<SocialDialog>("UI/Dialogs/" + nameof(SocialDialog));
+            prefab.MailScrollPanel.Prefab = PrefabOf<MailItem>("UI/Mail/" + nameof(MailItem)).gameObject;
+            prefab.MailScrollPanel.ContentPanel = prefab.MailContainer;
+            ((RectTransform)prefab.MailScrollPanel.transform).sizeDelta = new Vector2(200f, 300f);
+            AddFieldChildren(prefab.CoverFlow);
+            prefab.SingleButton.image = prefab.SingleButton.gameObject.AddComponent<UnityEngine.UI.Image>();
+            prefab.SingleButton.transform.SetParent(new GameObject("MailButtons").transform, false);
+            prefab.SingleButton.transform.parent.SetParent(prefab.transform, false);
+            UIManager.Instance.LoadingScreen = new GameObject("LoadingScreen").AddComponent<LoadingScreen>();
+            UIManager.Instance.LoadingScreen.gameObject.SetActive(false);
+            int logged = EngineLoop.Log.Count;
+
+            // The list set up again while the sender's name is on its way.
+            UIManager.Instance.PushDialog<SocialDialog>(new SocialDialog.SetupState { Tab = SocialDialog.Tab.Mail });
+            SocialDialog dialog = null;
+            StartTests.FramesUntil(() => (dialog = UIManager.Instance.GetTopDialog<SocialDialog>()) != null && dialog.MailScrollPanel.GetChildren<MailItem>().Count == 2);
+            dialog.MailScrollPanel.Refresh();
+            StartTests.FramesUntil(() => GuildManagerUX.Instance.UserInfoCache.ContainsKey(other.BFID));
+            string[] senders = { "user Player" + other.BFID, "welcome The Gods" };
+            Assert.Equal(senders, dialog.MailScrollPanel.GetChildren<MailItem>().Select(row => row.MyMailMessage.Type + " " + row.Name.text).OrderBy(row => row));
+
+            // The welcome mail opened and deleted.
+            MailItem welcome = dialog.MailScrollPanel.GetChildren<MailItem>().Single(row => row.MyMailMessage.IsSystem);
+            welcome.ClickOpen();
+            dialog.SingleButton.onClick.Invoke();
+
+            Assert.Equal(senders.Take(1), dialog.MailScrollPanel.GetChildren<MailItem>().Select(row => row.MyMailMessage.Type + " " + row.Name.text));
+            Assert.DoesNotContain(EngineLoop.Log.Skip(logged), line => line.Contains("Exception"));
+        }
+
+        [Fact]
         public void UIManager_AfterAMiddleDialogCloses_ThePushedDialogGoesAboveTheTop()
         {
             string prefabFile = Path.Combine(AppContext.BaseDirectory, "Resources", "UI", "Dialogs", nameof(HandMadeDialog) + ".prefab");
