@@ -1394,7 +1394,7 @@ public class SocialDialog : DialogBaseWithListener
 
 	private void DeleteMailInvite()
 	{
-		_mailPopulated = _mailPopulated--;
+		_mailPopulated--;
 		_mailMessages.Remove(CurrentMailMessage);
 		MailManagerUX.Mailbox.RemoveFromMailList(CurrentMailMessage);
 		CurrentMailMessage = null;
@@ -1408,7 +1408,7 @@ public class SocialDialog : DialogBaseWithListener
 		{
 			mess = CurrentMailMessage;
 		}
-		_mailPopulated = _mailPopulated--;
+		_mailPopulated--;
 		MailManagerUX.Mailbox.MarkMailForDelete(mess.Id);
 		_mailMessages.Remove(mess);
 		MailScrollPanel.Refresh(true);

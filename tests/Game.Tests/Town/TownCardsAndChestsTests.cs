@@ -29,12 +29,13 @@ namespace Game.Tests.Town
             sim.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(100));
             sim.DirectlySetResource(RTSResource.wood, FixedPointNumber.Create(200));
 
-            // No tokens yet: refused, nothing spent.
+            // Only its own copy's token (2 needed): refused, nothing spent.
+            Assert.Equal(1, card.TokenCount);
             Assert.False(sim.ProcessCommand(new FuseCardCommand(card.CardId)));
             Assert.Equal(1, card.Stars);
 
             // A duplicate of the card turns into its tokens; with 2 tokens it upgrades.
-            sim.CardManager.AddCardInstance(card.CardId, -1, 2, true);
+            sim.CardManager.AddCardInstance(card.CardId, -1, 1, true);
             Assert.Equal(2, card.TokenCount);
             sim.DirectlySetResource(RTSResource.wood, FixedPointNumber.Create(199));
             Assert.False(sim.ProcessCommand(new FuseCardCommand(card.CardId)));
@@ -205,7 +206,7 @@ namespace Game.Tests.Town
             stream.Position = 0;
             RTSBuilderSim loaded = (RTSBuilderSim)SimSerializationTypeRegistry.Instance.Read<RTSSimulation>(new BinaryReader(stream));
 
-            Assert.Equal(2, loaded.CardManager.GetInstance(warrior).TokenCount);
+            Assert.Equal(3, loaded.CardManager.GetInstance(warrior).TokenCount);
             Assert.Contains(warrior, loaded.Army.BattleDeck);
             Assert.True(loaded.QuestManager.IsQuestReadyToBeClaimed(quest));
             Assert.True(loaded.ProcessCommand(new ClaimQuestRewardCommand(quest)));

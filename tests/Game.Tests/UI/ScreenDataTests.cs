@@ -183,6 +183,10 @@ namespace Game.Tests.UI
             RTSCardInstanceData topStar = town.CardManager.GetInstance(rolledCard) ?? town.CardManager.AddCardInstance(rolledCard, -1, 1, true);
             topStar.SetStar(topStar.Proto.MaxStars);
             int tokensShown = topStar.TokenCount + won.Rewards.Where(item => item.ProtoId == rolledCard).Sum(item => item.ItemQty * item.ProtoAsCard.GetTokensToGrantForLevel(item.Star));
+            // It also holds a card the player doesn't own and one the town started with, at one star.
+            ProtoCard unowned = new[] { "heal", "freeze", "flare", "tower" }.Select(name => RTSData.LoadedData.GetProtoObject<ProtoCard>(name)).First(card => town.CardManager.GetInstance(card.Id) == null && won.Rewards.All(item => item.ProtoId != card.Id));
+            ProtoCard started = new[] { "gold_mine", "wood_mill" }.Select(name => RTSData.LoadedData.GetProtoObject<ProtoCard>(name)).First(card => won.Rewards.All(item => item.ProtoId != card.Id));
+            won.Rewards.AddRange(new[] { unowned, started }.Select(card => new RandomItemResult(card.Id, ProtoRandomItem.ItemType.card, 1, card.Name, 1, false)));
             int logged = EngineLoop.Log.Count;
 
             // The slot's chest, unlocking, inspected as its slot opens it; its time runs out.
@@ -201,6 +205,11 @@ namespace Game.Tests.UI
             Assert.Equal(tokensShown, topStar.TokenCount);
             reveal.ClickRewardsPanel();
             StartTests.FramesUntil(() => !reveal.DoNotContinue);
+            StartTests.FramesUntil(() => reveal.ActiveCards.All(card => !LeanTween.isTweening(card.GetComponent<PlayableCard3D>().Card3dObject)));
+            // "New!" marks the card the player didn't own, all its tokens being this chest's; not the town's own.
+            Dictionary<string, PlayableCard3D> shown = reveal.ActiveCards.Select(card => card.GetComponent<PlayableCard3D>()).ToDictionary(card => card.name);
+            Assert.Equal("New!", shown[unowned.Name].RarityNewText.text + shown[unowned.Name].NewText.text);
+            Assert.Equal(string.Empty, shown[started.Name].RarityNewText.text + shown[started.Name].NewText.text);
             reveal.ClickRewardsPanel();
             StartTests.FramesUntil(() => !UIManager.Instance.IsDialogOnStack<ChestOpenDialog>() && !UIManager.Instance.IsDialogOnStack<InspectRewardPackDialog>());
 
@@ -264,7 +273,7 @@ namespace Game.Tests.UI
         }
 
         [Fact]
-        public void Mail_OneOfTwoDeleted_LeavesOneRow_AndEachRowKeepsItsSender()
+        public void Mail_OneOfTwoDeleted_LeavesOneRow_EachRowKeepsItsSender_AndALaterMailShows()
         {
             // New mail and guild managers, as at a start of the program; another player, who sends
             // the new player a mail beside the welcome mail.
@@ -308,6 +317,13 @@ namespace Game.Tests.UI
             dialog.SingleButton.onClick.Invoke();
 
             Assert.Equal(senders.Take(1), dialog.MailScrollPanel.GetChildren<MailItem>().Select(row => row.MyMailMessage.Type + " " + row.Name.text));
+
+            // A mail that arrives afterwards, polled as the town's overlay polls, shows in the open tab.
+            other.SendMail(town.BFID, "Again", "Hello", r => sent = false);
+            StartTests.FramesUntil(() => !sent);
+            MailManagerUX.lastPoll = DateTime.MinValue;
+            MailManagerUX.Update();
+            StartTests.FramesUntil(() => dialog.MailScrollPanel.GetChildren<MailItem>().Count == 2);
             Assert.DoesNotContain(EngineLoop.Log.Skip(logged), line => line.Contains("Exception"));
         }
 

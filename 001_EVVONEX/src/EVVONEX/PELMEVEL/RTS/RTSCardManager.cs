@@ -89,13 +89,15 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Adds the instance, or its duplicate's tokens when the card is owned already.
+        /// Adds the instance, or its duplicate's tokens when the card is owned already. Each copy,
+        /// the first too, adds the tokens its star level grants.
         /// </summary>
         public RTSCardInstanceData AddCardInstance(RTSCardInstanceData instance)
         {
             RTSCardInstanceData owned = GetInstance(instance.CardId);
             if (owned == null)
             {
+                instance.TokenCount += instance.Proto.GetTokensToGrantForLevel(instance.Stars);
                 CardInventory[instance.CardId] = instance;
                 return instance;
             }
@@ -105,8 +107,8 @@ namespace EVVONEX.PELMEVEL.RTS
         }
 
         /// <summary>
-        /// Gains count copies of a card at a star level (-1: its lowest). The first copy is the card,
-        /// each other copy its tokens; a gift card goes to the gift inventory instead (no instance).
+        /// Gains count copies of a card at a star level (-1: its lowest), each adding its tokens; a
+        /// gift card goes to the gift inventory instead (no instance).
         /// raiseEvent tells the client of the gain.
         /// </summary>
         public RTSCardInstanceData AddCardInstance(ProtoId cardId, int stars, int count, bool markSeen, bool raiseEvent = false)
