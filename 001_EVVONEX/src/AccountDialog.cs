@@ -137,14 +137,12 @@ public class AccountDialog : DialogBase
     {
         UIManager.Instance.HideConnectingPopup();
 
-        // Without a BuilderOverlay on the stack this returns early, so the dialog is not popped
-        // and nameChangeCallback is not invoked.
-        if(!UIManager.Instance.IsDialogOnStack<BuilderOverlay>())
+        // Without a BuilderOverlay on the stack only the overlay name update is skipped.
+        if(UIManager.Instance.IsDialogOnStack<BuilderOverlay>())
         {
-            return;
+            BuilderOverlay _builderOverlay = UIManager.Instance.GetTopDialog<BuilderOverlay>();
+            _builderOverlay.PlayerName.SetText(EVVONEX.Anvil.Anvil.Session.Sim.Player.Name);
         }
-        BuilderOverlay _builderOverlay = UIManager.Instance.GetTopDialog<BuilderOverlay>();
-        _builderOverlay.PlayerName.SetText(EVVONEX.Anvil.Anvil.Session.Sim.Player.Name);
 
         // The quest event fires only when NumberOfNameChanges is above 1, so the first change does
         // not count toward the nameChange quest.
