@@ -55,7 +55,7 @@ public class AutoLayout : UIBehaviour {
       // Start at the container offset (with a border).
       Vector2 offset = new Vector2(BorderPadding.x, -BorderPadding.y);
       // Holds the start of the next column or row when wrapping. It is updated after every child,
-      // so it follows the most recent child and not the largest one.
+      // so it follows the largest child placed so far.
       float widthof = 0;
       for (int i = 0; i < transform.childCount; i++) {
         var child = transform.GetChild(i);
@@ -76,7 +76,7 @@ public class AutoLayout : UIBehaviour {
           }
           if(FlowDirection == Direction.Vertical) {
             // Vertical wrap lays items left to right and starts a new row when the next child
-            // would pass the container's right edge. widthof holds the y just below the last item
+            // would pass the container's right edge. widthof holds the y just below the lowest item
             // placed.
             if (offset.x + childTransform.rect.width > containerSize.x) {
              offset.x = BorderPadding.x; 
@@ -98,7 +98,7 @@ public class AutoLayout : UIBehaviour {
             // With wrap on, a horizontal flow steps down and not across, so each column fills
             // downward before moving right.
             offset.y = childTransform.offsetMin.y - BetweenItemPadding.y;
-            widthof = childTransform.offsetMax.x + BetweenItemPadding.x;
+            widthof = Mathf.Max(widthof, childTransform.offsetMax.x + BetweenItemPadding.x);
      
           }
           else
@@ -111,7 +111,7 @@ public class AutoLayout : UIBehaviour {
           if(Wrap)
           {
             offset.x = childTransform.offsetMax.x + BetweenItemPadding.x;
-            widthof = childTransform.offsetMin.y - BetweenItemPadding.y;
+            widthof = Mathf.Min(widthof, childTransform.offsetMin.y - BetweenItemPadding.y);
       
           }
           else {
