@@ -131,7 +131,7 @@ public class BFAnimationListener : MonoBehaviour
     public void PlayUnitSound( string snd )
     {
         RTSBaseObjectVisual ourVis = GetComponentInParent<RTSBaseObjectVisual>();
-        if ( ourVis )
+        if ( ourVis && ourVis.UXObject != null )
         {
             ProtoUnit protoUnit = ourVis.UXObject.Proto as ProtoUnit;
             if ( protoUnit != null )
