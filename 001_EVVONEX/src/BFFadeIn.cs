@@ -27,12 +27,12 @@ public class BFFadeIn : MonoBehaviour
 
   private void Awake()
   {
-    // Awake applies the starting state and moves the scale to the hidden offset, even when Showing
-    // starts true.
+    // Awake applies the starting state and moves the scale to the hidden offset only when Showing
+    // starts false.
     CanvasGroup.alpha = Showing ? ShowOpacity : HideOpacity;
     ToggleInteractive(Showing);
     scaleFrom = transform.localScale + ScaleFromOffset;
-    transform.localScale = scaleFrom;
+    if (!Showing) transform.localScale = scaleFrom;
   }
 
   public void Show(bool force = false, float delay = -1f, Action callback = null)
@@ -71,6 +71,7 @@ public class BFFadeIn : MonoBehaviour
     else
     {
       CanvasGroup.alpha = 1f;
+      callback?.Invoke();
     }
 
     Showing = true;
@@ -98,10 +99,11 @@ public class BFFadeIn : MonoBehaviour
         }
       }, ShowOpacity, HideOpacity, Length).setDelay((delay > -1f ? delay : Delay)).setOnComplete(() =>
       {
-        // callback can run twice when Length > 0, once from the fade and once from the scale
-        // tween.
+        // callback runs once when Length > 0: the fade ends before the scale tween and clears it,
+        // so the scale tween's completion finds it null.
         transform.localScale = transform.localScale + ScaleFromOffset;
         callback?.Invoke();
+        callback = null;
       }).id;
       _scaleTweenId = LeanTween.value(gameObject, v =>
       {
