@@ -62,6 +62,7 @@ public class BFFader : MonoBehaviour
     {
       // A zero Length sets alpha to 1 and 0 on hide, not ShowOpacity or HideOpacity.
       _canvasGroup.alpha = 1f;
+      if ( onComplete != null ) onComplete();
     }
 
     Showing = true;
