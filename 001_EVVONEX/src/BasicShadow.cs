@@ -39,10 +39,11 @@ public class BasicShadow : MonoBehaviour
         if (renderer == null) { return; }
         
         _wasRendererEnabled = renderer.enabled;
-        renderer.enabled = false;
         
         var meshFilter = GetComponent<MeshFilter>();
         if (meshFilter == null || meshFilter.sharedMesh == null) { return; }
+        
+        renderer.enabled = false;
         
         _shadowInstance.position = transform.position;
         _shadowInstance.rotation = transform.rotation;
@@ -61,7 +62,8 @@ public class BasicShadow : MonoBehaviour
         {
             ShadowManager.UnregisterShadow(_shadowInstance);
             // Restores whatever the renderer state was before registration.
-            GetComponent<Renderer>().enabled = _wasRendererEnabled;
+            Renderer renderer = GetComponent<Renderer>();
+            if (renderer != null) { renderer.enabled = _wasRendererEnabled; }
         }
     }
     
@@ -80,10 +82,10 @@ public class BasicShadow : MonoBehaviour
             // On a miss the hit point is zero, but the shadow is also marked invisible so that
             // position is not drawn.
             _shadowInstance.position = hit.point - dn * SurfaceOffset;
-            _shadowInstance.rotation = transform.localRotation;
-            // Local rotation and scale are used here, so a parented object's shadow follows only
-            // its own transform.
-            _shadowInstance.scale = transform.localScale;
+            _shadowInstance.rotation = transform.rotation;
+            // World rotation and scale are used here, so a parented object's shadow also follows
+            // its parents' transforms.
+            _shadowInstance.scale = transform.lossyScale;
         }
     }
 }
