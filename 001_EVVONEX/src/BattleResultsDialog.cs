@@ -580,7 +580,8 @@ public class BattleResultsDialog : MonoBehaviour
                 }
             }
             
-            SetChestText("new_chest_format");
+            if (_uxChest != null) SetChestText("new_chest_format");
+            else ChestText.SetGameObjectActive(false);
         }
         else
         {
@@ -924,7 +925,8 @@ public class BattleResultsDialog : MonoBehaviour
                         Anvil.BuilderSim.mRewardChestManager.UXChestForPVEOverflow.Rewards, Anvil.BuilderSim);
                 }
 
-                SetChestText("new_chest_format");
+                if (_uxChest != null) SetChestText("new_chest_format");
+                else ChestText.SetGameObjectActive(false);
             }
             else
             {
@@ -1044,7 +1046,7 @@ public class BattleResultsDialog : MonoBehaviour
 
         /// <summary>
         /// Rows are pooled by index and reused on later calls. Rows beyond the current line count
-        /// are hidden; otherwise every row in use is switched back on.
+        /// are hidden, and every row in use is switched back on.
         /// </summary>
         private void SetupDetailedText(ProtoShopItemDescription protoItemDesc)
         {
@@ -1068,6 +1070,7 @@ public class BattleResultsDialog : MonoBehaviour
 
                 cardRarity.GetComponentInChildren<Image>().SetSprite(UIManager.GetUISpriteByName(itemDesc.Icon));
                 cardRarity.GetComponentInChildren<TextMeshProUGUI>().SetText(itemDesc.Text);
+                cardRarity.SetGameObjectActive(true);
             }
 
             if (iterator < _chestContentDetails.Count)
