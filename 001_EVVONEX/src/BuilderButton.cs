@@ -98,9 +98,8 @@ public class BuilderButton : MonoBehaviour
             mNumBuilt = builder.mBuilderSim.GetBuildingsOfLimitId(buildId).Count;
             ItemCounts_TMP.SetText(string.Format("{0}/{1}", mNumBuilt, mNumAllowed));
 
-            // A missing limit proto also counts as blocked, so such buildings always show the
-            // faded state with a hint.
-            if(mNumAllowed <= mNumBuilt || building.BuildLimitId.IsNull || building.BuildLimitId.Proto == null)
+            // Reaching the allowed count shows the faded state with a hint.
+            if(mNumAllowed <= mNumBuilt)
             {
                 // -1 means no later level raises the limit, which gives the "limit reached" hint.
                 int nextLimit = -1;
@@ -228,9 +227,12 @@ public class BuilderButton : MonoBehaviour
 
         if (mNumAllowed <= mNumBuilt)
         {
-            // This cast assumes a limit proto exists; a null limit id reaches here when the
-            // default of 1 is already built.
-            int nextLimit = ((ProtoBuildLimits)BuildingData.BuildLimitId.Proto).NextLevelLimitIncreases(builder.mBuilderSim.GetTempleLevel());
+            // A null limit id reaches here when the default of 1 is already built.
+            int nextLimit = -1;
+            if (!BuildingData.BuildLimitId.IsNull && BuildingData.BuildLimitId.Proto != null)
+            {
+                nextLimit = ((ProtoBuildLimits)BuildingData.BuildLimitId.Proto).NextLevelLimitIncreases(builder.mBuilderSim.GetTempleLevel());
+            }
             ButtonImage.gameObject.SetActive(false);
             FadeImage.gameObject.SetActive(true);
             
@@ -311,7 +313,7 @@ public class BuilderButton : MonoBehaviour
                 failReason = new List<string>();
                 
                 //check its not a temple, because those have a build limit, and also an upgrade level
-                if (!execBuildBuilding.RequirementsMet(builderRef.mBuilderSim, failReason) || BuildingData.Family.Contains("temple"))
+                execBuildBuilding.RequirementsMet(builderRef.mBuilderSim, failReason);
                 {
                     //If it fails because building limit is reached, alert the player
                     if (failReason.Contains(BuyBuildingCommand.cBuildingLimitReached))
@@ -336,7 +338,8 @@ public class BuilderButton : MonoBehaviour
 
                         // Requirements passing for a non-temple means CanExecute failed for some
                         // other reason, so costs are checked.
-                        if (execBuildBuilding.RequirementsMet(builderRef.mBuilderSim, failReason) && !BuildingData.Family.Contains("temple"))
+                        if (execBuildBuilding.RequirementsMet(builderRef.mBuilderSim, failReason) && !BuildingData.Family.Contains("temple")
+                            && CostHelper.EvaluateAll(execBuildBuilding.GetCosts(builderRef.mBuilderSim), builderRef.mBuilderSim))
                         {
                             var isCostSatisfied = CostHelper.EvaluateAll(execBuildBuilding.GetCosts(builderRef.mBuilderSim), builderRef.mBuilderSim);
 
