@@ -126,19 +126,16 @@ public class BuildingIndicator : MonoBehaviour
 
         //try to find icon
         RTSBaseObjectVisual visual = _building?.Visual;
-        // _usingOffset is never reset to false, so a later building without an anchor keeps the
-        // previous flag.
+        // _usingOffset follows whether the current visual has an anchor.
         if (visual != null)
         {
             _offset = visual.gameObject.transform.Find("Indicator");
-            if (_offset != null)
-            {
-                _usingOffset = true;
-            }
+            _usingOffset = _offset != null;
         }
         else
         {
             _offset = null;
+            _usingOffset = false;
         }
 
         UpdatePosition();
