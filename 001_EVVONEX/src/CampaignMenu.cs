@@ -275,9 +275,9 @@ public class CampaignMenu : DialogBase
             if (nextTier != null)
             {
                 var trophyRange = (nextTier.TrophyMin - currentTier.TrophyMin);
-                // This divides two longs, so the result is whole: 150 trophies in a 100-to-200
-                // range gives (50/100)=0, and the slider shows only 0 or 1.
-                var percentageTowardsTrophyMax = (float)((trophies - (long)currentTier.TrophyMin) / (long)trophyRange);
+                // The division is done in floating point, so 150 trophies in a 100-to-200
+                // range gives 0.5.
+                var percentageTowardsTrophyMax = (float)(trophies - (long)currentTier.TrophyMin) / (float)trophyRange;
                 LeaderboardTierSlider.value = percentageTowardsTrophyMax;
             }
 		}
