@@ -199,6 +199,7 @@ public class CampaignButton : MonoBehaviour
 			{
 				if (!Anvil.BuilderSim.IsMapLocked(protoMap))
 				{
+					_locked = false;
 					return;
 				}
 				else
@@ -207,7 +208,6 @@ public class CampaignButton : MonoBehaviour
 					if (reqProtoMap == null || reqProtoMap.CampaignId != Campaign.Id)
 					{
 						_locked = true;
-						break;
 					}
 				}
 			}
