@@ -545,7 +545,7 @@ public class CardCollectionDialog : DialogBase
 		// dialog.
 		if(EditDeckShowing)
 		{
-			if (_setupState == null || _currentMode != Mode.EditDeck)
+			if (_setupState == null || _setupState.Mode != Mode.EditDeck)
 			{
 				ToggleEditDeckShowing();
 				return;
@@ -854,6 +854,7 @@ public class CardCollectionDialog : DialogBase
 			else
 			{
 				item = UnityEngine.Object.Instantiate<GameObject>(SortItem);
+				childCount++;
 			}
 			item.gameObject.SetActive(true);
 			item.transform.SetParent(SortItem.transform.parent);
