@@ -269,7 +269,7 @@ public class CardUpgradeDialog : DialogBase
 			LTDescr item = LeanTween.delayedCall(time * (float)i, (Action)delegate
 			{
 				animator.SetTrigger("FadeIn");
-				if (isLast)
+				if (isLast && !_animUpgradeComplete)
 				{
 					AnimationUpgradeComplete();
 				}
