@@ -117,14 +117,17 @@ public class ChatDialog : MonoBehaviour
             return;
         }
 
-        // The listener is subscribed before the width check. If the width is still zero, a later
-        // Setup call subscribes again and overwrites _uxListener, so OnDestroy removes only the
-        // last handler.
-        _uxListener = Anvil.ActiveUX.OnUxEvent += (RTSBaseModeUX.RTSUXEvent e) =>
+        // The listener is subscribed before the width check, and only once, so a later Setup call
+        // after a zero width does not subscribe again.
+        if (_uxListener == null)
         {
-            if (e.Type == RTSBaseModeUX.RTSUXEventType.ChatUpdated)
-                Refresh();
-        };
+            _uxListener = (RTSBaseModeUX.RTSUXEvent e) =>
+            {
+                if (e.Type == RTSBaseModeUX.RTSUXEventType.ChatUpdated)
+                    Refresh();
+            };
+            Anvil.ActiveUX.OnUxEvent += _uxListener;
+        }
         // A zero width here would make the show and hide positions equal, so setup is deferred
         // until the layout has produced a size.
         if(PanelRectTransform.rect.width <= 0)
@@ -168,10 +171,10 @@ public class ChatDialog : MonoBehaviour
         {
             currentKeyboardHeightRatio = keyboardHeightRatio;
 
-            // This is the keyboard height in world units minus the panel's bottom edge. For
-            // example, a dialog 1000 high at scale 1 with ratio 0.4 and a panel centred at y=300
-            // with height 200 gives 400 - (300 - 100) = 200.
-            var offset = ((RectTransform)transform).rect.height * transform.lossyScale.y * currentKeyboardHeightRatio - (originalPanelPos.y - (chatPanelRect.rect.height / 2));
+            // This is the keyboard height in world units minus the panel's bottom edge, converted
+            // to the parent's local units. For example, a dialog 1000 high at scale 1 with ratio
+            // 0.4 and a panel centred at y=300 with height 200 gives 400 - (300 - 100) = 200.
+            var offset = (((RectTransform)transform).rect.height * transform.lossyScale.y * currentKeyboardHeightRatio - (originalPanelPos.y - (chatPanelRect.rect.height * chatPanelRect.lossyScale.y / 2))) / chatPanelRect.parent.lossyScale.y;
             // A negative offset means the keyboard is below the panel, so the panel is not moved
             // down.
             if (offset < 0)
