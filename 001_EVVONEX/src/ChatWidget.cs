@@ -20,11 +20,12 @@ public class ChatWidget : MonoBehaviour
 
     public void Setup()
     {
-        _uxListener = Anvil.ActiveUX.OnUxEvent += (RTSBaseModeUX.RTSUXEvent e) =>
+        _uxListener = (RTSBaseModeUX.RTSUXEvent e) =>
         {
             if (e.Type == RTSBaseModeUX.RTSUXEventType.ChatUpdated)
                 Refresh();
         };
+        Anvil.ActiveUX.OnUxEvent += _uxListener;
         SetupChatManagersAndSetInitialTimestamp();
     }
 
