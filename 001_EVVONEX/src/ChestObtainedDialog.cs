@@ -285,8 +285,12 @@ public class ChestObtainedDialog : DialogBase
         }
             
 
-        // Neither branch above matched, so cmd is still null and this call would throw. That
+        // Neither branch above matched, so cmd is still null and there is nothing to run. That
         // happens when there is no PVP overflow chest and the dialog is not PVE.
+        if (cmd == null)
+        {
+            return;
+        }
         var eval = cmd.EvaluateExecute(Anvil.BuilderSim);
         if (eval.Passed)
         {
@@ -361,6 +365,7 @@ public class ChestObtainedDialog : DialogBase
                 return tmp;
             });
             
+            cardRarity.SetGameObjectActive(true);
             cardRarity.GetComponentInChildren<Image>().SetSprite(UIManager.GetUISpriteByName(descLine.Icon));
             cardRarity.GetComponentInChildren<TextMeshProUGUI>().SetText(descLine.Text);
         }
