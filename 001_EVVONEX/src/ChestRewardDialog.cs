@@ -783,11 +783,11 @@ public class ChestRewardDialog : DialogBaseWorld
             cardPackAnim.SetTrigger(readyTriggerId);
         }
 
-        // Both branches deal now; the tutorial branch only skips the open sound and sets
-        // pendingShowCards, so a later OpenChest call deals a second time.
+        // Both branches deal now; the tutorial branch only skips the open sound and clears
+        // pendingShowCards, so a later OpenChest call does not deal again.
         if (inFTUE)
         {
-            pendingShowCards = true;
+            pendingShowCards = false;
             StartDealCards();
         }
         else
