@@ -62,8 +62,8 @@ public class CodexPlaceBuildingDialogReplacement : DialogBase
 		}
 		// Enum.Parse throws on a name that is not a CodexTabs member.
 		CodexTabs tab = (CodexTabs)System.Enum.Parse(typeof(CodexTabs),data);
-		// The tab index is one less than the enum value, so Tiny selects -1.
-		TabController.SelectTab(((int)tab) - 1);
+		// The tab index equals the enum value.
+		TabController.SelectTab((int)tab);
 
 		if (callback != null) callback();
 	}
@@ -109,8 +109,8 @@ public class CodexPlaceBuildingDialogReplacement : DialogBase
 				// Indexes the per-tab lists by cap type, so a cap type at or above numTabs throws.
 				List<ProtoCard> currentList = placeableCards[(int)type];
 
-				// Without the player pref, only cards flagged Hidden get through this check.
-				if (!showAllCards && !allBuildingCards[i].Hidden) continue;
+				// Without the player pref, cards flagged Hidden are skipped.
+				if (!showAllCards && allBuildingCards[i].Hidden) continue;
 
 				// Only the one-star entry of a building is listed, so each family appears once.
 				if(building.Stars == 1)
