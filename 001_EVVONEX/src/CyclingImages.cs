@@ -75,7 +75,7 @@ public class CyclingImages : MonoBehaviour, IEndDragHandler, IBeginDragHandler
         Vector2 startPos = ImagesContainer.anchoredPosition;
         if(_slideRight)
         {
-            endPos = new Vector2(startPos.x + _childWidth, 0f);
+            endPos = new Vector2(-(_currentSlideIndex - 1) * _childWidth, 0f);
             // The direction flips at either end, so the index stays between 0 and childCount - 1.
             _currentSlideIndex--;
             if(_currentSlideIndex == 0)
@@ -83,7 +83,7 @@ public class CyclingImages : MonoBehaviour, IEndDragHandler, IBeginDragHandler
         }
         else
         {
-            endPos = new Vector2(startPos.x - _childWidth, 0);
+            endPos = new Vector2(-(_currentSlideIndex + 1) * _childWidth, 0);
             _currentSlideIndex++;
             if(_currentSlideIndex == ImagesContainer.childCount - 1)
                 _slideRight = true;
@@ -191,12 +191,21 @@ public class CyclingImages : MonoBehaviour, IEndDragHandler, IBeginDragHandler
     }
 
     /// <summary>
-    /// Restarts the idle timer so the carousel does not jump right after the user lets go.
+    /// Restarts the idle timer so the carousel does not jump right after the user lets go, and
+    /// takes the slide nearest the released position as the current one.
     /// </summary>
     public void OnEndDrag(PointerEventData data)
     {
         _timeSinceLastCycle = 0f;
         _dragging = false;
+        if (children > 1)
+        {
+            _currentSlideIndex = GetIndexFromDrag();
+            if (_currentSlideIndex == 0)
+                _slideRight = false;
+            else if (_currentSlideIndex == children - 1)
+                _slideRight = true;
+        }
         UpdateDots();
     }
 
@@ -219,8 +228,8 @@ public class CyclingImages : MonoBehaviour, IEndDragHandler, IBeginDragHandler
         float minDistance = float.MaxValue;
         for(int i = 0; i < children; i++)
         {
-            // Maps slide i to i / children. With 4 slides the points are 0, 0.25, 0.5 and 0.75.
-            float pos = (float)i / (float)children;
+            // Maps slide i to i / (children - 1). With 4 slides the points are 0, 1/3, 2/3 and 1.
+            float pos = (float)i / (float)(children - 1);
             float dist = Mathf.Abs(pos - Scroll.horizontalNormalizedPosition);
             if(dist < minDistance)
             {
