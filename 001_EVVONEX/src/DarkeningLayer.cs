@@ -53,14 +53,14 @@ public class DarkeningLayer : MonoBehaviour
                 else
                 {
                     HighlightedObject.GetComponent<RectTransform>().sizeDelta = mTarget.GetComponent<RectTransform>().sizeDelta;
+                    // Copies child scales before the root scale is set, so animated children stay
+                    // in step.
+                    MatchScale(HighlightedObject.transform, mTarget.transform);
                     // Dividing by this layer's lossy scale makes the clone's world scale equal the
                     // target's, e.g. target 2 under a layer at 0.5 gives local 4.
                     HighlightedObject.transform.localScale = new Vector3(mTarget.transform.lossyScale.x/transform.lossyScale.x, mTarget.transform.lossyScale.y/transform.lossyScale.y, mTarget.transform.lossyScale.z/transform.lossyScale.z);
                     HighlightedObject.transform.position = mTarget.transform.position;
                     HighlightedObject.transform.rotation = mTarget.transform.rotation;
-                    // Copies child scales after the root scale is set, so animated children stay
-                    // in step.
-                    MatchScale(HighlightedObject.transform, mTarget.transform);
                 }
             }
             else
@@ -165,16 +165,15 @@ public class DarkeningLayer : MonoBehaviour
             if (clone.GetComponent<BFButton>())
             {
                 BFButton targetBFB = target.GetComponent<BFButton>();
-                clone.GetComponent<BFButton>().onClick = targetBFB.onClick;
 
                 // When the first persistent listener is on the target object itself, its method is
                 // re-invoked on the clone by name through reflection, then the highlight ends.
-                if (clone.GetComponent<BFButton>().onClick.GetPersistentEventCount() > 0 && clone.GetComponent<BFButton>().onClick.GetPersistentTarget(0).name.Equals(target.name))
+                if (targetBFB.onClick.GetPersistentEventCount() > 0 && targetBFB.onClick.GetPersistentTarget(0).name.Equals(target.name))
                 {
-					System.Type type = clone.GetComponent<BFButton>().onClick.GetPersistentTarget(0).GetType();
+					System.Type type = targetBFB.onClick.GetPersistentTarget(0).GetType();
 					// Only parameterless methods are found; otherwise cmd is null and the click
 					// only unhighlights.
-					System.Reflection.MethodInfo cmd = type.GetMethod(clone.GetComponent<BFButton>().onClick.GetPersistentMethodName(0), new System.Type[] { });
+					System.Reflection.MethodInfo cmd = type.GetMethod(targetBFB.onClick.GetPersistentMethodName(0), new System.Type[] { });
 					
 					UnityAction ua = new UnityAction(() =>
 					{
@@ -186,9 +185,10 @@ public class DarkeningLayer : MonoBehaviour
 						Unhighlight();
 					});
 
-					// Clearing listeners drops runtime listeners copied from the target so one
-					// click does not fire twice.
+					// Clearing listeners and switching off the copied first persistent call keep
+					// one click from firing twice.
 					clone.GetComponent<BFButton>().onClick.RemoveAllListeners();
+					clone.GetComponent<BFButton>().onClick.SetPersistentListenerState(0, UnityEventCallState.Off);
                     clone.GetComponent<BFButton>().onClick.AddListener(ua);
                 }
                 else
@@ -221,9 +221,10 @@ public class DarkeningLayer : MonoBehaviour
                 // keeps its own handlers.
                 if (target.transform.Find(bfbChildren[i].name, true)!= null)
                 {
-                    bfbChildren[i].onClick = target.transform.Find(bfbChildren[i].name, true).GetComponent<BFButton>().onClick;
-
-                    bfbChildren[i].onClick.GetPersistentTarget(0);
+                    if (bfbChildren[i].onClick.GetPersistentEventCount() > 0)
+                    {
+                        bfbChildren[i].onClick.GetPersistentTarget(0);
+                    }
 
                     bfbChildren[i].GetComponent<BFButton>().onClick.RemoveAllListeners();
                     // Child buttons of the clone only end the highlight; their original actions
@@ -304,8 +305,8 @@ public class DarkeningLayer : MonoBehaviour
             HighlightedObject = clone;
         }
 
-        // Unlike the static version, this assumes TopDialog is not null.
-        if (UIManager.Instance.TopDialog.GetComponent<Canvas>().renderMode == RenderMode.ScreenSpaceCamera)
+        // Unlike the static version, with no top dialog this reparents to ArrowIndicators.
+        if (UIManager.Instance.TopDialog != null && UIManager.Instance.TopDialog.GetComponent<Canvas>().renderMode == RenderMode.ScreenSpaceCamera)
         {
             transform.SetParent(UIManager.Instance.TopDialog.transform, false);
         }

@@ -10,6 +10,14 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
+    /// <summary>When a listener set in an editor is called.</summary>
+    public enum UnityEventCallState
+    {
+        Off,
+        EditorAndRuntime,
+        RuntimeOnly
+    }
+
     /// <summary>Base of the events: the listener list. No listeners are set in an editor here, so there are no persistent ones.</summary>
     [Serializable]
     public abstract class UnityEventBase
@@ -32,6 +40,11 @@ namespace UnityEngine.Events
         }
 
         public string GetPersistentMethodName(int index)
+        {
+            throw new ArgumentOutOfRangeException("index");
+        }
+
+        public void SetPersistentListenerState(int index, UnityEventCallState state)
         {
             throw new ArgumentOutOfRangeException("index");
         }
