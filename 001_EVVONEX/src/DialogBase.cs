@@ -424,6 +424,8 @@ public class DialogBase : MonoBehaviour
                         target.DropCallback(_draggingObject.gameObject);
                     }
                 }
+
+                target.Entered = false;
             }
         }
 
