@@ -104,15 +104,15 @@ public class ELSANIA_Color : StateMachineBehaviour
     {
         for (int i = 0; i < renderers.Length; i++)
         {
-            // Accessing .material gives each renderer its own material instance.
-            if (renderers[i].material.HasProperty(colorId))
+            // Reading .sharedMaterial leaves the renderer's material shared.
+            if (renderers[i].sharedMaterial.HasProperty(colorId))
             {
                 // The block is shared across renderers, so a value set for one is also applied to
                 // all that follow.
                 matBlock.SetColor(colorId, Tint);
             }
 
-            if (renderers[i].material.HasProperty(saturationId))
+            if (renderers[i].sharedMaterial.HasProperty(saturationId))
             {
                 matBlock.SetFloat(saturationId, Saturation);
             }
