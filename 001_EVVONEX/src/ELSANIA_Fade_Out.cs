@@ -81,9 +81,9 @@ public class ELSANIA_Fade_Out : StateMachineBehaviour
     {
         if (newMaterial == null) { return; }
 
-        // delay is compared against normalizedTime here, not seconds, while lifetime counts real
+        // delay is compared against the seconds elapsed in the state, while lifetime counts real
         // seconds against duration.
-        if (stateInfo.normalizedTime >= delay && lifetime <= duration)
+        if (stateInfo.normalizedTime * stateInfo.length >= delay && lifetime <= duration)
         {
             RTSBaseObjectVisual objectVisual = animator.GetComponentInParent<RTSBaseObjectVisual>();
 
@@ -108,9 +108,9 @@ public class ELSANIA_Fade_Out : StateMachineBehaviour
             lifetime += Time.deltaTime;
         }
 
-        // duration is compared against normalizedTime here; renderer[0] assumes at least one
+        // duration is compared against normalizedTime here; the shadow step needs at least one
         // renderer.
-        if (stateInfo.normalizedTime >= duration && renderer[0] != null)
+        if (stateInfo.normalizedTime >= duration && renderer.Length > 0 && renderer[0] != null)
 		{
             if (ux != null && ux.BlobShadow != null)
             {
@@ -130,6 +130,7 @@ public class ELSANIA_Fade_Out : StateMachineBehaviour
         matBlock.SetColor(cColorId, color);
 
         for(int i=0; i<renderer.Length; i++){
+            if (diffuse[i] != null) { matBlock.SetTexture(cMainTexId, diffuse[i]); }
             renderer[i].SetPropertyBlock(matBlock);
 		}
 	}

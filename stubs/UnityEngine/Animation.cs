@@ -42,6 +42,12 @@ namespace UnityEngine
         {
             get { return mNormalizedTime; }
         }
+
+        /// <summary>Seconds one pass of the state takes (no clips play here, so 0).</summary>
+        public float length
+        {
+            get { return 0f; }
+        }
     }
 
     public sealed class AnimationEvent
