@@ -23,7 +23,7 @@ public class ELSANIA_MoveRotate : StateMachineBehaviour
         GameObject parent = animator.gameObject.transform.parent.gameObject;
         LeanTween.delayedCall(delay, f =>{
             // Skips the tween if the animator's object was destroyed during the delay.
-            if (animator.gameObject != null)
+            if (animator != null)
             {
                 ELSANIA_Prefab.MoveRotate(parent, rotate, rotateTime, moveY, moveTime);
             }
