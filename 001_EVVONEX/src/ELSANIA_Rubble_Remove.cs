@@ -37,14 +37,14 @@ public class ELSANIA_Rubble_Remove : StateMachineBehaviour {
 
         if (scaleOut)
         {
-            // The completion handler belongs to the delayed call, so Destroy runs when the delay
-            // ends, not after the scale tween.
+            // The completion handler belongs to the scale tween, so Destroy runs after the scale
+            // tween ends.
             LeanTween.delayedCall(Delay, (object f) =>
             {
-                LeanTween.scale(rubbleObj, scaleTo, scaleTime);
-            }).setOnComplete(() =>
-            {
-                Destroy(rubbleObj);
+                LeanTween.scale(rubbleObj, scaleTo, scaleTime).setOnComplete(() =>
+                {
+                    Destroy(rubbleObj);
+                });
             });
         }
         else
