@@ -44,12 +44,12 @@ public class ELSANIA_Saturation : StateMachineBehaviour
         prevSaturation = new float[renderers.Length];
         for (int i = 0; i < renderers.Length; i++)
         {
-            if (!renderers[i].material.HasProperty(saturationID)) //some renderers don't have the saturation property
+            if (!renderers[i].sharedMaterial.HasProperty(saturationID)) //some renderers don't have the saturation property
                 continue;
 
             // Reads the material value, not any earlier property block value, so the value
             // restored is the material's own.
-            prevSaturation[i] = renderers[i].material.GetFloat(saturationID);
+            prevSaturation[i] = renderers[i].sharedMaterial.GetFloat(saturationID);
             // Writing the block replaces any other values this renderer's block held before.
             matBlock.SetFloat(saturationID, saturation);
             renderers[i].SetPropertyBlock(matBlock);
