@@ -144,12 +144,13 @@ public class ELSANIA_Start_Spawn : StateMachineBehaviour {
 			{
 				case OtherObject.rubble:
 					// Rubble is found by scene-wide name, as the parent's name plus "_Rubble". The
-					// temple and custom cases keep the bone chosen above.
+					// temple case, and the custom case without a name, keep the bone chosen above.
 					thisBone = GameObject.Find (animator.transform.parent.name + "_Rubble");
 					break;
                 case OtherObject.temple:
                     break;
 				case OtherObject.custom:
+					if (!string.IsNullOrEmpty(customObject)) { thisBone = GameObject.Find (customObject); }
 					break;
 				default:
 					thisBone = GameObject.Find (otherObject.ToString ());
