@@ -49,8 +49,8 @@ public class ELSANIA_Start_Spawn_Multibone : StateMachineBehaviour {
 		GameObject thisPrefab = fxPrefab != null ? fxPrefab : ELSANIA_Prefab.GetFXPrefab(animator, fxPrefabKey);
 		if (thisPrefab == null) { return; }
 		
-		// With uniqueFX, the instances from the first entry are reactivated. That assumes the
-		// destroy exit was not used, which would have left the list cleared but not null.
+		// With uniqueFX, the instances from the first entry are reactivated. After a destroy
+		// exit the list is null, so the instances are spawned again.
 		if (instances != null && uniqueFX)
 		{
 			SetActiveInstances(true);
@@ -140,8 +140,7 @@ public class ELSANIA_Start_Spawn_Multibone : StateMachineBehaviour {
 			UnityEngine.Object.Destroy(instances[i]);
 		}
 		
-		// Cleared rather than nulled, so with uniqueFX the next entry reactivates an empty list
-		// and spawns nothing.
-		instances.Clear();
+		// Nulled so that with uniqueFX the next entry spawns fresh instances.
+		instances = null;
 	}
 }
