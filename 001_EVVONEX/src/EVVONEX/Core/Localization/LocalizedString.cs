@@ -227,15 +227,29 @@ namespace EVVONEX.Core.Localization
 
             if (_string == null)
             {
-                _string = _string_table_.GetOrDefault(_id, null);
+                _string = _string_table_.GetOrDefault(_id, null) ?? string.Empty;
             }
-            // Counts every '{', so an escaped "{{" or a placeholder used twice counts extra and
-            // returns "param mismatch" instead of formatting.
+            // Expects one parameter per placeholder index up to the highest one used; an escaped
+            // "{{" is skipped.
             int checker = 0;
             for (int i = 0; i < _string.Length; ++i)
             {
-                if (_string[i] == '{')
-                    checker++;
+                if (_string[i] != '{')
+                    continue;
+                if (i + 1 < _string.Length && _string[i + 1] == '{')
+                {
+                    ++i;
+                    continue;
+                }
+                int index = 0;
+                int j = i + 1;
+                while (j < _string.Length && _string[j] >= '0' && _string[j] <= '9')
+                {
+                    index = index * 10 + (_string[j] - '0');
+                    ++j;
+                }
+                if (j > i + 1)
+                    checker = System.Math.Max(checker, index + 1);
             }
             if (checker != params_.Length)
             {
