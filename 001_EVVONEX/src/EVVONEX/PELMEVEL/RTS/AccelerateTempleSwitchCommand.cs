@@ -43,7 +43,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
             // A busy building and an active cooldown are priced separately and added together, so
             // a player in both states pays for both times.
-            if (b.IsBusy)
+            if (b != null && b.IsBusy)
             {
                 cost += builderSim.GetPremiumCostForTime(EVVONEX.Core.Time.TimeUtils.ToFixedPointNumber(b.TaskTimeRemaining), RTSBuilderSim.CostForTime.GodSwitch);
             }
@@ -67,8 +67,8 @@ namespace EVVONEX.PELMEVEL.RTS
         protected override void BuilderExecute(RTSBuilderSim builderSim)
         {
             RTSBuilderObject toFinish = builderSim.InstanceTable.GetBuildingByInstanceID(BuildingId);
-            // A missing building or one with no task is tolerated here. GetCosts, by contrast,
-            // dereferences the building without a null check.
+            // A missing building or one with no task is tolerated here. GetCosts likewise
+            // skips a missing building.
             if (toFinish != null && toFinish.TaskCommand != null)
             {
                 RTSBuildingTaskCommand command = toFinish.TaskCommand;
