@@ -108,7 +108,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
 						FixedPointNumber bonusAmount = actualResourceAmount * modifier;
 
-						FixedPointNumber totalResource = actualResourceAmount + bonusAmount;
+						FixedPointNumber totalResource = actualResourceAmount;
 
 						// The base share is trimmed to the remaining space under the cap and never
 						// goes below zero.
