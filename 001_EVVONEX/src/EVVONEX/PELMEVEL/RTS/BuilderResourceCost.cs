@@ -105,9 +105,9 @@ namespace EVVONEX.PELMEVEL.RTS
 
             var currentResourceAmount = simulation.GetResourceAmount(this.Resource);
             this.cachedCurrentResourceAmount = currentResourceAmount;
-            // With gems allowed this path always runs, even when the resource already covers
-            // Amount; callers are expected to reach it only after Evaluate succeeded.
-            if (UseGems && this.Resource != ProtoData.RTSResource.aether)
+            // With gems allowed this path runs only when the resource falls short of Amount;
+            // callers are expected to reach it only after Evaluate succeeded.
+            if (UseGems && this.Resource != ProtoData.RTSResource.aether && currentResourceAmount < this.Amount)
             {
                 var gemsNeeded = this.GetGemsNeeded(sim);
                 this.cachedGemsNeeded = gemsNeeded;
