@@ -169,10 +169,10 @@ namespace EVVONEX.PELMEVEL.RTS
             ushort version = reader.ReadVersion(BuyCardPackCommand.cVersion);
             if (version >= 1)
             {
-                // Older saves of version 1 also read UseGems here, so both fields are expected in
-                // every version.
+                // Saves of version 1 hold only the chest; UseGems is present from version 2.
                 mChestProto = reader.Read<ProtoId>().Proto as ProtoChest;
-                UseGems = reader.ReadBoolean();
+                if (version >= 2)
+                    UseGems = reader.ReadBoolean();
             }
         }
     }
