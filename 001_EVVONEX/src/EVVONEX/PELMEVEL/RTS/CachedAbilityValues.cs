@@ -292,7 +292,8 @@ public sealed class CachedAbilityValues
 
 	internal void InitializeAfterAddedToOwner()
 	{
-		// Unlike InitializeAbilityEffectValues, this does not check Proto.Effects for null.
+		// Like InitializeAbilityEffectValues, this tolerates a null Proto.Effects.
+		if(Proto.Effects != null)
 		foreach(var abilityEffect in Proto.Effects)
 		{
 			Owner.Owner.DetermineAllPlayableCards(this, abilityEffect);
@@ -395,8 +396,9 @@ public sealed class CachedAbilityValues
 	{
 		if(WasAddedBySkill) return;		// can't modify these
 
-		// An index past the end is ignored, but only when the list exists; the loops below also
-		// assume it is non-null.
+		// Without a list there are no effects to modify; an index past the end is ignored.
+		if(mAbilityEffectValues == null) return;
+
 		if(!effect.AppliesToAllEffects && mAbilityEffectValues != null && effect.AbilityEffectIndex >= mAbilityEffectValues.Count)
 		{
 			return;
