@@ -505,7 +505,7 @@ public sealed class MoveWithSharedPathOrder : UnitOrder
 		if(TargetUnit != null)
 		{
 			// Decrements the user count that PostInitialize incremented, for the same TargetUnit.
-			if(Unit.AssignedUnitGroup.TrackSharedPathsUserCount)
+			if(IsPostInitialized && Unit.AssignedUnitGroup.TrackSharedPathsUserCount)
 				Unit.AssignedUnitGroup.SharedPathsUpdateUserCount(Unit, TargetUnit.InstanceID, false);
 			TargetUnit = null;
 		}
