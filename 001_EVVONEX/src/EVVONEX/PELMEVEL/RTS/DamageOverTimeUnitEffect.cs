@@ -66,8 +66,8 @@ namespace EVVONEX.PELMEVEL.RTS
             }
 
             // Spreads the total over the duration, e.g. 30 damage over 3 seconds gives 10 per
-            // second. A zero Duration divides by zero here.
-            DamagePerSec = Amount / TimeUtils.ToFixedPointNumber(Duration);
+            // second. A zero Duration keeps the whole amount as the rate.
+            DamagePerSec = Duration > TimeSpan.Zero ? Amount / TimeUtils.ToFixedPointNumber(Duration) : Amount;
 
             Radius = Proto.Radius;
             Radius = CalculateFinalValue(ProtoAbilityEffectParameter.Radius, Radius);
