@@ -103,12 +103,13 @@ namespace EVVONEX.PELMEVEL.RTS
      
             // Set the final amounts and bits for this type
             mTypeFractionModifiers[typeIndex] = newFraction;
-            // The amount replaces the old value while the fraction adds to it. For example, two
-            // adjustments of 0.3 give 0.6, but amounts 5 then 2 leave 2.
-            mTypeAmountModifiers[typeIndex] = amount;
+            // The amount adds to the old value like the fraction does. For example, two
+            // adjustments of 0.3 give 0.6, and amounts 5 then 2 give 7.
+            FixedPointNumber newAmount = mTypeAmountModifiers[typeIndex] + amount;
+            mTypeAmountModifiers[typeIndex] = newAmount;
             // Clamping can bring the fraction back to zero, and then a zero amount also clears the
             // bit.
-            mTypesModified[typeIndex] = !newFraction.IsZero || !amount.IsZero;
+            mTypesModified[typeIndex] = !newFraction.IsZero || !newAmount.IsZero;
 
             return true;
         }
