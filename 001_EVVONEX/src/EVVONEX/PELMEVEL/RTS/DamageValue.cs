@@ -65,14 +65,14 @@ namespace EVVONEX.PELMEVEL.RTS
 
         #region Properties (3)
         /// <summary>
-        /// The default modifier is One, which is not zero, so this is true even for a plain value
+        /// The default modifier is One, so this is false for a plain value
         /// from the single-argument constructor.
         /// </summary>
         public bool IsModified
         {
             get
             {
-                return Modifier.IsNotZero
+                return (Modifier - FixedPointNumber.One).IsNotZero
                        || PercentResistance.IsNotZero
                        || AmountResistance.IsNotZero;
             }
