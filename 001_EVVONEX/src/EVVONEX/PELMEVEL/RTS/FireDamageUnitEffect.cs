@@ -36,8 +36,8 @@ namespace EVVONEX.PELMEVEL.RTS
             Amount = CalculateFinalDamageValue().BaseValue;
 
             // Spreads the total over the duration, e.g. 20 over 4 seconds gives 5 per second. A
-            // zero Duration divides by zero here.
-            DamagePerSec = Amount / TimeUtils.ToFixedPointNumber(Duration);
+            // zero Duration applies the full amount per second.
+            DamagePerSec = Duration > TimeSpan.Zero ? Amount / TimeUtils.ToFixedPointNumber(Duration) : Amount;
 
             Radius = Proto.Radius;
             Radius = CalculateFinalValue(ProtoAbilityEffectParameter.Radius, Radius);
