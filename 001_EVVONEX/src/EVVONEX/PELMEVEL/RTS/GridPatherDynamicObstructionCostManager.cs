@@ -49,6 +49,9 @@ namespace EVVONEX.PELMEVEL.RTS
             this.mUnitType = src.mUnitType;
             this.mUnitAbility = src.mUnitAbility;
             this.mUnitDps = src.mUnitDps;
+            this.mUnitignoreWallBattleCostMovementMultiplier = src.mUnitignoreWallBattleCostMovementMultiplier;
+            this.mUnitWallTimeCostModifier = src.mUnitWallTimeCostModifier;
+            this.mUnitWallBattleCostForMovement = src.mUnitWallBattleCostForMovement;
         }
 
         /// <summary>
