@@ -144,8 +144,8 @@ namespace EVVONEX.PELMEVEL.RTS
                 return;
             }
 
-            // A forward throw starts from the source, so source must not be null in that case.
-            FVector2 startPos = ThrowForward ? source.CenterPoint : target.CenterPoint;
+            // A forward throw starts from the source when there is one.
+            FVector2 startPos = (ThrowForward && source != null) ? source.CenterPoint : target.CenterPoint;
 
             // Calculate the destination for this object
             Vec2i16 destPos;
