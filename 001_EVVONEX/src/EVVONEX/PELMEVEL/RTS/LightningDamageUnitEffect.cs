@@ -170,9 +170,9 @@ namespace EVVONEX.PELMEVEL.RTS
             
             args.Effect.PrepareQueryForInvoke(args.Sim, args.EffectArgs);
             
-            // The search radius comes from the battle globals, not from the per-ability
-            // LightningEffectPassOnDistance.
-            if (!args.Effect.QueryGetObjectsInCells(args.Sim, center, RTSData.ProtoGlobals.Battle.LightningEffectPassOnDistance))
+            // The search radius is the per-ability LightningEffectPassOnDistance, which falls back
+            // to the battle globals when the ability does not set it.
+            if (!args.Effect.QueryGetObjectsInCells(args.Sim, center, args.Effect.LightningEffectPassOnDistance))
             {
                 return;
             }
@@ -227,6 +227,7 @@ namespace EVVONEX.PELMEVEL.RTS
                         EffectArgs = args.EffectArgs,
                         Sim = args.Sim,
                         Splash = true,
+                        Team = args.Team,
                         PassOnLeft = args.PassOnLeft - 1
                     });
                 }
