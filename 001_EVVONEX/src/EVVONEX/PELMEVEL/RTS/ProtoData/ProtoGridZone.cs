@@ -260,7 +260,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
                         {
                             Vec2i16 newExtent = BoxExtent;
                             map.ClampGridCoordsToSize(ref newExtent);
-                            Vec2i16 newMinSize = BoxExtent - newExtent;
+                            Vec2i16 newMinSize = newExtent - BoxPosition;
                             mBoxSize = newMinSize;
                         }
                     }
@@ -302,9 +302,10 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
                     var boxSize = BoxSize;
                     SwitchAreaType(GridZoneAreaType.Cells);
                     CellsResizeForMap(map);
+                    mCells.SetAll(true);
                     foreach (var cellPos in map.Cells(boxPos, boxSize, false))
                     {
-                        mCells[cellPos.Index] = true;
+                        mCells[cellPos.Index] = false;
                     }
                     break;
 
@@ -358,7 +359,8 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
             if (src.NeedsResizeForMap(map))
                 return;
 
-            SwitchAreaType(GridZoneAreaType.Cells);
+            if (AreaType != GridZoneAreaType.Cells)
+                SwitchAreaTypeForGridEditor(GridZoneAreaType.Cells, map);
             CellsResizeForMap(map);
             // The source writes into this area's bitset: true sets its cells, false clears them.
             src.PopulateCellStates(map, mCells, value);
