@@ -92,17 +92,16 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         public static ProtoLeaderboardTier ReturnNextTierForTrophies(int trophies)
         {
             ProtoLeaderboardTier nextTier = null;
-            // Returns the first tier, in instance order, whose TrophyMin is nonzero and above
-            // trophies. The result therefore depends on the order in which the instances are
-            // enumerated, not on which threshold is nearest.
+            // Returns the tier with the lowest nonzero TrophyMin above trophies, regardless of
+            // the order in which the instances are enumerated, or null if there is none.
             foreach (ProtoLeaderboardTier protoTier in RTSData.LoadedData.GetProtoInstances<ProtoLeaderboardTier>())
             {
-                if (((protoTier.TrophyMin > trophies) && (protoTier.TrophyMin != 0)) || (nextTier != null && protoTier.TrophyMin <= nextTier.TrophyMin))
+                if ((protoTier.TrophyMin > trophies) && (protoTier.TrophyMin != 0) && (nextTier == null || protoTier.TrophyMin < nextTier.TrophyMin))
                 {
-                    return protoTier;
+                    nextTier = protoTier;
                 }
             }
-            return null;
+            return nextTier;
         }
 
         public ProtoLeaderboardLeague GetLeague()
