@@ -416,6 +416,11 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
 			CloseChestDialogOnActivation = q.CloseChestDialogOnActivation;
 
 			ShowTempleCardInfoOnActivation = q.ShowTempleCardInfoOnActivation;
+			TempleSetVisibleOnActivation = q.TempleSetVisibleOnActivation;
+			ExitCampaignMenuOnActivation = q.ExitCampaignMenuOnActivation;
+			HighlightItemOnActivation = q.HighlightItemOnActivation;
+			QuestShowMe = q.QuestShowMe;
+			SetTrophiesAwardedOnActivation = q.SetTrophiesAwardedOnActivation;
 
 			OpenChestOnActivation = q.OpenChestOnActivation;
 			// Definition objects such as dialog, details, arrow, camera and battle are shared with
