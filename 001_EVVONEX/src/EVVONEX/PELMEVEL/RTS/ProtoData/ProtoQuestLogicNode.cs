@@ -108,10 +108,8 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         //------------------------------------------------------
         public ProtoQuestLogicNode(ProtoQuestLogicNode q)
         {
-            // The copy takes only type, counter, quest, level, unit and time fields. The string
-            // data, resource type, locked god, interior wall count and unlocked card id keep their
-            // defaults, so copying a God, ResourceAmount, GodLocked, NumInteriorWallsPlaced or
-            // UnitUnlocked node loses its target.
+            // The copy takes type, counter, quest, level, unit and time fields, as well as the
+            // string data, resource type, locked god, interior wall count and unlocked card id.
             NodeType                = q.NodeType;
             CounterToComplete       = q.CounterToComplete;
             QuestToCompleteId       = q.QuestToCompleteId;              // the proto isn't set yet, but I'm hoping this proto doesn't contain ProtoId's that need to setup
@@ -120,6 +118,11 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
             mUnitLevel              = q.mUnitLevel;
             mUnitCount              = q.mUnitCount;
             mTimeElapsed            = q.mTimeElapsed;
+            mStringData             = q.mStringData;
+            ResourceType            = q.ResourceType;
+            mLockedGod              = q.mLockedGod;
+            mInteriorWallCount      = q.mInteriorWallCount;
+            UnitUnlockedCardId      = q.UnitUnlockedCardId;
 
             // Children are copied deeply. Each copied child takes a fresh UID, so UX pass records
             // kept by UID never carry over to the copy.
