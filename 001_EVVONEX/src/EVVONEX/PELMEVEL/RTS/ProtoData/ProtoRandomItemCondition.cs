@@ -119,9 +119,15 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
             {
                 bool prevResult = result;
                 ProtoRandomItemCondition cond = conds[i];
+                // A true result reaching an Or means the group before it held, so the whole list
+                // holds.
+                if (prevResult && i > 0 && cond.ConditionOperator == ProtoRandomItemConditionOperator.Or)
+                {
+                    break;
+                }
                 // A false result skips ahead to the next Or group. With none left, the next And
                 // short-circuits to false.
-                if (prevResult == false)
+                if (prevResult == false && cond.ConditionOperator != ProtoRandomItemConditionOperator.Or)
                 {
                     int orIndex = FindNextOrIndex(conds, i);
                     if (orIndex != -1)
