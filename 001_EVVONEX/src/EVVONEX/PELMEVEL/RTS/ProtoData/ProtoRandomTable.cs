@@ -289,27 +289,25 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         //------------------------------------------------------
         public int GetStarForRoll(int rollResult)
         {
-            // Each weight is compared to the raw roll on its own, not as a running total. For
-            // example, weights 50 and 30 with a roll of 40 give star 1, but a roll of 60 gives
-            // none and falls back to 1. Star 2 can never win unless its weight is above
-            // Star1Weight.
+            // Each weight is compared to the roll as a running total. For example, weights 50
+            // and 30 with a roll of 40 give star 1, and a roll of 60 gives star 2.
             if (Star1Weight > 0 && rollResult < Star1Weight)
             {
                 return 1;
             }
-            else if (Star2Weight > 0 && rollResult < Star2Weight)
+            else if (Star2Weight > 0 && rollResult < Star1Weight + Star2Weight)
             {
                 return 2;
             }
-            else if (Star3Weight > 0 && rollResult < Star3Weight)
+            else if (Star3Weight > 0 && rollResult < Star1Weight + Star2Weight + Star3Weight)
             {
                 return 3;
             }
-            else if (Star4Weight > 0 && rollResult < Star4Weight)
+            else if (Star4Weight > 0 && rollResult < Star1Weight + Star2Weight + Star3Weight + Star4Weight)
             {
                 return 4;
             }
-            else if (Star5Weight > 0 && rollResult < Star5Weight)
+            else if (Star5Weight > 0 && rollResult < TotalWeight)
             {
                 return 5;
             }
