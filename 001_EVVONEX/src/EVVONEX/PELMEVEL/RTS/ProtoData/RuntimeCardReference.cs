@@ -680,7 +680,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
 
             int ret = 17;
             ret = (ret * 29) + mCardProto.GetHashCode();
-            ret = (ret * 29) + mAssociatedProto.GetHashCode();
+            ret = (ret * 29) + (mAssociatedProto != null ? mAssociatedProto.GetHashCode() : 0);
             ret = (ret * 29) + mStars.GetHashCode();
 
             // Zero is reserved for null references, so a non-null result of zero is flagged.
