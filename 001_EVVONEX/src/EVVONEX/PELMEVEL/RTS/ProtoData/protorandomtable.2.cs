@@ -108,6 +108,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
         public List<RandomItemResult> RollThroughChests(RTSBuilderSim sim, int numRolls = 1, bool exclusive = false, bool mustGetNumberOfItems = false, bool returnTables = false, Random rand = null)
         {
             var results = Roll(sim, numRolls, exclusive, mustGetNumberOfItems, returnTables, rand);
+            if (results == null) return null;
 
             for (int tryI = results.Count - 1; tryI >= 0; --tryI)
             {
@@ -118,7 +119,7 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
                     var chestResults = ((ProtoRandomTable)results[tryI].ProtoAsChest.ChestTableId.Proto).RollThroughChests(sim, 1, false, false, returnTables, rand);
 
                     results.RemoveAt(tryI);
-                    results.AddRange(chestResults);
+                    if (chestResults != null) results.AddRange(chestResults);
                 }
             }
             return results;
@@ -482,17 +483,16 @@ namespace EVVONEX.PELMEVEL.RTS.ProtoData
 
         /// <summary>
         /// Only card items use allowances. The rarity cap is applied first, and the per-card cap is
-        /// reduced only when the rarity cap did not cut the amount.
+        /// then applied to whatever amount is left.
         /// </summary>
         public int DecrementAllowance(ProtoRandomItem rolledItem, int rolledAmount)
         {
-            var beforeRolledAmount = rolledAmount;
             switch (rolledItem.Type)
             {
             case ProtoRandomItem.ItemType.card:
                 var card = rolledItem.ProtoAsCard;
                 rolledAmount = RemoveAllowance((ProtoCardRarity)card.Rarity.Proto, rolledAmount);
-                if (rolledAmount == beforeRolledAmount)
+                if (rolledAmount > 0)
                 {
                     rolledAmount = RemoveAllowance(rolledItem.ProtoAsCard, rolledAmount);
                 }
