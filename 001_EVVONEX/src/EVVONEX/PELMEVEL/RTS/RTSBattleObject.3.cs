@@ -532,7 +532,7 @@ namespace EVVONEX.PELMEVEL.RTS
         /// </summary>
         void CancelScheduledAbilityCasts(bool cancelActivatedAbilities)
         {
-            // A zero count means no slot holds a timer, so the cancel loops are skipped.
+            // A zero count means no normal slot holds a timer, so the normal cancel loop is skipped.
             if (mScheduledAbilityCastsActive != 0)
             {
                 for (int i = 0; i < mScheduledAbilityCasts.Count; ++i)
@@ -543,17 +543,17 @@ namespace EVVONEX.PELMEVEL.RTS
 
                     timer.Cancel();
                 }
+            }
 
-                if (cancelActivatedAbilities)
+            if (cancelActivatedAbilities && mScheduledActivatedAbilityCasts != null)
+            {
+                for (int i = 0; i < mScheduledActivatedAbilityCasts.Count; ++i)
                 {
-                    for (int i = 0; i < mScheduledActivatedAbilityCasts.Count; ++i)
-                    {
-                        var timer = mScheduledActivatedAbilityCasts[i];
-                        if (timer == null)
-                            continue;
+                    var timer = mScheduledActivatedAbilityCasts[i];
+                    if (timer == null)
+                        continue;
 
-                        timer.Cancel();
-                    }
+                    timer.Cancel();
                 }
             }
 
@@ -921,8 +921,12 @@ namespace EVVONEX.PELMEVEL.RTS
 
             // add potential targets to our possible list
             AddPossibleTargets(potentialTargets, protoAbilityData, UnitBehavior);
-            // The mobile-only candidates are skipped for abilities limited to near targets.
-            if (!protoAbilityData.NearTargetsOnly)
+            // The mobile-only candidates are skipped for abilities limited to near targets, and
+            // when the taunting unit is already kept as the only target.
+            if (!protoAbilityData.NearTargetsOnly
+                && !(TauntTarget != null
+                     && mPossibleTargets.Count == 1
+                     && FirstPossibleTargetId == TauntTarget.InstanceID))
             {
                 AddPossibleTargets(potentialTargetsMobileOnly, protoAbilityData, UnitBehavior);
             }
