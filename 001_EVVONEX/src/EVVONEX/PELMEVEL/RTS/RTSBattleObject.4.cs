@@ -831,6 +831,9 @@ namespace EVVONEX.PELMEVEL.RTS
         /// <returns>Whether or not there as a Fire DOT to extend</returns>
         public bool ExtendFireDOT(FixedPointNumber damageAmount)
         {
+            if(mDOTs == null)
+                return false;
+
             RTSBaseEffect effect = null;
             foreach(var kvp in mDOTs)
             {
