@@ -554,10 +554,15 @@ namespace EVVONEX.PELMEVEL.RTS {
             // The query returns allies of this unit's team with SelfObject set to this unit. The
             // loop skips other healers so healers do not chase each other.
             if (mSimulation.Grid.GetObjectsInCells(mMoveHealerToNearestAllyQuery, mMoveHealerToNearestAllyQueryResults) > 0) {
+                FixedPointNumber bestSqrDist = EVVONEX.Core.Math.FixedPointNumber.MaxValue;
                 foreach (var potId in mMoveHealerToNearestAllyQueryResults) {
                     var unit = mSimulation.InstanceTable.GetUnitByInstanceID(potId);
                     var proHealer = unit.ProtoUnit.BehaviorId.Proto as EVVONEX.PELMEVEL.RTS.ProtoData.ProtoUnitBehavior;
                     if (proHealer != null && proHealer.AIType == EVVONEX.PELMEVEL.RTS.ProtoData.ProtoAIType.Healer) {
+                        continue;
+                    }
+                    var sqrDist = (unit.CenterPoint - CenterPoint).SqrMagnitude();
+                    if (sqrDist >= bestSqrDist) {
                         continue;
                     }
                     FixedPointNumber unusedDistDelta;
@@ -572,6 +577,7 @@ namespace EVVONEX.PELMEVEL.RTS {
                             newMoveOrder.PostInitialize();
                             mCurrentOrder = newMoveOrder;
                             ClearTargetWithoutPrevTracking();
+                            bestSqrDist = sqrDist;
                             // MovingToLocation hands the walk to
                             // UpdateMinionMovingToLocationState, which turns back to MovingToIdle
                             // once the order finishes.
