@@ -223,12 +223,16 @@ namespace EVVONEX.PELMEVEL.RTS
             var atkEvt = new AttackEvent
             {
                 Type = (int) RTSBattleSim.SimEvent.Attack,
-                TargetId = target.InstanceID,
                 StartPoint = attacker.CenterPoint,
-                EndPoint = target.CenterPoint,
                 BulletLaunchTime = bulletTime,
                 BulletHitTime = bulletHitTime,
             };
+
+            if (target != null)
+            {
+                atkEvt.TargetId = target.InstanceID;
+                atkEvt.EndPoint = target.CenterPoint;
+            }
 
             // The attacker details are set even when abilityIndex is negative; only the damage
             // estimate below needs a valid index.
