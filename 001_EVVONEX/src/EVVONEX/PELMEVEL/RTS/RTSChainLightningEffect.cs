@@ -175,8 +175,8 @@ namespace EVVONEX.PELMEVEL.RTS
             
             if (!args.Effect.HasUnlimitedChaining)
             {
-                // The iteration counter sits on this args object and is not copied into the new
-                // ApplyDamageParams, so every new jump starts counting again from zero.
+                // The iteration counter sits on this args object and is copied into the new
+                // ApplyDamageParams, so the count carries over across jumps.
                 if (args.PassOnEffectIterations++ == args.Effect.ChainLimit)
                 {
                     return;
@@ -191,6 +191,10 @@ namespace EVVONEX.PELMEVEL.RTS
             FixedPointNumber highestPriorityTargetAmount = FixedPointNumber.Zero;
             for (Int32 i = 0; i < targetIds.Count; i++)
             {
+                if (unitsHit.Contains(targetIds[i]))
+                {
+                    continue;
+                }
                 // This relies on the query having returned only units that are currently present
                 // in the instance table.
                 RTSBattleObject targ = instanceTable.GetUnitByInstanceID(targetIds[i]);
@@ -203,8 +207,8 @@ namespace EVVONEX.PELMEVEL.RTS
                 }
             }
 
-            // HashSet.Add returns false for a unit that was already hit, so a repeat winner ends
-            // the chain instead of bouncing back.
+            // Units already hit are skipped above, so the winner is always new; Add records it
+            // as hit.
             if (highestPriorityTarget != null  && unitsHit.Add(highestPriorityTarget.InstanceID))
             {
                 args.Sim.UxEventChainLightning(args.Target, highestPriorityTarget, args.Effect.ChainProjectileSpeed, args.Effect);
@@ -222,7 +226,9 @@ namespace EVVONEX.PELMEVEL.RTS
                     DamageAmount = args.DamageAmount,
                     EffectArgs = args.EffectArgs,
                     Sim = args.Sim,
-                    Splash = true
+                    Splash = true,
+                    Team = args.Team,
+                    PassOnEffectIterations = args.PassOnEffectIterations
                 });
             }
         }
