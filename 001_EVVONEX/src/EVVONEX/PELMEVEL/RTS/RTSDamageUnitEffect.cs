@@ -142,9 +142,9 @@ namespace EVVONEX.PELMEVEL.RTS
                         //Find the difference between center of attack and targeted object for falloff damage
                         FixedPointNumber   distFromOrigin  = (obj.CenterPoint - originPos).Magnitude();
                         // The damage falls off linearly and is zero at the edge. With a radius of
-                        // 10, a target 4 away takes 60% of the damage. Falloff uses the unscaled
-                        // radius, while the query uses the one scaled by ScaleAOERange.
-                        FixedPointNumber   damageMod       = FixedPointNumber.One - FixedPointNumber.Clamp(distFromOrigin / SplashRadius, FixedPointNumber.Zero, FixedPointNumber.One);
+                        // 10, a target 4 away takes 60% of the damage. Falloff uses the same
+                        // radius as the query, scaled by ScaleAOERange.
+                        FixedPointNumber   damageMod       = FixedPointNumber.One - FixedPointNumber.Clamp(distFromOrigin / (SplashRadius * sim.ScaleAOERange), FixedPointNumber.Zero, FixedPointNumber.One);
                         damage.BaseValue *= damageMod;
                     }
                 }
