@@ -480,7 +480,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 // Before version 8 the corner byte was written only in some cases: always in
                 // version 6, and in version 7 only for gatehouses. This test decides whether that
                 // byte is present in the stream.
-                if((version == 6) || (this.mRuntimeCardReference.CardProto.Id.Name.Contains("gatehouse") || this.IsGatehouse) && (version >= 7))
+                if((version == 6) || (version >= 7) && (this.mRuntimeCardReference.CardProto.Id.Name.Contains("gatehouse") || this.IsGatehouse))
                 {
                     this.GatehouseCorners = reader.ReadByte();
                 }
