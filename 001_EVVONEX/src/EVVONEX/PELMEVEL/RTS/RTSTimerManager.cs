@@ -31,6 +31,11 @@ namespace EVVONEX.PELMEVEL.RTS
 
         public void StopAll()
         {
+            for (int i = 0; i < mTimers.Count; i++)
+            {
+                if (mTimers[i] != null)
+                    mTimers[i].TimerListIndex = -1;
+            }
             mTimers.Clear();
             // A new BitSet resets both the free count and the length so that they match the now
             // empty list.
