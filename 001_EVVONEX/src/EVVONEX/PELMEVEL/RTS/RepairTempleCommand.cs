@@ -53,6 +53,9 @@ namespace EVVONEX.PELMEVEL.RTS {
 		}
 		protected override void BuilderExecute(RTSBuilderSim builderSim) {
 			var temple = builderSim.InstanceTable.GetBuildingByInstanceID(mBuildingInstanceId);
+			if (temple == null) {
+				return;
+			}
 			//this may take time, do as a task
 			var repairTask = temple.CreateBuildingTaskCommand(RTSBuildingTask.Repairing);
 			builderSim.QueueCommand(repairTask); //this would have this be processed the NEXT sim tick which currently is the feature we're expecting here
