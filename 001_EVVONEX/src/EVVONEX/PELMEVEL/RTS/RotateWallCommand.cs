@@ -39,8 +39,10 @@ namespace EVVONEX.PELMEVEL.RTS {
 				}
 
                 				
-				errors.ConditionallyAdd($"Wall is not movable (why?).");
-                return false;
+				if (EditorMove && !EditorMoveAllowed) {
+					errors.ConditionallyAdd($"Wall is not movable (why?).");
+					return false;
+				}
 			}
 
 			var minPos = new FVector2(FixedPointNumber.MaxValue, FixedPointNumber.MaxValue);
