@@ -7,7 +7,7 @@ namespace EVVONEX.PELMEVEL.RTS {
     using EVVONEX.PELMEVEL.RTS.ProtoData;
 
     /// <summary>
-    /// Runtime instance of a scheduled event. Only the proto is kept; the start, end and parameters
+    /// Runtime instance of a scheduled event. Only the proto and start time are kept; the end and parameters
     /// are accepted by the constructor but not stored.
     /// </summary>
     public class ScheduledEvent : IRegisteredSerializable {
@@ -17,6 +17,7 @@ namespace EVVONEX.PELMEVEL.RTS {
 
         public ScheduledEvent(RTSBuilderSim sim_, ProtoScheduledEvent proto_, DateTime? start_, DateTime? end_, Dictionary<string, object> params_ = null) {
             this.mProto = proto_;
+            this.StartTime = start_.GetValueOrDefault();
         }
 
         private ProtoScheduledEvent ScheduledEventProto {
@@ -28,7 +29,7 @@ namespace EVVONEX.PELMEVEL.RTS {
         public DateTime StartTime { get; private set; }
 
         public TimeSpan Elapsed(DateTime now) {
-            // StartTime is never assigned here, so it stays at its default.
+            // StartTime is set by the constructor, or stays at its default when no start is given.
             return now - this.StartTime;
         }
 
