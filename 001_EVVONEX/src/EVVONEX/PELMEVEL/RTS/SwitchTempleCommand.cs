@@ -191,8 +191,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 ProtoGod god = null;             
                 
                 // There is no break here, so when several gods share one temple card, the last
-                // match wins. If none match, god stays null and the condition below dereferences
-                // it once FTUE is complete.
+                // match wins. If none match, god stays null and the quest check below is skipped.
                 foreach (ProtoGod protoGodEntry in RTSData.LoadedData.GetProtoInstances<ProtoGod>())
                 {
                     if (card.CardId.Equals(protoGodEntry.TempleCardId))
@@ -203,7 +202,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
                 // The quest line is enforced only after the FTUE is done and outside debug mode.
                 // The god picked during the FTUE is always exempt.
-                if (builderSim.QuestManager.IsFTUEComplete && !debugAllowEverything && god.RequiredQuest.IsNotNull && !builderSim.QuestManager.IsQuestCompleted(god.RequiredQuest) && builderSim.QuestManager.ChosenFTUEGod != god.Id)
+                if (builderSim.QuestManager.IsFTUEComplete && !debugAllowEverything && god != null && god.RequiredQuest.IsNotNull && !builderSim.QuestManager.IsQuestCompleted(god.RequiredQuest) && builderSim.QuestManager.ChosenFTUEGod != god.Id)
                 {
                     errors.ConditionallyAdd(cQuestNotCompleted);
                     requirementErrors.ConditionallyAdd(RTSData.LocString(cQuestNotCompletedKey));
