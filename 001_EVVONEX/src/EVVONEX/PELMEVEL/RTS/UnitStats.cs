@@ -29,12 +29,13 @@ namespace EVVONEX.PELMEVEL.RTS {
 		/// <summary>
 		/// Copies the token counter so tokens issued after the copy never collide with tokens
 		/// copied from the source. The bit vector is a struct and is copied by the field
-		/// initializer semantics of assignment only if assigned; here it starts cleared.
+		/// initializer semantics of assignment only if assigned; here it is assigned from the source.
 		/// </summary>
 		public UnitStatModifiers(UnitStatModifiers other)
 		{
 			this.UnitCardCachedValues = other.UnitCardCachedValues;
 			this.mNextTokenId = other.mNextTokenId;
+			this.mModifiedStats = other.mModifiedStats;
 			this.CopyOnWrite = other.CopyOnWrite;
 			this.CopyModData(other);
 		}
@@ -110,8 +111,8 @@ namespace EVVONEX.PELMEVEL.RTS {
 		}
 
 		/// <summary>
-		/// Only the last matching modifier's result is kept, since each iteration overwrites mod
-		/// rather than accumulating. Returns how many modifiers still target the stat.
+		/// Each matching modifier builds on the result of the previous one, so all of them stack.
+		/// Returns how many modifiers still target the stat.
 		/// </summary>
 		private int RecalculateStackedModifiers(UnitStatType modifiedStat, FixedPointNumber baseVal, FixedPointNumber currentVal)
 		{
@@ -122,6 +123,7 @@ namespace EVVONEX.PELMEVEL.RTS {
 				if (m.StatType != modifiedStat) { continue; }
 
 				mod = m.Relativity.CalculateAmount(m.Value, baseVal, currentVal, false);
+				currentVal = mod;
 				retVal++;
 			}
 
@@ -214,9 +216,8 @@ namespace EVVONEX.PELMEVEL.RTS {
 			PrepareForChange();
 			this.mTokenToModifier[modifierToken] = newModifier;
 			this.mModifiedStats[(int)newModifier.StatType] = true;
-			// The new raw value replaces the stacked value directly, without relativity or
-			// recalculation from other modifiers on the same stat.
-			this.mStackedModifierLookup[newModifier.StatType] = newModifier.Value;
+			// The stacked value is recalculated from all modifiers on the same stat.
+			RecalculateStackedModifiers(newModifier.StatType);
 			return true;
 		}
 
