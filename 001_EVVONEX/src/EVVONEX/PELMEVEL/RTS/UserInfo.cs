@@ -134,13 +134,14 @@ namespace EVVONEX.PELMEVEL.RTS
 
 			if( data.TryGetValue("guild", out value ) )
 			{
-				// A present "guild" entry is expected to hold a dictionary with both "gid" and
-				// "name"; if "gid" is missing, value becomes null and the long cast throws.
+				// A present "guild" entry is expected to hold a dictionary with "gid" and
+				// "name"; if it is null or "gid" is missing or null, the guild fields keep their defaults.
 				Dictionary<string, object> gdata = value as Dictionary<string, object>;
-				gdata.TryGetValue("gid", out value);
-				info.GuildID = (long)value;
-				gdata.TryGetValue("name", out value );
-				info.GuildName = (string) value;
+				if (gdata != null && gdata.TryGetValue("gid", out value) && value != null) {
+					info.GuildID = (long)value;
+					gdata.TryGetValue("name", out value );
+					info.GuildName = (string) value;
+				}
 			}
 						
 			// This runs after all other fields are read, so its error report can only be the
