@@ -54,7 +54,7 @@ namespace UnityEngine.Networking
     }
 
     /// <summary>An HTTP request sent with HttpClient on a worker thread; isDone turns true when the answer is in.</summary>
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient sClient = new HttpClient();
 
@@ -63,6 +63,8 @@ namespace UnityEngine.Networking
         string mContentType;
         Dictionary<string, string> mResponseHeaders;
         UnityWebRequestAsyncOperation mOperation;
+        readonly System.Threading.CancellationTokenSource mCancel = new System.Threading.CancellationTokenSource();
+        bool mAborted;
 
         readonly string mUrl;
         readonly string mMethod;
@@ -131,8 +133,25 @@ namespace UnityEngine.Networking
                 throw new InvalidOperationException("UnityWebRequest has already been sent.");
             }
             mOperation = new UnityWebRequestAsyncOperation();
+            if (timeout > 0)
+            {
+                mCancel.CancelAfter(TimeSpan.FromSeconds(timeout));
+            }
             Task.Run(Run);
             return mOperation;
+        }
+
+        /// <summary>Stops a running transfer; its error then reads "Request aborted".</summary>
+        public void Abort()
+        {
+            mAborted = true;
+            mCancel.Cancel();
+        }
+
+        /// <summary>Aborts a transfer still running and releases it.</summary>
+        public void Dispose()
+        {
+            Abort();
         }
 
         async Task Run()
@@ -153,10 +172,7 @@ namespace UnityEngine.Networking
                     {
                         msg.Headers.TryAddWithoutValidation(h.Key, h.Value);
                     }
-                    using (System.Threading.CancellationTokenSource cts = timeout > 0
-                        ? new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(timeout))
-                        : new System.Threading.CancellationTokenSource())
-                    using (HttpResponseMessage resp = await sClient.SendAsync(msg, cts.Token).ConfigureAwait(false))
+                    using (HttpResponseMessage resp = await sClient.SendAsync(msg, mCancel.Token).ConfigureAwait(false))
                     {
                         byte[] bytes = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                         Dictionary<string, string> headers = new Dictionary<string, string>();
@@ -183,7 +199,8 @@ namespace UnityEngine.Networking
             }
             catch (Exception e)
             {
-                error = e is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host";
+                error = mAborted ? "Request aborted"
+                    : e is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host";
             }
             mOperation.Finish();
         }

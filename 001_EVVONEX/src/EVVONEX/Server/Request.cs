@@ -117,6 +117,15 @@ namespace EVVONEX.Server
 			{
 				yield return new WaitForSeconds((float) this.Delay.TotalSeconds);
 			}
+
+			if (CurrentState == State.Aborted || CurrentState == State.Cancelled)
+			{
+				if (callback_ != null && CurrentState == State.Cancelled)
+				{
+					callback_ (new Response (this, null, null, "Cannot connect to host. Request was cancelled."));
+				}
+				yield break;
+			}
 			
 			// start request
 			UnityWebRequest webReq;
@@ -154,6 +163,7 @@ namespace EVVONEX.Server
 			if (CurrentState == State.Aborted || CurrentState == State.Cancelled)
 			{
 				System.Console.WriteLine("About to Dispose.  " + _url );
+				webReq.Abort();
 			}
 
 			// finish request
@@ -182,6 +192,7 @@ namespace EVVONEX.Server
 				callback_ (res);
 			}
 
+			webReq.Dispose();
 		}
 #endregion
 
