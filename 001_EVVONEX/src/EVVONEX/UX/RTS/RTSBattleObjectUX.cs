@@ -1957,6 +1957,9 @@ namespace EVVONEX.UX.RTS
                 ux = ParentBattleUX.GetUnitByInstanceID(Unit.InstanceID);
             }
 
+            if (ux == null)
+                return;
+
             GameObject target = ux.Visual.gameObject;
             Vector3 endPoint;
 
