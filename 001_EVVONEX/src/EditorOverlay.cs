@@ -147,7 +147,7 @@ public class EditorOverlay : DialogBase
 			if (seenIds.Contains(protoBuilding.UpgradeToId))
 				protoBuilding = null;
 			else
-				protoBuilding = (ProtoBuilding)protoBuilding.UpgradeToId.Proto;
+				protoBuilding = protoBuilding.UpgradeToId.Proto as ProtoBuilding;
 		}
 		DetailOptionsPanel.GetComponent<AutoLayout>().LayoutChildren();
 	}
