@@ -171,10 +171,15 @@ public class FX_Emission_Ctrl : MonoBehaviour
 														matBlock.SetColor(emissionId, fade);
 														matBlock.SetColor(colorId, fade);
 														render.SetPropertyBlock(matBlock);
-													});	
-													
-													render.material.DisableKeyword("_EMISSION");
-													render.gameObject.SetActive(false);
+													}).setOnComplete(() =>
+													{
+														if (render == null || render.material == null)
+														{
+															return;
+														}
+														render.material.DisableKeyword("_EMISSION");
+														render.gameObject.SetActive(false);
+													});
 												}
 												
 											});
