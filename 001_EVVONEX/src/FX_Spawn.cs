@@ -15,7 +15,7 @@ public class FX_Spawn : MonoBehaviour
     GameObject spawnedFX;
     bool spawned;
 
-    void Start() { spawned = false; }
+    void Awake() { spawned = false; }
     private void OnEnable() { if (!spawned) { SpawnFx(); } }
     /// <summary>
     /// spawned stays false until a full pass, so a missing prefab is retried each frame.
@@ -32,9 +32,8 @@ public class FX_Spawn : MonoBehaviour
 
         foreach (var position in Positions)
         {
-            // A null entry ends this pass unfinished, and the next frame starts again from the
-            // first position.
-            if (position == null) { return; }
+            // A null entry is skipped so the remaining positions are still handled.
+            if (position == null) { continue; }
 
             // Reusing an existing clone keeps repeated enables from stacking duplicates.
             Transform spawnedChild = position.transform.Find(FXPrefab.name + "(Clone)");
