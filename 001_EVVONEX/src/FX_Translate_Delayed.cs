@@ -25,6 +25,6 @@ public class FX_Translate_Delayed : MonoBehaviour
             moveTo = gameObject.transform.localPosition + moveTo;
         }
 
-        LeanTween.move(gameObject, moveTo, duration).setEase(easeType);
+        (localTranslate ? LeanTween.moveLocal(gameObject, moveTo, duration) : LeanTween.move(gameObject, moveTo, duration)).setEase(easeType);
     }
 }
