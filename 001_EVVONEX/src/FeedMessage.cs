@@ -83,7 +83,7 @@ public class FeedMessage : IEquatable<FeedMessage>, IRegisteredSerializable
 
 	public bool Equals(FeedMessage other)
 	{
-		return Id.Equals(other.Id);
+		return string.Equals(Id, other.Id);
 	}
     public string GetStringFromPayload(string key, string defaultVal = "")
     {
