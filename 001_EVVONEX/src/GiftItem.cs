@@ -36,8 +36,7 @@ public class GiftItem : MonoBehaviour
         // plus.
         Count.SetText($"x{result.ItemQty}");
         // A quantity of one or less hides the count; for example, a single chest shows no "x1".
-        if(result.ItemQty <= 1)
-            Count.SetGameObjectActive(false);
+        Count.SetGameObjectActive(result.ItemQty > 1);
         
         Sprite curSprite = null;
         bool isCard = false;
@@ -85,8 +84,7 @@ public class GiftItem : MonoBehaviour
                 break;
             case ProtoRandomItem.ItemType.playerXp:
 
-                // XP leaves curSprite null, and the non-card block below turns the image back on
-                // with a null sprite.
+                // XP leaves curSprite null, and the non-card block below keeps the image hidden.
                 Image.SetGameObjectActive(false);
                 Count.SetText($"+{result.ItemQty}xp");
                
@@ -98,7 +96,7 @@ public class GiftItem : MonoBehaviour
         if (!isCard)
         {
             Card.gameObject.SetActive(false);
-            Image.gameObject.SetActive(true);
+            Image.gameObject.SetActive(result.Type != ProtoRandomItem.ItemType.playerXp);
             this.transform.localScale = Vector3.one;
 
             Image.sprite = curSprite;
@@ -181,5 +179,6 @@ public class GiftItem : MonoBehaviour
 
         // The count is always shown here, even for an amount of 1.
         Count.SetText($"x{amount}");
+        Count.SetGameObjectActive(true);
     }
 }
