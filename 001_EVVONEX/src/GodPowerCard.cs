@@ -51,6 +51,7 @@ public class GodPowerCard : MonoBehaviour {
     private int _bumpTweenId;
     private Vector3 _bumpAmount = new Vector3(0.5f, 0.5f, 0.5f);
     private Vector3? _originalScale;
+    private Vector2? _highlightRestPos;
 
     //preview of card being dragged
     private GameObject _draggingCard;
@@ -116,8 +117,10 @@ public class GodPowerCard : MonoBehaviour {
             }
         }   
 
-        // Reads data.Card, so a null data throws here even though the cost block above tolerates
-        // null.
+        // Reads data.Card, so a null data stops here, as the cost block above tolerates null.
+        if (data == null) {
+            return;
+        }
         ProtoCard protoCard = data.Card.CardProto;
 
         if (protoCard.UxId.Proto is ProtoCardUX) {
@@ -372,10 +375,13 @@ public class GodPowerCard : MonoBehaviour {
 
         Vector2 origPos = rectTransform.anchoredPosition;
         Vector2 offsetPos = new Vector2(0.0f, 6.0f);
+        if (!_highlightRestPos.HasValue) {
+            _highlightRestPos = origPos;
+        }
 
-        // Turning off moves down from wherever the card is now, so cancelling a rise halfway
-        // leaves the card below its rest position.
-        Vector2 endPos = on ? origPos + offsetPos : origPos - offsetPos;
+        // Both directions are relative to the rest position recorded on the first highlight, so
+        // cancelling a rise halfway still returns the card to rest.
+        Vector2 endPos = on ? _highlightRestPos.Value + offsetPos : _highlightRestPos.Value;
 
         _highlightTweenId = LeanTween.value(gameObject, v =>
             rectTransform.anchoredPosition = v, origPos, endPos, 0.25f
