@@ -12,6 +12,8 @@ public class HealthIndicator : MonoBehaviour
 
         private int _tweenId = -1;
 
+        private int _armorTweenId = -1;
+
         private int _fadeId = -1;
 
         public static bool AlwaysShowHealth
@@ -347,16 +349,26 @@ public class HealthIndicator : MonoBehaviour
             // A drop larger than 0.3 animates over 1.5s, and a smaller one over 0.75s. The 0.5
             // floor never binds with these values.
             float num2 = Math.Max(0.5f, (value - to <= 0.30000001192092896) ? 0.75f : 1.5f);
-            // Only one under-slider tween runs at a time. The previous one is cancelled, and the
-            // next starts from wherever it stopped.
-            if (this._tween != null)
+            // Only one tween runs per under slider at a time. The previous one is cancelled, and
+            // the next starts from wherever it stopped.
+            bool isArmor = underSlider == this.ArmorUnderSlider;
+            LTDescr previous = isArmor ? ((this._armorTweenId != -1) ? LeanTween.description(this._armorTweenId) : null) : this._tween;
+            if (previous != null)
             {
-                this._tween.cancel();
+                previous.cancel();
             }
-            this._tweenId = LeanTween.value(base.gameObject, delegate(float f)
+            int id = LeanTween.value(base.gameObject, delegate(float f)
             {
                 underSlider.value = f;
             }, value, to, num2).setEase(LeanTweenType.easeOutQuad).id;
+            if (isArmor)
+            {
+                this._armorTweenId = id;
+            }
+            else
+            {
+                this._tweenId = id;
+            }
             this.FadeOut();
         }
 
@@ -434,6 +446,11 @@ public class HealthIndicator : MonoBehaviour
             if (this._fadeTween != null)
             {
                 this._fadeTween.cancel();
+            }
+            LTDescr armorTween = (this._armorTweenId != -1) ? LeanTween.description(this._armorTweenId) : null;
+            if (armorTween != null)
+            {
+                armorTween.cancel();
             }
             this._rectTransform = null;
             this._object = null;
