@@ -435,6 +435,7 @@ public class InspectCardDialog : DialogBase
             CardReference = _setupState.CardReference,
             Mode = PlayableCard.Mode.BattleReward
         };
+        Card.Setup(cardSetup);
         SelectedCard.Setup(cardSetup);
 
         var protoCard = _setupState.CardInstance != null ? _setupState.CardInstance.Proto : _setupState.CardProto;
@@ -676,7 +677,7 @@ public class InspectCardDialog : DialogBase
         LockIcon.gameObject.SetActive(cardSetup.CardInstanceData == null && !FavoriteButtonImage.gameObject.activeSelf);
         FavoriteButtonImage.sprite = cardData != null && cardData.Favorited ? FilledHeart : EmptyHeart;
 
-        List<ProtoId> skills = _setupState.CardReference.CardProto.Skills.CopyOrNew();
+        List<ProtoId> skills = _setupState.CardProto.Skills.CopyOrNew();
         // The loop runs backwards so RemoveAt does not skip the next entry.
         for (int i = skills.Count - 1; i >= 0; i--)
         {
