@@ -44,6 +44,7 @@ public class ItemIconSquare : MonoBehaviour
     {
         CardData = cardData;
         cardUX = protoCardUX;
+        gameObject.SetActive(true);
 
         PlusImage.gameObject.SetActive(false);
         ItemCounts.gameObject.SetActive(false);
