@@ -96,12 +96,13 @@ public class ItemViewDialog : DialogBaseWithListener
         ItemName.SetText(data.ProtoUX.FriendlyName);
         ItemDescription.text = data.ProtoUX.FriendlyDesc;
         mSprite = UIManager.GetUISpriteByName(data.ProtoUX.Icon);
+        ItemImage.sprite = mSprite;
 
-        // Star i is shown only when i < Stars - 1, so a card with 3 stars lights two entries and a
-        // 1-star card lights none.
+        // Star i is shown only when i < Stars, so a card with 3 stars lights three entries and a
+        // 1-star card lights one.
         for (int i = 0; i < Stars.Count; ++i)
         {
-            if (i < data.Stars - 1)
+            if (i < data.Stars)
             {
                 Stars[i].SetActive(true);
             }
