@@ -145,7 +145,14 @@ public class LeaderboardDialog : global::DialogBaseWithListener
 		if ((guild && this._guildLeaderboard != null) || (!guild && LeaderboardManagerUX.Instance.LeaderboardData != null))
 		{
 			this.GlobalLeaderboardScrollPanel.SetupObjects(guild ? _guildLeaderboard : LeaderboardManagerUX.Instance.LeaderboardData);
-			this.PlayerLeaderboardCard.SetData(LeaderboardManagerUX.Instance.PlayerLeaderboardData);
+			if (LeaderboardManagerUX.Instance.PlayerLeaderboardData != null)
+			{
+				this.PlayerLeaderboardCard.SetData(LeaderboardManagerUX.Instance.PlayerLeaderboardData);
+			}
+			else
+			{
+				this.PlayerLeaderboardCard.SetWithSimPlayerData();
+			}
 		}
 		else
 		{
@@ -169,6 +176,7 @@ public class LeaderboardDialog : global::DialogBaseWithListener
                 return;
             }
 			if (leaderboardList != null) {
+				LeaderboardManagerUX.Instance.PlayerLeaderboardData = null;
 				if (guild)
 				{
 					// A new list for each guild fetch keeps repeated responses from stacking
@@ -202,6 +210,7 @@ public class LeaderboardDialog : global::DialogBaseWithListener
 			}
             else {
                 BFDebug.Assert("RefreshLeaderboard: leaderboardList is null");
+                return;
             }
             if (this.PlayerLeaderboardCard == null) {
                 BFDebug.Assert("RefreshLeaderboard: PlayerLeaderboardCard is null");
