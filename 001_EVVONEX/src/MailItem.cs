@@ -107,8 +107,8 @@ public class MailItem : MonoBehaviour
 	public void SetSelected(bool selected)
 	{
 		BGImage.color = selected ? SelectedColor : (MyMailMessage.Read ? ReadColor : NormalColor);
-		// Always sets the read icon, overriding the unread sprite chosen in Setup.
-		this.OpenMailImage.sprite = ReadMail;
+		// Sets the icon from the message's read state.
+		this.OpenMailImage.sprite = MyMailMessage.Read ? ReadMail : UnreadMail;
 	}
 
 	public void ClickOpen()
