@@ -244,15 +244,18 @@ public class PlayableCard3D : MonoBehaviour, IPointerDownHandler, IPointerUpHand
         CountAdded = countAdded;
         IsNewCard = false;
 
+        if (protoCard == null && cardData != null)
+            protoCard = cardData.Proto;
+
         var cardInstanceData = EVVONEX.Anvil.Anvil.BuilderSim.CardManager.GetInstance(protoCard.Id);
        
         // The level comes from the passed card data first, then the owned instance of this proto,
         // then the stars argument.
         stars = cardData != null ? cardData.Stars : cardInstanceData != null ? cardInstanceData.Stars : stars;
 
-        if (CardData != null)
+        if (cardData != null)
         {
-            CardReference = new RuntimeCardReference(CardData);
+            CardReference = new RuntimeCardReference(cardData);
         }
         else
         {
@@ -265,11 +268,9 @@ public class PlayableCard3D : MonoBehaviour, IPointerDownHandler, IPointerUpHand
         }
         else
         {
-            // When no card data is passed, mCardId is cleared only if no owned instance exists.
-            // Otherwise it keeps its previous value.
-            var instance = EVVONEX.Anvil.Anvil.BuilderSim.CardManager.GetFirstInstanceofProtoID(protoCard.Id);
-            if (instance == null)
-                mCardId = ProtoId.Null;
+            // When no card data is passed, mCardId is cleared, so the lazy CardData getter does
+            // not load an earlier setup's card.
+            mCardId = ProtoId.Null;
         }
 
         if (cardData != null)
@@ -475,8 +476,9 @@ public class PlayableCard3D : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 
     /// <summary>
     /// This loads the frame, decor, rarity badge and reveal effect through the asset cache, and
-    /// replaces an instance only when its path or rarity changed. An empty path returns
-    /// immediately, which skips every later step and also skips actionOnComplete.
+    /// replaces an instance only when its path or rarity changed. An empty frame or reveal effect
+    /// path returns immediately, which skips every later step and also skips actionOnComplete.
+    /// An empty decor or badge path only skips loading that asset.
     /// </summary>
     public void SetFrame(System.Action actionOnComplete)
     {
@@ -512,6 +514,7 @@ public class PlayableCard3D : MonoBehaviour, IPointerDownHandler, IPointerUpHand
                 return;
             }
 
+            pendingAssets.Add(frameBasePath);
             // The callback may fire after this object is destroyed. The `this == null` check uses
             // Unity's destroyed-object test so nothing gets parented to a dead card.
             UxManager.DefaultAssetCache.LoadAsset<GameObject>(frameBasePath, asset =>
@@ -521,7 +524,6 @@ public class PlayableCard3D : MonoBehaviour, IPointerDownHandler, IPointerUpHand
                     return;
                 }
 
-                pendingAssets.Add(frameBasePath);
                 Frame3D = Instantiate(asset);
                 Frame3D.transform.SetParent(Card3dObject.transform, false);
             });
@@ -534,23 +536,21 @@ public class PlayableCard3D : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 
             frameDecorPath = CardProto.DecorPrefab;
 
-            if (string.IsNullOrEmpty(frameDecorPath))
+            if (!string.IsNullOrEmpty(frameDecorPath))
             {
-                return;
-            }
-
-            UxManager.DefaultAssetCache.LoadAsset<GameObject>(frameDecorPath, asset =>
-            {
-                if (asset == null || this == null || Card3dObject == null)
-                {
-                    return;
-                }
-
                 pendingAssets.Add(frameDecorPath);
-                FrameDecor = Instantiate(asset);
-                FrameDecor.transform.SetParent(Card3dObject.transform, false);
-                FrameDecor.SetActive(false);
-            });
+                UxManager.DefaultAssetCache.LoadAsset<GameObject>(frameDecorPath, asset =>
+                {
+                    if (asset == null || this == null || Card3dObject == null)
+                    {
+                        return;
+                    }
+
+                    FrameDecor = Instantiate(asset);
+                    FrameDecor.transform.SetParent(Card3dObject.transform, false);
+                    FrameDecor.SetActive(false);
+                });
+            }
         }
 
         // The rarity field is also used by SetRarityTrail and the flip timings. It is updated here
@@ -564,22 +564,20 @@ public class PlayableCard3D : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 
             rarityBadgePath = rarityUxItem.Badge3D;
 
-            if (string.IsNullOrEmpty(rarityBadgePath))
+            if (!string.IsNullOrEmpty(rarityBadgePath))
             {
-                return;
-            }
-
-            UxManager.DefaultAssetCache.LoadAsset<GameObject>(rarityBadgePath, asset =>
-            {
-                if (asset == null || this == null || Card3dObject == null)
-                {
-                    return;
-                }
-
                 pendingAssets.Add(rarityBadgePath);
-                RarityBadge = Instantiate(asset);
-                RarityBadge.transform.SetParent(RarityBadgeContainer, false);
-            });
+                UxManager.DefaultAssetCache.LoadAsset<GameObject>(rarityBadgePath, asset =>
+                {
+                    if (asset == null || this == null || Card3dObject == null)
+                    {
+                        return;
+                    }
+
+                    RarityBadge = Instantiate(asset);
+                    RarityBadge.transform.SetParent(RarityBadgeContainer, false);
+                });
+            }
         }
 
         // Only Heroic cards get the hero gem, the "HERO" label and rarity particles. Every other
@@ -606,6 +604,7 @@ public class PlayableCard3D : MonoBehaviour, IPointerDownHandler, IPointerUpHand
             return;
         }
 
+        pendingAssets.Add(rarityFxPath);
         UxManager.DefaultAssetCache.LoadAsset<GameObject>(rarityFxPath, asset =>
         {
             if (asset == null || this == null || Card3dObject == null)
@@ -613,14 +612,13 @@ public class PlayableCard3D : MonoBehaviour, IPointerDownHandler, IPointerUpHand
                 return;
             }
 
-            pendingAssets.Add(rarityFxPath);
             RarityFx = Instantiate(asset);
             RarityFx.transform.SetParent(Card3dObject.transform, false);
             RarityFx.SetActive(false);
         });
 
-        // pendingAssets is filled only from inside the load callbacks. It holds just the paths
-        // that have already finished loading by the time this line runs.
+        // pendingAssets is filled before each load starts. It holds every path requested above,
+        // whether or not it has finished loading by the time this line runs.
         UxManager.DefaultAssetCache.WaitForAssetRequests(pendingAssets.ToArray(), () =>
         {
             actionOnComplete?.Invoke();
