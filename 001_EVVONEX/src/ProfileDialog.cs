@@ -142,7 +142,7 @@ public class ProfileDialog : DialogBaseWithListener
     {
         if (GuildManagerUX.Instance.IsUserInvited(_userInfo.BFID))
         {
-            // The popup is hidden only by InviteResponse; the disinvite callback does not hide it.
+            // The popup is hidden by GuildManagerUX's disinvite handler.
             UIManager.Instance.ShowConnectingPopup();
             GuildManagerUX.Instance.Disinvite(_userInfo.BFID, UninviteResponse);
         }
