@@ -421,7 +421,7 @@ public class QuestItem : MonoBehaviour
                 }
                 
                 // Block further clicks on quest items while the list slides after a claim.
-                dialog.SlidingQuestItems = true;
+                if (dialog != null) dialog.SlidingQuestItems = true;
                 if( _claimCallback!= null)
                 if (delay == 0)
                 {
@@ -432,7 +432,7 @@ public class QuestItem : MonoBehaviour
                     // The tween id is kept on the dialog so the delayed callback can be tracked
                     // along with its other tweens.
                     var id = LeanTween.delayedCall(delay, () => { _claimCallback(this); }).id;
-                    dialog.TweenIds.Add(id);
+                    if (dialog != null) dialog.TweenIds.Add(id);
                 }
             }
         }
