@@ -336,11 +336,16 @@ public class QuestMessage : DialogBase
 
         // Auto-dismiss: once the attached quest is no longer active, the dialog starts closing on
         // its own.
-        if (!mClosing && mState.closeWhenQuestCompletes && mState.quest != null)
+        if (mOpened && !mClosing && mState.closeWhenQuestCompletes && mState.quest != null)
         {
             if (!Anvil.BuilderSim.QuestManager.IsQuestActive(mState.quest.Id))
             {
                 OnDoneTweenOut();
+                // Without a close animation, OnCloseAnimComplete never runs, so close here.
+                if (mState.noCloseAnim)
+                {
+                    UIManager.Instance.CloseDialog(this);
+                }
             }
         }
     }
