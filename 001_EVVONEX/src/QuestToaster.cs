@@ -65,10 +65,9 @@ public class QuestToaster : DialogBase
 
     private void Setup(SetupState state, System.Action callback)
     {
-        // Dereferences state before the null check below, so a null state or protoQuest throws
-        // here.
-        ShowDialogDefinition questMessage =
-            state.protoQuest.GetDialogToShowOnActivation(EVVONEX.Anvil.Anvil.BuilderSim.QuestManager);
+        // Left null when state or its protoQuest is missing.
+        ShowDialogDefinition questMessage = (state != null && state.protoQuest != null)
+            ? state.protoQuest.GetDialogToShowOnActivation(EVVONEX.Anvil.Anvil.BuilderSim.QuestManager) : null;
 
         if (state != null && state.protoQuest != null)
         {
@@ -87,7 +86,7 @@ public class QuestToaster : DialogBase
 
         // Only CenterRight puts the image on the right; every other ImagePosition uses the left
         // image.
-        if (questMessage.ImagePosition == DialogLocations.CenterRight)
+        if (questMessage != null && questMessage.ImagePosition == DialogLocations.CenterRight)
         {
             QuestImageLeft.gameObject.SetActive(false);
 
@@ -105,7 +104,7 @@ public class QuestToaster : DialogBase
         {
             QuestImageRight.gameObject.SetActive(false);
 
-            if (!string.IsNullOrEmpty(questMessage.Image))
+            if (questMessage != null && !string.IsNullOrEmpty(questMessage.Image))
             {
                 QuestImageLeft.sprite = UIManager.GetUISpriteByName(questMessage.Image);
                 QuestImageLeft.gameObject.SetActive(true);
