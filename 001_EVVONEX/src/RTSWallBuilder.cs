@@ -248,6 +248,7 @@ public class RTSWallBuilder
 				builderSim.UnregisterBuilding(building, false);
 			}
 		}
+		RTSWallBuilder.mBuildingsToRemove.Clear();
 		// Without an associated wall card no outer or interior points are computed, so the later
 		// pass removes every existing wall.
 		if (associatedWall.IsNotNull)
@@ -594,8 +595,8 @@ public class RTSWallBuilder
 		int minInstance = 2147483647;
 		int maxInstance = -1;
 		List<RTSBuilderObject> buildingsWithFamily = builderSim.GetBuildingsWithFamily("wall", null);
-		// The min and max are gathered inside the comparer, so they stay at their initial values
-		// if the sort makes no comparisons, as with a single wall.
+		// The min and max are gathered inside the comparer; a single wall, which the sort never
+		// compares, is read directly after the sort.
 		buildingsWithFamily.Sort((RTSBuilderObject first, RTSBuilderObject second) => {
 			if (first.InstanceID > maxInstance)
 			{
@@ -615,6 +616,11 @@ public class RTSWallBuilder
 			}
 			return first.Position.ToVec2i16().CompareTo(second.Position.ToVec2i16());
 		});
+		if (buildingsWithFamily.Count == 1)
+		{
+			minInstance = buildingsWithFamily[0].InstanceID;
+			maxInstance = buildingsWithFamily[0].InstanceID;
+		}
 		wallCard.AssociatedInstanceIds.Clear();
 		for (int i = 0; i < buildingsWithFamily.Count; i++)
 		{
