@@ -159,7 +159,6 @@ public class ReturnToGameDialog : DialogBase
         }
         
         OnExitButtonClicked();
-        UIManager.Instance.PushDialog<SocialDialog>();
         // Nothing adds to this list in this class, so the call cancels only tweens added
         // elsewhere.
         LeanTween.cancelAll(_mLeanTweenIDs);
