@@ -294,6 +294,9 @@ public class RewardChestDialog : DialogBase
 		// After the loop, i is the number of lines used; extra cached rows are hidden. With 3
 		// cached rows and 2 lines, row 2 is hidden.
 		if (i < _chestContentDetails.Count) {
+			for (int j=0; j<i; j++) {
+				_chestContentDetails [j].SetGameObjectActive (true);
+			}
 			for (int j=i; j<_chestContentDetails.Count; j++) {
 				_chestContentDetails [j].SetGameObjectActive (false);
 			}
@@ -487,7 +490,9 @@ public class RewardChestDialog : DialogBase
 				}
 			}
 
-			if (rewardChest.IsReadyToOpen (Anvil.BuilderSim.Now)) {
+			if (_selectedChestSlot == null) {
+				InitialSetupUpperPanel ();
+			} else if (rewardChest.IsReadyToOpen (Anvil.BuilderSim.Now)) {
 				SetupChestInfoPanel ();
 			} else {
 				// During the tutorial, a locked chest while any timer runs only repositions the
