@@ -90,7 +90,7 @@ public class SandboxOverlay : DialogBase
             menuButton.GetComponent<Button>().onClick.AddListener(() =>
                                                                   {
                                                                       // Items with an upgrade chain open the detail list;
-                                                                      // items without one only get highlighted.
+                                                                      // items without one are highlighted and set as the build mode.
                                                                       if(protoBuilding.UpgradeToId.IsNotNull)
                                                                       {
                                                                           TopLevelScrollPanel.SetActive(false);
@@ -109,6 +109,7 @@ public class SandboxOverlay : DialogBase
                                                                       else
                                                                       {
                                                                           HighlightButton(menuButton, TopLevelOptionsPanel);
+                                                                          mBuildModeUX.SetBuildMode(protoBuilding.Name);
                                                                       }
                                                                   });
             ++num;
@@ -150,6 +151,7 @@ public class SandboxOverlay : DialogBase
                                                                           // TopLevelOptionsPanel even though this button sits
                                                                           // in TopLevelOptionsPanelUnits.
                                                                           HighlightButton(menuButton, TopLevelOptionsPanel);
+                                                                          mBuildModeUX.SetBuildMode(protoUnit.Name);
                                                                       }
 
                                                                   });
@@ -286,7 +288,7 @@ public class SandboxOverlay : DialogBase
             // forever. For example, A->B->A gives buttons A and B.
             if(!buildingIds.Contains(building.UpgradeToId))
             {
-                building = (ProtoBuilding)building.UpgradeToId.Proto;
+                building = building.UpgradeToId.Proto as ProtoBuilding;
             }
             else
             {
@@ -316,6 +318,7 @@ public class SandboxOverlay : DialogBase
         MenuButton backButton = CreateMenuButton(DetailOptionsPanel, "Icon_Upgrade", "Back");
         backButton.GetComponent<Button>().onClick.AddListener(() =>
                                                               {
+                                                                  TopLevelScrollPanel.SetActive(true);
                                                                   DetailScrollPanel.SetActive(false);
                                                                   TopLevelOptionsPanelUnits.gameObject.SetActive(true);
                                                                   TopLevelOptionsPanelSummons.gameObject.SetActive(true);
@@ -379,6 +382,7 @@ public class SandboxOverlay : DialogBase
         MenuButton backButton = CreateMenuButton(DetailOptionsPanel, "Icon_Upgrade", "Back");
         backButton.GetComponent<Button>().onClick.AddListener(() =>
                                                               {
+                                                                  TopLevelScrollPanel.SetActive(true);
                                                                   DetailScrollPanel.SetActive(false);
 
                                                                   TopLevelOptionsPanelSummons.gameObject.SetActive(true);
