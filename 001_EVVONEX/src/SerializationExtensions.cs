@@ -170,7 +170,10 @@ public static class SerializationExtensions
             // ran past that; the assert reports it but the loop keeps reading.
             if (shift >= 32)
                 BFDebug.Assert("invalid 7bit int32");
-            byte b = (byte)s.ReadByte();
+            int read = s.ReadByte();
+            if (read < 0)
+                throw new EndOfStreamException();
+            byte b = (byte)read;
             value |= (Int32)(b & 0x7f) << shift;
             shift += 7;
 
@@ -201,7 +204,10 @@ public static class SerializationExtensions
         {
             if (shift >= 64)
                 BFDebug.Assert("invalid 7bit int64");
-            byte b = (byte)s.ReadByte();
+            int read = s.ReadByte();
+            if (read < 0)
+                throw new EndOfStreamException();
+            byte b = (byte)read;
             value |= ((Int64)(b & 0x7f) << shift);
             shift += 7;
 
@@ -229,7 +235,10 @@ public static class SerializationExtensions
         {
             if (shift >= 32)
                 BFDebug.Assert("invalid 7bit uint32");
-            byte b = (byte)s.ReadByte();
+            int read = s.ReadByte();
+            if (read < 0)
+                throw new EndOfStreamException();
+            byte b = (byte)read;
             value |= (UInt32)(b & 0x7f) << shift;
             shift += 7;
 
@@ -250,7 +259,10 @@ public static class SerializationExtensions
         {
             if (shift >= 64)
                 BFDebug.Assert("invalid 7bit uint64");
-            byte b = (byte)s.ReadByte();
+            int read = s.ReadByte();
+            if (read < 0)
+                throw new EndOfStreamException();
+            byte b = (byte)read;
             value |= ((UInt64)(b & 0x7f) << shift);
             shift += 7;
 
