@@ -85,6 +85,10 @@ public class SpriteAnim : MonoBehaviour
 
     public void Play()
     {
+        if (remainingTime <= 0)
+        {
+            remainingTime = Duration;
+        }
         Active = true;
     }
 
