@@ -59,7 +59,9 @@ public class SpriteBatchEntry
     public void SetTriangleIndex(int index, int val)
     {
         // Indices are local to the sprite and offset to its place in the shared vertex array.
+        triangles[index] = val;
         batchTriangles[batchTrianglesOffset + index] = batchPositionsOffset + val;
+        visible = true;
     }
 
     public void Hide()
