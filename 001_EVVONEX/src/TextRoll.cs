@@ -16,6 +16,7 @@ public class TextRoll : MonoBehaviour
     /// </summary>
     private float mPreviousLimit = -1.0f;
     private float mRollSpeed = 1.0f;
+    private int mTweenId = -1;
 
     // Start/End of our roll
     public int StartRollValue;                  // The value that we're starting to roll from
@@ -152,9 +153,14 @@ public class TextRoll : MonoBehaviour
             }
             else
             {
-                // Every call adds a new tween without cancelling earlier ones, so overlapping
-                // rolls each fire FinishTween.
-                LeanTween.value(gameObject, mPreviousValue, newValue, mRollSpeed).setOnUpdate(UpdateTween).onComplete += FinishTween;
+                // Each call cancels the previous roll tween before adding a new one.
+                if (mTweenId != -1)
+                {
+                    LeanTween.cancel(gameObject, mTweenId);
+                }
+                LTDescr tween = LeanTween.value(gameObject, mPreviousValue, newValue, mRollSpeed).setOnUpdate(UpdateTween);
+                tween.onComplete += FinishTween;
+                mTweenId = tween.id;
             }
             
             mTargetValue = newValue;    // We're rolling to this target
