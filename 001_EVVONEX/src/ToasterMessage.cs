@@ -283,10 +283,11 @@ public class ToasterMessage : MonoBehaviour
     // We're tapping the go button 
     public void OnClickGoButton()
     {
-        // SetOut runs first and keeps _messageData, so the switch below still sees this message.
+        // SetOut may start the next message and replace _messageData, so keep this message first.
+        MessageData messageData = _messageData;
         SetOut();
 
-        switch (_messageData.toastType)
+        switch (messageData.toastType)
         {
             case ToasterType.QuestProgress:
             case ToasterType.QuestComplete:
@@ -295,7 +296,7 @@ public class ToasterMessage : MonoBehaviour
                 {
                     // Assumes quest toast types always carry a QuestInstance; otherwise this
                     // throws.
-                    UIManager.Instance.PushDialog<QuestsDialog>(new QuestsDialog.SetupState { FocusQuest = _messageData.QuestInstance.Proto });
+                    UIManager.Instance.PushDialog<QuestsDialog>(new QuestsDialog.SetupState { FocusQuest = messageData.QuestInstance.Proto });
                 }
                 break;
             case ToasterType.MailClaim:
