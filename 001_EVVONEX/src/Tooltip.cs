@@ -325,7 +325,7 @@ public class Tooltip : MonoBehaviour
             if (pos.x > transform.lossyScale.x * CanvasRT.rect.width / 2)
             {
                 // The arrows' rect heights are used as their horizontal depth.
-                x = pos.x - (ObjectAttached.transform.lossyScale.x * bounds.size.x / 2) - (UIRT.rect.width / 2) - (RightPointRT.rect.height * RightPoint.transform.lossyScale.y);
+                x = pos.x - (ObjectAttached.transform.lossyScale.x * bounds.size.x / 2) - (transform.lossyScale.x * (UIRT.rect.width / 2)) - (RightPointRT.rect.height * RightPoint.transform.lossyScale.y);
                 LeftPoint.gameObject.SetActive(false);
                 RightPoint.gameObject.SetActive(true);
                 TopPoint.gameObject.SetActive(false);
@@ -384,10 +384,14 @@ public class Tooltip : MonoBehaviour
 
             GameObject pointer;
             Vector3 screenPos = ObjectAttached.transform.position;
+            if (WorldSpaceUICamera != null)
+            {
+                screenPos = UIHelpers.WorldToScreenPoint(WorldSpaceUICamera, screenPos);
+            }
             var imageRT = ObjectAttached.transform as RectTransform;
             if (screenPos.x > transform.lossyScale.x * CanvasRT.rect.width / 2)
             {
-                x = screenPos.x - (ObjectAttached.transform.lossyScale.x * imageRT.rect.width / 2) - (UIRT.rect.width / 2) - (RightPointRT.rect.height * RightPoint.transform.lossyScale.y);
+                x = screenPos.x - (ObjectAttached.transform.lossyScale.x * imageRT.rect.width / 2) - (transform.lossyScale.x * (UIRT.rect.width / 2)) - (RightPointRT.rect.height * RightPoint.transform.lossyScale.y);
                 LeftPoint.gameObject.SetActive(false);
                 RightPoint.gameObject.SetActive(true);
                 TopPoint.gameObject.SetActive(false);
