@@ -17,7 +17,9 @@ public static class UIHelperExtensions
 	/// </summary>
 	public static void AddTooltip(this GameObject go, string title, string subtitle)
 	{
-		var bftt = go.GetComponent<BFTooltip>() ?? go.AddComponent<BFTooltip>();
+		var bftt = go.GetComponent<BFTooltip>();
+		if (bftt == null)
+			bftt = go.AddComponent<BFTooltip>();
 		bftt.enabled = true;
 		bftt.Setup(new BFTooltip.SetupState { Title = title, Subtitle = subtitle });
 	}
