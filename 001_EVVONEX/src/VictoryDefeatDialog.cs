@@ -170,7 +170,7 @@ public class VictoryDefeatDialog : DialogBaseWorld
 
 			// 1.3 seconds lets the gods and frame finish animating out before the dialogs are
 			// popped.
-			LeanTween.delayedCall(1.3f, HideDialogs);
+			_hideCallTaskId = LeanTween.delayedCall(1.3f, HideDialogs).id;
 
 			if(_frameDialog != null)
 			{
