@@ -420,6 +420,8 @@ public class BFCamera : MonoBehaviour
 			DestroyImmediate( _lightBufferMaterial );
 			_lightBufferMaterial = null;
 		}
+		
+		ReleaseDeferredLightingRenderTextures();
 	}
 	
 	private void UpdateDeferredLightingRenderTextures()
