@@ -273,6 +273,27 @@ namespace Game.Tests.UI
         }
 
         [Fact]
+        public void AccountDialog_ForcedNameAccepted_WithoutTheTownOverlay_ClosesAndCallsBack()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            PrefabOf<AccountDialog>("UI/Dialogs/" + nameof(AccountDialog));
+            // The town's overlay prefab can't be had here, so no BuilderOverlay is on the stack.
+            Assert.False(UIManager.Instance.IsDialogOnStack<BuilderOverlay>());
+            bool calledBack = false;
+
+            UIManager.Instance.PushDialog<AccountDialog>(new AccountDialog.SetupState { forceNameChange = true, nameChangeCallback = () => calledBack = true });
+            AccountDialog dialog = null;
+            StartTests.FramesUntil(() => (dialog = UIManager.Instance.GetTopDialog<AccountDialog>()) != null);
+            dialog.PlayerNameInput.text = "Ann";
+            dialog.OnAcceptClicked();
+            StartTests.FramesUntil(() => town.Player.RawName == "Ann");
+            EngineLoop.Step(1f / 30f);
+
+            Assert.True(calledBack);
+            Assert.False(UIManager.Instance.IsDialogOnStack<AccountDialog>());
+        }
+
+        [Fact]
         public void Mail_OneOfTwoDeleted_LeavesOneRow_EachRowKeepsItsSender_AndALaterMailShows()
         {
             // New mail and guild managers, as at a start of the program; another player, who sends
