@@ -294,6 +294,22 @@ namespace Game.Tests.UI
         }
 
         [Fact]
+        public void ChatWidget_SetUpThenDestroyed_TheOtherListenersStillHearTheTownsEvents()
+        {
+            StartTests.LoadTheGame(mServer);
+            int heard = 0;
+            Anvil.ActiveUX.OnUxEvent += e => heard++;
+            // As the town's overlay sets up its chat widget, and later goes.
+            ChatWidget widget = new GameObject(nameof(ChatWidget)).AddComponent<ChatWidget>();
+            widget.Setup();
+            UnityEngine.Object.Destroy(widget.gameObject);
+            EngineLoop.Step(1f / 30f);
+
+            Anvil.ActiveUX.RaiseEvent(RTSBaseModeUX.RTSUXEventType.ChatUpdated);
+            Assert.Equal(1, heard);
+        }
+
+        [Fact]
         public void Mail_OneOfTwoDeleted_LeavesOneRow_EachRowKeepsItsSender_AndALaterMailShows()
         {
             // New mail and guild managers, as at a start of the program; another player, who sends
