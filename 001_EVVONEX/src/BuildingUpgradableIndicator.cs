@@ -138,12 +138,13 @@ public class BuildingUpgradableIndicator : MonoBehaviour
             if (building?.Visual == null)
             {
                 _offset = null;
+                _usingOffset = false;
             }
             else
             {
                 _offset = building.Visual.gameObject.transform.Find("Indicator");
 
-                if (_offset != null) _usingOffset = true;
+                _usingOffset = _offset != null;
             }
         }
 
