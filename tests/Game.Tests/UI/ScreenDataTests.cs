@@ -310,6 +310,35 @@ namespace Game.Tests.UI
         }
 
         [Fact]
+        public void BuildMenu_OpenedFromDataOnATab_SelectsThatTabAndListsTheBuildingsThatAreNotHidden()
+        {
+            StartTests.LoadTheGame(mServer);
+            // The build menu with a list per tab, and the button each building's row is made from.
+            CodexPlaceBuildingDialogReplacement prefab = PrefabOf<CodexPlaceBuildingDialogReplacement>("UI/Dialogs/" + nameof(CodexPlaceBuildingDialogReplacement));
+            AddFieldChildren(prefab.TabController);
+            for (int i = 0; i < ProtoBuilding.CapTags.Length; i++)
+            {
+                prefab.Containers.Add(new GameObject("Tab" + i, typeof(RectTransform)).GetComponent<RectTransform>());
+                prefab.Containers[i].SetParent(prefab.transform, false);
+            }
+            BuilderButton button = PrefabOf<BuilderButton>("UI/" + nameof(BuilderButton));
+            AddFieldChildren(button.CostLabel_TMP);
+            prefab.BuildingButtonPrefab = button.gameObject;
+            int logged = EngineLoop.Log.Count;
+
+            // As a data-driven dialog's button opens it on its second tab.
+            UIManager.Instance.PushDialog(typeof(CodexPlaceBuildingDialogReplacement), null, "Economy");
+            CodexPlaceBuildingDialogReplacement dialog = null;
+            StartTests.FramesUntil(() => (dialog = UIManager.Instance.GetTopDialog<CodexPlaceBuildingDialogReplacement>()) != null);
+
+            Assert.Equal(1, dialog.TabController.CurrentTabIndex);
+            List<string> listed = dialog.Containers.SelectMany(list => list.GetComponentsInChildren<BuilderButton>()).Select(row => row.name).ToList();
+            Assert.Contains("button_gold_mine", listed);
+            Assert.DoesNotContain("button_foundation", listed);
+            Assert.DoesNotContain(EngineLoop.Log.Skip(logged), line => line.Contains("Exception"));
+        }
+
+        [Fact]
         public void Mail_OneOfTwoDeleted_LeavesOneRow_EachRowKeepsItsSender_AndALaterMailShows()
         {
             // New mail and guild managers, as at a start of the program; another player, who sends
