@@ -114,6 +114,21 @@ namespace Game.Tests.Town
         }
 
         [Fact]
+        public void CardPack_ForGoldWithGemsAllowed_TakesOnlyItsPrice()
+        {
+            RTSBuilderSim sim = TownJobsTests.NewTown();
+            ProtoChest wooden = RTSData.LoadedData.GetProtoObject<ProtoChest>("wooden_chest");
+            ProtoChest pack = new ProtoChest { ChestTableId = wooden.ChestTableId, CardPackCostResource = RTSResource.gold, CardPackCostAmount = FixedPointNumber.Create(500) };
+            sim.DirectlySetResource(RTSResource.gold, FixedPointNumber.Create(800));
+            sim.DirectlySetResource(RTSResource.gems, FixedPointNumber.Create(10));
+
+            Assert.True(sim.ProcessCommand(new BuyCardPackCommand(pack) { UseGems = true }));
+            // The pack's own gold (100-300) comes on top of the 300 left; no gems are spent.
+            Assert.InRange(sim.GetResourceAmount(RTSResource.gold).ToInt(), 400, 600);
+            Assert.Equal(FixedPointNumber.Create(10), sim.GetResourceAmount(RTSResource.gems));
+        }
+
+        [Fact]
         public void Loot_RolledWithTheTownsSeed_IsTheSameEachTime()
         {
             ProtoRandomTable table = RTSData.LoadedData.GetProtoObject<ProtoRandomTable>("wooden_chest_table");
