@@ -144,6 +144,31 @@ namespace Game.Tests.Town
         }
 
         [Fact]
+        public void CardStar_RolledAgainstTheRunningTotalOfTheStarWeights()
+        {
+            // Weights 50 and 30 share the rolls [0, 80): below 50 is star 1, 50 to 79 star 2.
+            ProtoRandomCardStarWeights weights = new ProtoRandomCardStarWeights { Star1Weight = 50, Star2Weight = 30 };
+
+            Assert.Equal(1, weights.GetStarForRoll(40));
+            Assert.Equal(2, weights.GetStarForRoll(60));
+        }
+
+        [Fact]
+        public void LootConditions_AGroupThatHolds_IsNotUndoneByALaterOr()
+        {
+            RandomTableRoller roller = new RandomTableRoller(TownJobsTests.NewTown(), null);
+            // (rank 1 and rank 1) or rank 99: the first group holds for a new player.
+            List<ProtoRandomItemCondition> conds = new List<ProtoRandomItemCondition>
+            {
+                new ProtoRandomItemCondition { ConditionType = ProtoRandomItemConditionType.PlayerLevel, IntegerValue0 = 1 },
+                new ProtoRandomItemCondition { ConditionType = ProtoRandomItemConditionType.PlayerLevel, IntegerValue0 = 1 },
+                new ProtoRandomItemCondition { ConditionOperator = ProtoRandomItemConditionOperator.Or, ConditionType = ProtoRandomItemConditionType.PlayerLevel, IntegerValue0 = 99 },
+            };
+
+            Assert.True(ProtoRandomItemCondition.EvaluateAll(roller, conds));
+        }
+
+        [Fact]
         public void DailyReward_TakenOncePerDay()
         {
             RTSBuilderSim sim = TownJobsTests.NewTown();
