@@ -107,6 +107,23 @@ namespace Game.Tests.Battle
         }
 
         [Fact]
+        public void StatModifiers_OnOneStat_Stack_AndRemovingOneKeepsTheOthers()
+        {
+            RTSBattleSim battle = BattleJobsTests.StartCampaignBattle(BattleJobsTests.NewTown(), 1, null);
+            RTSBattleObject unit = SummonWarrior(battle, new Vec2i16(12, 30));
+            FixedPointNumber quarter = FixedPointNumber.One / FixedPointNumber.Create(4);
+            UnitStatModifier haste = new UnitStatModifier(UnitStatType.SpeedMod, quarter, EffectRelativityType.Absolute);
+
+            int first = unit.StatModifiers.AddModifier(haste);
+            unit.StatModifiers.AddModifier(haste);
+            unit.StatModifiers.AddModifier(haste);
+            Assert.Equal(FixedPointNumber.One + quarter * FixedPointNumber.Create(3), unit.StatModifiers.GetValue(unit, UnitStatType.SpeedMod));
+
+            Assert.True(unit.StatModifiers.RemoveModifier(first));
+            Assert.Equal(FixedPointNumber.One + quarter * FixedPointNumber.Create(2), unit.StatModifiers.GetValue(unit, UnitStatType.SpeedMod));
+        }
+
+        [Fact]
         public void EndConditions_IdleArmyWithNothingLeftToCast_EndsAfterTheCountdown()
         {
             RTSBattleSim battle = BattleJobsTests.StartCampaignBattle(BattleJobsTests.NewTown(), 1, null);
