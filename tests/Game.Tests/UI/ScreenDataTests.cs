@@ -394,6 +394,44 @@ namespace Game.Tests.UI
         }
 
         [Fact]
+        public void Mail_AnUnreadMailsRow_ShowsTheUnreadIcon()
+        {
+            GuildManagerUX.Instance.Kill();
+            MailManagerUX.Kill();
+            MailManagerUX.lastPoll = DateTime.MinValue;
+            PlayerPrefs.SetString("ServerURL", mServer.Url);
+            EVVONEX.Session.RTSSession other = new EVVONEX.Session.RTSSession();
+            other.LogIn(r => { });
+            StartTests.FramesUntil(() => other.SessionID != null);
+            PlayerPrefs.DeleteAll();
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            bool sent = false;
+            other.SendMail(town.BFID, "Hi", "Hello", r => sent = true);
+            StartTests.FramesUntil(() => sent);
+            SocialDialog prefab = PrefabOf<SocialDialog>("UI/Dialogs/" + nameof(SocialDialog));
+            MailItem rowPrefab = PrefabOf<MailItem>("UI/Mail/" + nameof(MailItem));
+            rowPrefab.ReadMail = new Sprite();
+            rowPrefab.UnreadMail = new Sprite();
+            prefab.MailScrollPanel.Prefab = rowPrefab.gameObject;
+            prefab.MailScrollPanel.ContentPanel = prefab.MailContainer;
+            ((RectTransform)prefab.MailScrollPanel.transform).sizeDelta = new Vector2(200f, 300f);
+            AddFieldChildren(prefab.CoverFlow);
+            prefab.SingleButton.image = prefab.SingleButton.gameObject.AddComponent<UnityEngine.UI.Image>();
+            prefab.SingleButton.transform.SetParent(new GameObject("MailButtons").transform, false);
+            prefab.SingleButton.transform.parent.SetParent(prefab.transform, false);
+            UIManager.Instance.LoadingScreen = new GameObject("LoadingScreen").AddComponent<LoadingScreen>();
+            UIManager.Instance.LoadingScreen.gameObject.SetActive(false);
+
+            // The welcome mail and the other player's; the tab opens one of them, the other stays unread.
+            UIManager.Instance.PushDialog<SocialDialog>(new SocialDialog.SetupState { Tab = SocialDialog.Tab.Mail });
+            SocialDialog dialog = null;
+            StartTests.FramesUntil(() => (dialog = UIManager.Instance.GetTopDialog<SocialDialog>()) != null && dialog.MailScrollPanel.GetChildren<MailItem>().Count == 2);
+            MailItem unread = dialog.MailScrollPanel.GetChildren<MailItem>().Single(row => !row.MyMailMessage.Read);
+
+            Assert.Same(unread.UnreadMail, unread.OpenMailImage.sprite);
+        }
+
+        [Fact]
         public void UIManager_AfterAMiddleDialogCloses_ThePushedDialogGoesAboveTheTop()
         {
             string prefabFile = Path.Combine(AppContext.BaseDirectory, "Resources", "UI", "Dialogs", nameof(HandMadeDialog) + ".prefab");
