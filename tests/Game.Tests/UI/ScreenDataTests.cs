@@ -432,6 +432,38 @@ namespace Game.Tests.UI
         }
 
         [Fact]
+        public void InspectCard_TheTownsTemple_OffersTheTemplesUpgrade()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            // The inspect screen with its cards, its god power and a cost row for one and for two costs.
+            InspectCardDialog prefab = PrefabOf<InspectCardDialog>("UI/Dialogs/" + nameof(InspectCardDialog));
+            new Component[] { prefab.Card, prefab.SelectedCard, prefab.GodPower, prefab.HealthStatObject, prefab.GodStatsObject.AddComponent<UnitInfoStatObject>(), prefab.GodPowerStatsObject.AddComponent<UnitInfoStatObject>() }.ToList().ForEach(AddFieldChildren);
+            for (int costs = 1; costs <= 2; costs++)
+            {
+                UpgradeButtonSetup row = new GameObject("Costs" + costs).AddComponent<UpgradeButtonSetup>();
+                AddFieldChildren(row);
+                for (int i = 0; i < costs; i++)
+                {
+                    row.ResourceAmount.Add(new GameObject("Amount").AddComponent<TMPro.TextMeshProUGUI>());
+                    row.ResourceIcon.Add(new GameObject("Icon").AddComponent<UnityEngine.UI.Image>());
+                }
+                row.transform.SetParent(prefab.transform, false);
+                prefab.GodUpgradeStats.Add(row);
+            }
+            RTSCardInstanceData temple = town.CardManager.GetInstance(town.GetHeadquarters().AssociatedCard);
+            int logged = EngineLoop.Log.Count;
+
+            // As the town hall's menu opens it.
+            UIManager.Instance.PushDialog<InspectCardDialog>(new InspectCardDialog.SetupState { CardInstance = temple, CardProto = temple.Proto, CardReference = temple.CardReference, StarsFrom = temple.Stars, Upgrading = true });
+            InspectCardDialog dialog = null;
+            StartTests.FramesUntil(() => (dialog = UIManager.Instance.GetTopDialog<InspectCardDialog>()) != null);
+
+            Assert.True(dialog.GodUpgradeButton.gameObject.activeSelf);
+            Assert.Same(temple, dialog.Card.CardData);
+            Assert.DoesNotContain(EngineLoop.Log.Skip(logged), line => line.Contains("Exception"));
+        }
+
+        [Fact]
         public void UIManager_AfterAMiddleDialogCloses_ThePushedDialogGoesAboveTheTop()
         {
             string prefabFile = Path.Combine(AppContext.BaseDirectory, "Resources", "UI", "Dialogs", nameof(HandMadeDialog) + ".prefab");
