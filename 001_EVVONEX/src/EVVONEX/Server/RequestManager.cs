@@ -148,7 +148,11 @@ namespace EVVONEX.Server
                 // Reuses an existing object of the same name so a second Initialize does not make
                 // a duplicate manager.
                 GameObject mGameObject = GameObject.Find(GAME_OBJECT_NAME) ?? new GameObject(GAME_OBJECT_NAME);
-                _instance_ = mGameObject.GetComponent<RequestManager>() ?? mGameObject.AddComponent<RequestManager>();
+                _instance_ = mGameObject.GetComponent<RequestManager>();
+                if (_instance_ == null)
+                {
+                    _instance_ = mGameObject.AddComponent<RequestManager>();
+                }
             }
         }
 
