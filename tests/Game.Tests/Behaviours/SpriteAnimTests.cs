@@ -66,5 +66,19 @@ namespace Game.Tests.Behaviours
             Assert.False(anim.Active);
             Assert.Equal(-1, ShownFrame(anim));
         }
+
+        [Fact]
+        public void PlaysForItsDurationWhenStartedWithoutAReset()
+        {
+            SpriteAnim anim = NewAnim(3);
+            anim.Duration = 1.2f;
+            anim.Play();
+
+            EngineLoop.Step(0.5f);
+            EngineLoop.Step(0.5f);
+
+            Assert.True(anim.Active);
+            Assert.Equal(2, ShownFrame(anim));
+        }
     }
 }
