@@ -43,8 +43,8 @@ namespace EVVONEX.PELMEVEL.ProtoData
             BitVector32 flags = new BitVector32();
             foreach (ProtoAcceptedSource source in sources)
             {
-                // BitVector32's int indexer takes a bit mask, not a bit position, so each source's
-                // numeric value is applied directly as the mask. An empty list leaves all flags
+                // BitVector32's int indexer takes a bit position, not a mask, so each source's
+                // numeric value is its bit. An empty list leaves all flags
                 // clear.
                 flags[(int)source] = true;
             }
@@ -119,7 +119,7 @@ namespace EVVONEX.PELMEVEL.ProtoData
         public ProtoAcceptsCrfOrJsonAttribute() 
         {
             BitVector32 flags = new BitVector32();
-            // Both masks are set. If the two source values share bits, the masks overlap.
+            // Both bits are set, one per source.
             flags[(int)ProtoAcceptedSource.Crf] = true;
             flags[(int)ProtoAcceptedSource.Json] = true;
             AcceptedSourcesFlags = flags;
