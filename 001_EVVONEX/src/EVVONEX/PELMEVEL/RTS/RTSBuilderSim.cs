@@ -149,8 +149,8 @@ namespace EVVONEX.PELMEVEL.RTS
 				// 0 to 24 out of 0 to 99.
 				if (rand.Range(0, 100) < autotownData.AutotownCustomChance)
 				{
-					int num = rand.Range(0, autotownData.AutotownCustomMaps.Count);
-					map = (ProtoMap)autotownData.AutotownCustomMaps[num].Proto;
+					int mapIndex = rand.Range(0, autotownData.AutotownCustomMaps.Count);
+					map = (ProtoMap)autotownData.AutotownCustomMaps[mapIndex].Proto;
 				}
 			}
 			RTSBuilderSim sim = new RTSBuilderSim();
@@ -160,14 +160,14 @@ namespace EVVONEX.PELMEVEL.RTS
 			// Range has an exclusive upper bound here, so the +1 makes AutotownMaxTempleLevel
 			// reachable. Min 2 and max 4 yields 2, 3 or 4. The same +1 pattern applies to every
 			// Min/Max range below.
-			int num2 = rand.Range(autotownData.AutotownMinTempleLevel, autotownData.AutotownMaxTempleLevel + 1);
-			UpdateTempleToLevel(sim, num2);
+			int templeLevel = rand.Range(autotownData.AutotownMinTempleLevel, autotownData.AutotownMaxTempleLevel + 1);
+			UpdateTempleToLevel(sim, templeLevel);
 			// Both storages are raised to the same level as the headquarters. The resulting caps
 			// decide which expansions FindExpansionsAndFoundations treats as affordable.
-			UpdateStorageToLevel(sim, num2);
-			int num3 = sim.Rand.Range(autotownData.AutotownMinTrophyDelta, autotownData.AutotownMaxTrophyDelta + 1);
-			num3 += trophies;
-			sim.DirectlySetResource(RTSResource.trophies, (FixedPointNumber)num3);
+			UpdateStorageToLevel(sim, templeLevel);
+			int trophyCount = sim.Rand.Range(autotownData.AutotownMinTrophyDelta, autotownData.AutotownMaxTrophyDelta + 1);
+			trophyCount += trophies;
+			sim.DirectlySetResource(RTSResource.trophies, (FixedPointNumber)trophyCount);
 			// Expansions, cards, buildings and walls are only filled in on the home map. A custom
 			// map keeps whatever layout the reset gave it.
 			if (map.Id == ProtoMap.HomeworldMap.Id)
@@ -205,23 +205,23 @@ namespace EVVONEX.PELMEVEL.RTS
 		/// </summary>
 		static void UpdateStorageToLevel(RTSBuilderSim sim, int level)
 		{
-			ProtoId protoId = ProtoId.Null;
-			ProtoId protoId2 = ProtoId.Null;
-			foreach (RTSBuilderObject rTSBuilderObject in sim.Buildings)
+			ProtoId goldStorageCard = ProtoId.Null;
+			ProtoId woodStorageCard = ProtoId.Null;
+			foreach (RTSBuilderObject building in sim.Buildings)
 			{
-				if (rTSBuilderObject.ProtoBuilding.IsGoldResourceStorage)
+				if (building.ProtoBuilding.IsGoldResourceStorage)
 				{
-					protoId = rTSBuilderObject.AssociatedCard;
+					goldStorageCard = building.AssociatedCard;
 				}
-				if (rTSBuilderObject.ProtoBuilding.IsWoodResourceStorage)
+				if (building.ProtoBuilding.IsWoodResourceStorage)
 				{
-					protoId2 = rTSBuilderObject.AssociatedCard;
+					woodStorageCard = building.AssociatedCard;
 				}
 			}
-			RTSCardInstanceData instance = sim.CardManager.GetInstance(protoId);
-			RTSCardInstanceData instance2 = sim.CardManager.GetInstance(protoId2);
-			instance.SetStar(level, sim);
-			instance2.SetStar(level, sim);
+			RTSCardInstanceData goldStorage = sim.CardManager.GetInstance(goldStorageCard);
+			RTSCardInstanceData woodStorage = sim.CardManager.GetInstance(woodStorageCard);
+			goldStorage.SetStar(level, sim);
+			woodStorage.SetStar(level, sim);
 			// Caps are recomputed here because raising the storage levels changes them, and later
 			// cost checks read the new caps.
 			sim.UpdateResourceCaps();
@@ -235,19 +235,19 @@ namespace EVVONEX.PELMEVEL.RTS
 		{
 			for (int i = 0; i < sim.Buildings.Count; i++)
 			{
-				RTSBuilderObject rTSBuilderObject = sim.Buildings[i];
-				if (rTSBuilderObject != null && rTSBuilderObject.ProtoBuilding != null)
+				RTSBuilderObject building = sim.Buildings[i];
+				if (building != null && building.ProtoBuilding != null)
 				{
-					if (rTSBuilderObject.ExpansionData != null && sim.IsExpansionCostWithinResourceCaps(rTSBuilderObject))
+					if (building.ExpansionData != null && sim.IsExpansionCostWithinResourceCaps(building))
 					{
-						possibleExpansions.Add(rTSBuilderObject);
+						possibleExpansions.Add(building);
 					}
-					if (rTSBuilderObject.ProtoBuilding.IsFoundation && rTSBuilderObject.ProtoBuilding.Family != "foundation_wall")
+					if (building.ProtoBuilding.IsFoundation && building.ProtoBuilding.Family != "foundation_wall")
 					{
-						RTSBuilderObject buildingByInstanceID = sim.InstanceTable.GetBuildingByInstanceID(rTSBuilderObject.InstanceID);
+						RTSBuilderObject buildingByInstanceID = sim.InstanceTable.GetBuildingByInstanceID(building.InstanceID);
 						if (buildingByInstanceID != null)
 						{
-							availableFoundations.Add(rTSBuilderObject);
+							availableFoundations.Add(building);
 						}
 					}
 				}
@@ -259,9 +259,9 @@ namespace EVVONEX.PELMEVEL.RTS
 		/// </summary>
 		static void UnlockExpansions(RTSBuilderSim sim, ProtoAutoTown protoAutoTown, List<RTSBuilderObject> possibleExpansions, List<RTSBuilderObject> availableFoundations)
 		{
-			int num = sim.Rand.Range(protoAutoTown.AutotownMinExpansionsCleared, protoAutoTown.AutotownMaxExpansionsCleared + 1);
-			int num2 = sim.ClearedExpansionIds.Count;
-			while (num2 < num && possibleExpansions.Count > 0)
+			int targetCount = sim.Rand.Range(protoAutoTown.AutotownMinExpansionsCleared, protoAutoTown.AutotownMaxExpansionsCleared + 1);
+			int clearedCount = sim.ClearedExpansionIds.Count;
+			while (clearedCount < targetCount && possibleExpansions.Count > 0)
 			{
 				RTSBuilderObject item = sim.UnlockNextFoundation(possibleExpansions);
 				if (item != null)
@@ -270,7 +270,7 @@ namespace EVVONEX.PELMEVEL.RTS
 				}
 				// The counter advances even when UnlockNextFoundation returns null. Without that,
 				// a null result with candidates still in the list would loop forever.
-				num2++;
+				clearedCount++;
 			}
 		}
 		/// <summary>
@@ -285,12 +285,12 @@ namespace EVVONEX.PELMEVEL.RTS
 			{
 				ProtoCard protoCard = (ProtoCard)item;
 				ProtoLeaderboardTier protoLeaderboardTier = (ProtoLeaderboardTier)protoCard.UnlockedAtLeaderboardTier.Proto;
-				int num = 0;
+				int unlockTier = 0;
 				if (protoLeaderboardTier != null)
 				{
-					num = ((ProtoLeaderboardTier)protoCard.UnlockedAtLeaderboardTier.Proto).Tier;
+					unlockTier = ((ProtoLeaderboardTier)protoCard.UnlockedAtLeaderboardTier.Proto).Tier;
 				}
-				if (num <= autoOpponentLeaderboardTier.Tier && !protoCard.Hidden && !list.Contains(protoCard))
+				if (unlockTier <= autoOpponentLeaderboardTier.Tier && !protoCard.Hidden && !list.Contains(protoCard))
 				{
 					list.Add(protoCard);
 				}
@@ -301,26 +301,26 @@ namespace EVVONEX.PELMEVEL.RTS
 				int level = 1;
 				// Rarity indexes 1 to 4 each draw a level from their own range in the level data.
 				// Any other index keeps level 1.
-				int num = ((ProtoCardRarity)protoCard2.Rarity.Proto).Index;
-				if (num == 1)
+				int rarityIndex = ((ProtoCardRarity)protoCard2.Rarity.Proto).Index;
+				if (rarityIndex == 1)
 				{
 					level = sim.Rand.Range(protoAutoTown.AutotownMinCommonLevel, protoAutoTown.AutotownMaxCommonLevel + 1);
 				}
-				else if (num == 2)
+				else if (rarityIndex == 2)
 				{
 					level = sim.Rand.Range(protoAutoTown.AutotownMinUncommonLevel, protoAutoTown.AutotownMaxUncommonLevel + 1);
 				}
-				else if (num == 3)
+				else if (rarityIndex == 3)
 				{
 					level = sim.Rand.Range(protoAutoTown.AutotownMinRareLevel, protoAutoTown.AutotownMaxRareLevel + 1);
 				}
-				else if (num == 4)
+				else if (rarityIndex == 4)
 				{
 					level = sim.Rand.Range(protoAutoTown.AutotownMinHeroicLevel, protoAutoTown.AutotownMaxHeroicLevel + 1);
 				}
 				RuntimeCardReference cardRef = new RuntimeCardReference(protoCard2.Id, level);
-				RTSCardInstanceData rTSCardInstanceData = new RTSCardInstanceData(cardRef);
-				sim.CardManager.AddCardInstance(rTSCardInstanceData);
+				RTSCardInstanceData cardInstance = new RTSCardInstanceData(cardRef);
+				sim.CardManager.AddCardInstance(cardInstance);
 			}
 		}
 		/// <summary>
@@ -329,35 +329,35 @@ namespace EVVONEX.PELMEVEL.RTS
 		/// </summary>
 		static void PopulateBuildings(RTSBuilderSim sim, ProtoAutoTown protoAutoTown, List<RTSBuilderObject> availableFoundations)
 		{
-			int num = 0;
+			int placedCount = 0;
 			List<RTSCardInstanceData> sortedPlaceableBuildings = sim.CardManager.GetSortedPlaceableBuildings(false, null, false, false);
-			int num2 = sim.Rand.Range(protoAutoTown.AutotownMinBuildings, protoAutoTown.AutotownMaxBuildings + 1);
+			int targetCount = sim.Rand.Range(protoAutoTown.AutotownMinBuildings, protoAutoTown.AutotownMaxBuildings + 1);
 			for (int i = 0; i < availableFoundations.Count; i++)
 			{
-				if (num >= num2)
+				if (placedCount >= targetCount)
 				{
 					break;
 				}
-				RTSBuilderObject rTSBuilderObject = availableFoundations[i];
+				RTSBuilderObject foundation = availableFoundations[i];
 				// The scan starts at a random offset and wraps with modulo, so every card is tried
 				// once per foundation without always preferring the front of the sorted list. For
 				// example, with 5 cards and offset 3, the order is 3, 4, 0, 1, 2.
-				int num3 = sim.Rand.Range(0, sortedPlaceableBuildings.Count);
+				int startOffset = sim.Rand.Range(0, sortedPlaceableBuildings.Count);
 				for (int j = 0; j < sortedPlaceableBuildings.Count; j++)
 				{
-					int index = (num3 + j) % sortedPlaceableBuildings.Count;
-					RTSCardInstanceData rTSCardInstanceData = sortedPlaceableBuildings[index];
-					var command = new PlaceCardOnFoundationCommand(rTSBuilderObject.InstanceID, rTSCardInstanceData.Proto.Id);
+					int index = (startOffset + j) % sortedPlaceableBuildings.Count;
+					RTSCardInstanceData card = sortedPlaceableBuildings[index];
+					var command = new PlaceCardOnFoundationCommand(foundation.InstanceID, card.Proto.Id);
 					List<string> list = new List<string>();
 					// The duplicate limit caps how many placed instances one card may have across
 					// the town.
-					if (command.CanExecute(sim, list) && rTSCardInstanceData.AssociatedInstanceIds.Count < protoAutoTown.AutotownDuplicatePlacementLimit)
+					if (command.CanExecute(sim, list) && card.AssociatedInstanceIds.Count < protoAutoTown.AutotownDuplicatePlacementLimit)
 					{
-						sim.AddCardToFoundation(rTSBuilderObject.InstanceID, rTSCardInstanceData.Proto.Id);
+						sim.AddCardToFoundation(foundation.InstanceID, card.Proto.Id);
 						// The undo cache is cleared after each placement so generated placements
 						// cannot be undone as player actions.
 						sim.ClearUndoCache();
-						num++;
+						placedCount++;
 						break;
 					}
 				}
@@ -372,24 +372,24 @@ namespace EVVONEX.PELMEVEL.RTS
 		{
 			this.DebugAutoTownCreation = true;
 			int minXpForPlayerLevel = RTSData.LoadedData.GetMinXpForPlayerLevel(level);
-			RTSCardInstanceData instance = this.CardManager.GetInstance(this.GetHeadquarters().AssociatedCard);
-			ProtoId protoId = ProtoId.Null;
-			ProtoId protoId2 = ProtoId.Null;
+			RTSCardInstanceData headquarters = this.CardManager.GetInstance(this.GetHeadquarters().AssociatedCard);
+			ProtoId goldStorageCard = ProtoId.Null;
+			ProtoId woodStorageCard = ProtoId.Null;
 			List<RandomItemResult> result = null;
 			foreach (RTSBuilderObject current in this.Buildings)
 			{
 				if (current.ProtoBuilding.IsGoldResourceStorage)
 				{
-					protoId = current.AssociatedCard;
+					goldStorageCard = current.AssociatedCard;
 				}
 				if (current.ProtoBuilding.IsWoodResourceStorage)
 				{
-					protoId2 = current.AssociatedCard;
+					woodStorageCard = current.AssociatedCard;
 				}
 			}
-			RTSCardInstanceData instance2 = this.CardManager.GetInstance(protoId);
-			RTSCardInstanceData instance3 = this.CardManager.GetInstance(protoId2);
-			int num = 0;
+			RTSCardInstanceData goldStorage = this.CardManager.GetInstance(goldStorageCard);
+			RTSCardInstanceData woodStorage = this.CardManager.GetInstance(woodStorageCard);
+			int passes = 0;
 			// This only ends if Map.PlayerXPReward is positive. With zero XP per pass, the
 			// condition never becomes false.
 			while (this.PlayerXp < minXpForPlayerLevel)
@@ -399,17 +399,17 @@ namespace EVVONEX.PELMEVEL.RTS
 				ProtoLeaderboardTier tierForTrophies = ProtoLeaderboardTier.GetTierForTrophies(resourceAmount);
 				if (playerRank != null)
 				{
-					int num2 = 0;
+					int tableIndex = 0;
 					// At most the first three battle chest tables of the current trophy tier are
 					// rolled each pass.
-					while (num2 < 3 && num2 < tierForTrophies.BattleChestTableIds.Count)
+					while (tableIndex < 3 && tableIndex < tierForTrophies.BattleChestTableIds.Count)
 					{
-						ProtoRandomTable protoRandomTable = (ProtoRandomTable)tierForTrophies.BattleChestTableIds[num2].Proto;
+						ProtoRandomTable protoRandomTable = (ProtoRandomTable)tierForTrophies.BattleChestTableIds[tableIndex].Proto;
 						if (protoRandomTable != null)
 						{
 							this.RollAndGrant(protoRandomTable, ref result, null, 1, false, default(FVector2), true);
 						}
-						num2++;
+						tableIndex++;
 					}
 				}
 				this.AddPlayerXp(this.Map.PlayerXPReward);
@@ -419,21 +419,21 @@ namespace EVVONEX.PELMEVEL.RTS
 				this.DirectlySetResource(RTSResource.trophies, FixedPointNumber.Create((long)playerRankForXp.AutoTrophyValue));
 				// Storages spend their tokens and upgrade at most one level per pass. They are
 				// capped by the rank's AutoMaxTempleLevel.
-				if (instance2.HasTokensToUpgrade() && instance2.Stars < playerRankForXp.AutoMaxTempleLevel)
+				if (goldStorage.HasTokensToUpgrade() && goldStorage.Stars < playerRankForXp.AutoMaxTempleLevel)
 				{
-					instance2.TokenCount -= instance2.Proto.GetTokensForLevel(instance2.Stars);
-					instance2.Upgrade(this, -1, false);
+					goldStorage.TokenCount -= goldStorage.Proto.GetTokensForLevel(goldStorage.Stars);
+					goldStorage.Upgrade(this, -1, false);
 				}
-				if (instance3.HasTokensToUpgrade() && instance3.Stars < playerRankForXp.AutoMaxTempleLevel)
+				if (woodStorage.HasTokensToUpgrade() && woodStorage.Stars < playerRankForXp.AutoMaxTempleLevel)
 				{
-					instance3.TokenCount -= instance3.Proto.GetTokensForLevel(instance3.Stars);
-					instance3.Upgrade(this, -1, false);
+					woodStorage.TokenCount -= woodStorage.Proto.GetTokensForLevel(woodStorage.Stars);
+					woodStorage.Upgrade(this, -1, false);
 				}
-				if (this.IsTempleUpgradeCostWithinResourceCaps(instance) && instance.Stars < playerRankForXp.AutoMaxTempleLevel)
+				if (this.IsTempleUpgradeCostWithinResourceCaps(headquarters) && headquarters.Stars < playerRankForXp.AutoMaxTempleLevel)
 				{
-					instance.Upgrade(this, -1, false);
+					headquarters.Upgrade(this, -1, false);
 				}
-				num++;
+				passes++;
 			}
 			this.FillBuilderWithExpansionsAndFoundations();
 		}
@@ -453,8 +453,8 @@ namespace EVVONEX.PELMEVEL.RTS
 			// The autotown row is picked by the current headquarters level, not by the level
 			// parameter. The parameter is not read in this method.
 			ProtoAutoTown autotownLevel = ProtoAutoTown.GetStartingLevel(protoTempleLevel.Level);
-			List<RTSBuilderObject> list = new List<RTSBuilderObject>();
-			List<RTSBuilderObject> list2 = new List<RTSBuilderObject>();
+			List<RTSBuilderObject> possibleExpansions = new List<RTSBuilderObject>();
+			List<RTSBuilderObject> availableFoundations = new List<RTSBuilderObject>();
 			int i = 0;
 			foreach (KeyValuePair<ProtoId, RTSCardInstanceData> current in this.CardManager.CardInventory)
 			{
@@ -472,19 +472,19 @@ namespace EVVONEX.PELMEVEL.RTS
 			}
 			for (int j = 0; j < this.Buildings.Count; j++)
 			{
-				RTSBuilderObject rTSBuilderObject = this.Buildings[j];
-				if (rTSBuilderObject != null && rTSBuilderObject.ProtoBuilding != null)
+				RTSBuilderObject building = this.Buildings[j];
+				if (building != null && building.ProtoBuilding != null)
 				{
-					if (rTSBuilderObject.ExpansionData != null && this.IsExpansionCostWithinResourceCaps(rTSBuilderObject))
+					if (building.ExpansionData != null && this.IsExpansionCostWithinResourceCaps(building))
 					{
-						list.Add(rTSBuilderObject);
+						possibleExpansions.Add(building);
 					}
-					if (rTSBuilderObject.ProtoBuilding.IsFoundation && rTSBuilderObject.ProtoBuilding.Family != "foundation_wall")
+					if (building.ProtoBuilding.IsFoundation && building.ProtoBuilding.Family != "foundation_wall")
 					{
-						RTSBuilderObject buildingByInstanceID = this.InstanceTable.GetBuildingByInstanceID(rTSBuilderObject.InstanceID);
+						RTSBuilderObject buildingByInstanceID = this.InstanceTable.GetBuildingByInstanceID(building.InstanceID);
 						if (buildingByInstanceID != null)
 						{
-							list2.Add(rTSBuilderObject);
+							availableFoundations.Add(building);
 						}
 					}
 				}
@@ -493,31 +493,31 @@ namespace EVVONEX.PELMEVEL.RTS
 			// Each pass either places a card or drops that card from the candidates, so the loop
 			// always makes progress toward empty lists. Placements are also capped by
 			// AutotownTotalPlacementLimit.
-			while (sortedPlaceableBuildings.Count > 0 && list2.Count > 0 && i < autotownLevel.AutotownTotalPlacementLimit)
+			while (sortedPlaceableBuildings.Count > 0 && availableFoundations.Count > 0 && i < autotownLevel.AutotownTotalPlacementLimit)
 			{
 				int index = this.Rand.Range(0, sortedPlaceableBuildings.Count);
-				RTSCardInstanceData rTSCardInstanceData = sortedPlaceableBuildings[index];
-				int index2 = this.Rand.Range(0, list2.Count);
-				RTSBuilderObject rTSBuilderObject2 = list2[index2];
-				var command = new PlaceCardOnFoundationCommand(rTSBuilderObject2.InstanceID, rTSCardInstanceData.Proto.Id);
-				List<string> list3 = new List<string>();
-				if (command.CanExecute(this, list3) && rTSCardInstanceData.AssociatedInstanceIds.Count < autotownLevel.AutotownDuplicatePlacementLimit)
+				RTSCardInstanceData card = sortedPlaceableBuildings[index];
+				int index2 = this.Rand.Range(0, availableFoundations.Count);
+				RTSBuilderObject foundation = availableFoundations[index2];
+				var command = new PlaceCardOnFoundationCommand(foundation.InstanceID, card.Proto.Id);
+				List<string> errors = new List<string>();
+				if (command.CanExecute(this, errors) && card.AssociatedInstanceIds.Count < autotownLevel.AutotownDuplicatePlacementLimit)
 				{
-					this.AddCardToFoundation(rTSBuilderObject2.InstanceID, rTSCardInstanceData.Proto.Id);
+					this.AddCardToFoundation(foundation.InstanceID, card.Proto.Id);
 					this.ClearUndoCache();
 					i++;
 					// A foundation is used once and then removed, so the next random pick cannot
 					// land on it again.
-					list2.RemoveAt(index2);
+					availableFoundations.RemoveAt(index2);
 					// A new expansion is cleared only when foundations have run out, cards remain,
 					// and the expansion count is still under both the autotown cap and the
 					// headquarters limit.
-					if (sortedPlaceableBuildings.Count > 0 && list2.Count == 0 && list.Count > 0 && this.ClearedExpansionIds.Count < autotownLevel.AutotownMaxExpansionsCleared)
+					if (sortedPlaceableBuildings.Count > 0 && availableFoundations.Count == 0 && possibleExpansions.Count > 0 && this.ClearedExpansionIds.Count < autotownLevel.AutotownMaxExpansionsCleared)
 					{
-						RTSBuilderObject rTSBuilderObject3 = this.UnlockNextFoundation(list);
-						if (rTSBuilderObject3 != null)
+						RTSBuilderObject newFoundation = this.UnlockNextFoundation(possibleExpansions);
+						if (newFoundation != null)
 						{
-							list2.Add(rTSBuilderObject3);
+							availableFoundations.Add(newFoundation);
 						}
 					}
 				}
@@ -534,7 +534,7 @@ namespace EVVONEX.PELMEVEL.RTS
 		/// </summary>
 		private RTSBuilderObject UnlockNextFoundation(List<RTSBuilderObject> possibleExpansions)
 		{
-			List<int> list = new List<int>();
+			List<int> fringeIndexes = new List<int>();
 			ProtoTempleLevel protoTempleLevel = this.GetProtoTempleLevel();
 			if (this.ClearedExpansionIds.Count >= protoTempleLevel.ExpansionLimit)
 			{
@@ -542,22 +542,22 @@ namespace EVVONEX.PELMEVEL.RTS
 			}
 			for (int i = 0; i < possibleExpansions.Count; i++)
 			{
-				RTSBuilderObject rTSBuilderObject = possibleExpansions[i];
-				if (rTSBuilderObject.ExpansionData.IsFringeExpansion)
+				RTSBuilderObject expansion = possibleExpansions[i];
+				if (expansion.ExpansionData.IsFringeExpansion)
 				{
-					list.Add(i);
+					fringeIndexes.Add(i);
 				}
 			}
-			if (list.Count <= 0)
+			if (fringeIndexes.Count <= 0)
 			{
 				return null;
 			}
-			int index = this.Rand.Range(0, list.Count);
-			int index2 = list[index];
-			RTSBuilderObject rTSBuilderObject2 = possibleExpansions[index2];
-			this.ClearExpansion(rTSBuilderObject2);
+			int index = this.Rand.Range(0, fringeIndexes.Count);
+			int index2 = fringeIndexes[index];
+			RTSBuilderObject expansionToClear = possibleExpansions[index2];
+			this.ClearExpansion(expansionToClear);
 			possibleExpansions.RemoveAt(index2);
-			return rTSBuilderObject2;
+			return expansionToClear;
 		}
 		/// <summary>
 		/// Sockets the most advanced unlocked wall card, then places a random number of interior
