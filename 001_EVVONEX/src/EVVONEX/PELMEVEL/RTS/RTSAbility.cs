@@ -929,40 +929,36 @@ namespace EVVONEX.PELMEVEL.RTS
 
         public FixedPointNumber GetDamageModifier(RTSBattleSim sim, RTSBattleObject unit)
         {
-            FixedPointNumber one = FixedPointNumber.One;
+            FixedPointNumber modifier = FixedPointNumber.One;
             if (sim == null || unit == null)
             {
-                return one;
+                return modifier;
             }
             RTSBattleObject ownerUnit = GetOwnerUnit(sim);
             if(ownerUnit != null)
             {
-                FixedPointNumber fpn2 = ownerUnit.StatModifiers.GetCurrentValue(UnitStatType.AttackMod);
-                one += fpn2;
+                modifier += ownerUnit.StatModifiers.GetCurrentValue(UnitStatType.AttackMod);
                 if(ownerUnit.AttackPercentAtFullDamage != FixedPointNumber.One)
                 {
                     // Damage scales with health lost. With AttackPercentAtFullDamage at 0.5 and
                     // the unit at full health, the factor is 1. At zero health the factor reaches
                     // 0.5.
-                    FixedPointNumber fpn3 = FixedPointNumber.Lerp(FixedPointNumber.One, ownerUnit.AttackPercentAtFullDamage, FixedPointNumber.One - ownerUnit.HitpointsFraction);
-                    one *= fpn3;
+                    modifier *= FixedPointNumber.Lerp(FixedPointNumber.One, ownerUnit.AttackPercentAtFullDamage, FixedPointNumber.One - ownerUnit.HitpointsFraction);
                 }
             }
             if(mOwnerCardCachedValues == null)
             {
-                return one;
+                return modifier;
             }
-            FixedPointNumber fpn4 = mOwnerCardCachedValues.GetDamageModifier(unit);
-            one += fpn4;
-            FixedPointNumber fpn5 = mOwnerCardCachedValues.GetWorkOutputBonusModifier(unit);
-            one += fpn5;
+            modifier += mOwnerCardCachedValues.GetDamageModifier(unit);
+            modifier += mOwnerCardCachedValues.GetWorkOutputBonusModifier(unit);
             // The floor applies only when card cached values exist. Without them the earlier
             // return can give a modifier below 0.1.
-            if(one <= FixedPointNumber.OneTenth)
+            if(modifier <= FixedPointNumber.OneTenth)
             {
-                one = FixedPointNumber.OneTenth;
+                modifier = FixedPointNumber.OneTenth;
             }
-            return one;
+            return modifier;
         }
 
         public DamageValue GetDamage(FixedPointNumber baseDamage, RTSBattleSim sim, RTSBattleObject unit, RTSBaseEffect abilityEffect = null, bool forcedCrit = false)
