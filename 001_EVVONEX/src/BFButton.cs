@@ -225,8 +225,8 @@ public class BFButton : Button
             ProtoPropertyBag bag = RTSData.LoadedData.GetProtoObject<ProtoPropertyBag>("ui_ftue_text");
             string msg = bag.GetString("button_disabled");
 
-            ProtoPropertyBag bag2 = RTSData.LoadedData.GetProtoObject<ProtoPropertyBag>("ftue_buttons");
-            List<string> noFlyoff = bag2.GetNonlocalizedStringList("no_flyoff");
+            ProtoPropertyBag ftueButtons = RTSData.LoadedData.GetProtoObject<ProtoPropertyBag>("ftue_buttons");
+            List<string> noFlyoff = ftueButtons.GetNonlocalizedStringList("no_flyoff");
 
             // Entries in no_flyoff have the form "dialog:button".
             if (!noFlyoff.Contains(parentDialogName + ":" + this.name))

@@ -1359,17 +1359,17 @@ public class BuilderOverlay : DialogBaseWithListener, IPointerDownHandler, IPoin
 
                if (taggedstuff.Proto.CountersToBeCompleted.Count > 0)
                {
-                  string s1, s2;
-                  int d1, d2;
-                  taggedstuff.GetCounterInfo(taggedstuff.Proto.CountersToBeCompleted[0], out s1, out s2, out d1, out d2);
+                  string description, image;
+                  int current, target;
+                  taggedstuff.GetCounterInfo(taggedstuff.Proto.CountersToBeCompleted[0], out description, out image, out current, out target);
                   // Counter 0 reads as not started, reaching the target reads as claimable, and
-                  // anything between reads as in progress. The colours use the same d1 >= d2 test.
-                  QuestDetails.SetText((d1 == 0 ? RTSData.LocString("Not Started") :
-                                       (d1 >= d2 ? RTSData.LocString("Ready to Claim!") :
+                  // anything between reads as in progress. The colours use the same current >= target test.
+                  QuestDetails.SetText((current == 0 ? RTSData.LocString("Not Started") :
+                                       (current >= target ? RTSData.LocString("Ready to Claim!") :
                                                RTSData.LocString("In Progress"))));
-                  BaseQuestSlider.SetColor(d1 >= d2 ? QuestCompleteMainColor : QuestNotCompleteMainColor);
-                  QuestTopBorder.SetColor(d1 >= d2 ? QuestCompleteBorderColor : QuestNotCompleteBorderColor);
-                  QuestBottomBorder.SetColor(d1 >= d2 ? QuestCompleteBorderColor : QuestNotCompleteBorderColor);
+                  BaseQuestSlider.SetColor(current >= target ? QuestCompleteMainColor : QuestNotCompleteMainColor);
+                  QuestTopBorder.SetColor(current >= target ? QuestCompleteBorderColor : QuestNotCompleteBorderColor);
+                  QuestBottomBorder.SetColor(current >= target ? QuestCompleteBorderColor : QuestNotCompleteBorderColor);
                }
                
                QuestSlider.Show();

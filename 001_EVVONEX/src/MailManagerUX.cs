@@ -33,9 +33,9 @@ public class MailManagerUX
 
 	protected int _rampRequestCount;
 
-	public readonly TimeSpan MIN_POLL_INTERVAL = TimeSpan.FromSeconds(5.0);
+	public readonly TimeSpan MIN_POLL_INTERVAL = TimeSpan.FromSeconds(MIN_POLL_INTERVAL_IN_SECONDS);
 
-	public readonly TimeSpan MAX_POLL_INTERVAL = TimeSpan.FromSeconds(60.0);
+	public readonly TimeSpan MAX_POLL_INTERVAL = TimeSpan.FromSeconds(MAX_POLL_INTERVAL_IN_SECONDS);
 
 	public bool newMessages;
 

@@ -73,11 +73,9 @@ public class TitleDialog : DialogBase
             // progress.
             Anvil.UxManager.ProcessBuilderCommand(command, null);
 
-            var ui2 = UIManager.Instance;
-
             // Dialog is unloaded before the event fires, so nothing after this should touch its
             // fields.
-            ui2.HideAndUnloadTitleDialog(true);
+            UIManager.Instance.HideAndUnloadTitleDialog(true);
 
             // Start the ftue
             var formattedText = RTSData.LoadedData.GetProtoObject<ProtoPropertyBag>("ui_ftue_text")

@@ -108,12 +108,11 @@ namespace EVVONEX.PELMEVEL.RTS
     	            ProtoBuilding building = card.GetAssociatedProtoBuilding();
                     if (building != null)
                     {
-                        ProtoBuilding b1 = card.GetAssociatedProtoBuilding();
                         ProtoGod god = builderSim.GetCurrentGod();
                         ProtoTempleLevel proto = builderSim.GetProtoTempleLevel();
 
                         // Check mana cost
-                        if (proto.ManaAvailableInBuilder < builderSim.GetBuildingManaUsed() + b1.GodManaCost[god.Id])
+                        if (proto.ManaAvailableInBuilder < builderSim.GetBuildingManaUsed() + building.GodManaCost[god.Id])
                         {
                             errors.ConditionallyAdd("Not enough mana to play this card");
                             ret = false;
