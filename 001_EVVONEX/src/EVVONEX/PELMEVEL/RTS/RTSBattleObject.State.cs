@@ -64,7 +64,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
     private void RemoveNonMatchingAbilitiesFromTargetStack(int nextAbilityIndex)
     {
-      RTSAbility rtsAbility = nextAbilityIndex != -1 ? this.Abilities[nextAbilityIndex] : (RTSAbility) null;
+      RTSAbility rtsAbility = nextAbilityIndex != -1 ? this.Abilities[nextAbilityIndex] : null;
       if (!this.HasTargetsInStack)
         return;
       int stackIndex = 0;
@@ -256,16 +256,16 @@ namespace EVVONEX.PELMEVEL.RTS
     /// </summary>
     public void UpdateTaunt()
     {
-      if (this.mTauntVictimExpire != RTSSimulation.cInvalidGameTime && this.mTauntVictimExpire.GameTimerHasFinished((RTSSimulation) this.mSimulation))
+      if (this.mTauntVictimExpire != RTSSimulation.cInvalidGameTime && this.mTauntVictimExpire.GameTimerHasFinished(this.mSimulation))
       {
         this.mTauntVictimExpire = RTSSimulation.cInvalidGameTime;
-        this.TauntTarget = (RTSBattleObject) null;
+        this.TauntTarget = null;
       }
       if (!(this.TauntTimer != RTSSimulation.cInvalidGameTime))
         return;
       // A null simulation is treated as an expired timer, so the UX end event is still raised and
       // the timer is reset.
-      if (this.mSimulation == null || this.TauntTimer.GameTimerHasFinished((RTSSimulation) this.mSimulation))
+      if (this.mSimulation == null || this.TauntTimer.GameTimerHasFinished(this.mSimulation))
       {
         this.TauntTimer = RTSSimulation.cInvalidGameTime;
         RTSBattleSimExtensions.UxEventUnitTaunt(this.mSimulation, this, false, this.TauntProtoAbility.UxId);
@@ -851,9 +851,9 @@ namespace EVVONEX.PELMEVEL.RTS
       {
         if (this.mDOTs != null)
         {
-          foreach (System.Collections.Generic.KeyValuePair<RTSBaseEffect, RTSBattleObject.DamageOverTimeData> mDot in this.mDOTs)
+          foreach (System.Collections.Generic.KeyValuePair<RTSBaseEffect, RTSBattleObject.DamageOverTimeData> dot in this.mDOTs)
           {
-            if (mDot.Value.DotType == DamageOverTimeType.Fire)
+            if (dot.Value.DotType == DamageOverTimeType.Fire)
               return true;
           }
         }
@@ -867,9 +867,9 @@ namespace EVVONEX.PELMEVEL.RTS
       {
         if (this.mDOTs != null)
         {
-          foreach (System.Collections.Generic.KeyValuePair<RTSBaseEffect, RTSBattleObject.DamageOverTimeData> mDot in this.mDOTs)
+          foreach (System.Collections.Generic.KeyValuePair<RTSBaseEffect, RTSBattleObject.DamageOverTimeData> dot in this.mDOTs)
           {
-            if (mDot.Value.DotType == DamageOverTimeType.Poison)
+            if (dot.Value.DotType == DamageOverTimeType.Poison)
               return true;
           }
         }
@@ -979,7 +979,7 @@ namespace EVVONEX.PELMEVEL.RTS
       {
         if (this.CurrentAbilityUsage.AbilityIndex != -1 && !this.IsDead)
           return this.Abilities[this.CurrentAbilityUsage.AbilityIndex];
-        return (RTSAbility) null;
+        return null;
       }
     }
 
@@ -1005,7 +1005,7 @@ namespace EVVONEX.PELMEVEL.RTS
       {
         int andFirstNonPassive = this.CurrentAbilityUsageOrFirstNonPassiveAbilityIndex;
         if (andFirstNonPassive == -1)
-          return (RTSAbility) null;
+          return null;
         return this.Abilities[andFirstNonPassive];
       }
     }
@@ -1015,7 +1015,7 @@ namespace EVVONEX.PELMEVEL.RTS
       get
       {
         if (this.NonPassiveAbilitiesCount == 0)
-          return (RTSAbility) null;
+          return null;
         int index = this.mNonPassiveAbilities.NextSetBitIndex(-1);
         return this.Abilities[index];
       }
@@ -1240,7 +1240,7 @@ namespace EVVONEX.PELMEVEL.RTS
       if (this.AssignedUnitGroup == null)
         return;
       this.AssignedUnitGroup.Unregister(this);
-      this.AssignedUnitGroup = (RTSUnitGroup) null;
+      this.AssignedUnitGroup = null;
       this.PositionInUnitGroup = -1;
     }
 
@@ -1381,14 +1381,14 @@ namespace EVVONEX.PELMEVEL.RTS
       this.RemoveFromUnitGroup();
       this.ClearCurrentOrder();
       this.DisposeAbilities();
-      this.Target = (RTSBattleObject) null;
+      this.Target = null;
       this.ClearAIState();
       this.mTargeterUnitListIndices = null;
       this.mDOTs = (System.Collections.Generic.Dictionary<RTSBaseEffect, RTSBattleObject.DamageOverTimeData>) null;
-      this.CachedValues = (TeamCardCachedValues) null;
+      this.CachedValues = null;
       this.mSimulation = null;
-      this.StunSourceEffect = (RTSBaseEffect) null;
-      this.BuilderObject = (RTSBuilderObject) null;
+      this.StunSourceEffect = null;
+      this.BuilderObject = null;
     }
 
     internal void OnTeamChanged()
