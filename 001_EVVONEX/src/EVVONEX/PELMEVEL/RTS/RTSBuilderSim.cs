@@ -566,8 +566,8 @@ namespace EVVONEX.PELMEVEL.RTS
 		public void DebugInitializeWallsToLevel(int level)
 		{
 			this.FillBuilderWithExpansionsAndFoundations();
-			RTSCardInstanceData rTSCardInstanceData = null;
-			int num = 0;
+			RTSCardInstanceData wallCard = null;
+			int bestStep = 0;
 			List<RTSCardInstanceData> unlockedCardsWithTag = this.CardManager.GetUnlockedCardsWithTag(ProtoCard.Tags.building, null);
 			foreach (RTSCardInstanceData current in unlockedCardsWithTag)
 			{
@@ -577,113 +577,113 @@ namespace EVVONEX.PELMEVEL.RTS
 					int progressionStep = current.ProgressionStep;
 					// Only a strictly greater step replaces the current pick, so ties keep the
 					// first card found. A card at step 0 is never chosen.
-					if (progressionStep > num)
+					if (progressionStep > bestStep)
 					{
-						num = progressionStep;
-						rTSCardInstanceData = current;
+						bestStep = progressionStep;
+						wallCard = current;
 					}
 				}
 			}
-			if (rTSCardInstanceData != null)
+			if (wallCard != null)
 			{
-				SocketWallCardCommand command = new SocketWallCardCommand(rTSCardInstanceData.CardId);
+				SocketWallCardCommand command = new SocketWallCardCommand(wallCard.CardId);
 				this.ProcessCommand(command);
 			}
 			ProtoAutoTown protoAutoTown = ProtoAutoTown.GetLevel(level);
 			if (protoAutoTown != null)
 			{
-				List<RTSBuilderObject> list = new List<RTSBuilderObject>();
-				List<RTSBuilderObject> list2 = new List<RTSBuilderObject>();
-				List<RTSBuilderObject> list3 = new List<RTSBuilderObject>();
-				List<RTSBuilderObject> list4 = new List<RTSBuilderObject>();
-				List<Vec2i16> list5 = new List<Vec2i16>();
-				foreach (RTSBuilderObject current2 in this.Buildings)
+				List<RTSBuilderObject> westSides = new List<RTSBuilderObject>();
+				List<RTSBuilderObject> eastSides = new List<RTSBuilderObject>();
+				List<RTSBuilderObject> northSides = new List<RTSBuilderObject>();
+				List<RTSBuilderObject> southSides = new List<RTSBuilderObject>();
+				List<Vec2i16> wallCells = new List<Vec2i16>();
+				foreach (RTSBuilderObject gatehouse in this.Buildings)
 				{
-					if (current2.IsGatehouse)
+					if (gatehouse.IsGatehouse)
 					{
-						// Gatehouses run first so that their cells are recorded in list5, which is
+						// Gatehouses run first so that their cells are recorded in wallCells, which is
 						// shared with every later placement check.
-						current2.CanPlaceInteriorWallSouth(ref list5);
-						current2.CanPlaceInteriorWallEast(ref list5);
-						current2.CanPlaceInteriorWallWest(ref list5);
-						current2.CanPlaceInteriorWallNorth(ref list5);
+						gatehouse.CanPlaceInteriorWallSouth(ref wallCells);
+						gatehouse.CanPlaceInteriorWallEast(ref wallCells);
+						gatehouse.CanPlaceInteriorWallWest(ref wallCells);
+						gatehouse.CanPlaceInteriorWallNorth(ref wallCells);
 					}
 				}
-				foreach (RTSBuilderObject current3 in this.Buildings)
+				foreach (RTSBuilderObject building in this.Buildings)
 				{
-					if (!current3.IsExpansionBlocker && !current3.IsWall && !current3.IsGatehouse)
+					if (!building.IsExpansionBlocker && !building.IsWall && !building.IsGatehouse)
 					{
-						if (!current3.ProtoUnit.Tags[ProtoUnitTag.Headquarters])
+						if (!building.ProtoUnit.Tags[ProtoUnitTag.Headquarters])
 						{
-							if (current3.CanPlaceInteriorWallWest(ref list5))
+							if (building.CanPlaceInteriorWallWest(ref wallCells))
 							{
-								list.Add(current3);
+								westSides.Add(building);
 							}
-							if (current3.CanPlaceInteriorWallEast(ref list5))
+							if (building.CanPlaceInteriorWallEast(ref wallCells))
 							{
-								list2.Add(current3);
+								eastSides.Add(building);
 							}
-							if (current3.CanPlaceInteriorWallNorth(ref list5))
+							if (building.CanPlaceInteriorWallNorth(ref wallCells))
 							{
-								list3.Add(current3);
+								northSides.Add(building);
 							}
-							if (current3.CanPlaceInteriorWallSouth(ref list5))
+							if (building.CanPlaceInteriorWallSouth(ref wallCells))
 							{
-								list4.Add(current3);
+								southSides.Add(building);
 							}
 						}
 					}
 				}
 				this.NumInteriorWallsPurchased = this.Rand.Range(protoAutoTown.AutotownMinFortifications, protoAutoTown.AutotownFortificationLimit + 1);
-				int num2 = 0;
+				int wallsPlaced = 0;
 				// The combined size of all side lists is the most wall attempts possible. It drops
 				// by one for each failed attempt.
-				int num3 = list3.Count + list2.Count + list.Count + list4.Count;
-				List<KeyValuePair<int, List<RTSBuilderObject>>> list6 = new List<KeyValuePair<int, List<RTSBuilderObject>>>();
-				if (list.Count > 0)
+				int attemptsLeft = northSides.Count + eastSides.Count + westSides.Count + southSides.Count;
+				List<KeyValuePair<int, List<RTSBuilderObject>>> sides = new List<KeyValuePair<int, List<RTSBuilderObject>>>();
+				if (westSides.Count > 0)
 				{
 					// Each key passed to AutoTownAttemptToSetInteriorWall is the side code used
 					// here: 3 west, 1 east, 0 north, 2 south. Only non-empty sides are added, so
 					// the random pick below never hits an empty list.
-					list6.Add(new KeyValuePair<int, List<RTSBuilderObject>>(3, list));
+					sides.Add(new KeyValuePair<int, List<RTSBuilderObject>>(3, westSides));
 				}
-				if (list2.Count > 0)
+				if (eastSides.Count > 0)
 				{
-					list6.Add(new KeyValuePair<int, List<RTSBuilderObject>>(1, list2));
+					sides.Add(new KeyValuePair<int, List<RTSBuilderObject>>(1, eastSides));
 				}
-				if (list3.Count > 0)
+				if (northSides.Count > 0)
 				{
-					list6.Add(new KeyValuePair<int, List<RTSBuilderObject>>(0, list3));
+					sides.Add(new KeyValuePair<int, List<RTSBuilderObject>>(0, northSides));
 				}
-				if (list4.Count > 0)
+				if (southSides.Count > 0)
 				{
-					list6.Add(new KeyValuePair<int, List<RTSBuilderObject>>(2, list4));
+					sides.Add(new KeyValuePair<int, List<RTSBuilderObject>>(2, southSides));
 				}
-				while (num2 < num3 && num2 < this.NumInteriorWallsPurchased)
+				while (wallsPlaced < attemptsLeft && wallsPlaced < this.NumInteriorWallsPurchased)
 				{
-					int index = this.Rand.Range(0, list6.Count);
-					KeyValuePair<int, List<RTSBuilderObject>> keyValuePair = list6[index];
+					int index = this.Rand.Range(0, sides.Count);
+					KeyValuePair<int, List<RTSBuilderObject>> keyValuePair = sides[index];
 					int key = keyValuePair.Key;
-					RTSBuilderObject rTSBuilderObject = keyValuePair.Value[this.Rand.Range(0, keyValuePair.Value.Count)];
-					if (this.AutoTownAttemptToSetInteriorWall(rTSBuilderObject, key))
+					RTSBuilderObject building = keyValuePair.Value[this.Rand.Range(0, keyValuePair.Value.Count)];
+					if (this.AutoTownAttemptToSetInteriorWall(building, key))
 					{
-						num2++;
-						keyValuePair.Value.Remove(rTSBuilderObject);
+						wallsPlaced++;
+						keyValuePair.Value.Remove(building);
 						if (keyValuePair.Value.Count == 0)
 						{
-							list6.RemoveAt(index);
+							sides.RemoveAt(index);
 						}
 					}
 					else
 					{
 						// A failed building is removed from the list too, so it is not tried again
 						// and the loop stays finite.
-						keyValuePair.Value.Remove(rTSBuilderObject);
+						keyValuePair.Value.Remove(building);
 						if (keyValuePair.Value.Count == 0)
 						{
-							list6.RemoveAt(index);
+							sides.RemoveAt(index);
 						}
-						num3--;
+						attemptsLeft--;
 					}
 				}
 			}
