@@ -370,7 +370,7 @@ public class QuestMessage : DialogBase
 
     public void RotateInLeftMessageBox()
     {
-        RotateInMessageBox(LeftGodMessageBox, new Vector3(0.0f, 0.0f, -20.0f), Vector3.zero);
+        RotateInMessageBox(LeftGodMessageBox, new Vector3(0.0f, 0.0f, -RotateInAngle), Vector3.zero);
         LeftMessageFader.Show();
     }
 
@@ -423,7 +423,7 @@ public class QuestMessage : DialogBase
             // text fades out first and the new text is set when the fade-out finishes.
             if (!LeftMessageFader.Showing)
             {
-                RotateInMessageBox(LeftGodMessageBox, new Vector3(0.0f, 0.0f, -20.0f), Vector3.zero);
+                RotateInMessageBox(LeftGodMessageBox, new Vector3(0.0f, 0.0f, -RotateInAngle), Vector3.zero);
                 LeftGodMessage.SetText(messageCopy);
                 LeftGodButtonText.SetText(mState.okButtonText);
             }
@@ -437,7 +437,7 @@ public class QuestMessage : DialogBase
                         if (!noClose)
                         {
                             LeftMessageFader.Show();
-                            RotateInMessageBox(LeftGodMessageBox, new Vector3(0.0f, 0.0f, -20.0f), Vector3.zero);
+                            RotateInMessageBox(LeftGodMessageBox, new Vector3(0.0f, 0.0f, -RotateInAngle), Vector3.zero);
                             LeftGodButtonText.SetText(mState.okButtonText);
                         }
                     }, false);
@@ -490,7 +490,7 @@ public class QuestMessage : DialogBase
             bool noClose = !mState.noCloseAnim && !String.IsNullOrEmpty(mState.anim) && AnimController != null;
             string messageCopy = mState.message;
 
-            // Mirror of the left-side branch, rotating in from +RotateInAngle instead of -20
+            // Mirror of the left-side branch, rotating in from +RotateInAngle instead of -RotateInAngle
             // degrees.
             if (!RightMessageFader.Showing)
             {
