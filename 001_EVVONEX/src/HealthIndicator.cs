@@ -171,19 +171,19 @@ public class HealthIndicator : MonoBehaviour
                 }
             }
             this._rectTransform.sizeDelta = new Vector2((this._object.ProtoBuilding != null) ? 38f : 25f, this._hasCooldown ? 8f : 5.4f);
-            int num = (int)(this._object.SimObject as RTSBattleObject).MaxHP;
-            int num2 = (int)(this._object.SimObject as RTSBattleObject).Armor;
+            int maxHP = (int)(this._object.SimObject as RTSBattleObject).MaxHP;
+            int armor = (int)(this._object.SimObject as RTSBattleObject).Armor;
             // Maps max HP to a tick count of 0..20 on one of two linear scales. For example 4000
             // HP gives 8 ticks, while 42500 HP uses the 5000..80000 scale and gives 10.
-            int num3 = (num > 5000) ? this.ConvertRange(5000, 80000, 0, 20, num) : this.ConvertRange(0, 10000, 0, 20, num);
+            int hpTickCount = (maxHP > 5000) ? this.ConvertRange(5000, 80000, 0, 20, maxHP) : this.ConvertRange(0, 10000, 0, 20, maxHP);
             // Armor ticks run 0..10 on the same pattern. For example 40 armor gives 4 ticks, while
             // 2525 armor uses the 50..5000 scale and gives 5.
-            int num4 = (num2 > 50) ? this.ConvertRange(50, 5000, 0, 10, num2) : this.ConvertRange(0, 100, 0, 10, num2);
+            int armorTickCount = (armor > 50) ? this.ConvertRange(50, 5000, 0, 10, armor) : this.ConvertRange(0, 100, 0, 10, armor);
             Transform parent = this.TickMark.transform.parent;
-            Transform parent2 = this.ArmorTickMark.transform.parent;
-            UIHelpers.SetupContainer(this.TickMark, parent.gameObject, num3);
+            Transform armorTickParent = this.ArmorTickMark.transform.parent;
+            UIHelpers.SetupContainer(this.TickMark, parent.gameObject, hpTickCount);
             // Above 10000 HP the ticks are widened to 8x40.
-            if (num > 10000)
+            if (maxHP > 10000)
             {
                 for (int i = 0; i < parent.childCount; i++)
                 {
@@ -201,13 +201,13 @@ public class HealthIndicator : MonoBehaviour
                     }
                 }
             }
-            UIHelpers.SetupContainer(this.ArmorTickMark, parent2.gameObject, num4);
+            UIHelpers.SetupContainer(this.ArmorTickMark, armorTickParent.gameObject, armorTickCount);
             // Above 100 armor the armor ticks are widened the same way.
-            if (num2 > 100)
+            if (armor > 100)
             {
-                for (int j = 0; j < parent2.childCount; j++)
+                for (int j = 0; j < armorTickParent.childCount; j++)
                 {
-                    Transform child2 = parent2.GetChild(j);
+                    Transform child2 = armorTickParent.GetChild(j);
                     LayoutElement component3 = child2.GetComponent<LayoutElement>();
                     RectTransform component4 = child2.GetComponent<RectTransform>();
                     if (component3 != null)
@@ -234,8 +234,8 @@ public class HealthIndicator : MonoBehaviour
             // Linear interpolation from [originalStart, originalEnd] to [newStart, newEnd]. The
             // result is not clamped, so values outside the source range map outside the target
             // range. The cast to int truncates toward zero.
-            double num = (double)(newEnd - newStart) / (double)(originalEnd - originalStart);
-            return (int)((double)newStart + (double)(value - originalStart) * num);
+            double scale = (double)(newEnd - newStart) / (double)(originalEnd - originalStart);
+            return (int)((double)newStart + (double)(value - originalStart) * scale);
         }
 
         public void SetObject(RTSBaseObjectUX obj, BuilderTerrain terrain)
@@ -292,30 +292,30 @@ public class HealthIndicator : MonoBehaviour
             RTSBattleObject rtsbattleObject = this._object.SimObject as RTSBattleObject;
             if (rtsbattleObject != null)
             {
-                float num = rtsbattleObject.MaxHP.ToFloat();
-                float num2 = rtsbattleObject.Hitpoints.ToFloat();
-                float num3 = rtsbattleObject.Armor.ToFloat();
-                float num4 = 0f;
+                float maxHP = rtsbattleObject.MaxHP.ToFloat();
+                float hitpoints = rtsbattleObject.Hitpoints.ToFloat();
+                float armor = rtsbattleObject.Armor.ToFloat();
+                float maxArmor = 0f;
                 if (rtsbattleObjectUX != null)
                 {
-                    num4 = rtsbattleObjectUX.MaxArmor.ToFloat();
+                    maxArmor = rtsbattleObjectUX.MaxArmor.ToFloat();
                 }
                 // Shown when hurt, when armor is partly depleted, or in sandbox mode, but never
                 // for dead objects or walls. Otherwise it shows if the player chose always-show,
                 // or if a cooldown runs on a living object while no start-battle command is
                 // pending.
-                bool flag = ((num2 < num || (num3 > 0f && num3 < num4) || rtsbattleObject.mSimulation.SandboxMode) && !rtsbattleObject.IsDead && !rtsbattleObject.IsWall) ? true : ((!HealthIndicator.AlwaysShowHealth) ? (this._hasCooldown && !rtsbattleObject.IsDead && EVVONEX.Anvil.Anvil.UxManager.StartBattleCmd == null) : true);
-                bool visible = num3 > 0f;
-                this.Visible = flag;
-                if (flag)
+                bool showBar = ((hitpoints < maxHP || (armor > 0f && armor < maxArmor) || rtsbattleObject.mSimulation.SandboxMode) && !rtsbattleObject.IsDead && !rtsbattleObject.IsWall) ? true : ((!HealthIndicator.AlwaysShowHealth) ? (this._hasCooldown && !rtsbattleObject.IsDead && EVVONEX.Anvil.Anvil.UxManager.StartBattleCmd == null) : true);
+                bool visible = armor > 0f;
+                this.Visible = showBar;
+                if (showBar)
                 {
                     // MaxHP of zero would make this a division by zero.
-                    this.AnimateProgress(this.HealthBarSlider, this.HealthUnderSlider, num2 / num);
+                    this.AnimateProgress(this.HealthBarSlider, this.HealthUnderSlider, hitpoints / maxHP);
                     if (visible)
                     {
                         // Armor is animated only while above zero. When MaxArmor is zero the ratio
                         // is unbounded, so the clamp in AnimateProgress caps it at 1.
-                        this.AnimateProgress(this.ArmorBarSlider, this.ArmorUnderSlider, num3 / num4);
+                        this.AnimateProgress(this.ArmorBarSlider, this.ArmorUnderSlider, armor / maxArmor);
                     }
                     this.UpdatePosition();
                     if (this._object.IsBuilding && this._object.AnimatorHasElementalBuffed)
@@ -336,8 +336,8 @@ public class HealthIndicator : MonoBehaviour
             // The target is clamped above at 1. Changes under 0.01 are ignored to avoid restarting
             // the tween every frame.
             to = Mathf.Min(1f, to);
-            float num = Math.Max(0f, mainSlider.value);
-            if (Math.Abs((double)(num - to)) < 0.009999999776482582)
+            float current = Math.Max(0f, mainSlider.value);
+            if (Math.Abs((double)(current - to)) < 0.009999999776482582)
             {
                 return;
             }
@@ -348,7 +348,7 @@ public class HealthIndicator : MonoBehaviour
             mainSlider.value = to;
             // A drop larger than 0.3 animates over 1.5s, and a smaller one over 0.75s. The 0.5
             // floor never binds with these values.
-            float num2 = Math.Max(0.5f, (value - to <= 0.30000001192092896) ? 0.75f : 1.5f);
+            float duration = Math.Max(0.5f, (value - to <= 0.30000001192092896) ? 0.75f : 1.5f);
             // Only one tween runs per under slider at a time. The previous one is cancelled, and
             // the next starts from wherever it stopped.
             bool isArmor = underSlider == this.ArmorUnderSlider;
@@ -360,7 +360,7 @@ public class HealthIndicator : MonoBehaviour
             int id = LeanTween.value(base.gameObject, delegate(float f)
             {
                 underSlider.value = f;
-            }, value, to, num2).setEase(LeanTweenType.easeOutQuad).id;
+            }, value, to, duration).setEase(LeanTweenType.easeOutQuad).id;
             if (isArmor)
             {
                 this._armorTweenId = id;
@@ -401,12 +401,12 @@ public class HealthIndicator : MonoBehaviour
         public void UpdateCooldown(float to)
         {
             to = Mathf.Min(1f, to);
-            float num = Math.Max(0f, this.CooldownSlider.value);
-            float num2 = Math.Abs(num - to);
+            float current = Math.Max(0f, this.CooldownSlider.value);
+            float distance = Math.Abs(current - to);
             // The slider value is always written, even when the change is too small to fade the
             // bar back in.
             this.CooldownSlider.value = to;
-            if (num2 < 0.009999999776482582)
+            if (distance < 0.009999999776482582)
             {
                 return;
             }
