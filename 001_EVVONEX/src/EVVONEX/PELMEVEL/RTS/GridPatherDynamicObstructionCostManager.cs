@@ -68,22 +68,22 @@ namespace EVVONEX.PELMEVEL.RTS
             // once others are already attacking the wall, because the wall will come down anyway.
             if (data.IsWall && !this.mUnitWallBattleCostForMovement.IsZero)
             {
-                FixedPointNumber number = this.mUnitWallBattleCostForMovement;
+                FixedPointNumber wallCost = this.mUnitWallBattleCostForMovement;
                 if (data.NumberOfAttackers > 0)
                 {
-                    number = FixedPointNumber.Zero;
+                    wallCost = FixedPointNumber.Zero;
                 }
-                return number;
+                return wallCost;
             }
             // Otherwise cost is time to destroy: for example, 100 health at 20 damage per second
             // gives 5 seconds. Walls then scale this by the modifier, which is zero for jumpers.
-            FixedPointNumber number2 = data.EstimatedHealthFactoringAttackers;
-            FixedPointNumber number3 = number2 / this.mUnitDps;
+            FixedPointNumber health = data.EstimatedHealthFactoringAttackers;
+            FixedPointNumber timeToDestroy = health / this.mUnitDps;
             if (data.IsWall)
             {
-                number3 *= this.mUnitWallTimeCostModifier;
+                timeToDestroy *= this.mUnitWallTimeCostModifier;
             }
-            return number3;
+            return timeToDestroy;
         }
 
         /// <summary>
@@ -134,9 +134,9 @@ namespace EVVONEX.PELMEVEL.RTS
                 return this.mObstructionBattleCosts[obstructionId];
             }
             this.mObstructionEncountered[obstructionId] = true;
-            FixedPointNumber number = this.CalculateBattleCost(obstructionId);
-            this.mObstructionBattleCosts[obstructionId] = number;
-            return number;
+            FixedPointNumber cost = this.CalculateBattleCost(obstructionId);
+            this.mObstructionBattleCosts[obstructionId] = cost;
+            return cost;
         }
 
         /// <summary>
@@ -181,29 +181,29 @@ namespace EVVONEX.PELMEVEL.RTS
             {
                 // The cache is rebuilt only when the refresh timer, every 5 seconds by default,
                 // has expired, or when the unit, ability or wall flag differs.
-                bool flag = (this.mInitializeForNewUnitGameTime == RTSSimulation.cInvalidGameTime) || this.mInitializeForNewUnitGameTime.GameTimerHasFinished(this.mGrid.Simulation);
-                bool flag2 = ((this.mUnitType != unitType.Id) || (this.mUnitAbility != unitAbility)) || (this.mUnitignoreWallBattleCostMovementMultiplier != ignoreWallBattleCostMovementMultiplier);
-                if (flag || flag2)
+                bool refreshExpired = (this.mInitializeForNewUnitGameTime == RTSSimulation.cInvalidGameTime) || this.mInitializeForNewUnitGameTime.GameTimerHasFinished(this.mGrid.Simulation);
+                bool unitChanged = ((this.mUnitType != unitType.Id) || (this.mUnitAbility != unitAbility)) || (this.mUnitignoreWallBattleCostMovementMultiplier != ignoreWallBattleCostMovementMultiplier);
+                if (refreshExpired || unitChanged)
                 {
                     this.mUnitType = unitType.Id;
                     this.mUnitAbility = unitAbility;
                     this.mInitializeForNewUnitGameTime = this.mGrid.Simulation.GameTimerCreate(this.mRefreshRate);
                     FixedPointNumber estimatedRawDamage = unitAbility.GetEstimatedRawDamage(this.mUnitCardCachedValues);
-                    FixedPointNumber number3 = unitAbility.GetCooldown(unitType);
-                    FixedPointNumber number4 = unitAbility.GetCastTime(unitType);
+                    FixedPointNumber cooldown = unitAbility.GetCooldown(unitType);
+                    FixedPointNumber castTime = unitAbility.GetCastTime(unitType);
                     // A zero cooldown counts as 1 second so the division cannot be by zero. For
                     // example, 30 damage with a cooldown of 2 and a cast time of 1 gives 10 damage
                     // per second.
-                    if (number3 == FixedPointNumber.Zero)
+                    if (cooldown == FixedPointNumber.Zero)
                     {
-                        number3 = FixedPointNumber.One;
+                        cooldown = FixedPointNumber.One;
                     }
-                    FixedPointNumber number5 = number3;
-                    if (number4 > FixedPointNumber.Zero)
+                    FixedPointNumber attackInterval = cooldown;
+                    if (castTime > FixedPointNumber.Zero)
                     {
-                        number5 += number4;
+                        attackInterval += castTime;
                     }
-                    this.mUnitDps = estimatedRawDamage / number5;
+                    this.mUnitDps = estimatedRawDamage / attackInterval;
                     ProtoUnitBehavior proto = (ProtoUnitBehavior) unitType.BehaviorId.Proto;
                     // These are reset before the behavior overrides so that values from the
                     // previous unit never carry over.

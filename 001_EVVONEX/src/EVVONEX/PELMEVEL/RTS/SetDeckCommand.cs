@@ -155,12 +155,12 @@ namespace EVVONEX.PELMEVEL.RTS
                 // Two instances clash if they share a card id, if one is the base card of the
                 // other, or if both have the same non-null base card; for example an upgraded card
                 // and its base cannot both be in the deck.
-                for (int int2 = index + 1; int2 < mCardId.Count; int2++)
+                for (int otherIndex = index + 1; otherIndex < mCardId.Count; otherIndex++)
                 {
-                    if (mCardId[index].IsNotNull && mCardId[int2].IsNotNull)
+                    if (mCardId[index].IsNotNull && mCardId[otherIndex].IsNotNull)
                     {
                         RTSCardInstanceData instance1 = builderSim.CardManager.GetInstance(mCardId[index]);
-                        RTSCardInstanceData instance2 = builderSim.CardManager.GetInstance(mCardId[int2]);
+                        RTSCardInstanceData instance2 = builderSim.CardManager.GetInstance(mCardId[otherIndex]);
 
                         //..Let's SEE!!
                         if (instance1.CardId.Equals(instance2.CardId) || instance1.CardId.Equals(instance2.Proto.BaseCardId) || (instance1.Proto.BaseCardId.IsNotNull && instance1.Proto.BaseCardId.Equals(instance2.Proto.BaseCardId)) || instance2.CardId.Equals(instance1.Proto.BaseCardId))
