@@ -15,7 +15,7 @@ namespace ProtoDataTool
         {
             string root = FindRepositoryRoot();
             string source = args.Length > 0 ? args[0] : Path.Combine(root, "stubs", "ProtoDataTool", "protodata.txt");
-            string output = args.Length > 1 ? args[1] : Path.Combine(root, "001_EVVONEX", "src", "EVVONEX", "PELMEVEL", "RTS", "ProtoData", "Data", "protodata.bytes");
+            string output = args.Length > 1 ? args[1] : Path.Combine(root, "src", "EVVONEX", "PELMEVEL", "RTS", "ProtoData", "Data", "protodata.bytes");
 
             byte[] data = Packer.Pack(File.ReadAllText(source));
             Directory.CreateDirectory(Path.GetDirectoryName(output));
