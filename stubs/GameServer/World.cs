@@ -601,7 +601,8 @@ namespace GameServer
         /// <summary>
         /// A command batch; what comes beside it is acted on first: "name" renames the
         /// player (a refusal refuses the batch), "gifts" (a JSON list of "to_bfid" and "payload")
-        /// go to each recipient's gift mail. The town and score sent with it are kept as the
+        /// go to each recipient's gift mail, "thank" (a JSON "bfid" and "payload") goes to the
+        /// friend's mail as a "shared_usage" mail. The town and score sent with it are kept as the
         /// player's; answers what "fetch" asks for and the batch's server side, with the social
         /// session data.
         /// </summary>
@@ -618,6 +619,11 @@ namespace GameServer
             foreach (Dictionary<string, object> gift in (MiniJSON.Json.Deserialize(Field(form, "gifts", "[]")) as List<object> ?? new List<object>()).OfType<Dictionary<string, object>>())
             {
                 SendMail(me, gift["to_bfid"] is long ? (long)gift["to_bfid"] : 0, "gift", gift["payload"] as Dictionary<string, object>);
+            }
+            Dictionary<string, object> thank = MiniJSON.Json.Deserialize(Field(form, "thank", "{}")) as Dictionary<string, object>;
+            if (thank != null && thank.ContainsKey("bfid"))
+            {
+                SendMail(me, thank["bfid"] is long ? (long)thank["bfid"] : 0, "shared_usage", thank["payload"] as Dictionary<string, object>);
             }
             me.Town = Field(form, "town", me.Town);
             me.Score = LongField(form, "score", me.Score);

@@ -152,7 +152,8 @@ namespace EVVONEX.Session
         /// code and data added. A server-first command also sends what its GetFetchData names,
         /// which the server answers as session data before the callback runs the command; the
         /// town it leaves is saved then. What the server acts on goes beside the batch too: a
-        /// rename's name (refused "Taken" or "Unacceptable"), the gift mails of gifts sent.
+        /// rename's name (refused "Taken" or "Unacceptable"), the gift mails of gifts sent, a
+        /// thank-you's thanks.
         /// </summary>
         public void SendCommand(BuilderUserCommand command, BuilderUserCommand.EvalResult eval, Action<ProcessResults> callback)
         {
@@ -162,6 +163,7 @@ namespace EVVONEX.Session
             Dictionary<string, object> fetch = serverFirst != null ? serverFirst.GetFetchData(Sim) : null;
             ChangeNameCommand rename = command as ChangeNameCommand;
             SendGiftsCommand gifts = command as SendGiftsCommand;
+            SendThankYouCommand thank = command as SendThankYouCommand;
             Post("commands", "SendCommand", res =>
             {
                 ProcessResults results = new ProcessResults(eval);
@@ -181,7 +183,8 @@ namespace EVVONEX.Session
                 }
             }, "batch", batch.FinalizeBatch(), "fetch", fetch != null ? MiniJSON.Json.Serialize(fetch) : null,
                 "town", Sim.SerializeToBase64(), "score", Sim.GetResourceAmount(RTSResource.trophies).ToInt(),
-                "name", rename != null ? rename.Name : null, "gifts", gifts != null && gifts.Gifts != null ? MiniJSON.Json.Serialize(gifts.Gifts) : null);
+                "name", rename != null ? rename.Name : null, "gifts", gifts != null && gifts.Gifts != null ? MiniJSON.Json.Serialize(gifts.Gifts) : null,
+                "thank", thank != null && thank.Thanks != null ? MiniJSON.Json.Serialize(thank.Thanks) : null);
         }
 
         /// <summary>Stores a battle's replay on the server under its record's replay key.</summary>

@@ -226,6 +226,25 @@ namespace Game.Tests.Server
         }
 
         [Fact]
+        public void ThankYou_ForAUsedFriendCard_ReachesTheFriendsMail_WithTheRewardRolledForThem()
+        {
+            RTSBuilderSim town = StartTests.LoadTheGame(mServer);
+            ProtoCard warrior = RTSData.LoadedData.GetProtoObject<ProtoCard>("warrior");
+            // The friend's card as a battle leaves it: chosen and used.
+            town.Army.SharedFriendData = new RTSBuilderSim.SharedFriendData { BFID = mOther.BFID, SharedCard = new RuntimeCardReference(warrior, 1), PlayerName = "Friend" };
+            town.SharedCardUsageList.Add(mOther.BFID, new RTSBuilderSim.SharedCardUsageData { NumUses = 1, Ready = true });
+            town.FriendCardUsed = true;
+
+            // As the battle results' Home button sends it.
+            Anvil.UxManager.ProcessBuilderCommand(new SendThankYouCommand(mOther.BFID, false), null);
+
+            Dictionary<string, object> mail = null;
+            StartTests.FramesUntil(() => (mail = Rows(Wait(mOther.GetMail)).FirstOrDefault(m => (string)m["type"] == "shared_usage")) != null);
+            Assert.Equal(Anvil.Session.BFID, ((Dictionary<string, object>)mail["from"])["bfid"]);
+            Assert.NotEmpty(RTSBuilderSim.DeserializeGeneratedPayload((Dictionary<string, object>)mail["payload"]));
+        }
+
+        [Fact]
         public void AnotherPlayersTown_IsVisitedFromThePlayersMenu()
         {
             // A player starts the game, its town saved on the server.

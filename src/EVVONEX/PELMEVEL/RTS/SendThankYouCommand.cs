@@ -16,6 +16,11 @@ namespace EVVONEX.PELMEVEL.RTS
         public long FriendBFID = 0;
         public bool Thanked = false;
 
+        /// <summary>
+        /// The thanks the command made when it ran ("bfid", "payload", "recommended"), for the server to deliver.
+        /// </summary>
+        public Dictionary<string, System.Object> Thanks { get; private set; }
+
         const ushort cVersion = 2;
 
         public SendThankYouCommand()
@@ -70,7 +75,7 @@ namespace EVVONEX.PELMEVEL.RTS
 
         protected override void BuilderExecute(RTSBuilderSim builderSim)
         {
-            Dictionary<string, System.Object> args = new Dictionary<string, System.Object>()
+            Dictionary<string, System.Object> args = Thanks = new Dictionary<string, System.Object>()
 			{
 				{ "bfid", FriendBFID },
 			};
