@@ -14,7 +14,7 @@ namespace EVVONEX.PELMEVEL.RTS
         /// Load compares this value against the saved version to decide which field blocks exist.
         /// Changing it without adding a matching block in Load desyncs the stream.
         /// </summary>
-        private const UInt16 cVersion = 17; // increment every time format changes
+        private const UInt16 cVersion = 18; // increment every time format changes
 
         private RTSBuilderSim mSim;
 
@@ -613,6 +613,9 @@ namespace EVVONEX.PELMEVEL.RTS
             writer.Write7BitEncodedInt64(mGiftSessionID);
 
             writer.WriteDictionary(mPurchaseQuantities);
+
+            writer.Write(mTotalGloryCollected);
+            writer.Write(mTotalGloryConsumed);
         }
 
         /// <summary>
@@ -747,11 +750,16 @@ namespace EVVONEX.PELMEVEL.RTS
             {
                 mGiftSessionID = reader.Read7BitEncodedInt64();
             }
-            // Version 17 is the newest block and matches cVersion; the next format change adds a
-            // version 18 block after this one.
             if (version >= 17)
             {
                 reader.ReadDictionary(out mPurchaseQuantities);
+            }
+            // Version 18 is the newest block and matches cVersion; the next format change adds a
+            // version 19 block after this one.
+            if (version >= 18)
+            {
+                mTotalGloryCollected = reader.Read<FixedPointNumber>();
+                mTotalGloryConsumed = reader.Read<FixedPointNumber>();
             }
         }
     }
