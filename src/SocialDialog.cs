@@ -1635,8 +1635,8 @@ public class SocialDialog : DialogBaseWithListener
 	private void OnMailClickCancelReply()
 	{
 		// A mail being composed from scratch has no Id, so cancelling clears the panel instead of
-		// reopening a message.
-		if (CurrentMailMessage.Id == null || CurrentMailMessage.Id.Equals(string.Empty))
+		// reopening a message; so does having no message.
+		if (CurrentMailMessage == null || CurrentMailMessage.Id == null || CurrentMailMessage.Id.Equals(string.Empty))
 		{
 			SetMailButtonStates(MailButtonStates.Clear);
 		}

@@ -65,11 +65,10 @@ public class TemplateDialog : MonoBehaviour
 							UIManager.Instance.TopDialog.GetComponent(protoAction.DialogName) == null)
 					{
 						var dialogName = protoAction.DialogName;
-						// Assigned while building the list, not when clicked, so the last action
-						// built decides this value.
-						UIManager.Instance.DialogNameToPopLoadScreen = dialogName;
 						actions.Add( () =>
 						{
+							// Assigned when clicked, so each button names its own dialog.
+							UIManager.Instance.DialogNameToPopLoadScreen = dialogName;
 							if(UIManager.Instance.IsDialogOnStack(dialogName))
 							{
 								// Pops until the named dialog is on top; IsDialogOnStack is
@@ -89,9 +88,9 @@ public class TemplateDialog : MonoBehaviour
 					var typeDataAll = protoAction.TypeData;
 					var extraDataAll = protoAction.ExtraData;
 
-					UIManager.Instance.DialogNameToPopLoadScreen = dialogNameAll;
 					actions.Add( () =>
 					{
+						UIManager.Instance.DialogNameToPopLoadScreen = dialogNameAll;
 						// Type.GetType needs a name it can resolve; a null type is passed on as
 						// is.
 						UIManager.Instance.PushDialog(System.Type.GetType(dialogNameAll), typeDataAll, extraDataAll);
@@ -107,9 +106,9 @@ public class TemplateDialog : MonoBehaviour
 							UIManager.Instance.TopDialog.GetComponent(protoAction.DialogName) == null)
 						{
 							var dialogName = protoAction.DialogName;
-							UIManager.Instance.DialogNameToPopLoadScreen = dialogName;
 							actions.Add( () =>
 							{
+								UIManager.Instance.DialogNameToPopLoadScreen = dialogName;
 								if(UIManager.Instance.IsDialogOnStack(dialogName))
 								{
 									while( UIManager.Instance.TopDialog != null && 
@@ -127,9 +126,9 @@ public class TemplateDialog : MonoBehaviour
 						var typeData = protoAction.TypeData;
 						var extraData = protoAction.ExtraData;
 
-						UIManager.Instance.DialogNameToPopLoadScreen = dialogName;
 						actions.Add( () =>
 						{
+							UIManager.Instance.DialogNameToPopLoadScreen = dialogName;
 							UIManager.Instance.PushDialog(System.Type.GetType(dialogName), typeData, extraData);
 						} );
 					}

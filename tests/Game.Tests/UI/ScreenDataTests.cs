@@ -394,7 +394,7 @@ namespace Game.Tests.UI
         }
 
         [Fact]
-        public void Mail_AnUnreadMailsRow_ShowsTheUnreadIcon()
+        public void Mail_AnUnreadMailsRow_ShowsTheUnreadIcon_AndAMailWhoseGiftDoesNotRead_IsPutAside()
         {
             GuildManagerUX.Instance.Kill();
             MailManagerUX.Kill();
@@ -429,6 +429,10 @@ namespace Game.Tests.UI
             MailItem unread = dialog.MailScrollPanel.GetChildren<MailItem>().Single(row => !row.MyMailMessage.Read);
 
             Assert.Same(unread.UnreadMail, unread.OpenMailImage.sprite);
+
+            // A mail whose gift doesn't read is put aside: the panel is cleared and a message shown.
+            dialog.OnMailClickOpen(new MailMessage { Id = "7", Type = "gift", UserName = "Friend", GiftPayload = new Dictionary<string, object> { { "payload", "broken" } } });
+            Assert.Null(dialog.CurrentMailMessage);
         }
 
         [Fact]
@@ -461,6 +465,19 @@ namespace Game.Tests.UI
             Assert.True(dialog.GodUpgradeButton.gameObject.activeSelf);
             Assert.Same(temple, dialog.Card.CardData);
             Assert.DoesNotContain(EngineLoop.Log.Skip(logged), line => line.Contains("Exception"));
+        }
+
+        [Fact]
+        public void TemplateButtons_EachClicked_NameTheirOwnDialogForTheLoadScreen()
+        {
+            UIManager ui = new GameObject("UIManager").AddComponent<UIManager>();
+            // Two buttons' actions, built as CyclingImages builds each button's.
+            List<Action> first = TemplateDialog.CreateProtoButtonActionsList(new[] { new ProtoDialog.ProtoButtonAction { Type = ProtoDialog.ProtoButtonAction.ProtoButtonActionType.Push, DialogName = "FirstDialog" } });
+            TemplateDialog.CreateProtoButtonActionsList(new[] { new ProtoDialog.ProtoButtonAction { Type = ProtoDialog.ProtoButtonAction.ProtoButtonActionType.Push, DialogName = "SecondDialog" } });
+
+            first[0]();
+
+            Assert.Equal("FirstDialog", ui.DialogNameToPopLoadScreen);
         }
 
         [Fact]
