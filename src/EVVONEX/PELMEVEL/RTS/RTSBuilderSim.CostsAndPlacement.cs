@@ -812,14 +812,13 @@ namespace EVVONEX.PELMEVEL.RTS
 
             UpdateResourceCaps();
 
-            // God powers are updated before mAssociatedTemple is set. While that field is still
-            // -1, UpdateGodPowersFromTemple only reassigns abilities.
+            // The temple is associated first, so UpdateGodPowersFromTemple sets up its god.
             if (mAssociatedTemple == -1)
             {
                 if (proto.Family.Contains("temple") || proto.Family.Equals("ftue_temple"))
                 {
-                    UpdateGodPowersFromTemple(proto);
                     mAssociatedTemple = building.InstanceID;
+                    UpdateGodPowersFromTemple(proto);
                 }
             }
 
