@@ -1294,13 +1294,13 @@ public class BuilderOverlay : DialogBaseWithListener, IPointerDownHandler, IPoin
          ContentCanvasGroup.interactable     = true;
          ContentCanvasGroup.blocksRaycasts   = true;
 
-         Anvil.UxManager.ReturningFromBattle = false;
-
          // Check if we are in a battle, viewing the buildings of the map's owner.
          if (UIManager.Instance.IsDialogOnStack<SocialDialog>() == false && Anvil.UxManager.ReturningFromBattle)
          {
             mBuildMode.SetTownRespawn();
          }
+
+         Anvil.UxManager.ReturningFromBattle = false;
       }
 
       if (RTSSession.SandboxMode)

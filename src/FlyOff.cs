@@ -447,7 +447,8 @@ public class FlyOff : MonoBehaviour
 
         if (mTween != -1)
         {
-            // The flyoff is tracked and checked for its end only while its tween still exists.
+            // The flyoff is tracked only while its tween still exists, and checked for its end
+            // after the tween is gone too.
             LTDescr descr = LeanTween.description(mTween);
             if (descr != null)
             {
@@ -525,13 +526,13 @@ public class FlyOff : MonoBehaviour
 
                     mWorldPoint = possibleNewPosition;
                 }
+            }
 
-                // It ends at whichever comes first, the countdown or the deadline set in
-                // SendFlyOff.
-                if (mLengthToFly <= 0 || Time.time > mFinishBy)
-                {
-                    Deactivate();
-                }
+            // It ends at whichever comes first, the countdown or the deadline set in
+            // SendFlyOff.
+            if (mLengthToFly <= 0 || Time.time > mFinishBy)
+            {
+                Deactivate();
             }
         }
     }

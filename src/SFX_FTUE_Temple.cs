@@ -71,10 +71,8 @@ public class SFX_FTUE_Temple : MonoBehaviour
 
 	void Start(){
 
-		// The later stages use renderCam and building without null checks, so both must be found
-		// below.
-		RequestCardAsset(new System.Action(CardSetUp));
-
+		// The later stages use renderCam and building without null checks, so the card that starts
+		// them is asked for only once both are found.
 		Camera cam = BFRenderMode.mCameraPrefabObj.GetComponentInChildren<Camera>();
 		if(cam == null){
 			return;
@@ -92,6 +90,8 @@ public class SFX_FTUE_Temple : MonoBehaviour
 		}
 
 		building = builderOverlay.HeadquartersUx.Visual.transform;
+
+		RequestCardAsset(new System.Action(CardSetUp));
 	}
 
 	private void BeginSequence(){

@@ -577,9 +577,9 @@ namespace EVVONEX.PELMEVEL.RTS
                                                                     FixedPointNumber priority, GridPath unreachablePath)
             {
                 TargetStackData result = ForUnitAndReachablePath(attacker, target, priority, unreachablePath);
-                // An unreachable path still carries its order, but the flag is cleared so callers
+                // An unreachable path still carries its order, but the flag is set so callers
                 // know the order cannot bring the unit into range.
-                result.CantGetInRangeWithOrder = false;
+                result.CantGetInRangeWithOrder = true;
 
                 return result;
             }
@@ -603,7 +603,7 @@ namespace EVVONEX.PELMEVEL.RTS
                 }
 
                 TargetStackData result = ForUnit(attacker, target, priority, moveOrder, attacker.mSimulation.CurrentGameTime);
-                result.CantGetInRangeWithOrder = true;
+                result.CantGetInRangeWithOrder = false;
 
                 return result;
             }

@@ -115,12 +115,11 @@ namespace EVVONEX.PELMEVEL.RTS
                 sourceObj.NextAttackCharge = false;
             }
             
-            // currentTime is not reset for each target, so the hit times of each target come after
-            // those of the previous ones. For example, with 2 targets, 3 hits and a 1 s delay,
-            // hits land at 0-2 s for the first target and at 3-5 s for the second.
-            TimeSpan currentTime = sim.CurrentGameTime;
+            // Each target's hits start now, so with 2 targets, 3 hits and a 1 s delay, both
+            // targets are hit at 0, 1 and 2 s.
             foreach (Int32 unitId in targetIds)
             {
+                TimeSpan currentTime = sim.CurrentGameTime;
                 RTSBattleObject obj = instanceTable.GetUnitByInstanceID(unitId);
                 
                 DamageValue damage = GetDamage(Damage, sim, obj, damageCrit);
